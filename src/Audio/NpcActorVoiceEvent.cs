@@ -1,0 +1,11 @@
+namespace Bralezo.Scripts.Audio {
+    /// <summary>
+    /// Voice events an NPC actor can play.
+    /// </summary>
+    public enum NpcActorVoiceEvent {
+        Surprised,
+        Scream,
+        Confused,
+        Death
+    }
+}

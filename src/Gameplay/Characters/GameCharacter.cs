@@ -1,0 +1,28 @@
+using System;
+using Fusion;
+using Opsive.UltimateCharacterController.Character;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace Bralezo.Scripts.Gameplay.Characters
+{
+    [Obsolete]
+    public abstract partial class GameCharacter : NetworkBehaviour
+    {
+        protected UltimateCharacterLocomotion Locomotion { get; set; }
+
+        private void Awake()
+        {
+            // Locomotion stays null if no UltimateCharacterLocomotion sits on the same object.
+            Locomotion = GetComponent<UltimateCharacterLocomotion>();
+        }
+
+        /// <summary>
+        /// Derived classes can override the teleport; the base one forwards to an RPC.
+        /// </summary>
+        public virtual void TeleportTo(Vector3 position, Quaternion rotation)
+        {
+            RPC_TeleportTo(position, rotation);
+        }
+    }
+}

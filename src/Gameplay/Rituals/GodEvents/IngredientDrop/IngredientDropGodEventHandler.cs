@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Linq;
+using Fusion;
+using Bralezo.Scripts.Gameplay.Inventory;
+using Bralezo.Scripts.Gameplay.RestaurantDomain;
+using Bralezo.Scripts.Utils;
+using Bralezo.Scripts.Utils.Extensions;
+using UnityEngine;
+
+namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.IngredientDrop
+{
+	/// <summary>
+	/// Opens a free drop area and completes the event when the required ingredients lie inside it.
+	/// </summary>
+	public class IngredientDropGodEventHandler : BaseGodEventHandler
+	{
+		public struct IngredientRequirementsNetworkData : INetworkStruct
+		{
+			public int ItemDropAreaId;
+			[Networked, Capacity(10)]
+			public NetworkLinkedList<NetworkedRitualItem> Requirements => default;
+		}
+
+		[SerializeField] private List<ItemPutDownLocation> _dropAreas;
+		[SerializeField] private ItemData _itemToDrop;
+
+		/// <summary>
+		/// Networked per event so every peer can map the event id to its area; holds at most 10
+		/// entries.
+		/// </summary>
+		[Networked, Capacity(10)]
+		private NetworkDictionary<ushort, IngredientRequirementsNetworkData> Registered => default;
+
+		private void Awake()
+		{
+			foreach (var area in _dropAreas)
+			{
+				area.gameObject.SetActive(false);
+			}
+		}
+
+		protected override bool CanInitializeGodEvent(Scripts.Utils.Gods god, GodEventConfiguration eventConfiguration)
+		{
+			// An area counts as free while its GameObject is inactive; when all areas are taken
+			// the event cannot start here.
+			return eventConfiguration is IngredientDropGodEventConfiguration && GetAvailableDropArea() != null;
+		}
+
+		protected override bool InitializeGodEvent(RuntimeGodEvent godEvent)
+		{
+			Debug.Log("Allocating a drop zone for god event");
+			var area = GetAvailableDropArea();
+			var requirements = new IngredientRequirementsNetworkData
+			{
+				ItemDropAreaId = _dropAreas.IndexOf(area),
+			};
+			// Currently a single requirement: one unit of the configured item.
+			requirements.Requirements.Add(new NetworkedRitualItem(_itemToDrop, 1));
+			Registered.Set(godEvent.EventId, requirements);
+			return true;
+		}
+
+		protected override bool LoadGodEvent(RuntimeGodEvent godEvent)
+		{
+			if (Registered.ContainsKey(godEvent.EventId))
+			{
+				Debug.Log($"Found local data for godEvent: {godEvent.EventConfiguration.name}");
+				return true;
+			}
+
+			return false;
+		}
+
+		private ItemPutDownLocation GetAvailableDropArea()
+		{
+			return _dropAreas.FirstOrDefault(a => !a.gameObject.activeSelf);
+		}
+
+		public override void OnFixedUpdate(RuntimeGodEvent godEvent, RuntimeGodEventState state)
+		{
+			var data = Registered[godEvent.EventId];
+			var area = _dropAreas[data.ItemDropAreaId];
+			// Areas are active only while the event is Running, so checks stop in every other
+			// state.
+			if (!area.isActiveAndEnabled) return;
+			foreach (var requirement in data.Requirements)
+			{
+				int numItemsInArea =
+					area.DropArea.ItemsInArea.Count(i => i.Data.ToNetworkResourceId() == requirement.ItemDataGuid);
+
+				// Every requirement must be met; the first one short of its amount ends the check
+				// for this tick.
+				if (numItemsInArea < requirement.Amount) return;
+			}
+
+			godEvent.RewardPosition = area.transform.position;
+			godEvent.StartState(RuntimeGodEventState.Succeeded);
+		}
+
+		public override void OnEnterStateRender(RuntimeGodEvent godEvent, RuntimeGodEventState state)
+		{
+			if (Registered.TryGet(godEvent.EventId, out var data))
+				_dropAreas[data.ItemDropAreaId].gameObject.SetActive(state == RuntimeGodEventState.Running);
+		}
+
+		public override void OnRemove(RuntimeGodEvent godEvent)
+		{
+			if (Registered.TryGet(godEvent.EventId, out var data))
+				_dropAreas[data.ItemDropAreaId].gameObject.SetActive(false);
+
+			Registered.Remove(godEvent.EventId);
+		}
+	}
+}

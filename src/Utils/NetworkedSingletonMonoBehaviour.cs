@@ -1,0 +1,9 @@
+namespace Bralezo.Scripts.Utils
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class NetworkedSingletonMonoBehaviour
+    {
+    }
+}
