@@ -1,0 +1,55 @@
+// Stand-in for UnityEngine's Matrix4x4 (working: TRS matrices and transforming points/vectors with them).
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Matrix4x4
+    {
+        // mRowColumn, as in Unity.
+        public float m00, m01, m02, m03;
+        public float m10, m11, m12, m13;
+        public float m20, m21, m22, m23;
+        public float m30, m31, m32, m33;
+
+        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
+
+        // Translation * rotation * scale.
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            Vector3 right = q * new Vector3(s.x, 0f, 0f);
+            Vector3 up = q * new Vector3(0f, s.y, 0f);
+            Vector3 forward = q * new Vector3(0f, 0f, s.z);
+            return new Matrix4x4
+            {
+                m00 = right.x, m01 = up.x, m02 = forward.x, m03 = pos.x,
+                m10 = right.y, m11 = up.y, m12 = forward.y, m13 = pos.y,
+                m20 = right.z, m21 = up.z, m22 = forward.z, m23 = pos.z,
+                m33 = 1f
+            };
+        }
+
+        public Vector3 MultiplyPoint(Vector3 point)
+        {
+            Vector3 p = MultiplyPoint3x4(point);
+            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
+            return w == 0f ? p : p / w;
+        }
+
+        public Vector3 MultiplyPoint3x4(Vector3 point)
+        {
+            return new Vector3(
+                m00 * point.x + m01 * point.y + m02 * point.z + m03,
+                m10 * point.x + m11 * point.y + m12 * point.z + m13,
+                m20 * point.x + m21 * point.y + m22 * point.z + m23);
+        }
+
+        public Vector3 MultiplyVector(Vector3 vector)
+        {
+            return new Vector3(
+                m00 * vector.x + m01 * vector.y + m02 * vector.z,
+                m10 * vector.x + m11 * vector.y + m12 * vector.z,
+                m20 * vector.x + m21 * vector.y + m22 * vector.z);
+        }
+    }
+}
