@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Fusion;
+using GodspearP.GTween;
 using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Utils;
@@ -137,5 +138,31 @@ namespace Bralezo.Scripts
         }
 
         #endregion
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_RotateGodPositions(int degrees)
+        {
+            // The gods stand around this object, so turning it about Y moves them all together.
+            transform.localRotation = Quaternion.Euler(0f, degrees, 0f);
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_AppearGod(Gods god, float activationDelay)
+        {
+            // Skipped if the god was deactivated again while the delay ran.
+            LeanTween.delayedCall(gameObject, activationDelay, () =>
+            {
+                if (_activeGods.Contains(god))
+                {
+                    AppearGod(god);
+                }
+            });
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_DisappearGod(Gods god, GodDeactivationReason reason)
+        {
+            DisappearGod(god, reason);
+        }
     }
 }

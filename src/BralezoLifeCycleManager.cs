@@ -155,7 +155,7 @@ namespace Bralezo.Scripts
             }, false);
         }
 
-        public static void StartSinglePlayerGame(Action onFail)
+        public static void StartSinglePlayerGame(Action onFail = null)
         {
             Instance.StartGameInstance("code", "region", GameMode.Single, onFail);
         }
@@ -165,7 +165,7 @@ namespace Bralezo.Scripts
             Instance.StartGameInstance("code", "region", GameMode.Host, onFail);
         }
 
-        public static void JoinGame(string code, string region, Action onFail)
+        public static void JoinGame(string code, string region, Action onFail = null)
         {
             Instance.StartGameInstance(code, region, GameMode.Client, onFail);
         }

@@ -52,7 +52,7 @@ namespace Bralezo.Scripts
         public bool CanBeCleaned => AmountCleaned < 1 && !_isDisappearing;
 
         [Networked]
-        private float AmountCleaned { get; set; }
+        public float AmountCleaned { get; private set; }
 
         private Vector3 _groundedPosition;
         private int _appearTweenid;
@@ -115,7 +115,7 @@ namespace Bralezo.Scripts
             {
                 GameManager.SuspiciousObjects.Remove(this);
             }
-            GameEvents.NetworkObjectDespawned.Publish(Object);
+            Gameplay.GameEvents.NetworkObjectDespawned.Publish(Object);
         }
 
         public void Clean(float amountToAdd)

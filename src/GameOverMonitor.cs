@@ -4,6 +4,7 @@ using Bralezo.Scripts.Gameplay.Analytics;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Utils;
 using UnityEngine;
+using AnalyticsEvents = Bralezo.Scripts.Gameplay.Analytics.AnalyticsEvents;
 
 namespace Bralezo.Scripts
 {

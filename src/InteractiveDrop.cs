@@ -62,7 +62,7 @@ namespace Bralezo.Scripts
 
             var itemLook = m_CharacterLocomotion.LookSource;
             Vector3 lookPosition = itemLook.LookPosition(true);
-            Vector3 force = itemLook.LookDirection(true) * _currentHoldForceValue;
+            Vector3 throwForce = itemLook.LookDirection(true) * _currentHoldForceValue;
         }
     }
 }

@@ -6,7 +6,6 @@ using Bralezo.Scripts.Utils.Extensions;
 using UnityEngine;
 using GodspearP.GTween;
 using Bralezo.Scripts.Gameplay.Network.Items;
-using Bralezo.Scripts.Visuals.Shaders;
 using GodspearP.BasicUtilities;
 using QFSW.QC.UI;
 

@@ -107,12 +107,12 @@ public class ItemUseHarvestActor : ItemNetworkComponent, IItemUseAction
 
     public void StartUseRender(ActorController actor)
 	{
-		ItemAnimatorStateSetter.SetItemState(ItemState.Bayonet);
+		ItemAnimatorStateSetter.SetItemState(ItemAnimatorState.Bayonet);
 	}
 
 	public void StopUseRender()
 	{
-		ItemAnimatorStateSetter.SetItemState(ItemState.Unholstered);
+		ItemAnimatorStateSetter.SetItemState(ItemAnimatorState.Idle);
 	}
 
 	/// <summary>

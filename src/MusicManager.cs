@@ -177,6 +177,35 @@ namespace Bralezo.Scripts
             return volumeMultiplier;
         }
 
+        /// <summary>
+        /// Eases the music toward the distance multiplier, down over _duckFadeTime and back up over
+        /// _restoreFadeTime, and sets the volume on the instance only when it changes.
+        /// </summary>
+        private void ApplyDucking()
+        {
+            var instance = _musicEmitter.EventInstance;
+            if (!instance.isValid()) return;
+
+            // A restarted emitter has a new instance, which starts at FMOD's default volume of 1;
+            // that is the level restored when ducking ends.
+            if (instance.handle != _musicInstance.handle)
+            {
+                _musicInstance = instance;
+                _unmutedVolume = 1f;
+                _appliedVolume = -1f;
+            }
+
+            var targetMultiplier = GetDistanceVolumeMultiplier();
+            var fadeTime = targetMultiplier < _volumeMultiplier ? _duckFadeTime : _restoreFadeTime;
+            _volumeMultiplier = Mathf.MoveTowards(_volumeMultiplier, targetMultiplier, Time.unscaledDeltaTime / fadeTime);
+
+            var volume = _unmutedVolume * _volumeMultiplier;
+            if (volume == _appliedVolume) return;
+
+            _appliedVolume = volume;
+            _musicInstance.setVolume(volume);
+        }
+
         private void RestoreMusicVolume()
         {
             if (_musicInstance.isValid())

@@ -1,6 +1,4 @@
 using Bralezo.Scripts.Gameplay.Characters;
-using ImportantLibraries.Pathing;
-using Unity.Cinemachine;
 using UnityEngine;
 
 namespace Bralezo.Scripts

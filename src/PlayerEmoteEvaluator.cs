@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Abilities.Emote;
 using Bralezo.Scripts.Gameplay.Characters;
-using Bralezo.Scripts.Gameplay.Characters.Npc;
 using Bralezo.Scripts.Gameplay.Rituals;
 using UnityEngine;
 using UnityEngine.Serialization;

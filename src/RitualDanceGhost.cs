@@ -89,6 +89,19 @@ namespace Bralezo.Scripts
             SetupGhostOnStateAuthority(viewerPlayer, targetPlayer, emoteId);
         }
 
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_RequestSetupGhost(NetworkId viewerPlayerObjectId, NetworkId targetPlayerObjectId, int emoteId)
+        {
+            if (!TryResolvePlayer(viewerPlayerObjectId, out PlayerActor viewerPlayer) ||
+                !TryResolvePlayer(targetPlayerObjectId, out PlayerActor targetPlayer))
+            {
+                Debug.LogError("RitualDanceGhost setup failed: viewer/target player is missing.");
+                return;
+            }
+
+            SetupGhostOnStateAuthority(viewerPlayer, targetPlayer, emoteId);
+        }
+
         private void SetupGhostOnStateAuthority(PlayerActor viewerPlayer, PlayerActor targetPlayer, int emoteId)
         {
             ViewerPlayerObjectId = viewerPlayer.Object.Id;
@@ -140,6 +153,12 @@ namespace Bralezo.Scripts
             RequiredEmoteId = 0;
 
             UnsubscribeEvaluator();
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_RequestCleanupGhost()
+        {
+            CleanupGhost();
         }
 
         private void SubscribeEvaluator()

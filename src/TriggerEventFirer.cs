@@ -1,5 +1,6 @@
 using System;
 using GodspearP.BasicUtilities;
+using Bralezo.Scripts.Utils.Extensions;
 using UnityEngine;
 
 namespace Bralezo.Scripts

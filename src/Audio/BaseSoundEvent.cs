@@ -345,7 +345,7 @@ namespace Bralezo.Scripts.Audio
             // The target is sanitized before it is stored, so a non-finite value from the manager
             // never reaches the easing or FMOD.
             _targetOriginalVolume = SanitizeVolume(_targetOriginalVolume);
-            _targetOriginalOcclusion = AudioPortal.ClampFinite01(_targetOriginalOcclusion);
+            _targetOriginalOcclusion = AudioPortal.ClampFinite01(_targetOriginalOcclusion, 1f);
 
             if (immediate || !_originalPropagationInitialized)
             {
@@ -379,7 +379,7 @@ namespace Bralezo.Scripts.Audio
         private void ApplyOriginalPropagationValues(EventInstance currentInstance)
         {
             _currentOriginalVolume = SanitizeVolume(_currentOriginalVolume);
-            _currentOriginalOcclusion = AudioPortal.ClampFinite01(_currentOriginalOcclusion);
+            _currentOriginalOcclusion = AudioPortal.ClampFinite01(_currentOriginalOcclusion, 1f);
 
             currentInstance.setVolume(_currentOriginalVolume);
 

@@ -21,5 +21,11 @@ namespace Bralezo.Scripts.Audio
         {
             RPC_Play();
         }
+
+        [Rpc(RpcSources.All, RpcTargets.All)]
+        private void RPC_Play()
+        {
+            _soundEvent.Play();
+        }
     }
 }

@@ -111,7 +111,7 @@ namespace Bralezo.Scripts.CharacterController
 		public override void Despawned(NetworkRunner runner, bool hasState)
 		{
 			_spawnStatus.Deactivate();
-			GameEvents.NetworkObjectDespawned.Publish(Object);
+			Gameplay.GameEvents.NetworkObjectDespawned.Publish(Object);
 		}
 
 		public void SetPosition(Transform destination)

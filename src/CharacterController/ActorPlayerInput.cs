@@ -32,7 +32,7 @@ namespace Bralezo.Scripts.CharacterController
         [SerializeField] private SmoothedAxis _forwardAxis = new();
         [SerializeField] private SmoothedAxis _sideAxis = new();
         
-        [Networked] private ActorNetworkInput CurrentInput { get; set; }
+        [Networked] public ActorNetworkInput CurrentInput { get; private set; }
 
         /// <summary>
         /// Look delta is buffered per frame and handed out per tick through ConsumeTickAligned in
@@ -115,7 +115,7 @@ namespace Bralezo.Scripts.CharacterController
         
         private void InitializeLookRotation(KCC kcc)
         {
-            Vector2 lookRotation = LookRotationClamp.ClampLookRotation(kcc.GetLookRotation(updatePitch: true, updateYaw: true));
+            Vector2 lookRotation = LookRotationClamp.ClampLookRotation(kcc.GetLookRotation(pitch: true, yaw: true));
 
             if (HasStateAuthority)
             {

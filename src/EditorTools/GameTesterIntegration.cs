@@ -1,11 +1,11 @@
 using Fusion;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Gameplay;
-using Bralezo.Scripts.Gameplay.GameEvents.Events;
 using Bralezo.Scripts.Gameplay.Health;
+using Bralezo.Scripts.Gameplay.RestaurantDomain;
+using Bralezo.Scripts.Gameplay.Rituals;
 using Bralezo.Scripts.Gameplay.Rituals.GodEvents;
 using Bralezo.Scripts.Systems;
-using Bralezo.Scripts.Systems.Lobby;
 using Bralezo.Scripts.Utils;
 using UnityEngine;
 
@@ -30,43 +30,37 @@ namespace Bralezo.Scripts.EditorTools
         [Rpc (RpcSources.All, RpcTargets.All, TickAligned = false)]
         public void RPC_SpawnCustomer(ushort resourceId, ushort avatarId, bool spawnAggressive)
         {
-            bool forceSpawn = LocalGameSettings.NetworkSettings.ForceRelay.Value;
-            if (forceSpawn)
-                CustomerSpawner.Instance.ForceSpawnCustomerFromAnywhereRegardlessOfConditions(resourceId, avatarId,
-                    spawnAggressive);
-            else
-                CustomerSpawner.Instance.SpawnCustomer();
+            // Only the state authority's spawner spawns; the forced spawn from a network setting has
+            // no counterpart in the game, so every request takes the normal path.
+            FindAnyObjectByType<CustomerSpawner>()?.SpawnRandomCustomer();
         }
         
         [Rpc(RpcSources.All, RpcTargets.All, TickAligned = false)]
         public void RPC_TeleportPlayer(PlayerRef playerRef, Vector3 destination, Quaternion rotation)
         {
-            if (GameManager.LocalPlayer.PlayerId != playerRef)
+            if (GameManager.LocalPlayer.Object.InputAuthority != playerRef)
                 return;
 
             Debug.Log($"Teleporting {playerRef} to {destination}");
-            var player = GameManager.LocalPlayer.ActorController as PlayerActor;
+            var player = GameManager.LocalPlayer;
             player.SetPosition(destination);
             player.SetRotation(rotation);
         }
 
         [Rpc(RpcSources.All, RpcTargets.All, TickAligned = false)]
-        public void RPC_SendNetworkedEvent(ushort eventTypeHashCode)
+        public void RPC_SendNetworkedEvent(ushort eventId)
         {
-            if (!GLUtils.HashcodeTable.TryGetValue(eventTypeHashCode, out System.Type networkEvent)) return;
-            NetworkEvent e = System.Activator.CreateInstance(networkEvent) as NetworkEvent;
-            e.SkipRPC = true;
-            e.Send();
+            // Every peer gets this, but only the state authority's publisher sends the event on.
+            var config = GameManager.GetResource<NetworkedEventConfig>(eventId);
+            if (config == null) return;
+            GameManager.NetworkedEvents.PublishEvent(config);
         }
 
         [Rpc(RpcSources.All, RpcTargets.All, TickAligned = false)]
         public void RPC_LaunchGodEvent(Gods god, ushort catalogueId)
         {
-            if (GameManager.Rituals.GetGodEventCollection(god) is var events)
-            {
-                if (events.TryGetValue(catalogueId, out RuntimeGodEvent evt))
-                    evt.EnableSingleEvent();
-            }
+            // Only the state authority's god event manager launches it.
+            GameManager.God.GodEvents.TryLaunchGodEvent(god, GameManager.GetResource<GodEventConfiguration>(catalogueId));
         }
 
         [Rpc(RpcSources.All, RpcTargets.All, TickAligned = false)]
@@ -74,7 +68,7 @@ namespace Bralezo.Scripts.EditorTools
         {
             foreach (ushort id in GodspearP.BasicUtilities.Utils.GetUShortCollection())
             {
-                GameManager.Rituals.TransitionStateAllCollections(god, state);
+                GameManager.God.GodEvents.TransitionGodEvent(god, state);
             }
         }
     }

@@ -4,6 +4,7 @@ using Bralezo.Scripts.GameSettings;
 using Bralezo.Scripts.Gameplay.Analytics;
 using Fusion;
 using UnityEngine;
+using AnalyticsEvents = Bralezo.Scripts.Gameplay.Analytics.AnalyticsEvents;
 
 namespace Bralezo.Scripts.Gameplay
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Bralezo.Scripts.Gameplay.GameSettings;
 
 using GodspearP.UIElements;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Fusion;
+using GodspearP.SceneTransitions;
 
 namespace Bralezo.Scripts.SceneManagement
 {
@@ -13,6 +14,10 @@ namespace Bralezo.Scripts.SceneManagement
         private bool _localVotedForReload;
         private bool _transitionStarted;
         private bool _reloadTriggered;
+
+        [Networked, OnChangedRender(nameof(OnPlayersVotedToRetryChanged))]
+        private int PlayersVotedToRetry { get; set; }
+        [Networked] private int PlayersReadyToRetry { get; set; }
 
         public override void Spawned()
         {
@@ -54,7 +59,7 @@ namespace Bralezo.Scripts.SceneManagement
             }
 
             _localVotedForReload = true;
-            RPC_AddVoteToReload();
+            RPC_AddVoteToReload(Runner.LocalPlayer);
         }
 
         /// <summary>
@@ -63,7 +68,7 @@ namespace Bralezo.Scripts.SceneManagement
         /// </summary>
         private void SendReadyAndOpenLoadingScreen()
         {
-            RPC_AddReadyToReload();
+            RPC_AddReadyToReload(Runner.LocalPlayer);
             BralezoLifeCycleManager.OpenLoadingScreen();
         }
 
@@ -110,6 +115,41 @@ namespace Bralezo.Scripts.SceneManagement
             }
 
             return Math.Max(count, 1);
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_AddVoteToReload(PlayerRef player)
+        {
+            _votedPlayers.Add(player);
+            PlayersVotedToRetry = _votedPlayers.Count;
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_AddReadyToReload(PlayerRef player)
+        {
+            _readyPlayers.Add(player);
+            PlayersReadyToRetry = _readyPlayers.Count;
+        }
+
+        /// <summary>
+        /// Every peer marks the coming load as a retry of the same run, covers the screen and then
+        /// reports ready.
+        /// </summary>
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_BeginReloadTransition()
+        {
+            BralezoLifeCycleManager.SceneWasReloaded = true;
+            TransitionManager.TransitionIn("Pentagram", SendReadyAndOpenLoadingScreen, false);
+        }
+
+        /// <summary>
+        /// Static, because the manager that sent it was destroyed with the old scene.
+        /// </summary>
+        [Rpc]
+        private static void RPC_ReloadFinished(NetworkRunner runner)
+        {
+            BralezoLifeCycleManager.CloseLoadingScreen();
+            TransitionManager.TransitionOut("Pentagram", (Action)null, true);
         }
 
         private void OnPlayersVotedToRetryChanged()

@@ -296,7 +296,7 @@ namespace Bralezo.Scripts.SteamIntegration
             }
 
             // Fallback in case Steam passes +connect_lobby as separate args.
-            string[] args = Environment.GetCommandLineArgs();
+            string[] args = System.Environment.GetCommandLineArgs();
 
             // Stops one short of the end because the id must follow the flag.
             for (int i = 0; i < args.Length - 1; i++)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Bralezo.Scripts.Audio;
+using Bralezo.Scripts.Audio.VoiceChat;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Trailer

@@ -216,6 +216,20 @@ namespace Bralezo.Scripts.Trailer
 			}).id);
 		}
 
+		public void RotateRitualRoomAndSetAsSelected(float rotationAmount, float rotationTime)
+		{
+			RotateRitualRoom(rotationTime, rotationAmount);
+			// The turn ends in the selected look instead of the blood fading in: the end step that
+			// RotateRitualRoom queued last is swapped for one that sets the room as selected.
+			int endStep = _rotatingTweenIds.Count - 1;
+			LeanTween.cancel(_rotatingTweenIds[endStep]);
+			_rotatingTweenIds[endStep] = LeanTween.delayedCall(rotationTime, () =>
+			{
+				_ritualRoomRotationSoundEnd?.Play();
+				SetRitualRoomAsSelected();
+			}).id;
+		}
+
 		public void OffsetRitualRoomForSelection(float rotationTime)
 		{
 			// +45 degrees, keeping the last rotation amount unchanged

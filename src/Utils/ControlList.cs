@@ -15,7 +15,7 @@ namespace Bralezo.Scripts.Utils
         /// Use in a using block: the fetched index restarts, and on dispose every control not
         /// fetched inside the block is released.
         /// </summary>
-        public IDisposable UpdateScope => _updateScope.Reset();
+        public ControlListUpdateScope UpdateScope => _updateScope.Reset();
 
         public List<T> Controls { get; } = new List<T>();
 
@@ -93,7 +93,7 @@ namespace Bralezo.Scripts.Utils
             return newControl;
         }
 
-        class ControlListUpdateScope : IDisposable
+        public class ControlListUpdateScope : IDisposable
         {
             readonly ControlList<T> _controlList;
 

@@ -9,7 +9,7 @@ namespace Bralezo.Scripts.Utils
         /// <summary>
         /// Returns a random item taking the value of getProbability as chance weight.
         /// </summary>
-        public static T GetWeightedRandom<T>(IReadOnlyList<T> items, Func<T, float> getProbability)
+        public static T GetWeightedRandom<T>(this IReadOnlyList<T> items, Func<T, float> getProbability)
         {
             // Returns default for a null or empty list, or when no item has a positive weight.
             if (items == null || items.Count == 0)

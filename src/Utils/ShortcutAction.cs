@@ -65,6 +65,23 @@ namespace Bralezo.Scripts.Utils
             }
         }
 
+        /// <summary>
+        /// Every peer raises the pressed event for the player who pressed the key, deferred to the
+        /// next forward network tick when _runInFixedUpdate is set, as for local calls.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.All)]
+        private void ExecuteActionRpc(PlayerRef player)
+        {
+            if (_runInFixedUpdate)
+            {
+                TaskScheduler.ScheduleNetworkUpdate(() => { OnKeyPressed?.Invoke(player); });
+            }
+            else
+            {
+                OnKeyPressed?.Invoke(player);
+            }
+        }
+
         public void ToggleBehaviour(Behaviour component)
         {
             component.enabled = !component.enabled;

@@ -1,4 +1,3 @@
-using Bralezo.Scripts.Characters.Player;
 using Bralezo.Scripts.Gameplay;
 using UnityEngine;
 

@@ -440,6 +440,14 @@ namespace FMOD
             return RESULT.OK;
         }
 
+        public RESULT getMeteringEnabled(out bool inputEnabled, out bool outputEnabled)
+        {
+            DspState state = State;
+            inputEnabled = state != null && state.InputMetering;
+            outputEnabled = state != null && state.OutputMetering;
+            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
         // No audio flows, so the meter reports no channels.
         public RESULT getMeteringInfo(out DSP_METERING_INFO inputInfo, IntPtr zero)
         {

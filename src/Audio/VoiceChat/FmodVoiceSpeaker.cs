@@ -1,6 +1,6 @@
 using FMODUnity;
 using Bralezo.Scripts.CharacterController;
-using Bralezo.Scripts.Menus;
+using SettingsMenu = Bralezo.Scripts.Menus.SettingsMenu;
 using Photon.Voice;
 using Photon.Voice.FMOD;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using FMODUnity;
-using Bralezo.Scripts.Menus;
+using SettingsMenu = Bralezo.Scripts.Menus.SettingsMenu;
 using Photon.Voice;
 using Photon.Voice.Unity;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using GTween.Couplings;
 using Fusion;
 using Bralezo.Scripts.CharacterController.Locomotion;
-using Bralezo.Scripts.CharacterController.Status;
 using Bralezo.Scripts.Input;
 using UnityEngine;
 

@@ -58,10 +58,10 @@ namespace Bralezo.Scripts.CharacterController.Interactables
         /// every peer.
         /// </summary>
         [Networked, OnChangedRender(nameof(OnIsPulledChangedRender))]
-        private bool IsPulled { get; set; }
+        public bool IsPulled { get; private set; }
 
         [Networked]
-        private bool IsInteractable { get; set; } = true;
+        public bool IsInteractable { get; set; } = true;
 
         private int PulledParameter => Animator.StringToHash(_pulledParameterBool);
 
@@ -229,6 +229,16 @@ namespace Bralezo.Scripts.CharacterController.Interactables
             }
 
             SetPulledLocal(isPulled);
+        }
+
+        /// <summary>
+        /// A peer without state authority asks the authority to write the pulled state.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_SetPulled(bool isPulled)
+        {
+            IsPulled = isPulled;
+            Interacted?.Invoke(isPulled);
         }
 
         /// <summary>

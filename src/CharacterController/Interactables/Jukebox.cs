@@ -50,7 +50,7 @@ namespace Bralezo.Scripts.CharacterController.Interactables
         private GameObject _vfxJukebox;
 
         [Networked, OnChangedRender(nameof(OnIsPlayingChangedRender))]
-        private bool IsPlaying { get; set; }
+        public bool IsPlaying { get; private set; }
 
         [Networked]
         private TickTimer RemainingPlayTime { get; set; }
@@ -272,6 +272,22 @@ namespace Bralezo.Scripts.CharacterController.Interactables
         {
             RPC_StartPlaying();
             return IsPlaying;
+        }
+
+        /// <summary>
+        /// The state authority starts a play of _overallPlayDuration; every peer follows through
+        /// the IsPlaying change callback.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_StartPlaying()
+        {
+            if (IsPlaying)
+            {
+                return;
+            }
+
+            IsPlaying = true;
+            RemainingPlayTime = TickTimer.CreateFromSeconds(Runner, _overallPlayDuration);
         }
     }
 }

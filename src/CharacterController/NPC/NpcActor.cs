@@ -160,7 +160,7 @@ namespace Bralezo.Scripts.CharacterController.NPC
         /// Reads the local mirror, changes one flag, then pushes the whole set to the networked
         /// property.
         /// </summary>
-        public void SetFlag(NpcBehaviourFlags flag, bool value)
+        public void SetFlag(NpcBehaviourFlags flag, bool value = true)
         {
             if (value)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Bralezo.Scripts.CharacterController.Locomotion;
-using Bralezo.Scripts.CharacterController.SecurityCamera;
 using Bralezo.Scripts.Gameplay.Characters;
 using Bralezo.Scripts.Utils.Configuration;
 using Bralezo.Scripts.Utils.Extensions;

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Fusion;
 using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Gameplay.Inventory;
+using Bralezo.Scripts.Menus.Popups;
+using Bralezo.Scripts.Menus.Popups.Implementations.AchievementPopup;
 using Bralezo.Scripts.Systems;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Utils.Extensions;
@@ -55,6 +57,21 @@ namespace Bralezo.Scripts.Gameplay.Achievements
         private void ShowIngredientDiscoveredPopup(ItemData item)
         {
             RPC_ShowIngredientDiscoveredPopup(item.ToNetworkResourceId());
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_ShowIngredientDiscoveredPopup(ushort itemId)
+        {
+            var item = GameManager.GetResource<ItemData>(itemId);
+            if (item == null)
+                return;
+
+            PopupManager.OpenPopup(PopupType.Achievement, new AchievementPopupOpenData
+            {
+                Title = "Ingredient Discovered",
+                Message = item.Name,
+                Icon = item.Icon,
+            });
         }
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]

@@ -24,5 +24,15 @@ namespace Bralezo.Scripts.Gameplay.Characters
         {
             RPC_TeleportTo(position, rotation);
         }
+
+        /// <summary>
+        /// Any peer may teleport the character; every peer moves it at once instead of waiting
+        /// for the next state update.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.All)]
+        private void RPC_TeleportTo(Vector3 position, Quaternion rotation)
+        {
+            transform.SetPositionAndRotation(position, rotation);
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace Bralezo.Scripts.Gameplay.Characters
 		public void DamageTaken(Vector3 choppedPosition, Vector3 choppedDirection, GameObject attacker)
 		{
 			// Only attackers with an inventory whose active item is in the list cause the effect.
-			if (!attacker.TryGetComponent(out Inventory inventory))
+			if (!attacker.TryGetComponent(out Opsive.UltimateCharacterController.Inventory.Inventory inventory))
 			{
 				return;
 			}

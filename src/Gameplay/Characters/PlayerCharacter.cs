@@ -1,7 +1,4 @@
 using Fusion.Addons.KCC;
-using Bralezo.Scripts.CharacterController.Brain;
-using Bralezo.Scripts.Gameplay.Interaction;
-using Bralezo.Scripts.Gameplay.Movement;
 using Bralezo.Scripts.Gameplay.Network.FusionUCCFacade;
 using UnityEngine.Events;
 

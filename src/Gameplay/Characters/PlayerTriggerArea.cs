@@ -1,6 +1,5 @@
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Gameplay.Characters.Skull;
-using Bralezo.Scripts.Gameplay.Destinations;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Utils;
 using UnityEngine;

@@ -29,7 +29,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
         private void RPC_SpawnBlood(ActorLifeStatusBloodspawner spawner)
         {
-            spawner.OnDeath();
+            spawner.SpawnBlood(1f);
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using Fusion;
 using Bralezo.Scripts.EditorTools;
 using Bralezo.Scripts.Gameplay.Rituals.GodEvents;
+using Bralezo.Scripts.Rituals.GodEvents.Meteors;
 using Bralezo.Scripts.Utils;
 using QFSW.QC;
 using UnityEngine;
@@ -29,7 +31,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
             // Leaving the god at None picks a random god, so a tester can launch an event without
             // naming one.
             if (god == Gods.None) god = GetRandomGod();
-            GameTesterIntegration integration = Object.FindAnyObjectByType<GameTesterIntegration>();
+            GameTesterIntegration integration = UnityEngine.Object.FindAnyObjectByType<GameTesterIntegration>();
             if (integration == null)
             {
                 Debug.LogWarning("Unable to launch god event because no GameTesterIntegration exists in the scene.");
@@ -51,7 +53,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         public static void CancelGodEvent(Gods god)
         {
             if (!CanSendCommands) return;
-            GameTesterIntegration integration = Object.FindAnyObjectByType<GameTesterIntegration>();
+            GameTesterIntegration integration = UnityEngine.Object.FindAnyObjectByType<GameTesterIntegration>();
             if (integration == null)
             {
                 Debug.LogWarning("Unable to cancel god event because no GameTesterIntegration exists in the scene.");
@@ -65,7 +67,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         public static void FailGodEvent(Gods god)
         {
             if (!CanSendCommands) return;
-            GameTesterIntegration integration = Object.FindAnyObjectByType<GameTesterIntegration>();
+            GameTesterIntegration integration = UnityEngine.Object.FindAnyObjectByType<GameTesterIntegration>();
             if (integration == null)
             {
                 Debug.LogWarning("Unable to fail god event because no GameTesterIntegration exists in the scene.");
@@ -79,7 +81,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         public static void FinishGodEvent(Gods god)
         {
             if (!CanSendCommands) return;
-            GameTesterIntegration integration = Object.FindAnyObjectByType<GameTesterIntegration>();
+            GameTesterIntegration integration = UnityEngine.Object.FindAnyObjectByType<GameTesterIntegration>();
             if (integration == null)
             {
                 Debug.LogWarning("Unable to finish god event because no GameTesterIntegration exists in the scene.");
@@ -94,6 +96,22 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         {
             if (!CanSendCommands) return;
             Instance?.RPC_SpawnMeteor();
+        }
+
+        /// <summary>
+        /// The state authority drops a debug meteor where its local player stands.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_SpawnMeteor()
+        {
+            MeteorGodEventHandler meteors = FindAnyObjectByType<MeteorGodEventHandler>();
+            if (meteors == null || GameManager.LocalPlayer == null)
+            {
+                Debug.LogWarning("Unable to spawn a meteor without a MeteorGodEventHandler and a local player.");
+                return;
+            }
+
+            meteors.SpawnDebugMetior(GameManager.LocalPlayer.transform.position);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using Fusion;
 using QFSW.QC;
 
 namespace Bralezo.Scripts.Gameplay.DebugConsole
@@ -27,6 +28,27 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         {
             if (!CanSendCommands) return;
             Instance?.RPC_FillGrill();
+        }
+
+        /// <summary>
+        /// The grill's fuel is networked state, so the state authority applies each command.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_ToggleGrillBurning()
+        {
+            GameManager.Grill.Fuel.SetBurning(!GameManager.Grill.Fuel.IsBurning);
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_EmptyGrill()
+        {
+            GameManager.Grill.Fuel.SetFuel(0f);
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_FillGrill()
+        {
+            GameManager.Grill.Fuel.FillFuel();
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
             if (!CanSendCommands) return;
             // Each request uses the local player as the instigator and 1f as the last argument,
             // the same as every other life-state request in this class.
-            foreach (var actor in Object.FindObjectsByType<PlayerActor>())
+            foreach (var actor in UnityEngine.Object.FindObjectsByType<PlayerActor>())
                 actor.LifeStatus?.RequestLifeStateChange(GameManager.LocalPlayer.Object, LifeState.Dead, 1f);
         }
 
@@ -125,7 +125,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         {
             if (!CanSendCommands) return;
 
-            var actors = Object.FindObjectsByType<ActorController>();
+            var actors = UnityEngine.Object.FindObjectsByType<ActorController>();
             foreach (var actor in actors)
                 if (actor is not PlayerActor)
                     actor.LifeStatus?.RequestLifeStateChange(GameManager.LocalPlayer.Object, state, 1f);

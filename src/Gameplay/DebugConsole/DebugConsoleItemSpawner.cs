@@ -105,6 +105,33 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         }
 
         /// <summary>
+        /// The state authority spawns the item of that name from the ResourceBank, at the same spot
+        /// in front of the player as spawnmoney.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_SpawnItem(NetworkObject spawnPlayer, string itemName)
+        {
+            var itemData = SingletonMonoBehaviour<GameManager>.Instance.ResourceBank.GetAllResources<ItemData>()
+                .FirstOrDefault(item => item.name == itemName);
+            if (itemData == null)
+            {
+                Debug.LogWarning("No item named " + itemName + " found.");
+                return;
+            }
+
+            var spawnPos = spawnPlayer.transform.position + spawnPlayer.transform.forward * 2f +
+                           Vector3.up * 0.8f;
+
+            Runner.Spawn(itemData.ItemPrefab, spawnPos, Quaternion.identity);
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_DespawnItem(NetworkObject item)
+        {
+            Runner.Despawn(item);
+        }
+
+        /// <summary>
         /// This reads from Resources rather than the ResourceBank, so its list can differ from what
         /// SpawnItem resolves.
         /// </summary>

@@ -41,7 +41,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         }
         protected override System.Collections.Generic.IEnumerable<string> GetItems(SuggestionContext context, SuggestorOptions options)
         {
-            var spawnPoints = FindObjectsByType<GameObject>(FindObjectsInactive.Include)
+            var spawnPoints = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include)
                 .Where(go => go.CompareTag("SpawnPoint"))
                 .OrderBy(go => go.name);
             // Sorting by full name before stripping keeps suggestions alphabetical, since every

@@ -1,4 +1,3 @@
-using Bralezo.Scripts.SceneLoading;
 using QFSW.QC;
 using UnityEngine;
 

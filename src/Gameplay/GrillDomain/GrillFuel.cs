@@ -59,9 +59,9 @@ namespace Bralezo.Scripts.Gameplay.GrillDomain
 		#endregion
 
 		#region Properties
-		[Networked] public float Fuel { get; private set; }
+		[Networked, OnChangedRender(nameof(OnFuelChangedRender))] public float Fuel { get; private set; }
 
-		[Networked] public NetworkBool IsBurning { get; private set; }
+		[Networked, OnChangedRender(nameof(OnIsBurningChanged))] public NetworkBool IsBurning { get; private set; }
 		
 		TickTimer _closeGrillTimer = TickTimer.None;
 
@@ -155,7 +155,7 @@ namespace Bralezo.Scripts.Gameplay.GrillDomain
 			// change.
 			if ((Fuel <= 0.0f && oldFuelValue > 0.0f) || (Fuel > 0.0f && oldFuelValue <= 0.0f))
 			{
-				IsEmptyChanged?.Invoke(new GrillEmptyChangedArgs(oldFuelValue, Fuel, _maxFuelAmount));
+				IsEmptyChanged?.Invoke(new GrillEmptyChangedArgs(oldFuelValue, Fuel, _maxFuelAmount, false));
 			}
 		}
 

@@ -3,7 +3,6 @@ using Fusion;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Gameplay.Health;
-using Bralezo.Scripts.Gameplay.RitualManagement;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Utils.ValueReferences;
 using GodspearP.GTween;
@@ -27,7 +26,7 @@ namespace Bralezo.Scripts.Gameplay.GrillDomain
 
 		#region properties
 
-		[Networked] public float KillSequenceTime { get; private set; }
+		[Networked, OnChangedRender(nameof(KillSequenceTimeChangedRender))] public float KillSequenceTime { get; private set; }
 		GrillFuel GrillFuel => GameManager.Grill.Fuel;
 
 		#endregion

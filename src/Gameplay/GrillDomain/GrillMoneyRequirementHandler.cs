@@ -1,5 +1,4 @@
 using Fusion;
-using Bralezo.Scripts.Gameplay.RitualManagement;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.GrillDomain

@@ -2,7 +2,6 @@ using System;
 using Fusion;
 using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.CharacterController.Interactables;
-using Bralezo.Scripts.Utils.Settings.Options;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.GrillDomain
@@ -33,7 +32,7 @@ namespace Bralezo.Scripts.Gameplay.GrillDomain
         [SerializeField]
         BaseSoundEvent _grillCloseSound;
         
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnIsOpenChangedRender))]
         public GrillOpenState OpenState { get; private set; } = GrillOpenState.Closed;
 
         static readonly int OpenStateParameter = Animator.StringToHash("OpenState");

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Fusion;
 using Bralezo.Scripts.CharacterController;
+using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.Hitting.Base;
 using GodspearP.GTween;
 using UnityEngine;
@@ -25,6 +26,8 @@ namespace Bralezo.Scripts.Gameplay.Health
 
         private LifeState _localLifeState;
         private int _despawnTweenId;
+
+        [Networked] public LifeState LifeState { get; private set; }
 
         public override void Spawned()
         {
@@ -66,6 +69,24 @@ namespace Bralezo.Scripts.Gameplay.Health
             // is then ignored by the equality check in ChangeLocalLifeState.
             ChangeLocalLifeState(data);
             RPC_ChangeLifeState(data);
+        }
+
+        /// <summary>
+        /// Every peer applies the change (the requester already has, so its echo is dropped there) and
+        /// announces it on the game's event bus; the state authority then despawns a dead actor.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.All)]
+        private void RPC_ChangeLifeState(LifeStateChangedData data)
+        {
+            ChangeLocalLifeState(data);
+
+            var lifeStateChanged = GameEvent.GetFromPool<LifeStateChangedEvent>();
+            lifeStateChanged.Actor = Actor;
+            lifeStateChanged.LifeState = data.LifeState;
+            lifeStateChanged.ChangeData = data;
+            lifeStateChanged.Publish();
+
+            DespawnIfDead();
         }
 
         private void DespawnIfDead()

@@ -44,7 +44,7 @@ namespace Bralezo.Scripts.Gameplay.Health
                 // assigned.
                 _kcc.SetActive(args.LifeState == LifeState.Alive);
                 
-            }, singleFrameFallback: false);
+            });
                 
             // The collider object is toggled right away, in addition to the scheduled KCC change.
             _kcc?.Collider?.gameObject.SetActive(args.LifeState == LifeState.Alive);

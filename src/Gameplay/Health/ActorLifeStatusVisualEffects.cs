@@ -2,7 +2,6 @@ using Fusion;
 using Fusion.Addons.SimpleKCC;
 using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.CharacterController;
-using Bralezo.Scripts.Gameplay.Game;
 using GodspearP.GTween;
 using HighlightPlus;
 using UnityEngine;

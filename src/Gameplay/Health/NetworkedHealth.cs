@@ -14,7 +14,7 @@ namespace Bralezo.Scripts.Gameplay.Health
         /// <summary>
         /// Stays within 0 to _maxHealth when set through RequestHealthChange.
         /// </summary>
-        [Networked] private int Health { get; set; }
+        [Networked, OnChangedRender(nameof(OnHealthChangedRender))] private int Health { get; set; }
         
         public bool IsDead => Health <= 0;
         

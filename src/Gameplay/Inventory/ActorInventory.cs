@@ -16,7 +16,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory
                                  "Picked up items by clients will be sent to the host player.")] 
         private bool _testClientPickupDenial;
 
-        [Networked] public Item HeldItem { get; set; }
+        [Networked, OnChangedRender(nameof(OnHeldItemChangedRender))] public Item HeldItem { get; set; }
         [Networked] public int LastItemStateChangeTick { get; set; }
         
         public ActorItemSocketManager SocketManager { get; private set; }

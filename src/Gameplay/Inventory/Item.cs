@@ -241,7 +241,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory
             contextInfo.DisplayName = _data.Name;
             contextInfo.DisplayIcon = _data.Icon;
             contextInfo.SuspicionProfile = _data.ItemSuspicionProfile.GetSuspicionProfile(SuspicionProfileGroup.Customer);
-            contextInfo.HighlightMode = detectableWhileHoldingItem && isHoldingItem ? DetectableHighlightMode.Persistent : DetectableHighlightMode.Regular;
+            contextInfo.HighlightMode = detectableWhileHoldingItem && isHoldingItem ? DetectableHighlightMode.Persistent : DetectableHighlightMode.Neutral;
 
             foreach (IDetectableObjectDelegate detectable in _detectableObjectDelegates)
             {

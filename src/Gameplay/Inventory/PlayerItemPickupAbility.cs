@@ -69,6 +69,17 @@ namespace Bralezo.Scripts.Gameplay.Inventory
             }
         }
 
+        /// <summary>
+        /// The owner's pickup reaches the state authority, which applies it (the inventory checks it)
+        /// and marks the owner's start as pending for CanStartAbility.
+        /// </summary>
+        [Rpc(RpcSources.InputAuthority, RpcTargets.StateAuthority)]
+        private void RPC_RequestPickupItem(Item item, int activationSequenceId)
+        {
+            _rpcActivationSequenceId = activationSequenceId;
+            PlayerInventory.RequestPickupItem(item);
+        }
+
         protected override void SimulateAbilityStatus()
         {
             // Repeats the pickup when the predicted tick is resimulated, so the prediction is not

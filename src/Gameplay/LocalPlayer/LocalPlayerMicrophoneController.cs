@@ -1,4 +1,3 @@
-using Bralezo.Scripts.Gameplay.UCC.Input;
 using Bralezo.Scripts.GameSettings;
 using Bralezo.Scripts.Input;
 using Bralezo.Scripts.Utils.ValueReferences;

@@ -83,7 +83,7 @@ namespace Bralezo.Scripts.Gameplay.Network
                 // A LookTarget on the hit collider's children or parents wins over the raw hit
                 // point, so eyes go to the nearest of its target transforms rather than to
                 // wherever the collider was struck.
-                if (hit.collider.TryGetComponentInChildren<Characters.LookTarget>(out var target) || hit.collider.TryGetComponentInParent(out target))
+                if (hit.collider.TryGetComponentInChildren<Gameplay.Characters.LookTarget>(out var target) || hit.collider.TryGetComponentInParent(out target))
                 {
                     var targetPoint = target.GetNearestTargetFromPoint(ray.origin);
                     LookPoint = targetPoint != null ? targetPoint.position : hit.point;

@@ -1,5 +1,3 @@
-using Bralezo.Scripts.Gameplay.Data;
-using Bralezo.Scripts.Gameplay.Settings;
 using Bralezo.Scripts.Utils.Attributes;
 using UnityEngine;
 

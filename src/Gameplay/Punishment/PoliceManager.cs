@@ -59,6 +59,23 @@ namespace Bralezo.Scripts.Gameplay.Punishment
         private NpcActorParty _activePoliceParty = new();
         private NpcActorParty _triggeringParty;
         private TickTimer _killTimer = TickTimer.None;
+
+        [Networked] public PoliceState CurrentPoliceState { get; private set; }
+        /// <summary>
+        /// Arrival, investigation or departure time of the current state; None while no police
+        /// are around.
+        /// </summary>
+        [Networked] public NetworkTimer PoliceTimer { get; private set; }
+        /// <summary>
+        /// Escapes counted towards the next escalation level (CurrentValue) out of the escapes it
+        /// needs (MaxValue).
+        /// </summary>
+        [Networked] public ref NetworkValueTracker CustomersBeforeNextLevel => ref MakeRef<NetworkValueTracker>();
+        [Networked] public int ActivePoliceCount { get; private set; }
+        /// <summary>
+        /// Police level of the current wave, also the number of officers SpawnPolice sends.
+        /// </summary>
+        [Networked] public int EscalationLevel { get; private set; }
         
         public override void Spawned()
         {
@@ -248,6 +265,20 @@ namespace Bralezo.Scripts.Gameplay.Punishment
             // Skipped on resimulation ticks so timers do not spawn or dismiss police twice.
             if (!Runner.IsForward) return;
 
+            // The punishment of RPC_NotifySacrificeEscaped: the chosen player dies when the
+            // countdown runs out.
+            if (_killTimer.Expired(Runner))
+            {
+                _killTimer = TickTimer.None;
+
+                if (HasStateAuthority && _killTarget.IsValidNetworkObject() && _killTarget.LifeStatus.LifeState == LifeState.Alive)
+                {
+                    _killTarget.LifeStatus.RequestLifeStateChange(Object, LifeState.Dead);
+                }
+
+                _killTarget = null;
+            }
+
             switch (CurrentPoliceState)
             {
                 case PoliceState.Incoming:
@@ -389,6 +420,28 @@ namespace Bralezo.Scripts.Gameplay.Punishment
                 {
                     npc.SetFlag(NpcBehaviourFlags.Worried | NpcBehaviourFlags.Searching, true);
                 });
+        }
+
+        /// <summary>
+        /// The first escape of a party while no police are around. The state authority picks a
+        /// living player to punish; every peer shows the countdown, naming the player if
+        /// _sendPlayerName is set and the player is known there, and the state authority kills
+        /// the player when _killTimer expires.
+        /// </summary>
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_NotifySacrificeEscaped()
+        {
+            _killTimer = TickTimer.CreateFromSeconds(Runner, _killPlayerCountdown);
+
+            if (HasStateAuthority)
+            {
+                _killTarget = GameManager.Players.Players
+                    .Where(player => player.IsValidNetworkObject() && player.LifeStatus.LifeState == LifeState.Alive)
+                    .ToList()
+                    .GetRandomItem();
+            }
+
+            StartCoroutine(KillCountdown(_sendPlayerName ? _killTarget : null, _killTimer));
         }
 
         /// <summary>

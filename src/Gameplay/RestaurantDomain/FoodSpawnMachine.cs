@@ -214,6 +214,57 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
             });
         }
 
+        /// <summary>
+        /// Shows the grind on the other peers; the state authority plays it directly in
+        /// ActuallySpawnFood.
+        /// </summary>
+        [Rpc(RpcSources.StateAuthority, RpcTargets.Proxies)]
+        private void RPC_PlayFoodAnim()
+        {
+            if (HasStateAuthority)
+                return;
+
+            PlayMachineAnimation();
+        }
+
+        /// <summary>
+        /// Every peer shows the rejection: the particles play, and the wrong-ingredient objects swell
+        /// and the moving object hops once, there and back, as _wrongIngredientTweenData eases it.
+        /// </summary>
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_DenyItemAnimation()
+        {
+            // The rest pose is read once, before any tween has moved the objects.
+            if (_wrongIngredientStartingScales.Count == 0)
+            {
+                foreach (var target in _wrongIngredientObjectsToTweens)
+                    _wrongIngredientStartingScales.Add(target.transform.localScale);
+                _wrongIngredientObjectToMoveStartPosition = _wrongIngredientObjectToMove.transform.localPosition;
+            }
+
+            // A new rejection restarts from the rest pose instead of stacking on a running one.
+            LeanTween.cancel(_wrongIngredientTweens);
+            _wrongIngredientTweens.Clear();
+
+            foreach (var particles in _wrongIngredientParticles)
+                particles.Play();
+
+            for (int i = 0; i < _wrongIngredientObjectsToTweens.Count; i++)
+            {
+                var target = _wrongIngredientObjectsToTweens[i];
+                target.transform.localScale = _wrongIngredientStartingScales[i];
+                _wrongIngredientTweens.Add(LeanTween
+                    .scale(target, _wrongIngredientStartingScales[i] * 1.2f, _wrongIngredientTweenData.Duration)
+                    .setData(_wrongIngredientTweenData).setLoopPingPong(1).id);
+            }
+
+            _wrongIngredientObjectToMove.transform.localPosition = _wrongIngredientObjectToMoveStartPosition;
+            _wrongIngredientTweens.Add(LeanTween
+                .moveLocal(_wrongIngredientObjectToMove, _wrongIngredientObjectToMoveStartPosition + Vector3.up * 0.1f,
+                    _wrongIngredientTweenData.Duration)
+                .setData(_wrongIngredientTweenData).setLoopPingPong(1).id);
+        }
+
         public override void FixedUpdateNetwork()
         {
             // Runs every network tick so the plate rides along with the animated holder until

@@ -1,6 +1,7 @@
 using Bralezo.Scripts.CharacterController.Detectables;
 using Bralezo.Scripts.Gameplay.UI.Detectables;
 using Bralezo.Scripts.Utils.Extensions;
+using Bralezo.Scripts.Gameplay.Health;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.RestaurantDomain
@@ -30,7 +31,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
                 return;
             }
 
-            _highlighted = highlightMode != DetectableHighlightMode.None;
+            _highlighted = highlightMode != DetectableHighlightMode.NoHighlight;
 
             if (!_highlighted)
             {

@@ -130,6 +130,16 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
         }
         
         /// <summary>
+        /// The state authority opens the restaurant; the open state and its event reach every peer
+        /// through Restaurant.IsOpen.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_OpenRestaurant()
+        {
+            _restaurant.Open();
+        }
+        
+        /// <summary>
         /// Runs locally for instant feedback. DoFlipAnimation returns without animating until
         /// IsOpen is true, so this only takes effect once the open state is known here.
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Fusion;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Abilities;

@@ -23,7 +23,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         [Rpc(InvokeLocal = true)]
         private void RPC_PublishEvent(ushort networkerConfigId)
         {
-            var config = GameManager.Settings.ResourceMap.GetConfig<NetworkedEventConfig>(networkerConfigId);
+            var config = GameManager.GetResource<NetworkedEventConfig>(networkerConfigId);
             OnEventPublished?.Invoke(config);
         }
     }

@@ -25,7 +25,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         [SerializeField] private BigGodsManager _bigGodsManager;
         public BigGodsManager BigGodsManager => _bigGodsManager;
 
-        public ValueReference<Gods> CurrentGod = new ValueReference<Gods>(Gods.Apu);
+        public ValueReference<Gods> CurrentGod = new ValueReference<Gods>(Gods.None);
 
         [Networked]
         private Gods NetworkedCurrentGod { get; set; }

@@ -11,6 +11,7 @@ using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Utils.Extensions;
 using Bralezo.Scripts.Utils.ValueReferences;
 using UnityEngine;
+using AnalyticsEvents = Bralezo.Scripts.Gameplay.Analytics.AnalyticsEvents;
 
 namespace Bralezo.Scripts.Gameplay.Rituals
 {
@@ -510,6 +511,49 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         }
 
         /// <summary>
+        /// Writes the selected ritual into the networked state with its requirements and money cost,
+        /// shows the wrath granted at preparation, and moves the game into the ritual.
+        /// </summary>
+        private void StartRitual(RuntimeRitual ritual)
+        {
+            ActiveRitual = new RuntimeRitualNetworkData
+            {
+                RitualNumber = ritual.RitualNumber,
+                RitualId = ritual.Ritual.ToNetworkResourceId(),
+                RewardId = ritual.Reward.ToNetworkResourceId(),
+                WrathId = ritual.Wrath.ToNetworkResourceId(),
+                IncursWrathFrom = ritual.IncursWrathFrom,
+                MoneyRequired = CalculateMoneyRequired(ritual.RitualNumber),
+                MoneySupplied = 0,
+            };
+
+            var requirements = ComputeRequirementsFromRegistry(ritual.Ritual);
+            ReplaceItems(ActiveRitualRequiredItems, requirements.Select(item => new NetworkedRitualItem(item.ItemData, item.Amount)));
+            ActiveRitualCurrentItems.Clear();
+            foreach (var required in requirements)
+            {
+                _ingredients.RegisterUse(required.ItemData, ritual.RitualNumber);
+            }
+
+            OnRitualChanged();
+            // A new ritual starts its own analytics instead of carrying over the previous one's.
+            ActiveRuntimeRitual.Value.AnalyticsData = new RitualAnalyticsData { RitualStartTime = Time.unscaledTime };
+            AnalyticsEvents.RitualStartedEvent.Publish();
+
+            RPC_ShowWrathPopup(ritual.Wrath.ToNetworkResourceId(), ritual.IncursWrathFrom);
+            SingletonMonoBehaviour<GameManager>.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
+        }
+
+        private static void ReplaceItems(NetworkLinkedList<NetworkedRitualItem> list, IEnumerable<NetworkedRitualItem> items)
+        {
+            list.Clear();
+            foreach (var item in items)
+            {
+                list.Add(item);
+            }
+        }
+
+        /// <summary>
         /// Money cost grows by 2 per ritual from 1: ritual 1 costs 1, ritual 2 costs 3, ritual 5
         /// costs 9. Numbers 0 and below clamp to 1.
         /// </summary>
@@ -529,9 +573,9 @@ namespace Bralezo.Scripts.Gameplay.Rituals
                 Reward = GameManager.GetResource<RitualRewardConfiguration>(ActiveRitual.RewardId),
                 Wrath = GameManager.GetResource<RitualRewardConfiguration>(ActiveRitual.WrathId),
                 IncursWrathFrom = ActiveRitual.IncursWrathFrom,
-                ComputedRequirements = ActiveRitual.RequiredRitualItems.Select(item =>
+                ComputedRequirements = ActiveRitualRequiredItems.Select(item =>
                     new RitualItem(GameManager.GetResource<ItemData>(item.ItemDataGuid), item.Amount)).ToList(),
-                CurrentIngredients = ActiveRitual.CurrentRitualItems.Select(item =>
+                CurrentIngredients = ActiveRitualCurrentItems.Select(item =>
                     new RitualItem(GameManager.GetResource<ItemData>(item.ItemDataGuid), item.Amount)).ToList(),
                 MoneyRequired = ActiveRitual.MoneyRequired,
                 MoneySupplied = ActiveRitual.MoneySupplied,
@@ -731,7 +775,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         public void SetRitualItems(List<ItemData> items)
         {
             _ritualItems = items;
-            ActiveRitual.SetCurrentRitualItems(TransformItemsToNetworkedRitualItems(items));
+            ReplaceItems(ActiveRitualCurrentItems, TransformItemsToNetworkedRitualItems(items));
         }
 
         public void SupplyMoney(int amountOfMoney)
@@ -800,9 +844,9 @@ namespace Bralezo.Scripts.Gameplay.Rituals
                 var level = impactLevel;
                 var selected = SelectReward(god, level);
 
-                // Falls back one impact level at a time down to Slight. This returns null only
+                // Falls back one impact level at a time down to Low. This returns null only
                 // when no candidate for this god exists at or below the requested level.
-                while (selected == null && level > RewardImpactLevel.Slight)
+                while (selected == null && level > RewardImpactLevel.Low)
                 {
                     level = level - 1;
                     selected = SelectReward(god, level);
@@ -844,9 +888,18 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         /// <summary>
         /// Capacity 7 limits how many Gods keys, None included, the pair dictionary can hold.
         /// </summary>
-        [Networked, Capacity(7)] private NetworkDictionary<Gods, RuntimeRitualNetworkData> NetworkedRitualGodPairs { get; }
-        [Networked] private ref RuntimeRitualNetworkData ActiveRitual => ref MakeRef<RuntimeRitualNetworkData>();
-        [Networked, Capacity(32)] private NetworkLinkedList<CompletedRitualNetworkData> CompletedRituals { get; }
+        [Networked, Capacity(7), OnChangedRender(nameof(OnRitualStatuePairsChanged))] private NetworkDictionary<Gods, RuntimeRitualNetworkData> NetworkedRitualGodPairs { get; }
+        [Networked, OnChangedRender(nameof(OnRitualChanged))] private ref RuntimeRitualNetworkData ActiveRitual => ref MakeRef<RuntimeRitualNetworkData>();
+        [Networked, Capacity(32), OnChangedRender(nameof(OnRitualsCompletedChanged))] private NetworkLinkedList<CompletedRitualNetworkData> CompletedRituals { get; }
+
+        /// <summary>
+        /// The active ritual's item lists live here rather than in RuntimeRitualNetworkData: a
+        /// get-only collection on the behaviour gets its storage at spawn.
+        /// </summary>
+        [Networked, Capacity(RuntimeRitualNetworkData.MaxRitualItems), OnChangedRender(nameof(OnRitualChanged))]
+        private NetworkLinkedList<NetworkedRitualItem> ActiveRitualCurrentItems { get; }
+        [Networked, Capacity(RuntimeRitualNetworkData.MaxRitualItems), OnChangedRender(nameof(OnRitualChanged))]
+        private NetworkLinkedList<NetworkedRitualItem> ActiveRitualRequiredItems { get; }
 
         /// <summary>
         /// Explicit 8-byte layout: Gods at offset 0 takes 4 bytes if int-backed, then the ushort id

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Fusion;
 using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Gameplay.Inventory;
+using Bralezo.Scripts.Menus.Popups;
+using Bralezo.Scripts.Menus.Popups.Implementations;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Utils.Extensions;
 using Bralezo.Scripts.Utils.Network;
@@ -42,6 +44,32 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             // The popup is sent by RPC after granting, so it still runs when no position was given
             // and the item spawn was skipped.
             if (!grantReward.Silent) RPC_ShowRewardPopup(grantReward.Reward.ToNetworkResourceId(), grantReward.RewardType, grantReward.God, grantReward.PopupDelay);
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_ShowRewardPopup(ushort rewardId, RewardType rewardType, Gods god, float popupDelay)
+        {
+            var reward = GameManager.GetResource<RitualRewardConfiguration>(rewardId);
+            if (reward != null)
+            {
+                ShowRewardPopup(reward, rewardType, god, popupDelay);
+            }
+        }
+
+        public void ShowWrathPopup(RitualRewardConfiguration wrath, Gods god)
+        {
+            ShowRewardPopup(wrath, RewardType.Wrath, god);
+        }
+
+        /// <summary>
+        /// Shows the granted reward here; the reward type is the popup's title, and wrath and
+        /// punishment are shown as wrath.
+        /// </summary>
+        public void ShowRewardPopup(RitualRewardConfiguration reward, RewardType rewardType, Gods god, float popupDelay = 0f)
+        {
+            PopupManager.OpenPopup(PopupType.RewardGranted,
+                new RewardGrantedPopupOpenData(rewardType.ToString(), reward.RewardGrantedMessage, god,
+                    rewardType is RewardType.Wrath or RewardType.Punishment), popupDelay);
         }
 
         /// <summary>

@@ -91,6 +91,12 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             }
         }
 
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_RequestStartGhostSequence()
+        {
+            StartGhostSequenceOnStateAuthority();
+        }
+
         /// <summary>
         /// Stops first so ghosts from a previous round are unsubscribed and cleaned up before they
         /// are reused; otherwise handlers would double up.
@@ -158,6 +164,12 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             {
                 StopGhostSequenceOnStateAuthority();
             }
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_RequestStopGhostSequence()
+        {
+            StopGhostSequenceOnStateAuthority();
         }
 
         private void StopGhostSequenceOnStateAuthority()

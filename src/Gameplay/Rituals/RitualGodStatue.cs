@@ -1,8 +1,6 @@
 using Bralezo.Scripts.CharacterController;
-using Bralezo.Scripts.Effects.Prisms;
 using Bralezo.Scripts.Gameplay.Characters;
 using Bralezo.Scripts.Gameplay.Characters.Skull;
-using Bralezo.Scripts.Gameplay.Props.Rituals;
 using Bralezo.Scripts.Trailer;
 using Bralezo.Scripts.Utils;
 using UnityEngine;

@@ -4,6 +4,7 @@ using System.Linq;
 using FMODUnity;
 using Fusion;
 using GodspearP.BasicUtilities;
+using GodspearP.GTween;
 using Bralezo.Scripts.CharacterController;
 using Sirenix.OdinInspector;
 using TMPro;
@@ -548,13 +549,13 @@ namespace Bralezo.Scripts.Gameplay.Rituals
 
                 if (statueKVP.Key != god)
                 {
-                    statueKVP.Value.SetBurned();
+                    statueKVP.Value.SetSelected(false);
                 }
                 else
                 {
                     // The chosen statue is highlighted halfway through the room rotation, while
                     // the others burn right away.
-                    Utils.SetSelectedAfterDelay(statueKVP.Value, _rotationTime / 2f);
+                    LeanTween.delayedCall(statueKVP.Value.gameObject, _rotationTime / 2f, () => statueKVP.Value.SetSelected(true));
                 }
             }
         }

@@ -9,7 +9,6 @@ using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Locations;
 using Bralezo.Scripts.Menus.Popups;
-using Bralezo.Scripts.UI;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Utils.Extensions;
 using TMPro;
@@ -416,6 +415,28 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             _waitingForPlayersCoroutine = null;
         }
         
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_ShowGoToRitualRoomPopup()
+        {
+            _goToTheRitualRoomMessage.Show();
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_ShowOneIngredientLeftPopup()
+        {
+            _oneMoreIngredientMessage.Show();
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_ShowRewardPopup(ushort rewardId, Gods god)
+        {
+            var reward = GameManager.GetResource<RitualRewardConfiguration>(rewardId);
+            if (reward != null)
+            {
+                GameManager.Rewards.ShowRewardPopup(reward, RewardType.Favour, god, _rewardPopupDelay);
+            }
+        }
+
         private bool AllPlayersInRitualRoom()
         {
             foreach (PlayerActor player in GameManager.Players.Players)

@@ -2,6 +2,7 @@ using Fusion;
 using Bralezo.Scripts.Gameplay.Characters;
 using Bralezo.Scripts.Gameplay.Network.FusionUCCFacade;
 using System;
+using Opsive.UltimateCharacterController.Character;
 using Opsive.UltimateCharacterController.Character.Abilities;
 using Opsive.UltimateCharacterController.Networking.Traits;
 using UnityEngine;
@@ -26,6 +27,21 @@ namespace Bralezo.Scripts.Gameplay.UCC
                 OnLocalPlayerInteract?.Invoke(character, interactAbility);
                 InteractRpc(Runner.LocalPlayer);
             }
+        }
+
+        /// <summary>
+        /// Every other peer raises the other-player event with the interacting player's character;
+        /// the interacting peer already raised the local one.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.All)]
+        private void InteractRpc(PlayerRef player)
+        {
+            if (player == Runner.LocalPlayer || !Runner.TryGetPlayerObject(player, out NetworkObject character))
+            {
+                return;
+            }
+
+            OnOtherPlayerInteract?.Invoke(character.gameObject, character.GetComponent<UltimateCharacterLocomotion>().GetAbility<Interact>());
         }
     }
 }

@@ -112,12 +112,12 @@ namespace Bralezo.Scripts.Gameplay.UI
 
         private void OnEnable()
         {
-            GameEvent.AddListener<OpenGuideBookEvent>(call: this.OnOpenGuideBook);
+            GameEvent.AddListener<OpenGuideBookEvent>(eventHandler: this.OnOpenGuideBook);
         }
 
         private void OnDisable()
         {
-            GameEvent.RemoveListener<OpenGuideBookEvent>(call: this.OnOpenGuideBook);
+            GameEvent.RemoveListener<OpenGuideBookEvent>(eventHandler: this.OnOpenGuideBook);
             // Invalidates any in-flight page callbacks before closing so they cannot reopen or
             // refresh anything.
             ++this._transitionVersion;
@@ -164,8 +164,8 @@ namespace Bralezo.Scripts.Gameplay.UI
 
             if (this._claimedInput != null)
             {
-                this._claimedInput.DisableCharacterControls(caller: this.gameObject);
-                this._claimedInput.UnlockCursor(caller: this.gameObject);
+                this._claimedInput.DisableCharacterControls(claimant: this.gameObject);
+                this._claimedInput.UnlockCursor(claimant: this.gameObject);
             }
 
             this.BindPageInputs();
@@ -196,8 +196,8 @@ namespace Bralezo.Scripts.Gameplay.UI
                 return;
             }
 
-            this._claimedInput.EnableCharacterControls(caller: this.gameObject);
-            this._claimedInput.LockCursor(caller: this.gameObject);
+            this._claimedInput.EnableCharacterControls(claimant: this.gameObject);
+            this._claimedInput.LockCursor(claimant: this.gameObject);
             this._claimedInput = null;
         }
 

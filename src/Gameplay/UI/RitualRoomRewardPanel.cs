@@ -35,8 +35,8 @@ namespace Bralezo.Scripts.Gameplay.UI
             gameObject.SetActive(true);
             
             Color godColor = _godColorSet.GodColorSetScriptableObject.GodColors[god];
-            // UnbelievingAtheist gets no icon; every other god's sprite is taken from the HUD.
-            if (god == Gods.UnbelievingAtheist)
+            // No god gets no icon; every other god's sprite is taken from the HUD.
+            if (god == Gods.None)
             {
                 _godIcon.gameObject.SetActive(false);
             }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using AnalyticsEvents = Bralezo.Scripts.Gameplay.Analytics.AnalyticsEvents;
 using GodspearP.UIElements;
 using GodspearP.GTween;
 using Bralezo.Scripts.Gameplay;

@@ -70,7 +70,7 @@ namespace Bralezo.Scripts.Menus.Popups
         /// <param name="openData">Open data that controls how the popup will open</param>
         /// <param name="delay">Delay from opening until the popup happens</param>
         /// <param name="onPopupClosed">if the popup closes, popup manager will fire this action afterwards</param>
-        public static void OpenPopup(PopupType popupType, BasePopupOpenData openData, float delay = 0, System.Action onPopupClosed = null)
+        public static void OpenPopup(PopupType popupType, BasePopupOpenData openData = null, float delay = 0, System.Action onPopupClosed = null)
         {
             Instance.QueuePopUp(new PopUpQueueElement(popupType, openData, delay, onPopupClosed));
         }

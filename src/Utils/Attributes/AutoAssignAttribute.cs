@@ -8,14 +8,16 @@ namespace Bralezo.Scripts.Utils.Attributes
     {
         public bool SearchChildren;
         public bool SearchParent;
+        public bool AutoAssignInPrefabOnly;
 
         /// <summary>
         /// Both flags default to false, so a bare [AutoAssign] turns neither search on.
         /// </summary>
-        public AutoAssignAttribute(bool searchChildren = false, bool searchParent = false)
+        public AutoAssignAttribute(bool searchChildren = false, bool searchParent = false, bool autoAssignInPrefabOnly = false)
         {
             SearchChildren = searchChildren;
             SearchParent = searchParent;
+            AutoAssignInPrefabOnly = autoAssignInPrefabOnly;
         }
     }
 }

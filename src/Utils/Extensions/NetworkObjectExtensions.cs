@@ -5,7 +5,7 @@ namespace Bralezo.Scripts.Utils.Extensions
 {
     public static class NetworkObjectExtensions
     {
-        public static bool SkipCurrentTick(this NetworkObject networkObject, int timesPerSecond)
+        public static bool SkipCurrentTick(this NetworkObject networkObject, int timesPerSecond = 1)
         {
             // A rate of zero means the current tick is always skipped.
             if (timesPerSecond == 0)

@@ -6,14 +6,13 @@ using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Abilities.Emote;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.Gameplay.Characters;
+using Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion;
 using Bralezo.Scripts.Gameplay.Characters.Expressions;
 using Bralezo.Scripts.Gameplay.Locations;
-using Bralezo.Scripts.Gameplay.PlayerActivities;
-using Bralezo.Scripts.Gameplay.Quests;
 using Bralezo.Scripts.Menus.Popups;
-using Bralezo.Scripts.Menus.Screens.Stats;
 using Bralezo.Scripts.Utils.Configuration;
 using Bralezo.Scripts.Utils.Extensions;
+using Bralezo.Scripts.Gameplay.Health;
 using UnityEngine;
 
 namespace Bralezo.Scripts.CharacterController.Abilities.Chant
@@ -137,7 +136,7 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Chant
 			// Show hints
 			Location location = Actor.Location.Value;
 
-			if (location == Location.Overworld || location == Location.Toilet)
+			if (location == Location.Outside || location == Location.Toilet)
 			{
 				_hypnotizeHint.Show(false);
 			}
@@ -280,13 +279,13 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Chant
 
 		private void SetHypnotized(NpcActor actor, bool hypnotized)
 		{
-			if (!actor.IsValidNetworkObject() || actor.LifeStatus.LifeState != ActorLifeStatus.LifeStates.Alive)
+			if (!actor.IsValidNetworkObject() || actor.LifeStatus.LifeState != LifeState.Alive)
 			{
 				return;
 			}
 
 			// Disallow un-hypnotizing suspicious NPCs (once they are suspicious)
-			if (actor.Suspicion.SuspicionProfileGroup == ActorSuspicion.ProfileGroups.Normal)
+			if (actor.Suspicion.SuspicionProfileGroup == SuspicionProfileGroup.Customer)
 			{
 				actor.SetFlag(NpcBehaviourFlags.Hypnotized, hypnotized);
 			}
@@ -323,7 +322,7 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Chant
 			{
 				if (_overlapBoxResults[i]
 					.TryGetComponentInParent(out NpcActor actor, includeInactive: false) &&
-					actor.LifeStatus.LifeState == ActorLifeStatus.LifeStates.Alive)
+					actor.LifeStatus.LifeState == LifeState.Alive)
 				{
 					targetList.Add(actor);
 				}

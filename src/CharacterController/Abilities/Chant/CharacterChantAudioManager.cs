@@ -192,6 +192,57 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Chant
         }
 
         /// <summary>
+        /// Logs the chant event's playback state and the levels on its fader. Metering is switched on
+        /// for the fader DSP the first time, keeping its previous flags for the restore.
+        /// </summary>
+        private void LogChantAudioState()
+        {
+            FMOD.Studio.EventInstance eventInstance = _chantingSoundEvent.EventInstance;
+
+            if (!eventInstance.isValid())
+            {
+                Debug.Log($"[ChantAudio] {name}: No valid event instance at frame {Time.frameCount}.", this);
+                return;
+            }
+
+            eventInstance.getPlaybackState(out FMOD.Studio.PLAYBACK_STATE playbackState);
+
+            if (!_diagnosticDsp.hasHandle())
+            {
+                if (eventInstance.getChannelGroup(out FMOD.ChannelGroup channelGroup) != FMOD.RESULT.OK ||
+                    channelGroup.getDSP((int)FMOD.CHANNELCONTROL_DSP_INDEX.FADER, out FMOD.DSP dsp) != FMOD.RESULT.OK)
+                {
+                    Debug.Log($"[ChantAudio] {name}: {playbackState}, no channel group yet at frame {Time.frameCount}.", this);
+                    return;
+                }
+
+                dsp.getMeteringEnabled(out _previousInputMetering, out _previousOutputMetering);
+                dsp.setMeteringEnabled(true, true);
+                _diagnosticDsp = dsp;
+            }
+
+            // A failed read means the instance behind the DSP is gone; the next call takes a new one.
+            if (_diagnosticDsp.getMeteringInfo(out FMOD.DSP_METERING_INFO info, IntPtr.Zero) != FMOD.RESULT.OK)
+            {
+                RestoreDiagnosticMetering();
+                return;
+            }
+
+            float peak = 0f;
+            float rms = 0f;
+
+            for (int channel = 0; channel < info.numchannels; channel++)
+            {
+                peak = Mathf.Max(peak, info.peaklevel[channel]);
+                rms = Mathf.Max(rms, info.rmslevel[channel]);
+            }
+
+            bool transmitting = _voiceRecorder != null && _voiceRecorder.TransmitEnabled;
+            Debug.Log($"[ChantAudio] {name}: {playbackState}, channels {info.numchannels}, peak {peak:0.000}, rms {rms:0.000}, " +
+                      $"chanters {GameManager.ChantAudioManager.AmountOfChanters}, voice transmitting {transmitting} at frame {Time.frameCount}.", this);
+        }
+
+        /// <summary>
         /// Puts back the metering flags saved earlier and drops the handle, so the restore runs at
         /// most once for each handle that was taken.
         /// </summary>

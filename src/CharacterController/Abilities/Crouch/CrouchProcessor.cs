@@ -24,7 +24,7 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Crouch
 		private readonly PlayerActionContextInfo _actionInfo = new();
 
 		[Networked, UnityEngine.Scripting.Preserve]
-		private NetworkBool IsCrouching { get; set; }
+		public NetworkBool IsCrouching { get; private set; }
 
 		private KCC _kcc;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Fusion;
 using Bralezo.Scripts.Gameplay.UI.PlayerActions;
 using Bralezo.Scripts.Input;
+using Bralezo.Scripts.Gameplay.Health;
 using UnityEngine;
 
 namespace Bralezo.Scripts.CharacterController.Abilities.Emote
@@ -73,7 +74,7 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Emote
 		
 		private PlayerActionContextInfoStyle GetActionContextInfoDisplayStyle()
 		{
-			if (Actor.LifeStatus.LifeState != ActorLifeStatus.LifeStates.Alive)
+			if (Actor.LifeStatus.LifeState != LifeState.Alive)
 			{
 				return PlayerActionContextInfoStyle.Hidden;
 			}

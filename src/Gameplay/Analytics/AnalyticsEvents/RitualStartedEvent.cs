@@ -31,11 +31,11 @@ namespace Bralezo.Scripts.Gameplay.Analytics.AnalyticsEvents
         /// </summary>
         public static void Publish()
         {
-            new RitualStartedEvent
+            ((GameEvents.GameEvent)new RitualStartedEvent
             {
                 RitualNumber = GameManager.Ritual.ActiveRuntimeRitual.Value.RitualNumber,
                 Ritual = GameManager.Ritual.ActiveRuntimeRitual.Value.Ritual,
-            }.Publish();
+            }).Publish();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Bralezo.Scripts.Gameplay.Analytics.AnalyticsEvents
 
         public static void Publish()
         {
-            new RunStartedEvent().Publish();
+            ((GameEvents.GameEvent)new RunStartedEvent()).Publish();
         }
     }
 }

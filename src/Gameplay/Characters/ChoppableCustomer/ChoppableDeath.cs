@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Fusion;
 using GodspearP.GTween;
 using Opsive.Shared.Inventory;
@@ -49,7 +50,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.ChoppableCustomer
                 return;
             }
 
-            if (attacker == null || !attacker.TryGetComponent<Inventory>(out var attackerInventory))
+            if (attacker == null || !attacker.TryGetComponent<Opsive.UltimateCharacterController.Inventory.Inventory>(out var attackerInventory))
             {
                 return;
             }

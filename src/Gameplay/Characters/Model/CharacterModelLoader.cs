@@ -391,7 +391,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Model
                 bool transformed = false;
                 switch (attachment.Mode)
                 {
-                    case CharacterModelAttachment.AttachMode.BoneId:
+                    case CharacterModelAttachment.AttachMode.AnimatorBoneId:
                         Transform boneTransform = targetAnimator.GetBoneTransform(attachment.BoneId);
                         if (boneTransform != null)
                         {

@@ -51,7 +51,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Roles
         [Networked]
         [SerializeField]
         [DrawIf(nameof(IsEditorWritable), true)]
-        private bool IsSittingDown { get; set; }
+        public bool IsSittingDown { get; set; }
 
         private Seat _seat;
 

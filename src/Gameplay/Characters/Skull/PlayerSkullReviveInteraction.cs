@@ -110,5 +110,21 @@ namespace Bralezo.Scripts.Gameplay.Characters.Skull
         {
             RPC_ApplyBandAid(item);
         }
+
+        /// <summary>
+        /// The state authority starts the revive countdown and keeps the band-aid, which
+        /// FixedUpdateNetwork despawns when the player respawns.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_ApplyBandAid(Item item)
+        {
+            if (RespawnTimer.IsRunning)
+            {
+                return;
+            }
+
+            _activeBandAid = item;
+            RespawnTimer = NetworkTimer.CreateFromSeconds(Runner, _bandAidReviveDuration);
+        }
     }
 }

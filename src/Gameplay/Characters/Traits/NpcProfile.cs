@@ -4,7 +4,6 @@ using System.Linq;
 using Fusion;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.NPC;
-using Bralezo.Scripts.Gameplay.Animation;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion;
 using Bralezo.Scripts.Gameplay.Characters.Model;
 using Bralezo.Scripts.Gameplay.Health;

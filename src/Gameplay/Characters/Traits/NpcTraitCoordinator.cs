@@ -4,6 +4,7 @@ using System.Linq;
 using Fusion;
 using Fusion.Addons.KCC;
 using Bralezo.Scripts.CharacterController.NPC;
+using Bralezo.Scripts.Utils.Extensions;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.Characters.Traits

@@ -55,7 +55,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemSpoiling
                 return;
 
             // Release the item from whoever holds it.
-            Item.CurrentItemHolder?.RequestDropItem(forceDrop: false, useHolding: true);
+            Item.CurrentItemHolder?.RequestDropItem();
             
             // If the item belongs to an actor, we want to despawn the actor instead of just the item.
             ActorController actor = GetComponentInParent<ActorController>(true);

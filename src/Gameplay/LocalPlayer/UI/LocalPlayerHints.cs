@@ -1,4 +1,3 @@
-using Bralezo.Scripts.CharacterController.NPC.Suspicious;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion;
 using Bralezo.Scripts.Menus.Popups;
 using UnityEngine;

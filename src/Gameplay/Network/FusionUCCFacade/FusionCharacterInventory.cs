@@ -24,7 +24,7 @@ namespace Bralezo.Scripts.Gameplay.Network.FusionUCCFacade
     [Obsolete]
     public class FusionCharacterInventory : NetworkBehaviour, INetworkCharacterInventory
     {
-        [SerializeField] [AutoAssign(false, false)] private Inventory _playerInventory;
+        [SerializeField] [AutoAssign(false, false)] private Opsive.UltimateCharacterController.Inventory.Inventory _playerInventory;
         [SerializeField] private ItemDefinitionBase _bodyItem;
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Bralezo.Scripts.Gameplay.Network.FusionUCCFacade
     [System.Obsolete("UCC networked health is deprecated, please use the new NetworkedHealth component instead.")]
     public partial class NetworkedHealthUCC : NetworkBehaviour, INetworkHealthMonitor
     {
-        [SerializeField] [AutoAssign(false)] private Health _localHealthComponent;
+        [SerializeField] [AutoAssign(false)] private Opsive.UltimateCharacterController.Traits.Health _localHealthComponent;
         [SerializeField] [AutoAssign(autoAssignInPrefabOnly: true)] private NetworkObjectIdentifierCollection _identifiersCollection;
         [Networked] private float _networkedHealth { get; set; }
 
@@ -95,6 +95,28 @@ namespace Bralezo.Scripts.Gameplay.Network.FusionUCCFacade
                 return;
 
             RPC_SendReviveRequest();
+        }
+
+        /// <summary>
+        /// Every peer plays the damage on its local UCC health, which also dies when it runs out;
+        /// the state authority keeps the networked value in step for late joiners.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.All)]
+        private void RPC_SendDamageRequest(HealthChangeData data)
+        {
+            DamageLocally(data);
+
+            if (HasStateAuthority)
+                _networkedHealth = _localHealthComponent.HealthValue;
+        }
+
+        [Rpc(RpcSources.All, RpcTargets.All)]
+        private void RPC_SendReviveRequest()
+        {
+            ReviveLocally();
+
+            if (HasStateAuthority)
+                _networkedHealth = _localHealthComponent.HealthValue;
         }
 
         private void DamageLocally(HealthChangeData data)

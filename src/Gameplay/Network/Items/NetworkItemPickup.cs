@@ -7,6 +7,8 @@ using Opsive.UltimateCharacterController.Inventory;
 using Opsive.UltimateCharacterController.Items;
 using Opsive.UltimateCharacterController.Objects.CharacterAssist;
 using UnityEngine;
+using EventHandler = Opsive.Shared.Events.EventHandler;
+using TaskScheduler = Bralezo.Scripts.Utils.TaskScheduler;
 
 namespace Bralezo.Scripts.Gameplay.Network.Items
 {
@@ -88,6 +90,16 @@ namespace Bralezo.Scripts.Gameplay.Network.Items
                 return;
             // Despawning waits until the next OnPickup instead of happening here.
             OnPickup += DespawnAtEndOfFrame;
+        }
+
+        /// <summary>
+        /// Runs once: the networked item is despawned after the frame, when the pickup has finished
+        /// with it.
+        /// </summary>
+        private void DespawnAtEndOfFrame(CharacterItem item)
+        {
+            OnPickup -= DespawnAtEndOfFrame;
+            TaskScheduler.ScheduleEndOfFrame(() => _networkItem.Runner.Despawn(_networkItem.Object));
         }
     }
 }

@@ -15,9 +15,9 @@ namespace Bralezo.Scripts.Gameplay.Punishment.UI
         
         private void Awake()
         {
-            // Each fetched icon is hidden through onControlled by the list, so unused slots shrink
-            // out with their animation.
-            _icons = new(_icon, onControlled: icon => icon.Hide());
+            // Each icon not fetched in a pass is hidden through onRelease by the list, so unused
+            // slots shrink out with their animation.
+            _icons = new(_icon, onRelease: icon => icon.Hide());
         }
 
         public void Show(int iconsToShow, bool showAlerted = false)

@@ -105,7 +105,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine
                 status.AddFeedback("Oppressor output is blocked.");
             }
 
-            if (isPossible && _pressMachine.PressState == ItemPressMachine.ItemPressState.Disabled)
+            if (isPossible && _pressMachine.PressState == ItemPressMachine.ItemPressState.WaitingForItems)
             {
                 isPossible = false;
                 status.AddFeedback("The Oppressor requires 2 ingredients.");

@@ -4,9 +4,6 @@ using FMODUnity;
 using Fusion;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Detectables;
-using Bralezo.Scripts.Gameplay.Audio;
-using Bralezo.Scripts.Gameplay.Audio.Refs;
-using Bralezo.Scripts.Gameplay.Environment;
 using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.UI.PlayerActions;
 using Bralezo.Scripts.Utils;
@@ -73,7 +70,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine
         private DepositState RightDepositState { get; set; }
 
         [Networked, OnChangedRender(nameof(OnPressStateChangedRender))]
-        private ItemPressState PressState { get; set; }
+        public ItemPressState PressState { get; private set; }
 
         [Networked, OnChangedRender(nameof(OnIndicatorLightChangedRender))]
         private IndicatorLight.LightStatus LeftIndicatorLight { get; set; }

@@ -3,7 +3,7 @@ using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Systems;
 using Bralezo.Scripts.Utils;
 using UnityEngine;
-using static GameStateManager;
+using static Bralezo.Scripts.GameStateManager;
 using static Bralezo.Scripts.Utils.RandomUtils;
 
 namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents

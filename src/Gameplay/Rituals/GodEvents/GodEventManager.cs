@@ -3,14 +3,12 @@ using System.Linq;
 using Fusion;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Gameplay.Locations;
-using Bralezo.Scripts.Items.Spawning;
-using Bralezo.Scripts.Networking;
 using Bralezo.Scripts.Systems;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Utils.Extensions;
 using Bralezo.Scripts.Utils.Network;
 using UnityEngine;
-using static GameStateManager;
+using static Bralezo.Scripts.GameStateManager;
 using static Bralezo.Scripts.Utils.Extensions.ObjectExtensions;
 
 namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
@@ -45,6 +43,9 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
         [DefaultForProperty(nameof(ActiveGodEventsNetworkData), 0, 80)]
         [DrawIf("IsEditorWritable", true, CompareOperator.Equal, DrawIfMode.ReadOnly)]
         private SerializableDictionary<ushort, RuntimeGodEventNetworkData> _ActiveGodEventsNetworkData;
+
+        [Networked, Capacity(MaxActiveGodEvents), OnChangedRender(nameof(OnActiveGodEventsChangedRender))]
+        private NetworkDictionary<ushort, RuntimeGodEventNetworkData> ActiveGodEventsNetworkData { get; }
 
         private bool _spawnGodEvents;
         private TickTimer _spawnGodEventTimer = TickTimer.None;

@@ -37,7 +37,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
             _eventProbabilityCallback = callback;
         }
 
-        public Gods SelectRandomGod() => GetWeightedRandom(_allPossibleGods, _godProbabilityCallback);
+        public Gods SelectRandomGod() => RandomUtils.GetWeightedRandom(_allPossibleGods, _godProbabilityCallback);
 
         public GodEventConfiguration SelectRandomEvent(Gods god,
                                                        int ritualNumber)
@@ -73,7 +73,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
 
             // Weights come from the manager callback. With an empty selection this yields the
             // default, and the launch is aborted.
-            return GetWeightedRandom(_selectionForGod, _eventProbabilityCallback);
+            return RandomUtils.GetWeightedRandom(_selectionForGod, _eventProbabilityCallback);
         }
     }
 }

@@ -6,10 +6,8 @@ using Bralezo.Scripts.CharacterController.PlayerCamera;
 using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
-using Bralezo.Scripts.Networking;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Utils.Network;
-using Bralezo.Scripts.Utils.Tweaks;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents

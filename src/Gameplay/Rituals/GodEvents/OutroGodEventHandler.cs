@@ -45,8 +45,8 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
 
 		private void OnConfigureGodEvent(ConfigureGodEvent configureGodEvent)
 		{
-			// Primitive configurations get neither this handler nor a timeline.
-			if (configureGodEvent.ConfigurationMode == ConfigurationMode.Primitive) return;
+			// A possibility check gets neither this handler nor a timeline.
+			if (configureGodEvent.ConfigurationMode == ConfigureGodEvent.Mode.PossibilityCheck) return;
 			configureGodEvent.GodEvent.AddHandler(this);
 			_outroTimelines[configureGodEvent.GodEvent.EventId] = CreateOutroTimeline(configureGodEvent.GodEvent);
 		}

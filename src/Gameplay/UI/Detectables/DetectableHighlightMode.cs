@@ -10,6 +10,7 @@ namespace Bralezo.Scripts.Gameplay.UI.Detectables
         Good,
         Warning,
         Danger,
-        Bad
+        Bad,
+        Persistent
     }
 }

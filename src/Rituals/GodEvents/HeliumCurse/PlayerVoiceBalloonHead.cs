@@ -2,6 +2,7 @@ using System;
 using Fusion;
 using GodspearP.GTween;
 using Bralezo.Scripts.Audio;
+using Bralezo.Scripts.Audio.VoiceChat;
 using Bralezo.Scripts.Utils;
 using Photon.Voice.Fusion;
 using UnityEngine;

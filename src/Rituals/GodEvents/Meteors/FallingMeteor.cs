@@ -33,7 +33,7 @@ namespace Bralezo.Scripts.Rituals.GodEvents.Meteors
 
         private void TestFallDown()
         {
-            this.FallDown(Gods.Mekkath, () => Debug.Log("Meteor has fallen down!"));
+            this.FallDown(Gods.AllSeeingRibEye, () => Debug.Log("Meteor has fallen down!"));
         }
 
         private void Awake()

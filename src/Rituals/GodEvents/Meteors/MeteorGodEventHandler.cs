@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Fusion;
 using GodspearP.BasicUtilities;
 using Bralezo.Scripts.Gameplay.Rituals.GodEvents;
 using Bralezo.Scripts.Utils;
@@ -124,6 +125,16 @@ namespace Bralezo.Scripts.Rituals.GodEvents.Meteors
             }
 
             RPC_SpawnMeteor(Gods.GoldenFreye, position);
+        }
+
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_SpawnMeteor(Gods god, Vector3 position)
+        {
+            // Every peer drops its own pooled meteor at the spot; it goes back to the pool once it
+            // has fallen.
+            FallingMeteor meteor = _meteorPool.Get();
+            meteor.transform.position = position;
+            meteor.FallDown(god, () => _meteorPool.Release(meteor));
         }
 
         private bool TryPickRandomSpawnpoint(out Vector3 spawnPosition)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Bralezo.Scripts.CharacterController.Attitude;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.CharacterController.StatusEffects;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Customer;

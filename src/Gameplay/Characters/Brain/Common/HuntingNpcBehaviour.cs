@@ -185,7 +185,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common {
                     break;
                 case HuntingStatus.MovingToArea:
                     Actor.LookAround.StartLookingAround(_lookAroundAnimation);
-                    Actor.Move(_moveCommand.Reset().To(_areaToInvestigate.transform, notInsideSameRoom: false));
+                    Actor.Move(_moveCommand.Reset().To(_areaToInvestigate.transform, false));
                     break;
                 case HuntingStatus.LookingAround:
                     LookAtPoint = _currentLookTarget.position;
@@ -330,6 +330,16 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common {
             // Always reports success; the kill request is made on the spot, and the status has
             // already moved to cooldown.
             return true;
+        }
+
+        /// <summary>
+        /// The shot's muzzle flash and sound, shown on every peer; the kill itself is the state
+        /// authority's request in ShootWeaponAt.
+        /// </summary>
+        [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+        private void RPC_Shoot() {
+            _shootParticleSystem.Play();
+            _shootSoundEffect.Play();
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using Fusion;
 using Bralezo.Scripts.CharacterController.Locomotion;
 using Bralezo.Scripts.CharacterController.NPC;
-using Bralezo.Scripts.Gameplay.Characters.Actors;
 using Bralezo.Scripts.Gameplay.Characters.Expressions;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion;

@@ -8,7 +8,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common
     /// </summary>
     public class NpcBehaviourMachine : StateMachine<NpcBehaviourState>
     {
-        public NpcBehaviourMachine(string name, Customer customer, params NpcBehaviourState[] states) : base(name, states)
+        public NpcBehaviourMachine(string name, Roles.Customer customer, params NpcBehaviourState[] states) : base(name, states)
         {
             foreach (var state in states)
             {

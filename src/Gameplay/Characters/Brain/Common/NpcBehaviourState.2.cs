@@ -19,7 +19,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common
         public T ParentState { get; set; }
         public NetworkRunner Runner => Actor.Runner;
         public NpcActor Actor => ParentState.Actor;
-        public Customer Customer => ParentState.Customer;
+        public Roles.Customer Customer => ParentState.Customer;
 
         public virtual void OnRenderStatusIdChanged()
         {

@@ -13,6 +13,6 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common
         /// <summary>
         /// Set by NpcBehaviourMachine when the machine is built.
         /// </summary>
-        public Customer Customer { get; set; }
+        public Roles.Customer Customer { get; set; }
     }
 }

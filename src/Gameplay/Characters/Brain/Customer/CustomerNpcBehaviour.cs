@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Fusion;
 using Fusion.Addons.FSM;
-using Bralezo.Scripts.CharacterController.Brain;
 using Bralezo.Scripts.Gameplay.Characters.Items;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Common;
-using Bralezo.Scripts.Gameplay.Characters.Components;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Bralezo.Scripts.Utils.Attributes;
@@ -38,6 +36,16 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Customer
         private BathroomVisitState _bathroomVisitState;
         [Space, SerializeField]
         private UseJukeboxState _useJukeboxState;
+
+        /// <summary>
+        /// Status of the active substate, shared by all of them (each casts it to its own status
+        /// enum); a change is rendered through OnRenderStatusIdChanged.
+        /// </summary>
+        [Networked, OnChangedRender(nameof(OnRenderStatusIdChanged))] public ushort RenderStatusId { get; set; }
+        /// <summary>
+        /// The destination the active substate uses, read when its status renders.
+        /// </summary>
+        [Networked] public NetworkBehaviourId RenderBehaviourId { get; set; }
 
         private StateMachine<NpcBehaviourState<CustomerNpcBehaviour>> _hungryState;
         private MovingToSeatState _movingToSeat;

@@ -1,11 +1,11 @@
 using System.Linq;
 using Fusion;
 using Bralezo.Scripts.CharacterController;
-using Bralezo.Scripts.CharacterController.Brain;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Common;
 using Bralezo.Scripts.Gameplay.Characters.Items;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
+using Bralezo.Scripts.Gameplay.Health;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.Characters.Brain.Customer

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Fusion;
 using Bralezo.Scripts.CharacterController;
-using Bralezo.Scripts.CharacterController.Brain;
 using Bralezo.Scripts.CharacterController.Locomotion;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Common;
 using Bralezo.Scripts.Gameplay.RegisteredObjects;

@@ -4,9 +4,8 @@ using Bralezo.Scripts.CharacterController.StatusEffects;
 using UnityEngine;
 using Bralezo.Scripts.Gameplay.Characters.Traits;
 using Bralezo.Scripts.Gameplay.RegisteredObjects;
-using Bralezo.Scripts.Gameplay.Restaurant;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
-using Bralezo.Scripts.Logs;
+using Bralezo.Scripts.Gameplay.Characters.Brain.Common;
 using Fusion;
 using Fusion.Addons.FSM;
 

@@ -2,7 +2,6 @@ using System;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Common;
 using Bralezo.Scripts.Gameplay.Characters.Items;
-using Bralezo.Scripts.Gameplay.Restaurant;
 using Fusion;
 using UnityEngine;
 

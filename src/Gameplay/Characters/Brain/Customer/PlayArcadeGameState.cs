@@ -2,7 +2,6 @@ using System;
 using Bralezo.Scripts.CharacterController.Interactables;
 using Bralezo.Scripts.CharacterController.Locomotion;
 using Bralezo.Scripts.CharacterController.NPC;
-using Bralezo.Scripts.Gameplay.Restaurant;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.Characters.Brain.Customer

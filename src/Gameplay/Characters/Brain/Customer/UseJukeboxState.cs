@@ -3,7 +3,6 @@ using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Interactables;
 using Bralezo.Scripts.CharacterController.Locomotion;
 using Bralezo.Scripts.CharacterController.NPC;
-using Bralezo.Scripts.Gameplay.Restaurant;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Bralezo.Scripts.Gameplay.RegisteredObjects;
 using Fusion;

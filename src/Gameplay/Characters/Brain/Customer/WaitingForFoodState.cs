@@ -1,5 +1,4 @@
 using System;
-using Bralezo.Scripts.CharacterController.Attitude;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.Gameplay.Characters.Brain.Common;
 using Bralezo.Scripts.Gameplay.Characters.Items;

@@ -61,7 +61,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion
         /// </summary>
         private void OnLifeStateChanged(LifeStateChangedEvent lifeStateChanged)
         {
-            if (lifeStateChanged.LifeState != LifeState.Active)
+            if (lifeStateChanged.LifeState != LifeState.Alive)
             {
                 if (lifeStateChanged.Actor is NpcActor npcActor)
                 {

@@ -2,7 +2,6 @@ using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Detectables;
 using Bralezo.Scripts.Gameplay.Health.Blood;
 using Bralezo.Scripts.Gameplay.UI.PlayerActions;
-using Bralezo.Scripts.Utils.Fusion;
 using UnityEngine;
 
 namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations

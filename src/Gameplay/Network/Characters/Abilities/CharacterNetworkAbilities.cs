@@ -65,6 +65,22 @@ namespace Bralezo.Scripts.Gameplay.Network.Characters.Abilities
 			Rpc_OnAbilityActiveEvent(id, active);
 		}
 		
-		
+		/// <summary>
+		/// Every peer keeps the shared list of active abilities and raises the matching event.
+		/// </summary>
+		[Rpc(RpcSources.StateAuthority, RpcTargets.All)]
+		private void Rpc_OnAbilityActiveEvent(AbilityID abilityID, bool active)
+		{
+			if (active)
+			{
+				_activeAbilities.Add(abilityID);
+				OnAbilityActivatedEvent?.Invoke(abilityID);
+			}
+			else
+			{
+				_activeAbilities.Remove(abilityID);
+				OnAbilityDeactivatedEvent?.Invoke(abilityID);
+			}
+		}
 	}
 }

@@ -9,6 +9,8 @@ namespace Bralezo.Scripts.Gameplay.Network.Characters.Abilities
 	{
 		protected override AbilityID ID => AbilityID.Emote;
 
+		[Networked] public int CurrentEmoteIndex { get; private set; }
+
 		/// <summary>
 		/// Only the authority writes the index; -1 on deactivation marks that no emote is playing.
 		/// </summary>

@@ -20,6 +20,8 @@ namespace Bralezo.Scripts.Gameplay.Network.Characters.Abilities
 
 		private Coroutine _chantUpdateRoutine;
 
+		[Networked] private int ChantTypeIndex { get; set; }
+
 		protected override AbilityID ID => AbilityID.Chant;
 
 		/// <summary>

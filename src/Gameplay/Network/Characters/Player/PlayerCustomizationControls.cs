@@ -47,11 +47,23 @@ namespace Bralezo.Scripts.Gameplay.Network.Characters.Player
             RPC_SelectNextOutfit();
         }
 
+        /// <summary>
+        /// The authority steps to the next outfit of the collection, wrapping after the last, and
+        /// writes and shows its colours as ApplyOutfit does.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+        private void RPC_SelectNextOutfit()
+        {
+            _currentColorId = (_currentColorId + 1) % _colors.Colors.Count;
+            LoadColorData();
+            OnColorChanged();
+        }
+
         public void ApplyOutfit(PlayerOutfit playerOutfit)
         {
             // IndexOf returns -1 for an outfit that is not in the collection, and that index is
             // then passed to the indexer.
-            _currentColorId = _colors.Colors.IndexOf(playerOutfit);
+            _currentColorId = _colors.Colors.ToList().IndexOf(playerOutfit);
             LoadColorData();
             OnColorChanged();
         }

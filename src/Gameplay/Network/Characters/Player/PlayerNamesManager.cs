@@ -56,6 +56,17 @@ namespace Bralezo.Scripts.Gameplay.Network.Characters.Player
             RPC_SetPlayerName(playerRef, playerName);
         }
 
+        /// <summary>
+        /// The other peers store the name too and rename their player objects; the sender already
+        /// did both.
+        /// </summary>
+        [Rpc(RpcSources.All, RpcTargets.All, InvokeLocal = false)]
+        private void RPC_SetPlayerName(PlayerRef playerRef, string playerName)
+        {
+            PlayerIdToName.Set(playerRef.PlayerId, playerName.Trim());
+            OnPlayerNamesUpdated();
+        }
+
         private void OnPlayerNamesUpdated()
         {
             foreach (var player in GameManager.Players.Players)

@@ -69,7 +69,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.Ghost
                 // Target has been found, kill them!
                 _targetToKill.LifeStatus.RequestLifeStateChange(
                     requester: Object,
-                    lifeState: Health.LifeState.Dead
+                    stateToChangeTo: Health.LifeState.Dead
                 );
                 
                 Actor.StopMovement();

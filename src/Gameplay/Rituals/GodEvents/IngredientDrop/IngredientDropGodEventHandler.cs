@@ -17,8 +17,11 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.IngredientDrop
 		public struct IngredientRequirementsNetworkData : INetworkStruct
 		{
 			public int ItemDropAreaId;
-			[Networked, Capacity(10)]
-			public NetworkLinkedList<NetworkedRitualItem> Requirements => default;
+			/// <summary>
+			/// The one item the event asks for, held as a plain field: a collection inside a struct
+			/// gets no storage of its own.
+			/// </summary>
+			public NetworkedRitualItem Requirement;
 		}
 
 		[SerializeField] private List<ItemPutDownLocation> _dropAreas;
@@ -29,7 +32,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.IngredientDrop
 		/// entries.
 		/// </summary>
 		[Networked, Capacity(10)]
-		private NetworkDictionary<ushort, IngredientRequirementsNetworkData> Registered => default;
+		private NetworkDictionary<ushort, IngredientRequirementsNetworkData> Registered { get; }
 
 		private void Awake()
 		{
@@ -53,9 +56,9 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.IngredientDrop
 			var requirements = new IngredientRequirementsNetworkData
 			{
 				ItemDropAreaId = _dropAreas.IndexOf(area),
+				// Currently a single requirement: one unit of the configured item.
+				Requirement = new NetworkedRitualItem(_itemToDrop, 1),
 			};
-			// Currently a single requirement: one unit of the configured item.
-			requirements.Requirements.Add(new NetworkedRitualItem(_itemToDrop, 1));
 			Registered.Set(godEvent.EventId, requirements);
 			return true;
 		}
@@ -83,15 +86,12 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.IngredientDrop
 			// Areas are active only while the event is Running, so checks stop in every other
 			// state.
 			if (!area.isActiveAndEnabled) return;
-			foreach (var requirement in data.Requirements)
-			{
-				int numItemsInArea =
-					area.DropArea.ItemsInArea.Count(i => i.Data.ToNetworkResourceId() == requirement.ItemDataGuid);
+			var requirement = data.Requirement;
+			int numItemsInArea =
+				area.DropArea.ItemsInArea.Count(i => i.Data.ToNetworkResourceId() == requirement.ItemDataGuid);
 
-				// Every requirement must be met; the first one short of its amount ends the check
-				// for this tick.
-				if (numItemsInArea < requirement.Amount) return;
-			}
+			// Short of the required amount, the check ends for this tick.
+			if (numItemsInArea < requirement.Amount) return;
 
 			godEvent.RewardPosition = area.transform.position;
 			godEvent.StartState(RuntimeGodEventState.Succeeded);

@@ -101,7 +101,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
         {
             // A player counts as chanting only if valid, Active and holding an active chant
             // ability.
-            return player.IsValidNetworkObject() && player.LifeStatus.LifeState == LifeState.Active
+            return player.IsValidNetworkObject() && player.LifeStatus.LifeState == LifeState.Alive
                                                  && player.TryGetAbility(out ActorChantAbility chantAbility)
                                                  && chantAbility.IsAbilityActive;
         }

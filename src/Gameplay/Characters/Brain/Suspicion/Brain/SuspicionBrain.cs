@@ -61,7 +61,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
         private NetworkBehaviourId SuspiciousObjectId { get; set; }
         
         [Networked, SerializeField]
-        public SuspicionProfileGroup SuspicionProfileGroup { get; private set; }
+        public SuspicionProfileGroup SuspicionProfileGroup { get; set; }
 
         private StateMachine<SuspicionState> _brain;
         private bool _active = true;

@@ -1,5 +1,4 @@
 using Bralezo.Scripts.CharacterController;
-using Bralezo.Scripts.Gameplay.Animation;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.Hitting.Base;
 using Bralezo.Scripts.Utils.Extensions;

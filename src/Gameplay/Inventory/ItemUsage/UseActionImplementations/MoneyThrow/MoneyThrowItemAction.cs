@@ -41,7 +41,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.
         /// Only the state authority writes this; every peer rescales through the change callback.
         /// </summary>
         [Networked, OnChangedRender(nameof(OnRemainingChargesChangedRender))]
-        private int RemainingCharges { get; set; }
+        public int RemainingCharges { get; private set; }
 
         public bool IsStoppable => true;
         public bool IsBusy { get; private set; }
