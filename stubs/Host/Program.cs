@@ -4,7 +4,7 @@
 // Application.Quit ends it.
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -66,6 +66,11 @@ namespace Host
             for (long frame = 1; !EngineLoop.QuitRequested && closingFrames > 0; frame++)
             {
                 EngineLoop.RunFrame();
+                if (frame == StartupFrames)
+                {
+                    LogLiveObjects();
+                }
+
                 if (frame > StartupFrames)
                 {
                     while (lines.TryTake(out string line))
@@ -88,6 +93,26 @@ namespace Host
 
             EngineLoop.SendApplicationQuit();
         }
+
+        /// <summary>
+        /// Lists the live root objects and their children with their components, so the log shows what the boot
+        /// brought up.
+        /// </summary>
+        public static void LogLiveObjects()
+        {
+            foreach (GameObject root in UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include).Where(go => go.transform.parent == null))
+            {
+                Debug.Log($"[Host] {Describe(root)}");
+                foreach (Transform child in root.transform)
+                {
+                    Debug.Log($"[Host]   {Describe(child.gameObject)}");
+                }
+            }
+        }
+
+        private static string Describe(GameObject gameObject) =>
+            $"{gameObject.name}{(gameObject.activeSelf ? "" : " (inactive)")}: " +
+            string.Join(", ", gameObject.GetComponents<Component>().Where(component => !(component is Transform)).Select(component => component.GetType().Name));
     }
 
     public static class Program

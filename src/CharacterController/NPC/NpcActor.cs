@@ -53,7 +53,7 @@ namespace Bralezo.Scripts.CharacterController.NPC
         /// <summary>
         /// Stored as ushort, so only the low 16 bits of NpcBehaviourFlags survive replication.
         /// </summary>
-        [Networked, DrawIf(nameof(IsEditorWritable))]
+        [Networked, OnChangedRender(nameof(OnBehaviourFlagsChanged)), DrawIf(nameof(IsEditorWritable))]
         private ushort NetworkedBehaviourFlags { get; set; }
 
         private Vector3 _spawnPosition;

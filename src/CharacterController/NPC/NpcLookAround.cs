@@ -24,10 +24,10 @@ namespace Bralezo.Scripts.CharacterController.NPC
 
         [Header("Target")] [SerializeField] private Transform _target;
 
-        [Networked, DrawIf(nameof(IsEditorWritable))]
+        [Networked, OnChangedRender(nameof(OnLookAroundAnimationChangedRender)), DrawIf(nameof(IsEditorWritable))]
         private ushort LookAroundAnimationId { get; set; }
 
-        [Networked, DrawIf(nameof(IsEditorWritable)), UnityEngine.Scripting.Preserve]
+        [Networked, OnChangedRender(nameof(OnIsLookAroundChangedRender)), DrawIf(nameof(IsEditorWritable)), UnityEngine.Scripting.Preserve]
         private bool IsLookingAround { get; set; } = false;
 
         [Networked, DrawIf(nameof(IsEditorWritable))]

@@ -24,7 +24,7 @@ namespace Bralezo.Scripts.CharacterController.StatusEffects
         private readonly List<StatusEffectData> _statusEffects = new();
         private readonly List<StatusEffectData> _buffer = new();
 
-        [Networked, Capacity(MaxStatusEffects)]
+        [Networked, OnChangedRender(nameof(OnNetworkStatusEffectsChanged)), Capacity(MaxStatusEffects)]
         private NetworkArray<StatusEffectNetworkData> NetworkedStatusEffects { get; }
 
         public int Count => _statusEffects.Count;

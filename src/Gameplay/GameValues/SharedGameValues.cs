@@ -15,9 +15,9 @@ namespace Bralezo.Scripts.Gameplay.GameValues
     {
         [SerializeField] private SharedGameValueConfiguration _defaultGameValues;
         
-        [Networked] [Capacity(16)] [field: DrawIf("IsEditorWritable", true)] private NetworkArray<float> NetworkedFloatValues { get; }
-        [Networked] [Capacity(16)] [field: DrawIf("IsEditorWritable", true)] private NetworkArray<int> NetworkedIntValues { get; }
-        [Networked] [Capacity(6)] [field: DrawIf("IsEditorWritable", true)] private NetworkArray<bool> NetworkedBoolValues { get; }
+        [Networked, OnChangedRender(nameof(OnNetworkedFloatValuesChangedRender))] [Capacity(16)] [field: DrawIf("IsEditorWritable", true)] private NetworkArray<float> NetworkedFloatValues { get; }
+        [Networked, OnChangedRender(nameof(OnNetworkedIntValuesChangedRender))] [Capacity(16)] [field: DrawIf("IsEditorWritable", true)] private NetworkArray<int> NetworkedIntValues { get; }
+        [Networked, OnChangedRender(nameof(OnNetworkedBoolValuesChangedRender))] [Capacity(6)] [field: DrawIf("IsEditorWritable", true)] private NetworkArray<bool> NetworkedBoolValues { get; }
 
         /// <summary>
         /// Dictionary containing all shared game values. Useful to iterate over all values, for example to display a

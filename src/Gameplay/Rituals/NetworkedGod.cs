@@ -27,7 +27,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
 
         public ValueReference<Gods> CurrentGod = new ValueReference<Gods>(Gods.None);
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnCurrentGodChanged))]
         private Gods NetworkedCurrentGod { get; set; }
 
         private readonly Dictionary<Gods, GodProgress> _progressByGod = new();

@@ -27,7 +27,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         [Networked] private int AmountOfPlayersInCircles { get; set; }
         [Networked] private float RitualRoomRotationAmount { get; set; }
         [Networked] private Gods SelectedRitualGod { get; set; }
-        [Networked] private NetworkBool RitualSelectionCirclesAreActive { get; set; }
+        [Networked, OnChangedRender(nameof(OnRitualSelectionCirclesChanged))] private NetworkBool RitualSelectionCirclesAreActive { get; set; }
         private Coroutine _countdownCoroutine;
         private Coroutine _textCountdownCoroutine;
 

@@ -54,7 +54,10 @@ namespace UnityEngine
         internal static void Clear()
         {
             s_values = new Dictionary<string, string>();
-            File.Delete(FilePath);
+            if (File.Exists(FilePath))
+            {
+                File.Delete(FilePath);
+            }
         }
     }
 }

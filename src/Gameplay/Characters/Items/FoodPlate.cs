@@ -27,7 +27,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Items
         [SerializeField]
         private UiStateHandler _stateHandler;
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnCurrentLevelsChangedRender))]
         public int CurrentLevels { get; set; }
 
         public int MaxLevels => _maxLevels;

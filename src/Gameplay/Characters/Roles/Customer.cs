@@ -24,16 +24,16 @@ namespace Bralezo.Scripts.Gameplay.Characters.Roles
         /// </summary>
         private const int MaxTraits = 10;
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnSeatIdChanged))]
         [SerializeField]
         [DrawIf(nameof(IsEditorWritable), true)]
         private ushort SeatId { get; set; }
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnCustomerProfileIdChanged))]
         [DrawIf(nameof(IsEditorWritable), true)]
         private ushort CustomerProfileId { get; set; }
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnTraitIdsChanged))]
         [Capacity(MaxTraits)]
         [DrawIf(nameof(IsEditorWritable), true)]
         private NetworkArray<ushort> TraitIds { get; }
@@ -48,7 +48,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Roles
         [SerializeField]
         private NpcProfile npcProfile;
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnIsSittingDownChangedRender))]
         [SerializeField]
         [DrawIf(nameof(IsEditorWritable), true)]
         public bool IsSittingDown { get; set; }

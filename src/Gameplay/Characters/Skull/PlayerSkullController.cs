@@ -29,7 +29,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Skull
         [SerializeField]
         private Transform _lookOrigin;
 
-        [Networked] private PlayerSkull ActiveSkull { get; set; }
+        [Networked, OnChangedRender(nameof(OnActiveSkullChangedRender))] private PlayerSkull ActiveSkull { get; set; }
         [Networked] private float LookPitch { get; set; }
         [Networked] private float LookYaw { get; set; }
 

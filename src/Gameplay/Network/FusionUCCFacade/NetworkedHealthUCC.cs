@@ -14,7 +14,7 @@ namespace Bralezo.Scripts.Gameplay.Network.FusionUCCFacade
     {
         [SerializeField] [AutoAssign(false)] private Opsive.UltimateCharacterController.Traits.Health _localHealthComponent;
         [SerializeField] [AutoAssign(autoAssignInPrefabOnly: true)] private NetworkObjectIdentifierCollection _identifiersCollection;
-        [Networked] private float _networkedHealth { get; set; }
+        [Networked, OnChangedRender(nameof(OnNetworkedHealthChanged))] private float _networkedHealth { get; set; }
 
         /// <summary>
         /// Explicit layout packs the fields back to back: a float is 4 bytes and a Vector3 is 12,

@@ -85,7 +85,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common {
         [Networked]
         private NetworkTimer ExecutionTimer { get; set; }
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnRenderStatusIdChanged))]
         private ushort RenderStatusId { get; set; }
         
         [Networked]

@@ -20,7 +20,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common
         /// <summary>
         /// Networked so every client shows the same leave animation.
         /// </summary>
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnAnimationIdChanged))]
         private LeaveAnimationId AnimationId { get; set; }
 
         [SerializeField] private AnimationSet _donutAnimationSet;

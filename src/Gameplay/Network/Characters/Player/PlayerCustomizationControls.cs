@@ -13,7 +13,7 @@ namespace Bralezo.Scripts.Gameplay.Network.Characters.Player
 {
     public partial class PlayerCustomizationControls : ActorNetworkComponent
     {
-        [Networked] public PlayerOutfitData Color { get; set; }
+        [Networked, OnChangedRender(nameof(OnColorChanged))] public PlayerOutfitData Color { get; set; }
         private static readonly int MainColorId = Shader.PropertyToID("_Main_Color");
         /// <summary>
         /// Stays at -1 until an outfit is chosen.

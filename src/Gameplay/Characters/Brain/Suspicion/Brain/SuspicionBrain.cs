@@ -54,10 +54,10 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
         /// </summary>
         public Utils.ValueReferences.ValueReference<float> CurrentSuspicionLevel = new();
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnSuspicionLevelChanged))]
         private float NetworkedSuspicionLevel { get; set; }
 
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnSuspiciousObjectIdChanged))]
         private NetworkBehaviourId SuspiciousObjectId { get; set; }
         
         [Networked, SerializeField]
