@@ -3,6 +3,24 @@
 using UnityEngine;
 using UnityEngine.Rendering;
 
+namespace FronkonGames.LUTs
+{
+    /// <summary>
+    /// What every theme's volume holds: its intensity and its LUT profile.
+    /// </summary>
+    public abstract class LutVolume<TProfile> : VolumeComponent where TProfile : ScriptableObject
+    {
+        public ClampedFloatParameter intensity = new ClampedFloatParameter(1f, 0f, 1f);
+        public VolumeParameter<TProfile> profile = new VolumeParameter<TProfile>();
+
+        public void Reset()
+        {
+            intensity.value = 1f;
+            profile.value = null;
+        }
+    }
+}
+
 namespace FronkonGames.LUTs.Anime
 {
     public static class Anime
@@ -13,16 +31,8 @@ namespace FronkonGames.LUTs.Anime
         public static bool IsInRenderFeatures() => false;
     }
 
-    public class AnimeVolume : VolumeComponent
+    public class AnimeVolume : LutVolume<Profile>
     {
-        public ClampedFloatParameter intensity = new ClampedFloatParameter(1f, 0f, 1f);
-        public VolumeParameter<Profile> profile = new VolumeParameter<Profile>();
-
-        public void Reset()
-        {
-            intensity.value = 1f;
-            profile.value = null;
-        }
     }
 
     public class Profile : ScriptableObject
@@ -38,17 +48,8 @@ namespace FronkonGames.LUTs.Fantasy
         public static bool IsInRenderFeatures() => false;
     }
 
-    public class FantasyVolume : VolumeComponent
+    public class FantasyVolume : LutVolume<Profile>
     {
-        public ClampedFloatParameter intensity = new ClampedFloatParameter(1f, 0f, 1f);
-        public VolumeParameter<Profile> profile = new VolumeParameter<Profile>();
-
-        public void Reset()
-        {
-            intensity.value = 1f;
-            profile.value = null;
-        }
-
         public void Release()
         {
         }
@@ -67,17 +68,8 @@ namespace FronkonGames.LUTs.Horror
         public static bool IsInRenderFeatures() => false;
     }
 
-    public class HorrorVolume : VolumeComponent
+    public class HorrorVolume : LutVolume<Profile>
     {
-        public ClampedFloatParameter intensity = new ClampedFloatParameter(1f, 0f, 1f);
-        public VolumeParameter<Profile> profile = new VolumeParameter<Profile>();
-
-        public void Reset()
-        {
-            intensity.value = 1f;
-            profile.value = null;
-        }
-
         public void Release()
         {
         }
@@ -96,17 +88,8 @@ namespace FronkonGames.LUTs.Unreal
         public static bool IsInRenderFeatures() => false;
     }
 
-    public class UnrealVolume : VolumeComponent
+    public class UnrealVolume : LutVolume<Profile>
     {
-        public ClampedFloatParameter intensity = new ClampedFloatParameter(1f, 0f, 1f);
-        public VolumeParameter<Profile> profile = new VolumeParameter<Profile>();
-
-        public void Reset()
-        {
-            intensity.value = 1f;
-            profile.value = null;
-        }
-
         public void Release()
         {
         }

@@ -94,10 +94,6 @@ namespace Fusion
 
         public bool IsServer => IsRunning && _host == null && (GameMode == GameMode.Single || GameMode == GameMode.Host);
 
-        public bool IsClient => IsRunning && _host != null;
-
-        public bool IsSinglePlayer => IsRunning && GameMode == GameMode.Single;
-
         public bool IsSharedModeMasterClient => IsRunning && GameMode == GameMode.Shared;
 
         public bool IsSceneAuthority => IsServer;

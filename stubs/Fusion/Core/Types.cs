@@ -257,7 +257,7 @@ namespace Fusion
     {
         public string Name;
 
-        public NetworkPrefabRef(string name)
+        internal NetworkPrefabRef(string name)
         {
             Name = name;
         }
@@ -344,7 +344,7 @@ namespace Fusion
 
     public class RegionInfo
     {
-        public RegionInfo(string regionCode, int regionPing)
+        internal RegionInfo(string regionCode, int regionPing)
         {
             RegionCode = regionCode;
             RegionPing = regionPing;

@@ -13,8 +13,6 @@ namespace Opsive.Shared.Events
         private static readonly Dictionary<object, Dictionary<string, List<Delegate>>> s_events =
             new Dictionary<object, Dictionary<string, List<Delegate>>>(ReferenceEqualityComparer.Instance);
 
-        public static void RegisterEvent(object obj, string eventName, Action handler) => Register(obj, eventName, handler);
-
         public static void RegisterEvent<T1>(object obj, string eventName, Action<T1> handler) => Register(obj, eventName, handler);
 
         public static void RegisterEvent<T1, T2>(object obj, string eventName, Action<T1, T2> handler) => Register(obj, eventName, handler);
@@ -23,12 +21,6 @@ namespace Opsive.Shared.Events
 
         public static void RegisterEvent<T1, T2, T3, T4, T5>(object obj, string eventName, Action<T1, T2, T3, T4, T5> handler) =>
             Register(obj, eventName, handler);
-
-        public static void RegisterEvent<T1>(string eventName, Action<T1> handler) => Register(s_global, eventName, handler);
-
-        public static void RegisterEvent<T1, T2>(string eventName, Action<T1, T2> handler) => Register(s_global, eventName, handler);
-
-        public static void UnregisterEvent(object obj, string eventName, Action handler) => Unregister(obj, eventName, handler);
 
         public static void UnregisterEvent<T1>(object obj, string eventName, Action<T1> handler) => Unregister(obj, eventName, handler);
 
@@ -83,10 +75,6 @@ namespace Opsive.Shared.Events
                 (handler as Action<T1, T2, T3, T4, T5>)?.Invoke(arg1, arg2, arg3, arg4, arg5);
             }
         }
-
-        public static void ExecuteEvent<T1>(string eventName, T1 arg1) => ExecuteEvent(s_global, eventName, arg1);
-
-        public static void ExecuteEvent<T1, T2>(string eventName, T1 arg1, T2 arg2) => ExecuteEvent(s_global, eventName, arg1, arg2);
 
         private static void Register(object obj, string eventName, Delegate handler)
         {

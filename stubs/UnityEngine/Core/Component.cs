@@ -19,12 +19,6 @@ namespace UnityEngine
 
         public Transform transform => GameObjectOrNull?.transform;
 
-        public string tag
-        {
-            get => gameObject.tag;
-            set => gameObject.tag = value;
-        }
-
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -50,8 +44,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
 
         public Component GetComponentInParent(Type type, bool includeInactive = false) => gameObject.GetComponentInParent(type, includeInactive);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
 
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInParent(includeInactive, results);
     }

@@ -391,18 +391,18 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var coroutine = new Coroutine { Owner = owner, Routine = routine };
+            var coroutine = new Coroutine { Owner = owner };
             coroutine.Stack.Push(routine);
             s_coroutines.Add(coroutine);
             Advance(coroutine);
             return coroutine;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine coroutine, IEnumerator routine)
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine coroutine)
         {
             foreach (Coroutine running in s_coroutines)
             {
-                if (running.Owner == owner && (running == coroutine || (routine != null && running.Routine == routine)))
+                if (running.Owner == owner && running == coroutine)
                 {
                     running.Done = true;
                 }

@@ -17,9 +17,7 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutine(this, routine, null);
-
-        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutine(this, null, routine);
+        public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutine(this, routine);
 
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
 
@@ -46,7 +44,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour Owner;
-        internal IEnumerator Routine;
         internal readonly System.Collections.Generic.Stack<IEnumerator> Stack = new System.Collections.Generic.Stack<IEnumerator>();
         internal object Waiting;
         internal int YieldFrame;

@@ -102,11 +102,7 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 worldPoint) =>
             Divide(Quaternion.Inverse(rotation) * (worldPoint - position), lossyScale);
 
-        public Vector3 TransformDirection(Vector3 localDirection) => rotation * localDirection;
-
         public Vector3 InverseTransformDirection(Vector3 worldDirection) => Quaternion.Inverse(rotation) * worldDirection;
-
-        public Vector3 TransformVector(Vector3 localVector) => rotation * Vector3.Scale(lossyScale, localVector);
 
         private static Vector3 Divide(Vector3 value, Vector3 scale) =>
             new Vector3(scale.x == 0f ? 0f : value.x / scale.x, scale.y == 0f ? 0f : value.y / scale.y, scale.z == 0f ? 0f : value.z / scale.z);
@@ -123,8 +119,6 @@ namespace UnityEngine
             m_LocalRotation = localRotation;
         }
 
-        public void Translate(Vector3 translation) => position += translation;
-
         public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
 
         public void Rotate(Vector3 eulers, Space relativeTo)
@@ -139,8 +133,6 @@ namespace UnityEngine
                 rotation = delta * rotation;
             }
         }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
 
         public void LookAt(Transform target) => LookAt(target.position);
 
@@ -235,8 +227,6 @@ namespace UnityEngine
             _parent.Children.Remove(this);
             _parent.Children.Insert(Mathf.Clamp(index, 0, _parent.Children.Count), this);
         }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public bool IsChildOf(Transform parent)
         {

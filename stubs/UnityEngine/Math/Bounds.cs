@@ -28,12 +28,6 @@ namespace UnityEngine
             set => m_Extent = value;
         }
 
-        public Vector3 size
-        {
-            get => m_Extent * 2f;
-            set => m_Extent = value * 0.5f;
-        }
-
         public Vector3 min
         {
             get => m_Center - m_Extent;
@@ -74,8 +68,6 @@ namespace UnityEngine
         }
 
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 
         // Slab test; distance is where the ray enters the box (0 when it starts inside).
         public bool IntersectRay(Ray ray, out float distance)

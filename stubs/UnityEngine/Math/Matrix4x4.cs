@@ -29,27 +29,12 @@ namespace UnityEngine
             };
         }
 
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            Vector3 p = MultiplyPoint3x4(point);
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            return w == 0f ? p : p / w;
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 point)
         {
             return new Vector3(
                 m00 * point.x + m01 * point.y + m02 * point.z + m03,
                 m10 * point.x + m11 * point.y + m12 * point.z + m13,
                 m20 * point.x + m21 * point.y + m22 * point.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            return new Vector3(
-                m00 * vector.x + m01 * vector.y + m02 * vector.z,
-                m10 * vector.x + m11 * vector.y + m12 * vector.z,
-                m20 * vector.x + m21 * vector.y + m22 * vector.z);
         }
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public Quaternion normalized => Normalize(this);
-
         public static Quaternion Normalize(Quaternion q)
         {
             float mag = (float)Math.Sqrt(Dot(q, q));

@@ -20,9 +20,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        public Vector2 position => new Vector2(x, y);
-        public Vector2 size => new Vector2(width, height);
         public Vector2 center => new Vector2(x + width * 0.5f, y + height * 0.5f);
 
         // Setting an edge keeps the opposite edge where it is, as in Unity.
@@ -59,8 +56,6 @@ namespace UnityEngine
             get => y + height;
             set => height = value - y;
         }
-
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 
         public override string ToString()
         {

@@ -49,21 +49,12 @@ namespace UnityEngine.EventSystems
         void OnCancel(BaseEventData eventData);
     }
 
-    public static class ExecuteEvents
+    internal static class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (handler, data) => handler.OnPointerClick(ValidateEventData<PointerEventData>(data));
-
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
-            (handler, data) => handler.OnPointerEnter(ValidateEventData<PointerEventData>(data));
-
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } =
-            (handler, data) => handler.OnPointerExit(ValidateEventData<PointerEventData>(data));
-
-        public static EventFunction<IPointerMoveHandler> pointerMoveHandler { get; } =
-            (handler, data) => handler.OnPointerMove(ValidateEventData<PointerEventData>(data));
 
         public static EventFunction<ISelectHandler> selectHandler { get; } = (handler, data) => handler.OnSelect(data);
 
