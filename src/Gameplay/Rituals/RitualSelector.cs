@@ -554,7 +554,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
                 else
                 {
                     // The chosen statue is highlighted halfway through the room rotation, while
-                    // the others burn right away.
+                    // the others are taken out of the vote right away.
                     LeanTween.delayedCall(statueKVP.Value.gameObject, _rotationTime / 2f, () => statueKVP.Value.SetSelected(true));
                 }
             }
