@@ -4,7 +4,6 @@ using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.Health;
 using GodspearP.BasicUtilities;
 using System.Collections.Generic;
-using Bralezo.Scripts.Utils.Extensions;
 using UnityEngine;
 
 namespace Bralezo.Scripts

@@ -1,6 +1,5 @@
 using System;
 using GodspearP.BasicUtilities;
-using Bralezo.Scripts.Utils.Extensions;
 using UnityEngine;
 
 namespace Bralezo.Scripts

@@ -3,7 +3,6 @@ using Fusion.Addons.KCC;
 using Bralezo.Scripts.CharacterController.Abilities.Crouch;
 using Bralezo.Scripts.CharacterController.Abilities.Interact;
 using Bralezo.Scripts.Gameplay.Health;
-using Bralezo.Scripts.Utils.Extensions;
 using UnityEngine;
 
 namespace Bralezo.Scripts.CharacterController

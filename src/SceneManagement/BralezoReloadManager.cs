@@ -59,7 +59,7 @@ namespace Bralezo.Scripts.SceneManagement
             }
 
             _localVotedForReload = true;
-            RPC_AddVoteToReload(Runner.LocalPlayer);
+            RPC_AddVoteToReload();
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Bralezo.Scripts.SceneManagement
         /// </summary>
         private void SendReadyAndOpenLoadingScreen()
         {
-            RPC_AddReadyToReload(Runner.LocalPlayer);
+            RPC_AddReadyToReload();
             BralezoLifeCycleManager.OpenLoadingScreen();
         }
 
@@ -118,16 +118,16 @@ namespace Bralezo.Scripts.SceneManagement
         }
 
         [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
-        private void RPC_AddVoteToReload(PlayerRef player)
+        private void RPC_AddVoteToReload(RpcInfo info = default)
         {
-            _votedPlayers.Add(player);
+            _votedPlayers.Add(info.Source);
             PlayersVotedToRetry = _votedPlayers.Count;
         }
 
         [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
-        private void RPC_AddReadyToReload(PlayerRef player)
+        private void RPC_AddReadyToReload(RpcInfo info = default)
         {
-            _readyPlayers.Add(player);
+            _readyPlayers.Add(info.Source);
             PlayersReadyToRetry = _readyPlayers.Count;
         }
 

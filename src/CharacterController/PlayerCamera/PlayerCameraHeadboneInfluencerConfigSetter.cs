@@ -2,7 +2,6 @@ using Fusion.Addons.KCC;
 using Bralezo.Scripts.CharacterController.Abilities.Emote;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Utils;
-using Bralezo.Scripts.Utils.Extensions;
 using UnityEngine;
 
 namespace Bralezo.Scripts.CharacterController.PlayerCamera

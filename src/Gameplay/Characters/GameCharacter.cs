@@ -32,7 +32,7 @@ namespace Bralezo.Scripts.Gameplay.Characters
         [Rpc(RpcSources.All, RpcTargets.All)]
         private void RPC_TeleportTo(Vector3 position, Quaternion rotation)
         {
-            transform.SetPositionAndRotation(position, rotation);
+            Locomotion.SetPositionAndRotation(position, rotation);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Fusion;
+using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.EditorTools;
 using Bralezo.Scripts.Gameplay.Rituals.GodEvents;
 using Bralezo.Scripts.Rituals.GodEvents.Meteors;
@@ -99,19 +100,20 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         }
 
         /// <summary>
-        /// The state authority drops a debug meteor where its local player stands.
+        /// The state authority drops a debug meteor where the player who sent the command stands.
         /// </summary>
         [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
-        private void RPC_SpawnMeteor()
+        private void RPC_SpawnMeteor(RpcInfo info = default)
         {
             MeteorGodEventHandler meteors = FindAnyObjectByType<MeteorGodEventHandler>();
-            if (meteors == null || GameManager.LocalPlayer == null)
+            PlayerActor sender = GameManager.Players.GetPlayer(info.Source);
+            if (meteors == null || sender == null)
             {
-                Debug.LogWarning("Unable to spawn a meteor without a MeteorGodEventHandler and a local player.");
+                Debug.LogWarning("Unable to spawn a meteor without a MeteorGodEventHandler and the sending player.");
                 return;
             }
 
-            meteors.SpawnDebugMetior(GameManager.LocalPlayer.transform.position);
+            meteors.SpawnDebugMetior(sender.transform.position);
         }
 
         /// <summary>

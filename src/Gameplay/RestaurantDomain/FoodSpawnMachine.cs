@@ -221,9 +221,6 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
         [Rpc(RpcSources.StateAuthority, RpcTargets.Proxies)]
         private void RPC_PlayFoodAnim()
         {
-            if (HasStateAuthority)
-                return;
-
             PlayMachineAnimation();
         }
 
@@ -243,7 +240,8 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
             }
 
             // A new rejection restarts from the rest pose instead of stacking on a running one.
-            LeanTween.cancel(_wrongIngredientTweens);
+            foreach (int tweenId in _wrongIngredientTweens)
+                LeanTween.cancel(tweenId);
             _wrongIngredientTweens.Clear();
 
             foreach (var particles in _wrongIngredientParticles)

@@ -9,8 +9,6 @@ namespace Bralezo.Scripts.Utils.Extensions
     /// </summary>
     public static class ComponentExtensions
     {
-        public static bool IsInLayerMask(this GameObject gameObject, LayerMask layerMask) => ((int)layerMask & (1 << gameObject.layer)) != 0;
-
         /// <summary>
         /// Controls how a transform participates in a component search.
         /// Flags-capable for future composition; only the values below are defined today (no mixed semantics).

@@ -7,7 +7,5 @@ namespace Bralezo.Scripts.Utils.Extensions
         /// </summary>
         public static int Sqrd(this int value) => value * value;
         public static float Sqrd(this float value) => value * value;
-
-        public static bool IsAlmostZero(this float value, float tolerance = 0.00001f) => value >= -tolerance && value <= tolerance;
     }
 }

@@ -4,8 +4,6 @@ namespace Bralezo.Scripts.Utils.Extensions
 {
     public static class VectorExtensions
     {
-        public static bool IsAlmostZero(this Vector2 value, float tolerance = 0.00001f) => value.sqrMagnitude <= tolerance * tolerance;
-
         public static bool IsInRange(this Vector3 position, Vector3 other, float range) => (position - other).sqrMagnitude <= range * range;
 
         public static bool IsNaN(this Quaternion rotation) =>

@@ -80,6 +80,11 @@ namespace Fusion
 
         public static List<NetworkRunner> Instances => s_instances;
 
+        /// <summary>
+        /// The runner whose peer makes the calls of the moment (a test acting as a client); null: each object's own.
+        /// </summary>
+        internal static NetworkRunner Acting;
+
         public GameMode GameMode { get; private set; }
 
         public SessionInfo SessionInfo { get; private set; }
@@ -144,6 +149,7 @@ namespace Fusion
                 return completion.Task;
             }
 
+            RpcDispatch.PatchOnce();
             string name = string.IsNullOrEmpty(args.SessionName) ? Guid.NewGuid().ToString("N") : args.SessionName;
             AddOwnCallbacks();
             switch (args.GameMode)

@@ -1,5 +1,6 @@
 // Stand-in for the small GodspearP.BasicUtilities types src names: the Log<T> channel (src only aliases it), the
-// RequireInterface inspector attribute (only marks a field) and Utils.GetUShortCollection (working: every ushort).
+// RequireInterface inspector attribute (only marks a field), Utils.GetUShortCollection (working: every ushort) and
+// the GameObject layer-mask test (working).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,6 +20,11 @@ namespace GodspearP.BasicUtilities
         }
 
         public Type RequiredType { get; }
+    }
+
+    public static class GameObjectExtensions
+    {
+        public static bool IsInLayerMask(this GameObject gameObject, LayerMask layerMask) => ((int)layerMask & (1 << gameObject.layer)) != 0;
     }
 
     public static class Utils

@@ -1,6 +1,6 @@
 // Stand-in for UCC's character locomotion, look sources and IK (plain: the locomotion holds its abilities,
 // initialises them on Awake, raises its ability events when one starts or stops, and takes the look source
-// that is attached to the character; it moves nothing).
+// that is attached to the character; it moves the character only when told to where it stands).
 using Opsive.Shared.Events;
 using Opsive.Shared.StateSystem;
 using Opsive.UltimateCharacterController.Character.Abilities;
@@ -52,6 +52,14 @@ namespace Opsive.UltimateCharacterController.Character
 
         // Nothing moves the character here; a test may set it.
         public bool Moving { get; internal set; }
+
+        /// <summary>
+        /// Puts the character where it is told to stand, at once.
+        /// </summary>
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation, bool snapAnimator = true, bool stopAllAbilities = true)
+        {
+            transform.SetPositionAndRotation(position, rotation);
+        }
 
         public T GetAbility<T>() where T : Ability
         {

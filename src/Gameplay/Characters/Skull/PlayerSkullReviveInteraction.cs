@@ -75,6 +75,12 @@ namespace Bralezo.Scripts.Gameplay.Characters.Skull
             // Only the state authority resolves the revive, and only on forward ticks so
             // resimulation cannot respawn twice.
             if(!HasStateAuthority || !Runner.IsForward) return;
+
+            // Once let go of, the band-aid sits in its holder for the countdown.
+            if (RespawnTimer.IsRunning && _activeBandAid.IsValidNetworkObject() && !_activeBandAid.IsHeld)
+            {
+                _activeBandAid.SetPositionAndRotation(_bandAidHolder.position, _bandAidHolder.rotation);
+            }
             
             if (RespawnTimer.Expired(Runner))
             {
@@ -113,7 +119,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Skull
 
         /// <summary>
         /// The state authority starts the revive countdown and keeps the band-aid, which
-        /// FixedUpdateNetwork despawns when the player respawns.
+        /// FixedUpdateNetwork holds in place and despawns when the player respawns.
         /// </summary>
         [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
         private void RPC_ApplyBandAid(Item item)
