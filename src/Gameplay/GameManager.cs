@@ -78,7 +78,7 @@ namespace Bralezo.Scripts.Gameplay
         /// </summary>
         private void OnEnable()
         {
-            _gameBusy.Inactive.Subscribe(CleanupGameManager);
+            _gameBusy.Inactive.Subscribe(CleanupGameManager, false);
         }
 
         /// <summary>

@@ -275,14 +275,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// The same for a hierarchy: its behaviours in script execution order, then hierarchy order, as the
+        /// engine wakes the objects of a scene or prefab that become active together.
+        /// </summary>
         internal static void RefreshActivation(GameObject gameObject)
         {
-            foreach (GameObject member in gameObject.SelfAndDescendants(true).ToList())
+            foreach (Component component in gameObject.SelfAndDescendants(true).SelectMany(member => member.Components).ToList()
+                         .OrderBy(component => component is MonoBehaviour ? ExecutionOrder(component.GetType()) : 0))
             {
-                foreach (Component component in member.Components.ToList())
-                {
-                    RefreshActivation(component);
-                }
+                RefreshActivation(component);
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources (working): loads the data assets that ship in src/Resources, one JSON
 // file an asset, copied beside the program. A file is a ScriptableObject ({"$type": "Namespace.Type",
 // "field": value, ...}) or a prefab ({"$type": "UnityEngine.GameObject", "name", "active", "layer", "tag",
-// "components": [{"$type": ..., fields}], "children": [GameObjects]}). Fields are set as Unity sets them:
+// "position", "rotation" (Euler angles), "scale" (local, {"x", "y", "z"}), "components": [{"$type": ..., fields}],
+// "children": [GameObjects]}). Fields are set as Unity sets them:
 // enums by name, lists as arrays, [Serializable] classes as objects ("$type" for [SerializeReference]).
 // A field that holds another asset names its file; one that holds an object of the same prefab gives its
 // path from the prefab's root ("/" for the root, "/Child/Grandchild"). Art that has no file (sprites,
@@ -143,6 +144,21 @@ namespace UnityEngine
                 if (json.TryGetProperty("tag", out JsonElement tag))
                 {
                     gameObject.tag = tag.GetString();
+                }
+
+                if (json.TryGetProperty("position", out JsonElement position))
+                {
+                    gameObject.transform.localPosition = (Vector3)Read(position, typeof(Vector3));
+                }
+
+                if (json.TryGetProperty("rotation", out JsonElement rotation))
+                {
+                    gameObject.transform.localEulerAngles = (Vector3)Read(rotation, typeof(Vector3));
+                }
+
+                if (json.TryGetProperty("scale", out JsonElement scale))
+                {
+                    gameObject.transform.localScale = (Vector3)Read(scale, typeof(Vector3));
                 }
 
                 if (json.TryGetProperty("active", out JsonElement active))
