@@ -1,6 +1,7 @@
 // Stand-in for the FMOD core API's C# wrapper as callers use it (plain: handles name objects kept in a table
 // here; sounds, channel groups and DSPs hold what is set on them; no audio is mixed, metering reports no
-// channels, and there are no recording drivers).
+// channels; the recording drivers are those a test plugs in (System.RecordDrivers), none by default, and
+// nothing is recorded).
 using System;
 using System.Collections.Generic;
 
@@ -153,24 +154,29 @@ namespace FMOD
             handle = ptr;
         }
 
-        // No recording drivers exist here.
+        /// <summary>
+        /// The recording drivers (microphones) a test plugs in: name and state.
+        /// </summary>
+        internal static readonly List<(string Name, DRIVER_STATE State)> RecordDrivers = new List<(string, DRIVER_STATE)>();
+
         public RESULT getRecordNumDrivers(out int numdrivers, out int numconnected)
         {
-            numdrivers = 0;
-            numconnected = 0;
+            numdrivers = RecordDrivers.Count;
+            numconnected = RecordDrivers.FindAll(driver => (driver.State & DRIVER_STATE.CONNECTED) != 0).Count;
             return RESULT.OK;
         }
 
         public RESULT getRecordDriverInfo(int id, out string name, int namelen, out Guid guid, out int systemrate,
             out SPEAKERMODE speakermode, out int speakermodechannels, out DRIVER_STATE state)
         {
-            name = null;
+            bool known = id >= 0 && id < RecordDrivers.Count;
+            name = known ? RecordDrivers[id].Name : null;
             guid = Guid.Empty;
             systemrate = 0;
             speakermode = SPEAKERMODE.DEFAULT;
             speakermodechannels = 0;
-            state = 0;
-            return RESULT.ERR_INVALID_PARAM;
+            state = known ? RecordDrivers[id].State : 0;
+            return known ? RESULT.OK : RESULT.ERR_INVALID_PARAM;
         }
 
         public RESULT recordStart(int id, Sound sound, bool loop) => RESULT.ERR_INVALID_PARAM;

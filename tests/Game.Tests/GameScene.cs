@@ -25,12 +25,17 @@ namespace Game.Tests
         public static readonly List<string> Errors = new List<string>();
 
         /// <summary>
-        /// A fresh process: no objects, no saved settings, the persistent services booted from scene 0.
+        /// A fresh process: no objects, no saved settings (kept when restarting), the persistent services booted
+        /// from scene 0.
         /// </summary>
-        public static void Boot()
+        public static void Boot(bool restart = false)
         {
             EngineLoop.Reset();
-            PlayerPrefs.Clear();
+            if (!restart)
+            {
+                PlayerPrefs.Clear();
+            }
+
             Errors.Clear();
             Application.logMessageReceived -= Record;
             Application.logMessageReceived += Record;

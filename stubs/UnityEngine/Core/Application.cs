@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Application, Cursor, Screen and QualitySettings (working: the log, Quit ends the
-// host, OpenURL only logs the address; the display settings hold what is set on them).
+// host, OpenURL only logs the address; the display settings hold what is set on them). The display offers its
+// current mode, or the modes a test gives it (Screen.modes).
 using System;
 using System.IO;
 
@@ -92,7 +93,12 @@ namespace UnityEngine
 
         public static Resolution currentResolution => s_current;
 
-        public static Resolution[] resolutions => new[] { s_current };
+        public static Resolution[] resolutions => modes ?? new[] { s_current };
+
+        /// <summary>
+        /// The display's modes, when a test plugs in a display that has several.
+        /// </summary>
+        internal static Resolution[] modes { get; set; }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, RefreshRate preferredRefreshRate)
         {
@@ -104,8 +110,8 @@ namespace UnityEngine
     {
         public static int vSyncCount { get; set; }
 
-        private static int s_level;
+        internal static int level { get; private set; }
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_level = index;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = index;
     }
 }

@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using Bralezo.Scripts.GameSettings;
+using FMOD;
+using GodspearP.UIElements;
+using Photon.Voice.Unity;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
+using Xunit;
+using Assert = Xunit.Assert;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    public class SettingsAndHudTests
+    {
+        private static GameObject LayOut(string scene) =>
+            Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", scene)));
+
+        private static T Find<T>(GameObject root, string path) => root.transform.Find(path).GetComponent<T>();
+
+        private static void Click(GameObject root, string path) => Find<ClickableElement>(root, path).Click();
+
+        [Fact]
+        public void Settings_panel_changes_are_kept_after_a_restart()
+        {
+            GameScene.Boot();
+            GameObject menu = LayOut("Settings");
+            Click(menu, "SettingsButton");
+            Assert.True(Find<BaseUIPanel>(menu, "SettingsPanel/Game").IsOpen);
+
+            Find<Slider>(menu, "SettingsPanel/Game/Sensitivity").value = 2.6f;
+            Click(menu, "SettingsPanel/Game/ColorBlind");
+            Click(menu, "SettingsPanel/GraphicsTab");
+            EngineLoop.RunFrame();
+            Assert.Equal("3", Find<TMP_Text>(menu, "SettingsPanel/Game/Sensitivity/Value").text);
+            Assert.Equal("BloodDecalColorBlind", Find<DecalProjector>(menu, "BloodDecal").material.name);
+            Assert.True(Find<BaseUIPanel>(menu, "SettingsPanel/Graphics").IsOpen);
+            Assert.False(Find<BaseUIPanel>(menu, "SettingsPanel/Game").IsOpen);
+
+            GameScene.Boot(restart: true);
+            menu = LayOut("Settings");
+            Assert.Equal(2.6f, Find<Slider>(menu, "SettingsPanel/Game/Sensitivity").value);
+            Assert.True(Find<ToggleableElement>(menu, "SettingsPanel/Game/ColorBlind").IsToggledOn);
+            Assert.Equal("BloodDecalColorBlind", Find<DecalProjector>(menu, "BloodDecal").material.name);
+            GameScene.AssertNoErrors();
+        }
+    
+        [Theory]
+        [InlineData("LowGraphics", "LowGraphics")]
+        [InlineData("RemovedPreset", "DefaultGraphics")]
+        public void Saved_settings_of_each_kind_load_over_the_defaults(string savedGraphics, string loadedGraphics)
+        {
+            GameScene.Boot();
+            PlayerPrefs.SetString("dev_GraphicsSettings", savedGraphics);
+            PlayerPrefs.SetInt("dev_MicrophoneMode", (int)MicrophoneMode.PushToMute);
+            PlayerPrefs.SetInt("dev_ShowPlayerNames", 0);
+            PlayerPrefs.SetString("dev_DisplayResolution", "1280x720");
+
+            GameScene.Boot(restart: true);
+            LocalGameSettingsValues settings = LocalGameSettings.RuntimeSettings;
+            Assert.Equal(loadedGraphics, settings.GraphicsSettings.Value.UniqueId);
+            Assert.Equal(MicrophoneMode.PushToMute, settings.MicrophoneMode.Value);
+            Assert.False(settings.ShowPlayerNames);
+            Assert.Equal("1280x720", settings.DisplayResolution.Value);
+            Assert.Equal(90f, settings.CameraFieldOfView.Value);
+        }
+
+        [Fact]
+        public void Graphics_and_resolution_choices_are_applied_to_camera_and_display()
+        {
+            GameScene.Boot();
+            Screen.modes = new[] { Mode(1920, 1080, 60), Mode(1920, 1080, 144), Mode(1280, 720, 60) };
+            GameObject menu = LayOut("Settings");
+            var cameraData = Find<Camera>(menu, "Camera").GetUniversalAdditionalCameraData();
+            Assert.True(cameraData.renderShadows && cameraData.renderPostProcessing);
+            Assert.Equal(240, Application.targetFrameRate);
+
+            Click(menu, "SettingsButton");
+            Click(menu, "SettingsPanel/GraphicsTab");
+            var resolutions = Find<TMP_Dropdown>(menu, "SettingsPanel/Graphics/Resolution");
+            Assert.Equal(new[] { "1920x1080", "1280x720" }, resolutions.options.Select(option => option.text));
+            Find<TMP_Dropdown>(menu, "SettingsPanel/Graphics/Quality").value = 1;
+            resolutions.value = 1;
+
+            Assert.Equal(0, QualitySettings.level);
+            Assert.False(cameraData.renderShadows || cameraData.renderPostProcessing);
+            Assert.Equal(AntialiasingMode.None, cameraData.antialiasing);
+            Assert.Equal((1280, 720), (Screen.width, Screen.height));
+            Assert.Equal("LowGraphics", PlayerPrefs.GetString("dev_GraphicsSettings"));
+        }
+
+        [Fact]
+        public void Volume_sliders_set_the_fmod_buses()
+        {
+            GameScene.Boot();
+            GameObject menu = LayOut("Settings");
+            Click(menu, "SettingsButton");
+            Click(menu, "SettingsPanel/AudioTab");
+            Find<Slider>(menu, "SettingsPanel/Audio/Music").value = 0.2f;
+
+            Assert.Equal(0.2f, Volume("bus:/Music"));
+            Assert.Equal(0.5f, Volume("bus:/"));
+        }
+
+        [Fact]
+        public void Microphone_choice_goes_to_the_voice_recorder_and_is_kept()
+        {
+            GameScene.Boot();
+            FMOD.System.RecordDrivers.Clear();
+            FMOD.System.RecordDrivers.AddRange(new[] { ("Headset", DRIVER_STATE.CONNECTED), ("Speakers [loopback]", DRIVER_STATE.CONNECTED),
+                ("Unplugged", (DRIVER_STATE)0), ("Webcam", DRIVER_STATE.CONNECTED | DRIVER_STATE.DEFAULT) });
+            GameObject menu = LayOut("Settings");
+            Click(menu, "SettingsButton");
+            Click(menu, "SettingsPanel/AudioTab");
+            var microphones = Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/Microphone");
+            Assert.Equal(new[] { "Headset", "Webcam" }, microphones.options.Select(option => option.text));
+            Assert.Equal(1, microphones.value);
+
+            microphones.value = 0;
+            Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/MicrophoneMode").value = 1;
+            Assert.Equal((0, "Headset"), (Find<Recorder>(menu, "Voice").MicrophoneDevice.IDInt, Find<Recorder>(menu, "Voice").MicrophoneDevice.Name));
+
+            GameScene.Boot(restart: true);
+            menu = LayOut("Settings");
+            Assert.Equal("Headset", Find<Recorder>(menu, "Voice").MicrophoneDevice.Name);
+            Assert.Equal(1, Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/MicrophoneMode").value);
+            Assert.Equal(MicrophoneMode.PushToTalk, LocalGameSettings.RuntimeSettings.MicrophoneMode.Value);
+        }
+
+        private static float Volume(string bus)
+        {
+            FMODUnity.RuntimeManager.GetBus(bus).getVolume(out float volume);
+            return volume;
+        }
+
+        private static Resolution Mode(int width, int height, uint rate) =>
+            new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = rate, denominator = 1 } };
+    }
+}
