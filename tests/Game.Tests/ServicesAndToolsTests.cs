@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Bralezo.Scripts;
+using Bralezo.Scripts.Gameplay;
+using Bralezo.Scripts.Gameplay.LocalPlayer;
+using Bralezo.Scripts.Menus.PauseMenu;
+using Bralezo.Scripts.SteamIntegration;
+using GodspearP.UIElements;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Assert = Xunit.Assert;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    public class ServicesAndToolsTests
+    {
+        /// <summary>
+        /// Starts a single-player game whose scene also holds the job's objects (Scenes/&lt;layout&gt;.json).
+        /// </summary>
+        private static void StartWith(string layout)
+        {
+            GameScene.Boot();
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.buildIndex == GameScene.GameSceneIndex)
+                {
+                    Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", layout))).name = layout;
+                }
+            };
+            BralezoLifeCycleManager.StartSinglePlayerGame();
+            Assert.True(EngineLoop.RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600), string.Join("\n", GameScene.Errors));
+        }
+
+        private static GameObject Find(string path) => GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject;
+
+        [Fact]
+        public void Steam_calls_fail_through_the_guards_while_steam_is_not_initialised()
+        {
+            GameScene.Boot();
+            var failures = new List<string>();
+            SteamMultiplayerService.Instance.Error += failures.Add;
+            var menu = new GameObject("Menu");
+            menu.AddComponent<AutoJoinSteamSession>();
+            menu.AddComponent<SteamScript>();
+            menu.AddComponent<ClickableElement>();
+            menu.AddComponent<InviteFriendsButton>();
+            EngineLoop.RunFrames(2);
+
+            SteamMultiplayerService.Instance.CreateLobby("ABCDEF", "eu", 4);
+            menu.GetComponent<ClickableElement>().Click();
+            SteamMultiplayerService.Instance.LeaveLobby();
+            EngineLoop.SendApplicationQuit();
+
+            Assert.Equal(new[] { "Steam multiplayer isn't initialized." }, failures.Distinct());
+            Assert.Equal(2, failures.Count);
+            Assert.False(SteamMultiplayerService.Instance.HasLobby);
+            Assert.Equal(GameScene.Errors.Count, failures.Count);
+            Assert.Equal(0UL, LocalPlayerSettings.PlayerId);
+        }
+    
+        [Fact]
+        public void A_published_networked_event_reaches_its_listeners_and_unlocks_its_key()
+        {
+            StartWith("Events");
+            var config = Resources.Load<NetworkedEventConfig>("ChooseYourRitualEvent");
+
+            config.Publish();
+            EngineLoop.RunFrames(70);
+
+            Assert.True(Find("Events/Altar/Candle").activeSelf);
+            Assert.True(Find("Events/Altar/Bell").activeSelf);
+            Assert.Equal("Choose your ritual", Find("Events/Messages/Small").GetComponent<TMP_Text>().text);
+        }
+    }
+}
