@@ -53,9 +53,9 @@ namespace Game.Tests
         /// <summary>
         /// Boots, then starts a single-player game from the menu's call and runs frames until the run has started.
         /// </summary>
-        public static void StartSinglePlayer()
+        public static void StartSinglePlayer(bool restart = false)
         {
-            Boot();
+            Boot(restart);
             BralezoLifeCycleManager.StartSinglePlayerGame(() => throw new InvalidOperationException("The single-player game did not start."));
             if (!EngineLoop.RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600))
             {

@@ -3,10 +3,12 @@ using System.IO;
 using System.Linq;
 using Bralezo.Scripts.GameSettings;
 using FMOD;
+using Bralezo.Scripts.Input.ControlRebinding.UI;
 using GodspearP.UIElements;
 using Photon.Voice.Unity;
 using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Xunit;
@@ -130,6 +132,38 @@ namespace Game.Tests
             Assert.Equal(1, Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/MicrophoneMode").value);
             Assert.Equal(MicrophoneMode.PushToTalk, LocalGameSettings.RuntimeSettings.MicrophoneMode.Value);
         }
+
+        [Fact]
+        public void Rebinding_a_control_is_saved_and_restore_defaults_removes_it()
+        {
+            GameScene.StartSinglePlayer();
+            GameObject menu = LayOut("Settings");
+            Click(menu, "SettingsButton");
+            Click(menu, "SettingsPanel/ControlsTab");
+            EngineLoop.RunFrames(30);
+            ControlRebindButton[] rows = menu.GetComponentsInChildren<ControlRebindButton>();
+            Assert.Equal(new[] { "Jump: Space bar", "Interact: E" }, rows.Select(Shown));
+
+            rows[0].RebindButton.Click();
+            Assert.Equal("Press a key (Escape cancels)", Find<TMP_Text>(menu, "SettingsPanel/Controls/Overlay/Description").text);
+            InputSystem.CompleteRebind("<Keyboard>/e");
+            Assert.False(Find<Transform>(menu, "SettingsPanel/Controls/Overlay").gameObject.activeSelf);
+            Assert.Equal("Jump: E", Shown(rows[0]));
+            Assert.True(rows.All(row => row.transform.Find("Conflict").gameObject.activeSelf));
+
+            GameScene.StartSinglePlayer(restart: true);
+            menu = LayOut("Settings");
+            Click(menu, "SettingsButton");
+            Click(menu, "SettingsPanel/ControlsTab");
+            rows = menu.GetComponentsInChildren<ControlRebindButton>();
+            Assert.Equal("Jump: E", Shown(rows[0]));
+            Click(menu, "SettingsPanel/Controls/RestoreDefaults");
+            Assert.Equal("Jump: Space bar", Shown(rows[0]));
+            Assert.DoesNotContain("<Keyboard>/e", PlayerPrefs.GetString("dev_InputBindingOverrides"));
+        }
+
+        private static string Shown(ControlRebindButton row) =>
+            $"{row.transform.Find("Label").GetComponent<TMP_Text>().text}: {row.transform.Find("Shortcut").GetComponent<TMP_Text>().text}";
 
         private static float Volume(string bus)
         {
