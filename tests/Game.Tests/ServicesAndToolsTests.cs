@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Bralezo.Scripts;
+using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Menus.PauseMenu;
 using Bralezo.Scripts.SteamIntegration;
+using Bralezo.Scripts.Utils;
 using GodspearP.UIElements;
 using TMPro;
 using UnityEngine;
@@ -75,6 +77,42 @@ namespace Game.Tests
             Assert.True(Find("Events/Altar/Candle").activeSelf);
             Assert.True(Find("Events/Altar/Bell").activeSelf);
             Assert.Equal("Choose your ritual", Find("Events/Messages/Small").GetComponent<TMP_Text>().text);
+        }
+    
+        [Fact]
+        public void A_sound_behind_a_closed_door_is_muffled_until_it_opens_and_the_music_follows_the_players_room()
+        {
+            StartWith("Audio");
+            var radio = Find("Audio/Radio").GetComponent<BaseSoundEvent>();
+            EngineLoop.RunFrames(120);
+            radio.EventInstance.getVolume(out float closed);
+
+            Find("Audio/Door").GetComponent<AudioPortal>().SetOpenness(1f);
+            EngineLoop.RunFrames(120);
+            radio.EventInstance.getVolume(out float open);
+
+            Assert.Equal(0.05f, closed, 3);
+            Assert.Equal(1f, open, 3);
+            Assert.Equal("Restaurant", FMOD.Studio.System.GetLabel("Music_Type"));
+            GameManager.LocalPlayer.Location.Set(Bralezo.Scripts.Gameplay.Locations.Location.RitualRoom);
+            Assert.Equal("Ritual", FMOD.Studio.System.GetLabel("Music_Type"));
+        }
+
+        [Fact]
+        public void A_god_voice_line_loads_its_clip_from_streaming_assets_and_plays_in_the_room()
+        {
+            StartWith("Audio");
+            var god = Find("Audio/God").GetComponent<GodVoiceLinePlayer>();
+
+            god.Play(Gods.GoldenFreye);
+            Assert.True(god.IsVoiceLinePlaying);
+            EngineLoop.RunFrames(3);
+
+            Assert.True(god.GetComponent<BaseSoundEvent>().IsPlaying());
+            Assert.Equal("event:/GodVoiceLine", god.GetComponent<BaseSoundEvent>().EventReference.Path);
+            god.StopVoiceLine();
+            Assert.False(god.IsVoiceLinePlaying);
+            Assert.DoesNotContain(GameScene.Errors, error => error.Contains("voice"));
         }
     }
 }
