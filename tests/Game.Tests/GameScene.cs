@@ -12,8 +12,8 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
     /// <summary>
-    /// Boots the game as the host does and lays out what the game scene holds (Scenes/Game.json, a test's stand-in
-    /// for the engine scene) when the runner loads it.
+    /// Boots the game as the host does and lays out what the game scene holds (Scenes/Game.json and its HUD,
+    /// Scenes/Hud.json, a test's stand-in for the engine scene) when the runner loads it.
     /// </summary>
     internal static class GameScene
     {
@@ -45,6 +45,7 @@ namespace Game.Tests
                 if (scene.buildIndex == GameSceneIndex)
                 {
                     Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", "Game")));
+                    Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", "Hud")));
                 }
             };
             EngineLoop.RunFrames(2);

@@ -1,9 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using Bralezo.Scripts;
 using Bralezo.Scripts.GameSettings;
+using Bralezo.Scripts.Gameplay;
 using FMOD;
 using Bralezo.Scripts.Input.ControlRebinding.UI;
+using Bralezo.Scripts.Menus.PauseMenu;
+using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
 using Photon.Voice.Unity;
 using TMPro;
@@ -164,6 +168,57 @@ namespace Game.Tests
 
         private static string Shown(ControlRebindButton row) =>
             $"{row.transform.Find("Label").GetComponent<TMP_Text>().text}: {row.transform.Find("Shortcut").GetComponent<TMP_Text>().text}";
+
+        [Fact]
+        public void Pause_key_opens_the_pause_menu_and_frees_the_cursor_until_resumed()
+        {
+            GameScene.StartSinglePlayer();
+            GameObject hud = Hud();
+            SkipIntro();
+            var pause = Find<PauseMenuPanel>(hud, "PauseMenu");
+
+            InputSystem.PressAndRelease("<Keyboard>/escape");
+            EngineLoop.RunFrame();
+            Assert.True(pause.IsOpen && Find<BaseUIPanel>(hud, "PauseMenu/Main").IsOpen);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Assert.False(hud.transform.Find("PauseMenu/Main/Invite").gameObject.activeSelf);
+            Assert.False(hud.transform.Find("PauseMenu/Main/RoomCode").gameObject.activeSelf);
+
+            Click(hud, "PauseMenu/Main/Resume");
+            Assert.False(pause.IsOpen);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        }
+
+        [Fact]
+        public void Room_code_shows_masked_in_a_hosted_game_and_is_revealed_and_copied()
+        {
+            GameScene.Boot();
+            BralezoLifeCycleManager.HostGame(() => throw new InvalidOperationException("Hosting failed."));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer != null, 600));
+            GameObject hud = Hud();
+            InputSystem.PressAndRelease("<Keyboard>/escape");
+            EngineLoop.RunFrame();
+            string code = GameManager.Runner.SessionInfo.Name;
+            var shown = Find<TMP_Text>(hud, "PauseMenu/Main/RoomCode/Code");
+            Assert.Equal("******", shown.text);
+
+            Click(hud, "PauseMenu/Main/RoomCode/Copy");
+            Assert.Equal(code, GUIUtility.systemCopyBuffer);
+            InputSystem.PressAndRelease("<Gamepad>/buttonNorth");
+            EngineLoop.RunFrame();
+            Assert.Equal(code, shown.text);
+            Assert.True(hud.transform.Find("PauseMenu/Main/RoomCode/GamepadHint").gameObject.activeSelf);
+            Assert.False(hud.transform.Find("PauseMenu/Main/RoomCode/Copy").gameObject.activeSelf);
+        }
+
+        private static GameObject Hud() => Object.FindAnyObjectByType<PauseMenuPanel>().transform.root.gameObject;
+
+        private static void SkipIntro()
+        {
+            var intro = Object.FindAnyObjectByType<IntroPopup>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => intro.IsOpen, 600));
+            intro.transform.Find("SkipButton").GetComponent<ClickableElement>().Click();
+        }
 
         private static float Volume(string bus)
         {

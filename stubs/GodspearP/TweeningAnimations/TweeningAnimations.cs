@@ -1,6 +1,7 @@
 // Stand-in for GodspearP.TweeningAnimations (working): BaseTweenAnimation is one tweened animation of an object;
 // AnimationSequence plays a list of them one after another (optionally reversed, or repeated) and calls back at
-// the end; AnimationExecutor is a component that plays its sequence. In an asset a sequence is
+// the end; AnimationExecutor is a component that plays its sequence; AppearElementAnimation is the step that makes
+// an appearable element appear (what a panel shows as it opens). In an asset a sequence is
 // {"_animations": [{"$type": "Namespace.SomeTweenAnimation", ...fields}], "_fps": 0}.
 using System;
 using System.Collections.Generic;
@@ -182,6 +183,33 @@ namespace GodspearP.TweeningAnimations
             }
 
             return animations;
+        }
+    }
+
+    /// <summary>
+    /// A step that makes an appearable element appear, completing once it has: {"$type":
+    /// "GodspearP.TweeningAnimations.AppearElementAnimation", "_element": "/Path/To/Element"}.
+    /// </summary>
+    [Serializable]
+    public class AppearElementAnimation : BaseTweenAnimation
+    {
+        [SerializeField] private UIElements.AppearableElement _element;
+
+        public override float TotalAnimationTime => 0f;
+
+        public override void InitialSetup(GameObject caller, MonoBehaviour callerScript)
+        {
+        }
+
+        public override void PlayAnimation(bool isSilent = false, Action onComplete = null, int fps = 0) =>
+            _element.Appear(isSilent, onComplete);
+
+        public override void Reset()
+        {
+        }
+
+        public override void Cancel()
+        {
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for GodspearP.UIElements' BaseUIPanel (working): a panel that opens and closes, with the Opened/Closed
-// events (sender: the panel), the WasOpened/WasClosed hooks, an open/close animation when not silent, and a
-// CanvasGroup on its object (if any) shown and hidden with it. A panel starts closed.
+// events (sender: the panel), the WasOpened/WasClosed hooks, an open/close animation (the open one also makes the
+// elements it lists appear), and a CanvasGroup on its object (if any) shown and hidden with it. A panel starts closed.
 using System;
 using GodspearP.TweeningAnimations;
 using UnityEngine;
@@ -39,7 +39,7 @@ namespace GodspearP.UIElements
 
         /// <summary>
         /// Opens the panel unless it is open already or cannot be opened: it shows, WasOpened runs, Opened is
-        /// raised, and the open animation plays (not when silent).
+        /// raised, and the open animation plays (jumps to its end when silent).
         /// </summary>
         public void Open(bool isSilent)
         {
@@ -54,10 +54,7 @@ namespace GodspearP.UIElements
             ApplyVisibility(true);
             WasOpened(isSilent);
             Opened?.Invoke(this, EventArgs.Empty);
-            if (!isSilent)
-            {
-                _openAnimation.Animate();
-            }
+            _openAnimation.Animate(null, isSilent);
         }
 
         public void Close() => Close(false);
