@@ -5,7 +5,8 @@
 // "children": [GameObjects]}). Fields are set as Unity sets them:
 // enums by name, lists as arrays, [Serializable] classes as objects ("$type" for [SerializeReference]).
 // A field that holds another asset names its file; one that holds an object of the same prefab gives its
-// path from the prefab's root ("/" for the root, "/Child/Grandchild"). Art that has no file (sprites,
+// path from the prefab's root ("/" for the root, "/Child/Grandchild"; "/Child#TypeName" picks the component of that
+// class where one object has several of the field's type). Art that has no file (sprites,
 // materials, sounds) is a blank placeholder of the field's type.
 using System;
 using System.Collections;
@@ -281,6 +282,9 @@ namespace UnityEngine
             {
                 if (name.StartsWith("/", StringComparison.Ordinal))
                 {
+                    int hash = name.IndexOf('#');
+                    string typeName = hash < 0 ? null : name.Substring(hash + 1);
+                    name = hash < 0 ? name : name.Substring(0, hash);
                     Transform found = name == "/" ? _root.transform : _root.transform.FindPath(name.Substring(1), false);
                     if (found == null)
                     {
@@ -288,7 +292,9 @@ namespace UnityEngine
                         return null;
                     }
 
-                    return type == typeof(GameObject) ? found.gameObject : (Object)found.GetComponent(type);
+                    return type == typeof(GameObject) ? found.gameObject
+                        : typeName == null ? found.GetComponent(type)
+                        : found.gameObject.Components.FirstOrDefault(c => type.IsInstanceOfType(c) && c.GetType().Name == typeName);
                 }
 
                 Object asset = LoadAsset(name, type);
