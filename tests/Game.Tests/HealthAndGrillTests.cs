@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Bralezo.Scripts;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Gameplay;
@@ -6,8 +7,10 @@ using Bralezo.Scripts.Gameplay.Characters.Skull;
 using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory;
+using QFSW.QC;
 using UnityEngine;
 using Xunit;
+using GameState = Bralezo.Scripts.GameStateManager.GameState;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
 
@@ -93,6 +96,82 @@ namespace Game.Tests
             blood[0].Clean(0.5f);
             EngineLoop.RunFrames(60);
             Assert.True(blood[0] == null);
+        }
+    
+        [Fact]
+        public void The_grill_burns_its_fuel_during_a_ritual_at_the_single_player_rate_and_money_refuels_it()
+        {
+            GameScene.StartSinglePlayer();
+            GrillFuel fuel = GameManager.Grill.Fuel;
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.WaitingForPlayersToSelectRitual, 60));
+            EngineLoop.RunFrames(2);
+            Assert.Equal(40f, fuel.Fuel);
+            Assert.False(fuel.IsBurning);
+
+            var published = new List<NetworkedEventConfig>();
+            GameManager.NetworkedEvents.OnEventPublished += published.Add;
+            SetState(GameState.RitualInProgress);
+            Assert.True(fuel.IsBurning && GameManager.Grill.IsOpen);
+            Assert.Contains(Resources.Load<NetworkedEventConfig>("GrillAlmostEmpty"), published);
+
+            float before = fuel.Fuel;
+            int tick = GameManager.Runner.Tick;
+            EngineLoop.RunFrames(120);
+            // 0.2777778 fuel a second, at 0.6 in single player.
+            Assert.Equal(before - 0.2777778f * 0.6f * (GameManager.Runner.Tick - tick) * GameManager.Runner.DeltaTime, fuel.Fuel, 3);
+
+            before = fuel.Fuel;
+            GameManager.Grill.GetComponentInChildren<GrillMoneyInputTrigger>().RequestFillWithMoney(Vector3.zero);
+            EngineLoop.RunFrames(1);
+            Assert.InRange(fuel.Fuel, before + 39.9f, before + 40f);
+        }
+
+        [Fact]
+        public void An_empty_burning_grill_counts_down_then_kills_every_player()
+        {
+            StartRitualWithEmptyGrill();
+            GrillKillSequence killSequence = GameManager.Grill.KillSequence;
+            PlayerActor player = GameManager.LocalPlayer;
+
+            EngineLoop.RunFrames(300);
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+            Assert.InRange(killSequence.KillSequenceTime, 4.5f, 5.5f);
+
+            Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 360));
+            Assert.Equal(0f, killSequence.KillSequenceTime);
+        }
+
+        [Fact]
+        public void A_player_thrown_into_the_empty_grill_dies_and_refuels_it()
+        {
+            StartRitualWithEmptyGrill();
+            PlayerActor player = GameManager.LocalPlayer;
+
+            player.SetPosition(GameManager.Grill.transform.Find("Fire").position);
+            Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 10));
+            EngineLoop.RunFrames(2);
+            Assert.InRange(GameManager.Grill.Fuel.Fuel, 39.9f, 40f);
+        }
+
+        private static void StartRitualWithEmptyGrill()
+        {
+            GameScene.StartSinglePlayer();
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.WaitingForPlayersToSelectRitual, 60));
+            SetState(GameState.RitualInProgress);
+            var published = new List<NetworkedEventConfig>();
+            GameManager.NetworkedEvents.OnEventPublished += published.Add;
+            QuantumConsoleProcessor.InvokeCommand("grillempty");
+            EngineLoop.RunFrames(2);
+            Assert.True(GameManager.Grill.Fuel.IsEmpty);
+            Assert.Contains(Resources.Load<NetworkedEventConfig>("GrillEmptySingleplayer"), published);
+        }
+
+        private static GameState State => GameManager.Instance.GameStateManager.CurrentGameState.Value;
+
+        private static void SetState(GameState state)
+        {
+            GameManager.Instance.GameStateManager.UpdateGameState(state);
+            EngineLoop.RunFrames(2);
         }
     }
 }
