@@ -3,10 +3,13 @@ using System.IO;
 using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.GameSettings;
+using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Gameplay;
 using FMOD;
 using Bralezo.Scripts.Input.ControlRebinding.UI;
+using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Menus.PauseMenu;
+using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
 using Photon.Voice.Unity;
@@ -210,6 +213,79 @@ namespace Game.Tests
             Assert.True(hud.transform.Find("PauseMenu/Main/RoomCode/GamepadHint").gameObject.activeSelf);
             Assert.False(hud.transform.Find("PauseMenu/Main/RoomCode/Copy").gameObject.activeSelf);
         }
+
+        [Fact]
+        public void Intro_postcard_opens_first_and_queued_popups_follow_one_at_a_time()
+        {
+            GameScene.StartSinglePlayer();
+            var intro = Object.FindAnyObjectByType<IntroPopup>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => intro.IsOpen, 600));
+            Assert.Equal($"Welcome, {LocalPlayerSettings.PlayerName}!", intro.transform.Find("Postcard/Name").GetComponent<TMP_Text>().text);
+            Assert.False(GameManager.Input.IsCharacterControlsEnabled);
+            string answer = null;
+            PopupManager.OpenPopup(PopupType.Confirmation, new ConfirmationPopupOpenData("Leave?", "Leave the game?", "Leave", "Stay",
+                () => answer = "leave", () => answer = "stay"), 0.1f, () => answer += ", closed");
+            var confirmation = Object.FindAnyObjectByType<ConfirmationPopup>(FindObjectsInactive.Include);
+            EngineLoop.RunFrames(30);
+            Assert.False(confirmation.IsOpen);
+
+            intro.transform.Find("Postcard").GetComponent<ClickableElement>().Click();
+            Assert.True(intro.transform.Find("BackOfPostcard").GetComponent<BaseUIPanel>().IsOpen);
+            intro.transform.Find("BackOfPostcard/OkButton").GetComponent<ClickableElement>().Click();
+            Assert.True(GameManager.Input.IsCharacterControlsEnabled);
+            Assert.True(EngineLoop.RunUntil(() => confirmation.IsOpen, 30));
+            Assert.Equal("Stay", confirmation.transform.Find("NoButton/Label").GetComponent<TMP_Text>().text);
+            confirmation.transform.Find("NoButton").GetComponent<ClickableElement>().Click();
+            Assert.Equal("stay, closed", answer);
+        }
+
+        [Fact]
+        public void How_to_play_and_offerings_popups_open_from_their_button_event_and_trigger()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            LayOut("Popups");
+            EngineLoop.RunFrame();
+            var howToPlay = Object.FindAnyObjectByType<HowToPlayPopup>(FindObjectsInactive.Include);
+            GameManager.NetworkedEvents.PublishEvent(Resources.Load<NetworkedEventConfig>("ChooseYourRitualEvent"));
+            Assert.True(EngineLoop.RunUntil(() => howToPlay.IsOpen, 60));
+            Assert.False(GameManager.Input.IsCharacterControlsEnabled);
+            howToPlay.transform.Find("OkButton").GetComponent<ClickableElement>().Click();
+            Click(Hud(), "PauseMenu/Main/HowToPlay");
+            EngineLoop.RunFrames(2);
+            Assert.True(howToPlay.IsOpen);
+            howToPlay.transform.Find("OkButton").GetComponent<ClickableElement>().Click();
+
+            GameManager.LocalPlayer.transform.position = new Vector3(10, 0, 0);
+            var offerings = Object.FindObjectsByType<GrillPopUp>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => offerings.Any(popup => popup.IsOpen), 60));
+            Assert.Equal("Gather the offerings", offerings.Single(popup => popup.IsOpen).transform.Find("Message").GetComponent<TMP_Text>().text);
+        }
+
+        [Theory]
+        [InlineData(PopupType.GodMessage, typeof(GodMessagePopup))]
+        [InlineData(PopupType.RewardGranted, typeof(RewardGrantedPopup))]
+        [InlineData(PopupType.FullScreenBlackBackgroundMessage, typeof(GrillPopUp))]
+        [InlineData(PopupType.GodEvent, typeof(GodEventPopUp))]
+        public void Popup_message_opens_its_popup_once_and_the_popup_closes_by_itself(PopupType type, Type popupType)
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            var message = ScriptableObject.CreateInstance<PopupMessage>();
+            (message.PopupType, message.Title, message.Message, message.DisplayOnlyOnce) = (type, "Feed me", "Bring bread", true);
+            message.Show(Gods.GoldenFreye);
+            message.Show();
+
+            BasePopup popup = null;
+            Assert.True(EngineLoop.RunUntil(() => (popup = OpenPopup()) != null, 60));
+            Assert.IsType(popupType, popup);
+            Assert.Contains(popup.GetComponentsInChildren<TMP_Text>(), text => text.text == "Feed me");
+            Assert.True(EngineLoop.RunUntil(() => !popup.IsOpen, 600));
+            EngineLoop.RunFrames(30);
+            Assert.Null(OpenPopup());
+        }
+
+        private static BasePopup OpenPopup() => PopupManager.Instance.GetComponentsInChildren<BasePopup>(true).FirstOrDefault(popup => popup.IsOpen);
 
         private static GameObject Hud() => Object.FindAnyObjectByType<PauseMenuPanel>().transform.root.gameObject;
 
