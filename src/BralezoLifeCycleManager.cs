@@ -47,9 +47,10 @@ namespace Bralezo.Scripts
                 }
                 else if (gs_runner.IsShutdown)
                 {
-                    // The shut-down runner's object is destroyed before a new one is found, so the
-                    // search cannot pick it up again.
+                    // The shut-down runner is let go before a new one is found; its object is only
+                    // destroyed at the end of the frame, and the search skips shut-down runners.
                     Destroy(gs_runner.gameObject);
+                    gs_runner = null;
                     SpawnOrFindRunner();
                 }
 

@@ -6,14 +6,15 @@ using Bralezo.Scripts;
 using Bralezo.Scripts.Gameplay;
 using Host;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// Boots the game as the host does and lays out what the game scene holds (Scenes/Game.json and its HUD,
-    /// Scenes/Hud.json, a test's stand-in for the engine scene) when the runner loads it.
+    /// Boots the game as the host does and lays out what the menu and game scenes hold (Scenes/Menu.json, and
+    /// Scenes/Game.json with its HUD, Scenes/Hud.json: the tests' stand-ins for the engine scenes) when they open.
     /// </summary>
     internal static class GameScene
     {
@@ -40,12 +41,17 @@ namespace Game.Tests
             Application.logMessageReceived -= Record;
             Application.logMessageReceived += Record;
             GameHost.Boot();
+            LayOut("Menu");
             SceneManager.sceneLoaded += (scene, mode) =>
             {
                 if (scene.buildIndex == GameSceneIndex)
                 {
-                    Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", "Game")));
-                    Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", "Hud")));
+                    LayOut("Game");
+                    LayOut("Hud");
+                }
+                else
+                {
+                    LayOut("Menu");
                 }
             };
             EngineLoop.RunFrames(2);
@@ -58,9 +64,43 @@ namespace Game.Tests
         {
             Boot(restart);
             BralezoLifeCycleManager.StartSinglePlayerGame(() => throw new InvalidOperationException("The single-player game did not start."));
-            if (!EngineLoop.RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600))
+            RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, "the run started");
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds; fails with the logged errors if it does not within the frames.
+        /// </summary>
+        public static void RunUntil(Func<bool> condition, string what, int frames = 600)
+        {
+            if (!EngineLoop.RunUntil(condition, frames))
             {
-                throw new InvalidOperationException("The run did not start.\n" + string.Join("\n", Errors));
+                throw new InvalidOperationException($"Not reached: {what}.\n" + string.Join("\n", Errors.Distinct().Take(8)));
+            }
+        }
+
+        /// <summary>
+        /// Clicks the active object of that name (or path from a root object, "JoinPanel/Play") as the pointer
+        /// does, through the event system, and runs a frame.
+        /// </summary>
+        public static void Click(string name) =>
+            Click(GameObject.Find(name) ?? throw new InvalidOperationException($"No active object '{name}' to click."));
+
+        public static void Click(GameObject target)
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            EngineLoop.RunFrame();
+        }
+
+        /// <summary>
+        /// Puts what the scene holds (Scenes/&lt;name&gt;.json) into the open scene: the children of an inactive
+        /// container become the scene's root objects, an active one stays one root object.
+        /// </summary>
+        private static void LayOut(string scene)
+        {
+            GameObject layout = Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", scene)));
+            if (!layout.activeSelf)
+            {
+                EngineLoop.OpenAsScene(layout);
             }
         }
 

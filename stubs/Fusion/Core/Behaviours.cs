@@ -242,7 +242,10 @@ namespace Fusion
 
         public bool HasStateAuthority => IsValid && Runner.IsRunning && Runner.IsServer && StateAuthority == Runner.LocalPlayer;
 
-        public bool HasInputAuthority => IsValid && InputAuthority != PlayerRef.None && InputAuthority == Runner.LocalPlayer;
+        /// <summary>
+        /// Whether the input authority plays in this process: the host's player or a client's that joined it here.
+        /// </summary>
+        public bool HasInputAuthority => IsValid && InputAuthority != PlayerRef.None && Runner.IsLocalPlayer(InputAuthority);
 
         public bool IsProxy => IsValid && !HasStateAuthority && !HasInputAuthority;
 

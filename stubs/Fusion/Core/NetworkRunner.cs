@@ -1,6 +1,7 @@
 // Stand-in for Photon Fusion's NetworkRunner (working: runs the session in this process, driven by the player
 // loop. Single and Host start at once with state authority here; a Client join succeeds only for a session of
-// that name hosted in this process and joins it as another player of the same simulation, else it fails with
+// that name hosted in this process and joins it as another player of the same simulation (with input authority
+// over its own player object here), else it fails with
 // GameNotFound. Ticks at 60 Hz in EngineLoop.BeforeUpdate: input, IBeforeTick, FixedUpdateNetwork, IAfterTick;
 // in EngineLoop.AfterLateUpdate: [OnChangedRender] calls, Render, IAfterUpdate. Spawn/Despawn, scene objects,
 // LoadScene, player objects, Shutdown with its callbacks).
@@ -77,6 +78,12 @@ namespace Fusion
         /// What GetAvailableRegions reports; there are no Photon servers here, so none unless a test sets some.
         /// </summary>
         internal static readonly List<RegionInfo> AvailableRegions = new List<RegionInfo>();
+
+        /// <summary>
+        /// Sessions that players in other processes host, so a Host start under one of their names finds it taken;
+        /// none unless a test sets some.
+        /// </summary>
+        internal static readonly HashSet<string> HostedElsewhere = new HashSet<string>();
 
         public static List<NetworkRunner> Instances => s_instances;
 
@@ -156,7 +163,7 @@ namespace Fusion
             {
                 case GameMode.Single:
                 case GameMode.Host:
-                    if (args.GameMode == GameMode.Host && s_hosted.TryGetValue(name, out NetworkRunner existing) && existing.IsRunning)
+                    if (args.GameMode == GameMode.Host && (s_hosted.TryGetValue(name, out NetworkRunner existing) && existing.IsRunning || HostedElsewhere.Contains(name)))
                     {
                         Fail(completion, ShutdownReason.GameIdAlreadyExists, $"A session named '{name}' is already hosted.");
                         return completion.Task;
@@ -393,6 +400,8 @@ namespace Fusion
         #region Players
 
         private PlayerRef AllocatePlayer() => PlayerRef.FromId(++_nextPlayerId);
+
+        internal bool IsLocalPlayer(PlayerRef player) => Session.LocalPlayer == player || Session._clients.Exists(client => client.LocalPlayer == player);
 
         private void AddPlayer(PlayerRef player)
         {

@@ -33,6 +33,7 @@ namespace UnityEngine
         private static readonly Dictionary<Type, int> s_executionOrders = new Dictionary<Type, int>();
         private static readonly EngineSynchronizationContext s_context = new EngineSynchronizationContext();
         private static int s_sequence;
+        private static bool s_holdActivation;
 
         /// <summary>
         /// Raised after the FixedUpdate steps, before Update: the network ticks.
@@ -279,13 +280,41 @@ namespace UnityEngine
         /// The same for a hierarchy: its behaviours in script execution order, then hierarchy order, as the
         /// engine wakes the objects of a scene or prefab that become active together.
         /// </summary>
-        internal static void RefreshActivation(GameObject gameObject)
+        internal static void RefreshActivation(GameObject gameObject) => RefreshActivation(new[] { gameObject });
+
+        private static void RefreshActivation(IEnumerable<GameObject> roots)
         {
-            foreach (Component component in gameObject.SelfAndDescendants(true).SelectMany(member => member.Components).ToList()
+            if (s_holdActivation)
+            {
+                return;
+            }
+
+            foreach (Component component in roots.SelectMany(root => root.SelfAndDescendants(true)).SelectMany(member => member.Components).ToList()
                          .OrderBy(component => component is MonoBehaviour ? ExecutionOrder(component.GetType()) : 0))
             {
                 RefreshActivation(component);
             }
+        }
+
+        /// <summary>
+        /// Makes the children of an inactive container (what a test lays out for a scene) the root objects of the open
+        /// scene, and wakes them together, as the engine wakes the objects of a scene it loads.
+        /// </summary>
+        internal static void OpenAsScene(GameObject container)
+        {
+            List<GameObject> roots = container.transform.Cast<Transform>().Select(child => child.gameObject).ToList();
+            s_holdActivation = true;
+            try
+            {
+                roots.ForEach(root => root.transform.SetParent(null, true));
+            }
+            finally
+            {
+                s_holdActivation = false;
+            }
+
+            DestroyNow(container);
+            RefreshActivation(roots);
         }
 
         internal static void ScheduleDestroy(Object target, float delay) => s_destroys.Add((target, Time.time + delay));
