@@ -154,6 +154,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Leave_button_ends_the_run_and_returns_to_the_menu()
+        {
+            GameScene.StartSinglePlayer();
+            NetworkRunner runner = GameManager.Runner;
+            bool left = false;
+            Action onLeft = () => left = true;
+            BralezoLifeCycleManager.GameLeft += onLeft;
+            try
+            {
+                GameScene.Click("LeaveGame");
+                GameScene.RunUntil(() => left, "the game was left");
+            }
+            finally
+            {
+                BralezoLifeCycleManager.GameLeft -= onLeft;
+            }
+
+            Assert.False(GameManager.ActiveRunData.IsBusy);
+            Assert.True(runner == null || runner.IsShutdown);
+            Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+            Assert.NotNull(GameObject.Find("MainMenu"));
+        }
+
+        [Fact]
         public void A_host_that_ends_the_session_sends_its_client_back_to_the_menu_with_the_reason()
         {
             GameScene.Boot();
