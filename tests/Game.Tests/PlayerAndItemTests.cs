@@ -1,5 +1,6 @@
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Gameplay;
+using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
 using UnityEngine;
@@ -46,6 +47,36 @@ namespace Game.Tests
             Assert.True(sprinted > walked * 1.3f, $"walked {walked}, sprinted {sprinted}");
             Assert.Equal(new Vector2(10f, 30f), player.KCC.GetLookRotation());
             Assert.True(player.IsCrouching);
+        }
+    
+        [Fact]
+        public void Jump_lifts_the_player_and_only_a_long_fall_kills_it()
+        {
+            PlayerActor player = Start();
+            var floor = new GameObject("Floor");
+            floor.AddComponent<BoxCollider>();
+            floor.transform.localScale = new Vector3(100f, 1f, 100f);
+            floor.transform.position = new Vector3(0f, -0.5f, 0f);
+
+            InputSystem.Press("<Keyboard>/space");
+            float peak = 0f;
+            EngineLoop.RunUntil(() =>
+            {
+                peak = Mathf.Max(peak, player.transform.position.y);
+                return peak > 0f && player.KCC.Data.IsGrounded;
+            }, 300);
+            InputSystem.Release("<Keyboard>/space");
+            player.SetPosition(new Vector3(0f, 10f, 0f));
+            EngineLoop.RunFrames(120);
+            LifeState afterShortFall = player.LifeStatus.LifeState;
+            float landedAt = player.transform.position.y;
+            player.SetPosition(new Vector3(0f, 30f, 0f));
+            EngineLoop.RunFrames(180);
+
+            Assert.InRange(peak, 1f, 3f);
+            Assert.Equal(0f, landedAt);
+            Assert.Equal(LifeState.Alive, afterShortFall);
+            Assert.Equal(LifeState.Dead, player.LifeStatus.LifeState);
         }
     }
 }

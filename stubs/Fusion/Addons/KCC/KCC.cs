@@ -1,7 +1,9 @@
 // Stand-in for Fusion's KCC addon (kept plain: each tick the KCC runs its processors' stages (ISetKinematicSpeed,
 // then ISetKinematicVelocity, processors by priority, highest first) and moves its transform by the velocity they
-// leave (kinematic + dynamic, horizontal) times the tick's DeltaTime. There is no collision and no gravity: the
-// character is always grounded, a jump is recorded but does not lift it, there are no interactions or history.
+// leave (kinematic + dynamic, horizontal) times the tick's DeltaTime. Vertically, a jump's impulse and gravity move
+// it down onto the ground: the top of the nearest solid collider below its feet (a step's height up counts). With
+// no collider below at all it stands where it is. A ground that is a platform (IPlatform) carries it along and is
+// its one interaction. No side collisions, no history).
 // The project's own KCC plugin interfaces (IBeforeStage, IAfterStage in src/Fusion) are called by name, since
 // this assembly cannot see them).
 using System;
@@ -63,6 +65,10 @@ namespace Fusion.Addons.KCC
         private bool _isActive = true;
         private bool _processorsEntered;
         private bool _spawnDone;
+        private float _verticalSpeed;
+        private Collider _ground;
+        private Vector3 _groundPosition;
+        private Quaternion _groundRotation;
 
         public KCCSettings Settings => _settings;
 
@@ -124,6 +130,7 @@ namespace Fusion.Addons.KCC
 
         public void SetPosition(Vector3 position)
         {
+            _ground = null;
             _data.TargetPosition = position;
             transform.position = position;
         }
@@ -154,20 +161,22 @@ namespace Fusion.Addons.KCC
         }
 
         /// <summary>
-        /// Recorded in the data (JumpImpulse, HasJumped); there is no gravity here, so it does not lift the KCC.
+        /// Recorded in the data (JumpImpulse, HasJumped); its upward part lifts the KCC from the next tick on.
         /// </summary>
         public void Jump(Vector3 impulse)
         {
             _data.JumpImpulse += impulse;
             _data.HasJumped = true;
+            _verticalSpeed += impulse.y;
+            _data.IsGrounded = false;
         }
 
         public T GetProcessor<T>() where T : class => Processors().OfType<T>().FirstOrDefault();
 
         /// <summary>
-        /// Processors that come into play by touching colliders; there are no collisions here.
+        /// Processors that come into play by touching colliders: here only the platform the KCC stands on.
         /// </summary>
-        public T GetInteraction<T>() where T : class => null;
+        public T GetInteraction<T>() where T : class => _ground != null && FindPlatform(_ground) != null ? _ground.GetComponentInParent<T>() : null;
 
         /// <summary>
         /// No history is kept here.
@@ -184,11 +193,10 @@ namespace Fusion.Addons.KCC
             EnterProcessors();
             _data.Tick = Runner.Tick;
             _data.DeltaTime = Runner.DeltaTime;
-            _data.IsGrounded = true;
-            _data.TargetPosition = transform.position;
+            _data.TargetPosition = transform.position + PlatformDelta();
             _data.KinematicSpeed = 0f;
             _data.KinematicVelocity = Vector3.zero;
-            _data.DynamicVelocity = Vector3.zero;
+            _data.DynamicVelocity = new Vector3(0f, _verticalSpeed, 0f);
 
             List<IKCCProcessor> processors = Processors()
                 .Where(p => !(p is Behaviour behaviour) || behaviour.isActiveAndEnabled)
@@ -204,6 +212,7 @@ namespace Fusion.Addons.KCC
                 Vector3 velocity = _data.KinematicVelocity + _data.DynamicVelocity;
                 velocity.y = 0f;
                 _data.TargetPosition += velocity * _data.DeltaTime;
+                MoveVertically();
                 _data.RealVelocity = velocity;
                 _data.RealSpeed = velocity.magnitude;
                 transform.SetPositionAndRotation(_data.TargetPosition, _data.TransformRotation);
@@ -215,6 +224,81 @@ namespace Fusion.Addons.KCC
                 _data.JumpImpulse = Vector3.zero;
                 _data.HasJumped = false;
             }
+        }
+
+        /// <summary>
+        /// Gravity and the jump's speed move the KCC; it lands on the ground below (see the file header).
+        /// </summary>
+        private void MoveVertically()
+        {
+            const float stepHeight = 0.5f;
+            Vector3 position = _data.TargetPosition;
+            Collider ground = null;
+            float groundHeight = float.NegativeInfinity;
+            foreach (RaycastHit hit in UnityEngine.Physics.RaycastAll(position + Vector3.up * stepHeight, Vector3.down, float.PositiveInfinity, ~0, QueryTriggerInteraction.Ignore))
+            {
+                if (!hit.collider.transform.IsChildOf(transform) && hit.point.y > groundHeight)
+                {
+                    ground = hit.collider;
+                    groundHeight = hit.point.y;
+                }
+            }
+
+            if (ground == null)
+            {
+                _verticalSpeed = 0f;
+                _data.IsGrounded = true;
+            }
+            else
+            {
+                if (!_data.IsGrounded || _verticalSpeed > 0f || position.y > groundHeight)
+                {
+                    _verticalSpeed += _data.Gravity.y * _data.DeltaTime;
+                    position.y += _verticalSpeed * _data.DeltaTime;
+                }
+
+                _data.IsGrounded = position.y <= groundHeight && _verticalSpeed <= 0f;
+                if (_data.IsGrounded)
+                {
+                    position.y = groundHeight;
+                    _verticalSpeed = 0f;
+                }
+            }
+
+            _data.DynamicVelocity.y = _verticalSpeed;
+            _data.TargetPosition = position;
+            _ground = _data.IsGrounded ? ground : null;
+            if (_ground != null)
+            {
+                _groundPosition = _ground.transform.position;
+                _groundRotation = _ground.transform.rotation;
+            }
+        }
+
+        /// <summary>
+        /// How far the platform the KCC stood on has carried it since the last tick (its yaw turns the look too).
+        /// </summary>
+        private Vector3 PlatformDelta()
+        {
+            if (_ground == null || FindPlatform(_ground) == null)
+            {
+                return Vector3.zero;
+            }
+
+            Transform platform = _ground.transform;
+            Quaternion turn = platform.rotation * Quaternion.Inverse(_groundRotation);
+            _data.LookYaw = NormalizeAngle(_data.LookYaw + turn.eulerAngles.y);
+            return platform.position + turn * (transform.position - _groundPosition) - transform.position;
+        }
+
+        /// <summary>
+        /// The component of the ground's object that is a platform (implements the project's IPlatform).
+        /// </summary>
+        private static Component FindPlatform(Collider ground)
+        {
+            var components = new List<Component>();
+            ground.GetComponentsInParent(false, components);
+            return components.FirstOrDefault(c => c.GetType().GetInterfaces().Any(i => i.FullName == PluginNamespace + "IPlatform"));
         }
 
         private void RunStage<TStage>(List<IKCCProcessor> processors) where TStage : IKCCStage<TStage>
