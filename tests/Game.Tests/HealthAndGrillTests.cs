@@ -7,6 +7,10 @@ using Bralezo.Scripts.Gameplay.Characters.Skull;
 using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory;
+using Bralezo.Scripts.Gameplay.Rituals;
+using Bralezo.Scripts.Utils;
+using Bralezo.Scripts.Menus.DemoFinishedScreen;
+using GodspearP.UIElements;
 using QFSW.QC;
 using UnityEngine;
 using Xunit;
@@ -151,6 +155,60 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 10));
             EngineLoop.RunFrames(2);
             Assert.InRange(GameManager.Grill.Fuel.Fuel, 39.9f, 40f);
+        }
+
+        [Fact]
+        public void The_retry_vote_reloads_the_game_scene_as_another_try_of_the_same_run()
+        {
+            GameScene.StartSinglePlayer();
+            int runs = GameManager.ActiveRunData.RunCount.Value;
+            GameManager firstScene = GameManager.Instance;
+
+            Object.FindAnyObjectByType<RetryButton>().GetComponent<ClickableElement>().Click();
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance != firstScene && GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600));
+            Assert.Equal(runs, GameManager.ActiveRunData.RunCount.Value);
+            Assert.Equal(2, GameManager.ActiveRunData.TryCount);
+        }
+
+        [Fact]
+        public void The_demo_ends_once_the_builds_number_of_rituals_is_completed()
+        {
+            GameScene.StartSinglePlayer();
+            var panel = Object.FindAnyObjectByType<DemoFinishedPanel>();
+            var ritual = Resources.Load<RitualConfiguration>("Rituals/RitualBreadOffering");
+
+            for (int i = 1; i < BuildSettings.Current.NumberOfRitualsToPlay; i++)
+            {
+                GameManager.Ritual.CompleteRitual(ritual, Gods.GoldenFreye);
+                EngineLoop.RunFrames(2);
+            }
+
+            Assert.False(panel.IsOpen);
+            GameManager.Ritual.CompleteRitual(ritual, Gods.GoldenFreye);
+            EngineLoop.RunFrames(70);
+            Assert.True(panel.IsOpen);
+            Assert.False(GameManager.ActiveRunData.IsBusy);
+            Assert.False(GameManager.Input.IsCharacterControlsEnabled);
+        }
+
+        [Fact]
+        public void Under_the_hallway_fire_wrath_the_open_grill_sets_the_hallway_ablaze_and_it_kills()
+        {
+            GameScene.StartSinglePlayer();
+            PlayerActor player = GameManager.LocalPlayer;
+            Transform hallway = Object.FindAnyObjectByType<RitualFireHallway>().transform;
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.WaitingForPlayersToSelectRitual, 60));
+            SetState(GameState.RitualInProgress);
+            player.SetPosition(hallway.position);
+            EngineLoop.RunFrames(120);
+            Assert.True(GameManager.Grill.IsOpen);
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+
+            GameManager.Rewards.GrantReward(Resources.Load<RitualRewardConfiguration>("Rituals/WrathHallwayFire"));
+            EngineLoop.RunFrames(45);
+            Assert.True(hallway.Find("Trap/Fire").gameObject.activeSelf);
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+            Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 30));
         }
 
         private static void StartRitualWithEmptyGrill()
