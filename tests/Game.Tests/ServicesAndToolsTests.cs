@@ -31,12 +31,15 @@ namespace Game.Tests
             {
                 if (scene.buildIndex == GameScene.GameSceneIndex)
                 {
-                    Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", layout))).name = layout;
+                    LayOut(layout);
                 }
             };
             BralezoLifeCycleManager.StartSinglePlayerGame();
             Assert.True(EngineLoop.RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600), string.Join("\n", GameScene.Errors));
         }
+
+        private static void LayOut(string layout) =>
+            Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", layout))).name = layout;
 
         private static GameObject Find(string path) => GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject;
 
@@ -113,6 +116,63 @@ namespace Game.Tests
             god.StopVoiceLine();
             Assert.False(god.IsVoiceLinePlaying);
             Assert.DoesNotContain(GameScene.Errors, error => error.Contains("voice"));
+        }
+    
+        [Fact]
+        public void Run_start_and_leave_reach_the_analytics_service_with_the_run_count()
+        {
+            GodspearP.UAnalytics.UAnalytics.SentEvents.Clear();
+            StartWith("Analytics");
+            Find("Analytics/LeaveButton").GetComponent<ClickableElement>().Click();
+
+            var sent = GodspearP.UAnalytics.UAnalytics.SentEvents;
+            Assert.Equal(new[] { "RunStarted", "RunFinished" }, sent.Select(e => e.Name));
+            Assert.All(sent, e => Assert.Contains(new KeyValuePair<string, object>("runCount", 1), e.Parameters));
+            Assert.Contains(new KeyValuePair<string, object>("finishReason", "Cancelled"), sent[1].Parameters);
+            Assert.True(GodspearP.UServices.UServicesManager.IsSetUp);
+        }
+    
+        [Fact]
+        public void The_lut_demos_stand_down_without_their_render_feature_and_the_rotators_spin()
+        {
+            GameScene.Boot();
+            LayOut("Leftovers");
+            EngineLoop.RunFrames(100);
+
+            Assert.All(Find("Leftovers/Demos").GetComponents<MonoBehaviour>(), demo => Assert.False(demo.enabled));
+            float turned = 100 * Time.deltaTime * 15f;
+            foreach (string theme in new[] { "Fantasy", "Horror", "SciFi" })
+            {
+                Assert.Equal(turned, Find($"Leftovers/{theme}Rotate").transform.eulerAngles.y, 3);
+            }
+
+            Assert.Equal(2 * turned, Find("Leftovers/SynthwaveRotate").transform.eulerAngles.y, 3);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void The_prototype_leftovers_count_money_show_messages_recolour_votes_drop_loot_and_copy_materials()
+        {
+            GameScene.Boot();
+            LayOut("Leftovers");
+            float start = Time.time;
+            InfoPanel.instance.AddMessage("Welcome");
+            Find("Leftovers/Vote/Button").GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
+            Find("Leftovers/Player").transform.position = Find("Leftovers/Loot").transform.position;
+            Find("Leftovers/Props").SetActive(true);
+            EngineLoop.RunUntil(() => Time.time >= start + 6f);
+
+            Assert.Equal("Money: 300", Find("Leftovers/Money/Text").GetComponent<TMP_Text>().text);
+            Assert.Equal(0, Find("Leftovers/Info").transform.childCount);
+            Assert.Equal(new Color(217 / 255f, 98 / 255f, 34 / 255f, 1f), Find("Leftovers/Vote").GetComponent<UnityEngine.UI.Image>().color);
+            Assert.Null(GameObject.Find("Loot"));
+            Assert.Null(GameObject.Find("Sparks"));
+            Assert.Equal(new Vector3(0f, 0f, -1f), Find("Leftovers/Label").transform.forward);
+            Material table = Find("Leftovers/Props/Table").GetComponent<Renderer>().sharedMaterials[0];
+            Assert.NotEqual("Wood", table.name);
+            Assert.Same(table, Find("Leftovers/Props/Chair").GetComponent<Renderer>().sharedMaterials[0]);
+            EngineLoop.RunUntil(() => Time.time >= start + 9f);
+            Assert.Equal("Money: 0", Find("Leftovers/Money/Text").GetComponent<TMP_Text>().text);
         }
     }
 }
