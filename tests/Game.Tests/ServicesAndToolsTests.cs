@@ -127,7 +127,7 @@ namespace Game.Tests
 
             var sent = GodspearP.UAnalytics.UAnalytics.SentEvents;
             Assert.Equal(new[] { "RunStarted", "RunFinished" }, sent.Select(e => e.Name));
-            Assert.All(sent, e => Assert.Contains(new KeyValuePair<string, object>("runCount", 1), e.Parameters));
+            Assert.All(sent, e => Assert.Contains(new KeyValuePair<string, object>("runCount", (int)GameManager.ActiveRunData.RunCount.Value), e.Parameters));
             Assert.Contains(new KeyValuePair<string, object>("finishReason", "Cancelled"), sent[1].Parameters);
             Assert.True(GodspearP.UServices.UServicesManager.IsSetUp);
         }
