@@ -4,6 +4,7 @@ using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.GameSettings;
 using Bralezo.Scripts.Gameplay;
+using Bralezo.Scripts.Menus.MainMenu;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using Bralezo.Scripts.SceneManagement.LoadingScreen;
@@ -41,6 +42,8 @@ namespace Game.Tests
             Assert.True(GameManager.Settings.SharedGameValues.SinglePlayerMode.Value);
             Assert.Equal(GameManager.Runner.DeltaTime, Time.fixedDeltaTime);
             Assert.Equal(runsBefore + 1, PlayerPrefs.GetInt(BuildSettings.Current.PlayerPrefsPrefix + "_RunCount"));
+            GameScene.RunUntil(() => GameManager.Instance.GameStateManager.CurrentGameState.Value == GameStateManager.GameState.RitualSelection,
+                "the players are asked to select a ritual");
             Assert.NotNull(WaitForPopup<IntroPopup>());
         }
 
@@ -237,6 +240,12 @@ namespace Game.Tests
 
             ExecuteEvents.Execute(singlePlayer, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
             Assert.NotNull(WaitForPopup<ConfirmationPopup>());
+
+            // The menu music plays on across scene loads; the reloaded menu's copy gives way to it.
+            var music = Object.FindAnyObjectByType<PersistentMusic>();
+            BralezoLifeCycleManager.LoadScene(SceneName.Menu);
+            GameScene.RunUntil(() => GameObject.Find("MainMenu") != mainMenu.gameObject && GameObject.Find("MainMenu") != null, "the menu loaded again");
+            Assert.Same(music, Object.FindObjectsByType<PersistentMusic>().Single());
         }
 
         /// <summary>
