@@ -173,6 +173,32 @@ namespace Game.Tests
             $"{row.transform.Find("Label").GetComponent<TMP_Text>().text}: {row.transform.Find("Shortcut").GetComponent<TMP_Text>().text}";
 
         [Fact]
+        public void Sensitivity_invert_field_of_view_and_head_bob_settings_act_on_the_player_view()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            GameObject camera = LayOut("PlayerCamera");
+            GameObject menu = LayOut("Settings");
+            EngineLoop.RunFrames(30);
+            Transform head = GameManager.LocalPlayer.transform.Find("Head"), headbone = camera.transform.Find("Headbone");
+            head.localPosition += new Vector3(0f, 0.1f, 0f);
+            EngineLoop.RunFrames(30);
+            Assert.Equal(0.1f, headbone.localPosition.magnitude, 2);
+            Click(menu, "SettingsPanel/Game/HeadBob");
+            head.localPosition += new Vector3(0f, 0.1f, 0f);
+            EngineLoop.RunFrames(30);
+            Assert.Equal(0.1f, headbone.localPosition.magnitude, 2);
+
+            Find<Slider>(menu, "SettingsPanel/Game/Sensitivity").value = 2f;
+            Find<Slider>(menu, "SettingsPanel/Game/FieldOfView").value = 100f;
+            Click(menu, "SettingsPanel/Game/InvertY");
+            InputSystem.Set("<Mouse>/delta", new Vector2(30f, -10f));
+            EngineLoop.RunFrames(5);
+            Assert.Equal(new Vector2(-20f, 60f), GameManager.LocalPlayer.KCC.GetLookRotation());
+            Assert.Equal(100f, Find<Camera>(camera, "Headbone/Camera").fieldOfView);
+        }
+
+        [Fact]
         public void Pause_key_opens_the_pause_menu_and_frees_the_cursor_until_resumed()
         {
             GameScene.StartSinglePlayer();
