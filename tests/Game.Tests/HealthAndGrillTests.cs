@@ -13,6 +13,8 @@ using Bralezo.Scripts.Menus.DemoFinishedScreen;
 using GodspearP.UIElements;
 using QFSW.QC;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using Bralezo.Scripts.Menus.Popups.Implementations;
 using Xunit;
 using GameState = Bralezo.Scripts.GameStateManager.GameState;
 using Assert = Xunit.Assert;
@@ -44,18 +46,25 @@ namespace Game.Tests
         public void Pulling_the_grill_lever_opens_the_grill_and_pushing_it_closes_it()
         {
             GameScene.StartSinglePlayer();
-            Grill grill = GameManager.Grill;
-            var lever = grill.GetComponentInChildren<InteractableLever>();
+            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, 600);
+            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
+            GameManager.LocalPlayer.SetPosition(GameManager.Grill.transform.Find("Lever").position + new Vector3(0f, 0f, -0.5f));
 
-            lever.TrySetPulled(true);
-            EngineLoop.RunFrames(2);
-            Assert.True(grill.IsOpen);
-
-            lever.TrySetPulled(false);
-            EngineLoop.RunFrames(2);
-            Assert.False(grill.IsOpen);
+            PressInteract();
+            Assert.True(GameManager.Grill.IsOpen);
+            PressInteract();
+            Assert.False(GameManager.Grill.IsOpen);
         }
-    
+
+        private static void PressInteract()
+        {
+            EngineLoop.RunFrames(5);
+            InputSystem.Press("<Keyboard>/e");
+            EngineLoop.RunFrames(5);
+            InputSystem.Release("<Keyboard>/e");
+            EngineLoop.RunFrames(5);
+        }
+
         [Fact]
         public void A_dead_player_becomes_a_skull_and_a_band_aid_on_it_brings_them_back()
         {
