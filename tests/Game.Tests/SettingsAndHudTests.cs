@@ -8,6 +8,7 @@ using Bralezo.Scripts.Gameplay;
 using FMOD;
 using Bralezo.Scripts.Input.ControlRebinding.UI;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
+using Bralezo.Scripts.Gameplay.UI;
 using Bralezo.Scripts.Menus.PauseMenu;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
@@ -312,6 +313,36 @@ namespace Game.Tests
         }
 
         private static BasePopup OpenPopup() => PopupManager.Instance.GetComponentsInChildren<BasePopup>(true).FirstOrDefault(popup => popup.IsOpen);
+
+        [Fact]
+        public void Reading_the_guide_book_opens_it_and_the_arrow_keys_turn_its_pages()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            Transform eyes = GameManager.LocalPlayer.transform.Find("CameraHandle");
+            GameManager.Runner.Spawn(Resources.Load<GameObject>("GuideBookItem"), eyes.position + eyes.forward);
+            EngineLoop.RunFrames(5);
+            InputSystem.Press("<Keyboard>/f");
+            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.Inventory.IsHoldingItem, 30));
+            InputSystem.Release("<Keyboard>/f");
+            EngineLoop.RunFrames(5);
+            InputSystem.Press("<Mouse>/leftButton");
+            GameObject hud = Hud();
+            var book = Find<GuideBookPanel>(hud, "GuideBook");
+            Assert.True(EngineLoop.RunUntil(() => book.IsOpen, 30));
+            EngineLoop.RunFrames(5);
+            Assert.Equal((1f, 0f), (Find<CanvasGroup>(hud, "GuideBook/Pages/Page1").alpha, Find<CanvasGroup>(hud, "GuideBook/Pages/Page2").alpha));
+            Assert.False(GameManager.Input.IsCharacterControlsEnabled);
+
+            InputSystem.PressAndRelease("<Keyboard>/rightArrow");
+            Assert.True(EngineLoop.RunUntil(() => book.CurrentPageIndex == 1 && Find<CanvasGroup>(hud, "GuideBook/Pages/Page2").alpha == 1f, 60));
+            Assert.Equal(0f, Find<CanvasGroup>(hud, "GuideBook/Pages/Page1").alpha);
+            EngineLoop.RunFrames(30);
+            Assert.Equal("BookOpen", Find<Image>(hud, "GuideBook/Background").sprite.name);
+            Click(hud, "GuideBook/Close");
+            Assert.False(book.IsOpen);
+            Assert.True(GameManager.Input.IsCharacterControlsEnabled);
+        }
 
         private static GameObject Hud() => Object.FindAnyObjectByType<PauseMenuPanel>().transform.root.gameObject;
 
