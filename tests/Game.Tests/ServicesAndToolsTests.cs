@@ -5,11 +5,14 @@ using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.Gameplay;
+using Bralezo.Scripts.Gameplay.DebugConsole;
+using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Menus.PauseMenu;
 using Bralezo.Scripts.SteamIntegration;
 using Bralezo.Scripts.Utils;
 using GodspearP.UIElements;
+using QFSW.QC;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,9 +27,11 @@ namespace Game.Tests
         /// <summary>
         /// Starts a single-player game whose scene also holds the job's objects (Scenes/&lt;layout&gt;.json).
         /// </summary>
-        private static void StartWith(string layout)
+        private static void StartWith(string layout, bool console = true)
         {
             GameScene.Boot();
+            typeof(BuildSettings).GetField("_enableQuantumConsole", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(BuildSettings.Current, console);
             SceneManager.sceneLoaded += (scene, mode) =>
             {
                 if (scene.buildIndex == GameScene.GameSceneIndex)
@@ -173,6 +178,98 @@ namespace Game.Tests
             Assert.Same(table, Find("Leftovers/Props/Chair").GetComponent<Renderer>().sharedMaterials[0]);
             EngineLoop.RunUntil(() => Time.time >= start + 9f);
             Assert.Equal("Money: 0", Find("Leftovers/Money/Text").GetComponent<TMP_Text>().text);
+        }
+    
+        [Fact]
+        public void The_open_console_locks_the_character_controls_and_a_build_without_it_drops_the_console()
+        {
+            StartWith("Console");
+            var console = Object.FindAnyObjectByType<QuantumConsole>();
+            console.Activate();
+            Assert.False(GameManager.Input.IsCharacterControlsEnabled);
+            console.Deactivate();
+            Assert.True(GameManager.Input.IsCharacterControlsEnabled);
+
+            StartWith("Console", console: false);
+            QuantumConsoleProcessor.InvokeCommand("die");
+            QuantumConsoleProcessor.InvokeCommand("ui");
+
+            Assert.Null(Object.FindAnyObjectByType<QuantumConsole>());
+            Assert.Null(Object.FindAnyObjectByType<DebugConsoleHealthCommands>());
+            Assert.Equal(LifeState.Alive, GameManager.LocalPlayer.LifeStatus.LifeState);
+            Assert.Contains(GameScene.Errors, error => error.Contains("Recording tools require Quantum Console"));
+        }
+
+        [Fact]
+        public void Typed_item_commands_spawn_the_named_item_before_the_player_and_despawn_them_all()
+        {
+            StartWith("Console");
+            int before = GameManager.Items.ActiveItems.Count;
+
+            QuantumConsoleProcessor.InvokeCommand("spawnitem Bread");
+            QuantumConsoleProcessor.InvokeCommand("spawnitem Nothing");
+            EngineLoop.RunFrames(2);
+            var bread = GameManager.Items.ActiveItems.Last();
+            Assert.Equal(before + 1, GameManager.Items.ActiveItems.Count);
+            Assert.Equal("Bread", bread.Data.name);
+            Vector3 player = GameManager.LocalPlayer.transform.position;
+            Assert.Equal(player + GameManager.LocalPlayer.transform.forward * 2f + Vector3.up * 0.8f, bread.transform.position);
+
+            QuantumConsoleProcessor.InvokeCommand("despawnallitems");
+            EngineLoop.RunFrames(2);
+            Assert.Empty(GameManager.Items.ActiveItems);
+        }
+
+        [Fact]
+        public void Typed_life_state_commands_stun_kill_and_revive_the_local_player()
+        {
+            StartWith("Console");
+            var status = GameManager.LocalPlayer.LifeStatus;
+
+            QuantumConsoleProcessor.InvokeCommand("stun");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(LifeState.KnockedOut, status.LifeState);
+            QuantumConsoleProcessor.InvokeCommand("killp");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(LifeState.Dead, status.LifeState);
+            QuantumConsoleProcessor.InvokeCommand("revive");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(LifeState.Alive, status.LifeState);
+        }
+    
+        [Fact]
+        public void Typed_world_commands_send_a_networked_event_spawn_blood_and_toggle_the_grill()
+        {
+            StartWith("Console");
+            bool burning = GameManager.Grill.Fuel.IsBurning;
+
+            QuantumConsoleProcessor.InvokeCommand("networkedevent choose-your-ritual");
+            QuantumConsoleProcessor.InvokeCommand("spawn-blood");
+            QuantumConsoleProcessor.InvokeCommand("grilltoggle");
+            Assert.NotEqual(burning, (bool)GameManager.Grill.Fuel.IsBurning);
+            EngineLoop.RunFrames(2);
+
+            Assert.True(Find("Console/Bell").activeSelf);
+            Assert.NotEmpty(Object.FindObjectsByType<CleanableBlood>());
+        }
+
+        [Fact]
+        public void Typed_teleport_and_ui_commands_move_players_to_a_named_spot_and_hide_and_restore_the_ui()
+        {
+            StartWith("Console");
+            var hud = Find("Console/Hud").GetComponent<CanvasGroup>();
+
+            QuantumConsoleProcessor.InvokeCommand("teleportall Cellar");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(Find("Console/SpawnPoint Cellar").transform.position, GameManager.LocalPlayer.transform.position);
+            QuantumConsoleProcessor.InvokeCommand("teleportself Kitchen");
+            QuantumConsoleProcessor.InvokeCommand("ui");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(Find("Console/SpawnPoint Kitchen").transform.position, GameManager.LocalPlayer.transform.position);
+            Assert.Equal(0f, hud.alpha);
+
+            QuantumConsoleProcessor.InvokeCommand("showui");
+            Assert.Equal(1f, hud.alpha);
         }
     }
 }
