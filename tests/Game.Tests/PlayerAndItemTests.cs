@@ -34,6 +34,7 @@ namespace Game.Tests
             InputSystem.Press("<Keyboard>/w");
             EngineLoop.RunFrames(30);
             float walked = player.transform.position.z - start.z;
+            bool animatedMoving = player.Animator.GetBool("Moving");
             InputSystem.Press("<Keyboard>/leftShift");
             EngineLoop.RunFrames(30);
             float sprinted = player.transform.position.z - start.z - walked;
@@ -44,6 +45,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(5);
 
             Assert.True(walked > 0.5f, $"walked {walked}");
+            Assert.True(animatedMoving);
             Assert.True(sprinted > walked * 1.3f, $"walked {walked}, sprinted {sprinted}");
             Assert.Equal(new Vector2(10f, 30f), player.KCC.GetLookRotation());
             Assert.True(player.IsCrouching);
@@ -78,5 +80,24 @@ namespace Game.Tests
             Assert.Equal(LifeState.Alive, afterShortFall);
             Assert.Equal(LifeState.Dead, player.LifeStatus.LifeState);
         }
+    
+        [Fact]
+        public void A_moving_platform_carries_the_player_and_the_camera_follows_and_zooms()
+        {
+            PlayerActor player = Start();
+            GameManager.Runner.Spawn(Layout("MovingPlatform"), new Vector3(-20f, 0f, -20f));
+            player.SetPosition(new Vector3(-20f, 0f, -20f));
+            Camera camera = Object.Instantiate(Layout("PlayerCamera")).GetComponentInChildren<Camera>();
+            InputSystem.Press("<Keyboard>/z");
+            EngineLoop.RunFrames(60);
+
+            Assert.InRange(player.transform.position.z, -18f, -14f);
+            Assert.Equal(-20f, player.transform.position.x, 3);
+            Assert.True(Vector3.Distance(camera.transform.position, player.transform.Find("CameraHandle").position) < 0.2f);
+            Assert.Equal(60f, camera.fieldOfView, 1);
+        }
+
+        private static GameObject Layout(string name) =>
+            Resources.Load<GameObject>(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Scenes", name));
     }
 }
