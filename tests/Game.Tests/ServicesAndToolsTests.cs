@@ -7,6 +7,7 @@ using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.DebugConsole;
 using Bralezo.Scripts.Gameplay.Health;
+using Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.MoneyThrow;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Menus.PauseMenu;
 using Bralezo.Scripts.SteamIntegration;
@@ -214,6 +215,10 @@ namespace Game.Tests
             Assert.Equal("Bread", bread.Data.name);
             Vector3 player = GameManager.LocalPlayer.transform.position;
             Assert.Equal(player + GameManager.LocalPlayer.transform.forward * 2f + Vector3.up * 0.8f, bread.transform.position);
+
+            QuantumConsoleProcessor.InvokeCommand("spawnmoney 7");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(7, GameManager.Items.ActiveItems.Last().GetComponent<MoneyThrowItemAction>().RemainingCharges);
 
             QuantumConsoleProcessor.InvokeCommand("despawnallitems");
             EngineLoop.RunFrames(2);
