@@ -11,7 +11,9 @@ using Bralezo.Scripts.Gameplay.Rituals;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Menus.DemoFinishedScreen;
 using GodspearP.UIElements;
+using Fusion;
 using QFSW.QC;
+using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Bralezo.Scripts.Menus.Popups.Implementations;
@@ -177,6 +179,26 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => GameManager.Instance != firstScene && GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600));
             Assert.Equal(runs, GameManager.ActiveRunData.RunCount.Value);
             Assert.Equal(2, GameManager.ActiveRunData.TryCount);
+        }
+
+        [Fact]
+        public void A_retry_waits_for_every_players_vote_and_a_second_click_adds_none()
+        {
+            GameScene.Boot();
+            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
+            var host = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
+            host.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "RTY234", Scene = SceneRef.FromIndex(GameScene.GameSceneIndex) });
+            GameScene.RunUntil(() => host.IsRunning, "the host started");
+            BralezoLifeCycleManager.JoinGame("RTY234", "eu");
+            GameScene.RunUntil(() => GameManager.Players?.PlayerCount == 2 && GameManager.IsGameBusy, "the client joined");
+            GameManager scene = GameManager.Instance;
+            var retry = Object.FindAnyObjectByType<RetryButton>();
+
+            GameScene.Click(retry.gameObject);
+            GameScene.Click(retry.gameObject);
+            EngineLoop.RunFrames(120);
+            Assert.Equal("Try Again (1/2)", retry.GetComponentInChildren<TMP_Text>().text);
+            Assert.Same(scene, GameManager.Instance);
         }
 
         [Fact]
