@@ -32,14 +32,12 @@ namespace Game.Tests
             GameScene.StartSinglePlayer();
             PlayerActor player = GameManager.LocalPlayer;
 
-            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.KnockedOut);
-            EngineLoop.RunFrames(3);
+            Request(player, LifeState.KnockedOut);
             Assert.Equal(LifeState.KnockedOut, player.LifeStatus.LifeState);
             Assert.False(player.KCC.IsActive);
             Assert.False(player.GetComponent<ActorInputProcessor>().enabled);
 
-            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.Alive);
-            EngineLoop.RunFrames(3);
+            Request(player, LifeState.Alive);
             Assert.True(player.KCC.IsActive);
             Assert.True(player.GetComponent<ActorInputProcessor>().enabled);
         }
@@ -73,8 +71,7 @@ namespace Game.Tests
             GameScene.StartSinglePlayer();
             PlayerActor player = GameManager.LocalPlayer;
 
-            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.Dead);
-            EngineLoop.RunFrames(2);
+            Request(player, LifeState.Dead);
             var skull = Object.FindAnyObjectByType<PlayerSkull>();
             Assert.Same(player, skull.Player);
 
@@ -95,12 +92,10 @@ namespace Game.Tests
             GameScene.StartSinglePlayer();
             PlayerActor player = GameManager.LocalPlayer;
 
-            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.KnockedOut);
-            EngineLoop.RunFrames(2);
+            Request(player, LifeState.KnockedOut);
             Assert.Empty(Object.FindObjectsByType<CleanableBlood>());
 
-            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.Dead);
-            EngineLoop.RunFrames(2);
+            Request(player, LifeState.Dead);
             CleanableBlood[] blood = Object.FindObjectsByType<CleanableBlood>();
             // Two to four puddles, halved in a game of two players or fewer.
             Assert.InRange(blood.Length, 1, 2);
@@ -169,6 +164,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void When_every_player_is_dead_the_game_is_over_and_the_panel_hands_back_the_cursor()
+        {
+            GameScene.StartSinglePlayer();
+            PlayerActor player = GameManager.LocalPlayer;
+
+            Request(player, LifeState.Dead);
+            Assert.Equal(GameState.GameOver, State);
+            Assert.True(Object.FindAnyObjectByType<GameOverPanel>().IsOpen);
+            Assert.False(GameManager.ActiveRunData.IsBusy);
+
+            EngineLoop.RunFrames(70);
+            Assert.False(GameManager.Input.IsCharacterControlsEnabled);
+            Assert.False(GameManager.Input.IsCursorLocked);
+        }
+
+        [Fact]
         public void The_retry_vote_reloads_the_game_scene_as_another_try_of_the_same_run()
         {
             GameScene.StartSinglePlayer();
@@ -184,13 +195,8 @@ namespace Game.Tests
         [Fact]
         public void A_retry_waits_for_every_players_vote_and_a_second_click_adds_none()
         {
-            GameScene.Boot();
-            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
-            var host = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
-            host.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "RTY234", Scene = SceneRef.FromIndex(GameScene.GameSceneIndex) });
-            GameScene.RunUntil(() => host.IsRunning, "the host started");
-            BralezoLifeCycleManager.JoinGame("RTY234", "eu");
-            GameScene.RunUntil(() => GameManager.Players?.PlayerCount == 2 && GameManager.IsGameBusy, "the client joined");
+            StartHost();
+            JoinAsClient();
             GameManager scene = GameManager.Instance;
             var retry = Object.FindAnyObjectByType<RetryButton>();
 
@@ -199,6 +205,36 @@ namespace Game.Tests
             EngineLoop.RunFrames(120);
             Assert.Equal("Try Again (1/2)", retry.GetComponentInChildren<TMP_Text>().text);
             Assert.Same(scene, GameManager.Instance);
+        }
+
+        [Fact]
+        public void A_player_who_joins_after_the_game_is_over_joins_dead()
+        {
+            NetworkRunner host = StartHost();
+            PlayerActor hostPlayer = GameManager.Players.LocalPlayer;
+            Request(hostPlayer, LifeState.Dead);
+            Assert.Equal(GameState.GameOver, State);
+
+            JoinAsClient();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(LifeState.Dead, GameManager.LocalPlayer.LifeStatus.LifeState);
+            Assert.NotSame(hostPlayer, GameManager.LocalPlayer);
+        }
+
+        private static NetworkRunner StartHost()
+        {
+            GameScene.Boot();
+            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
+            var host = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
+            host.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "RTY234", Scene = SceneRef.FromIndex(GameScene.GameSceneIndex) });
+            GameScene.RunUntil(() => host.IsRunning && GameManager.Players?.PlayerCount == 1 && GameManager.IsGameBusy, "the host started");
+            return host;
+        }
+
+        private static void JoinAsClient()
+        {
+            BralezoLifeCycleManager.JoinGame("RTY234", "eu");
+            GameScene.RunUntil(() => GameManager.Players.PlayerCount == 2, "the client joined");
         }
 
         [Fact]
@@ -253,6 +289,12 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.True(GameManager.Grill.Fuel.IsEmpty);
             Assert.Contains(Resources.Load<NetworkedEventConfig>("GrillEmptySingleplayer"), published);
+        }
+
+        private static void Request(PlayerActor player, LifeState state)
+        {
+            player.LifeStatus.RequestLifeStateChange(player.Object, state);
+            EngineLoop.RunFrames(3);
         }
 
         private static GameState State => GameManager.Instance.GameStateManager.CurrentGameState.Value;
