@@ -344,6 +344,27 @@ namespace Game.Tests
             Assert.True(GameManager.Input.IsCharacterControlsEnabled);
         }
 
+        [Fact]
+        public void Game_states_print_their_messages_and_the_god_hud_shows_the_chosen_ritual()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            GameObject hud = Hud();
+            GameStateManager states = GameManager.Instance.GameStateManager;
+            Assert.True(EngineLoop.RunUntil(() => states.CurrentGameState.Value == GameStateManager.GameState.RitualSelection
+                && Find<TMP_Text>(hud, "Messages/Small").text == "Choose your ritual", 600));
+
+            GameManager.Ritual.ActivateRitualForGod(Gods.GoldenFreye);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Ritual.ActiveRuntimeRitual.Value?.Ritual != null, 120));
+            states.UpdateGameState(GameStateManager.GameState.RitualInProgress);
+            Assert.True(EngineLoop.RunUntil(() => Find<CanvasGroup>(hud, "Messages").alpha == 1f, 120));
+            Assert.Equal(("The ritual begins", "Bring the offerings"), (Find<TMP_Text>(hud, "Messages/Big").text, Find<TMP_Text>(hud, "Messages/BigSub").text));
+            Assert.True(EngineLoop.RunUntil(() => Find<CanvasGroup>(hud, "GodInfo").alpha == 1f, 240));
+            Assert.Equal(GameManager.Ritual.ActiveRuntimeRitual.Value.Ritual.RitualName, Find<TMP_Text>(hud, "GodInfo/RitualName").text);
+            Assert.True(hud.transform.Find("GodInfo/Icon").gameObject.activeSelf);
+            Assert.NotEmpty(hud.transform.Find("GodInfo").GetComponentsInChildren<RitualRequirement>());
+        }
+
         private static GameObject Hud() => Object.FindAnyObjectByType<PauseMenuPanel>().transform.root.gameObject;
 
         private static void SkipIntro()
