@@ -97,6 +97,41 @@ namespace Game.Tests
             Assert.Equal(60f, camera.fieldOfView, 1);
         }
 
+        [Fact]
+        public void The_interact_key_opens_and_closes_a_door_and_a_portal_moves_the_player()
+        {
+            PlayerActor player = Start();
+            Animator door = GameManager.Runner.Spawn(Layout("Door"), new Vector3(-20f, 0f, -18f)).GetComponent<Animator>();
+            player.SetPosition(new Vector3(-20f, 0f, -20f));
+            EngineLoop.RunFrames(2);
+            Tap("<Keyboard>/e");
+            EngineLoop.RunFrames(30);
+            bool opened = door.GetBool("Open");
+            Tap("<Keyboard>/e");
+
+            Assert.True(opened);
+            Assert.False(door.GetBool("Open"));
+
+            Transform portals = GameManager.Runner.Spawn(Layout("Portals"), new Vector3(-40f, 0f, -40f)).transform;
+            player.SetPosition(new Vector3(-40f, 0f, -39f));
+            InputSystem.Press("<Keyboard>/w");
+            EngineLoop.RunUntil(() => player.transform.position.x > -35f, 120);
+            InputSystem.Release("<Keyboard>/w");
+
+            Assert.Equal(portals.Find("PortalB/Arrival").position.x, player.transform.position.x);
+        }
+
+        /// <summary>
+        /// Holds the key for a few frames, as a player's press lasts, then lets it go.
+        /// </summary>
+        private static void Tap(string key)
+        {
+            InputSystem.Press(key);
+            EngineLoop.RunFrames(5);
+            InputSystem.Release(key);
+            EngineLoop.RunFrames(5);
+        }
+
         private static GameObject Layout(string name) =>
             Resources.Load<GameObject>(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Scenes", name));
     }
