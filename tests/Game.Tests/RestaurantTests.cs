@@ -9,7 +9,11 @@ using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Host;
+using Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine;
+using Bralezo.Scripts.Menus.Popups.Implementations;
+using GodspearP.UIElements;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
@@ -22,6 +26,31 @@ namespace Game.Tests
         /// <summary>
         /// Starts a run in a ritual, opens the restaurant with its sign and waits for the first party.
         /// </summary>
+        /// <summary>
+        /// Closes the intro popup, which holds the controls, as the player does.
+        /// </summary>
+        private static void SkipIntro()
+        {
+            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, 600);
+            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
+        }
+
+        /// <summary>
+        /// Walks the player half a metre in front of the target and presses the interact key.
+        /// </summary>
+        private static void Interact(Transform target)
+        {
+            GameManager.LocalPlayer.SetPosition(new Vector3(target.position.x, 0f, target.position.z - 0.5f));
+            EngineLoop.RunFrames(5);
+            InputSystem.Press("<Keyboard>/e");
+            EngineLoop.RunFrames(5);
+            InputSystem.Release("<Keyboard>/e");
+            EngineLoop.RunUntil(() => !GameManager.LocalPlayer.InteractAbility.IsAbilityActive, 60);
+        }
+
+        private static Item[] SpawnItems(string prefab, params Vector3[] positions) =>
+            positions.Select(position => GameManager.Runner.Spawn(Resources.Load<GameObject>(prefab), position).GetComponent<Item>()).ToArray();
+
         private static OpenCloseSign Sign => Object.FindAnyObjectByType<OpenCloseSign>();
 
         private static NpcActor[] OpenRestaurant(bool boot = true)
@@ -29,12 +58,11 @@ namespace Game.Tests
             if (boot)
             {
                 GameScene.StartSinglePlayer();
+                SkipIntro();
             }
 
-
             GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
-            EngineLoop.RunFrame();
-            Sign.StartInteraction(GameManager.LocalPlayer.InteractAbility);
+            Interact(Sign.transform);
             Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 2, 300), string.Join("\n", GameScene.Errors));
             return GameManager.NpcActors.Actors.ToArray();
         }
@@ -71,8 +99,7 @@ namespace Game.Tests
 
             var part = GameManager.Runner.Spawn(Resources.Load<GameObject>("Restaurant/BodyPartItem"), input.transform.position);
             Assert.True(EngineLoop.RunUntil(() => input.TryGetItem(out Item _), 10));
-            machine.SpawnFood();
-            EngineLoop.RunFrame();
+            Interact(machine.transform.Find("Button"));
             Assert.True(part == null);
             var plate = Object.FindAnyObjectByType<FoodPlate>();
             Assert.NotNull(plate);
@@ -108,8 +135,8 @@ namespace Game.Tests
         public void The_sign_opens_only_during_a_ritual_and_a_failed_ritual_closes_and_sends_guests_away()
         {
             GameScene.StartSinglePlayer();
-            Sign.StartInteraction(GameManager.LocalPlayer.InteractAbility);
-            EngineLoop.RunFrames(10);
+            SkipIntro();
+            Interact(Sign.transform);
             Assert.False(GameManager.Restaurant.IsOpen);
 
             var party = OpenRestaurant(boot: false);
@@ -118,6 +145,49 @@ namespace Game.Tests
             Assert.False(GameManager.Restaurant.IsOpen);
             Assert.All(party, npc => Assert.True(npc.HasFlag(NpcBehaviourFlags.ForcedLeaving)));
             Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 0, 1200));
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void The_press_turns_two_body_parts_into_a_new_ingredient_once_both_levers_are_pulled()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            var press = Object.FindAnyObjectByType<ItemPressMachine>();
+            var parts = SpawnItems("Restaurant/BodyPartItem", press.transform.Find("LeftDeposit").position, press.transform.Find("RightDeposit").position);
+            Assert.True(EngineLoop.RunUntil(() => press.PressState == ItemPressMachine.ItemPressState.Ready, 30));
+
+            Interact(press.transform.Find("LeftLever"));
+            Interact(press.transform.Find("RightLever"));
+            Assert.Equal(ItemPressMachine.ItemPressState.Charging, press.PressState);
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<Item>().Any(item => item.Data.UniqueId == "ritual-eye"), 400));
+            Assert.All(parts, part => Assert.True(part == null));
+            Assert.True(EngineLoop.RunUntil(() => press.PressState == ItemPressMachine.ItemPressState.WaitingForItems, 120));
+            Assert.All(press.GetComponentsInChildren<ItemPressLever>(), lever => Assert.False(lever.IsPulled));
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void The_grinder_and_the_press_shoot_back_what_no_recipe_takes()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            var grinder = Object.FindAnyObjectByType<FoodSpawnMachine>();
+            var press = Object.FindAnyObjectByType<ItemPressMachine>();
+            var money = SpawnItems("Restaurant/MoneyItem", grinder.GetComponentInChildren<ItemPutDownLocation>().transform.position)[0];
+            var pair = SpawnItems("Restaurant/BodyPartItem", press.transform.Find("LeftDeposit").position)
+                .Concat(SpawnItems("Restaurant/MoneyItem", press.transform.Find("RightDeposit").position)).ToArray();
+            EngineLoop.RunFrames(5);
+
+            Interact(grinder.transform.Find("Button"));
+            Interact(press.transform.Find("LeftLever"));
+            Interact(press.transform.Find("RightLever"));
+            Assert.True(EngineLoop.RunUntil(() => press.PressState == ItemPressMachine.ItemPressState.Error, 200));
+            Assert.True(EngineLoop.RunUntil(() => press.PressState == ItemPressMachine.ItemPressState.WaitingForItems, 200));
+
+            Assert.Null(Object.FindAnyObjectByType<FoodPlate>());
+            Assert.All(pair.Append(money), item => Assert.NotEqual(Vector3.zero, item.RigidBody.linearVelocity));
+            Assert.DoesNotContain(Object.FindObjectsByType<Item>(), item => item.Data.UniqueId == "ritual-eye");
             GameScene.AssertNoErrors();
         }
     }
