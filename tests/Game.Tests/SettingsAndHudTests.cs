@@ -9,7 +9,12 @@ using FMOD;
 using Bralezo.Scripts.Input.ControlRebinding.UI;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Gameplay.UI;
+using Bralezo.Scripts.Audio.VoiceChat;
+using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Menus.PauseMenu;
+using Bralezo.Scripts.Menus.PlayerList;
+using Bralezo.Scripts.Menus.SettingsMenu;
+using Fusion;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
@@ -363,6 +368,31 @@ namespace Game.Tests
             Assert.Equal(GameManager.Ritual.ActiveRuntimeRitual.Value.Ritual.RitualName, Find<TMP_Text>(hud, "GodInfo/RitualName").text);
             Assert.True(hud.transform.Find("GodInfo/Icon").gameObject.activeSelf);
             Assert.NotEmpty(hud.transform.Find("GodInfo").GetComponentsInChildren<RitualRequirement>());
+        }
+
+        [Fact]
+        public void Player_list_shows_who_is_in_the_room_and_sets_a_remote_players_voice_volume()
+        {
+            GameScene.Boot();
+            BralezoLifeCycleManager.HostGame(() => throw new InvalidOperationException("Hosting failed."));
+            GameScene.RunUntil(() => GameManager.LocalPlayer != null, "the host started");
+            var client = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
+            client.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = GameManager.Runner.SessionInfo.Name });
+            GameScene.RunUntil(() => GameManager.Players.PlayerCount == 2, "the client joined");
+            PlayerActor remote = GameManager.Players.Players.Single(player => player != GameManager.LocalPlayer);
+
+            InputSystem.PressAndRelease("<Keyboard>/escape");
+            EngineLoop.RunFrame();
+            PlayerListElement[] rows = Hud().GetComponentsInChildren<PlayerListElement>();
+            Assert.Equal(GameManager.Players.Players.Select(player => player.PlayerName.Value), rows.Select(row => row.transform.Find("Name").GetComponent<TMP_Text>().text));
+            Assert.Equal(new[] { false, true }, rows.Select(row => row.IsLocalPlayer).OrderBy(local => local));
+            PlayerListElement remoteRow = rows.Single(row => !row.IsLocalPlayer);
+            Assert.Equal(0.75f, remoteRow.VolumeSlider.value);
+
+            remoteRow.VolumeSlider.value = 0.3f;
+            Assert.Equal(0.3f, GlobalGameSettings.GetVolumeMultiplier(remote.Object.InputAuthority));
+            remote.GetComponentInChildren<FmodVoiceSpeaker>().EventInstance.getParameterByName("Voice_Volume", out float volume);
+            Assert.Equal(0.3f, volume);
         }
 
         private static GameObject Hud() => Object.FindAnyObjectByType<PauseMenuPanel>().transform.root.gameObject;
