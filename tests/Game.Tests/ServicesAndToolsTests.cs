@@ -276,5 +276,27 @@ namespace Game.Tests
             QuantumConsoleProcessor.InvokeCommand("showui");
             Assert.Equal(1f, hud.alpha);
         }
+    
+        [Fact]
+        public void Play_mode_helpers_log_the_filtered_game_events_restore_particles_and_reset_the_test_npc()
+        {
+            StartWith("Tools");
+            var logged = new List<string>();
+            Application.logMessageReceived += (message, stackTrace, type) => logged.Add(message);
+            var logger = Find("Tools/Smoke").GetComponentInParent<Bralezo.Scripts.EditorTools.GameEventLogger>();
+            logger.LoggingActive = true;
+            logger.EventsFilter.Add("LifeStateChangedEvent");
+
+            QuantumConsoleProcessor.InvokeCommand("stun");
+            EngineLoop.RunFrames(2);
+            Find("Tools/Npc").GetComponent<Bralezo.Scripts.Gameplay.Characters.NpcCharacter>().Reset();
+
+            Assert.Single(logged, message => message.StartsWith("[LifeStateChangedEvent]"));
+            Assert.DoesNotContain(logged, message => message.Contains("Event] ") && !message.StartsWith("[LifeStateChangedEvent]"));
+            var smoke = Find("Tools/Smoke").GetComponent<ParticleSystem>();
+            Assert.Equal((42u, false, 2f), (smoke.randomSeed, smoke.useAutoRandomSeed, smoke.time));
+            Assert.False(Find("Tools/Npc/Hat").activeSelf);
+            Assert.Equal(1, Bralezo.Scripts.EditorTools.MultiplayerPlayModePlayerId.GetPlayerIndex());
+        }
     }
 }
