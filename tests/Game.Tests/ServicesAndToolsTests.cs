@@ -37,7 +37,7 @@ namespace Game.Tests
             {
                 if (scene.buildIndex == GameScene.GameSceneIndex)
                 {
-                    LayOut(layout);
+                    Array.ForEach(layout.Split(','), LayOut);
                 }
             };
             BralezoLifeCycleManager.StartSinglePlayerGame();
@@ -297,6 +297,55 @@ namespace Game.Tests
             Assert.Equal((42u, false, 2f), (smoke.randomSeed, smoke.useAutoRandomSeed, smoke.time));
             Assert.False(Find("Tools/Npc/Hat").activeSelf);
             Assert.Equal(1, Bralezo.Scripts.EditorTools.MultiplayerPlayModePlayerId.GetPlayerIndex());
+        }
+    
+        [Fact]
+        public void A_trailer_command_runs_its_events_on_the_next_tick_and_the_trailer_camera_follows_the_main_one()
+        {
+            StartWith("Trailer");
+            var handler = Object.FindAnyObjectByType<Bralezo.Scripts.Trailer.TrailerCommandHandler>();
+            var trailerCamera = GameObject.Find("TrailerCam").GetComponent<Bralezo.Scripts.Trailer.SmoothedTrailerCamera>();
+            Find("Trailer/MainCam").transform.position = new Vector3(1f, 2f, 3f);
+            GameObject beam = Find("Trailer/Beam");
+
+            handler.ExecuteCommand(1);
+            EngineLoop.RunFrame();
+            handler.ExecuteCommand(9);
+            trailerCamera.Toggle();
+            trailerCamera.ToggleHeadLocked();
+            EngineLoop.RunFrames(60);
+
+            Assert.False(beam.activeSelf);
+            Assert.Contains(GameScene.Errors, error => error.Contains("trailer command not found: 9"));
+            Assert.True(trailerCamera.GetComponent<Camera>().enabled);
+            Assert.False(Find("Trailer/MainCam").GetComponent<Camera>().enabled);
+            Assert.Equal(new Vector3(1f, 2f, 3f), trailerCamera.transform.position);
+            Assert.Equal(0, Find("Trailer/MainCam").GetComponent<Opsive.UltimateCharacterController.Camera.CameraController>()
+                .GetViewType<Bralezo.Scripts.Trailer.TrailerFirstPersonCombatView>().SmoothHeadOffsetSteps);
+            Assert.NotEqual(0f, Find("Trailer/Spinner").transform.eulerAngles.y);
+        }
+
+        [Fact]
+        public void Typed_freecam_commands_fly_a_free_camera_that_presents_the_player_and_give_control_back()
+        {
+            StartWith("PlayerCamera");
+            var playerCamera = Object.FindAnyObjectByType<Bralezo.Scripts.CharacterController.PlayerCamera.PlayerCameraController>();
+            var animator = GameManager.LocalPlayer.GetComponentInChildren<Animator>();
+
+            QuantumConsoleProcessor.InvokeCommand("freecam");
+            QuantumConsoleProcessor.InvokeCommand("freecam-speed 12");
+            QuantumConsoleProcessor.InvokeCommand("freecam-speed 500");
+            Assert.True(playerCamera.IsFreeCameraActive);
+            Assert.Equal(12f, playerCamera.FreeCamera.MoveSpeed);
+            Assert.Equal(AnimatorCullingMode.AlwaysAnimate, animator.cullingMode);
+            Assert.False(GameManager.Input.IsCharacterControlsEnabled);
+            QuantumConsoleProcessor.InvokeCommand("freecam-player");
+            Assert.True(playerCamera.IsFreeCameraPlayerControlActive);
+
+            QuantumConsoleProcessor.InvokeCommand("freecam-enable false");
+            Assert.False(playerCamera.IsFreeCameraActive);
+            Assert.True(GameManager.Input.IsCharacterControlsEnabled);
+            Assert.Contains(GameScene.Errors, error => error.Contains("Speed must be between 0.05 and 200."));
         }
     }
 }
