@@ -7,6 +7,7 @@ using Bralezo.Scripts.Gameplay.Characters.Skull;
 using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory;
+using Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.MoneyThrow;
 using Bralezo.Scripts.Gameplay.Rituals;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Menus.DemoFinishedScreen;
@@ -75,7 +76,7 @@ namespace Game.Tests
             var skull = Object.FindAnyObjectByType<PlayerSkull>();
             Assert.Same(player, skull.Player);
 
-            Item bandAid = GameManager.Runner.Spawn(Resources.Load<ItemData>("BandAid").ItemPrefab, skull.transform.position).GetComponent<Item>();
+            Item bandAid = SpawnItem("BandAid", skull.transform.position);
             skull.GetComponent<PlayerSkullReviveInteraction>().PerformInteraction(bandAid);
             EngineLoop.RunFrames(120);
             Assert.Equal(LifeState.Dead, player.LifeStatus.LifeState);
@@ -86,6 +87,34 @@ namespace Game.Tests
             Assert.True(skull == null && bandAid == null);
         }
     
+        [Fact]
+        public void A_skull_on_the_resurrection_table_revives_with_a_body_part_and_other_items_are_shot_back()
+        {
+            GameScene.StartSinglePlayer();
+            PlayerActor player = GameManager.LocalPlayer;
+            Request(player, LifeState.Dead);
+            Transform table = Object.FindAnyObjectByType<ResurrectionTable>().transform;
+            Item skull = Object.FindAnyObjectByType<PlayerSkull>().Item;
+            skull.SetPositionAndRotation(table.position, Quaternion.identity);
+
+            Item bandAid = SpawnItem("BandAid", table.position);
+            EngineLoop.RunFrames(60);
+            // The offering is refused: what lies on the table is shot back.
+            Assert.True(bandAid.RigidBody.linearVelocity.sqrMagnitude > 0f);
+            bandAid.Despawn();
+            skull.SetPositionAndRotation(table.position, Quaternion.identity);
+
+            Item bodyPart = SpawnItem("Restaurant/BodyPart", table.position);
+            EngineLoop.RunFrames(240);
+            Assert.Equal(LifeState.Dead, player.LifeStatus.LifeState);
+            Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Alive, 90));
+            EngineLoop.RunFrames(2);
+            Assert.True(bodyPart == null);
+        }
+
+        private static Item SpawnItem(string data, Vector3 position) =>
+            GameManager.Runner.Spawn(Resources.Load<ItemData>(data).ItemPrefab, position).GetComponent<Item>();
+
         [Fact]
         public void Death_spills_blood_that_fades_away_once_cleaned_and_a_plain_knockout_spills_none()
         {
@@ -134,6 +163,26 @@ namespace Game.Tests
             GameManager.Grill.GetComponentInChildren<GrillMoneyInputTrigger>().RequestFillWithMoney(Vector3.zero);
             EngineLoop.RunFrames(1);
             Assert.InRange(fuel.Fuel, before + 39.9f, before + 40f);
+        }
+
+        [Fact]
+        public void Bills_dropped_into_the_burning_grill_feed_it_and_anything_else_is_shot_back()
+        {
+            GameScene.StartSinglePlayer();
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.WaitingForPlayersToSelectRitual, 60));
+            SetState(GameState.RitualInProgress);
+            GrillFuel fuel = GameManager.Grill.Fuel;
+            Vector3 input = GameManager.Grill.transform.Find("MoneyInput").position;
+
+            float before = fuel.Fuel;
+            Item bill = GameManager.Runner.Spawn(Resources.Load<ItemData>("Restaurant/Money").ItemPrefab, input, null, null,
+                (runner, spawned) => spawned.GetComponent<MoneyThrowItemAction>().SetMaxCharges(2)).GetComponent<Item>();
+            Item bandAid = SpawnItem("BandAid", input);
+            EngineLoop.RunFrames(60);
+
+            Assert.True(bill == null);
+            Assert.InRange(fuel.Fuel, before + 79f, before + 80f);
+            Assert.True(bandAid != null && bandAid.RigidBody.linearVelocity.z > 0f);
         }
 
         [Fact]
