@@ -1,6 +1,7 @@
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.Health;
+using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
 using UnityEngine;
@@ -119,6 +120,42 @@ namespace Game.Tests
             InputSystem.Release("<Keyboard>/w");
 
             Assert.Equal(portals.Find("PortalB/Arrival").position.x, player.transform.position.x);
+        }
+
+        [Fact]
+        public void The_player_picks_an_item_up_drops_it_and_throws_it_harder_the_longer_the_key_is_held()
+        {
+            PlayerActor player = Start();
+            player.SetPosition(new Vector3(-20f, 0f, -20f));
+            Item bread = Spawn("Rituals/BreadItem", new Vector3(-20f, 1.6f, -18.5f));
+
+            Tap("<Keyboard>/f");
+            Item heldAfterPickup = player.Inventory.HeldItem;
+            Vector3 inHand = bread.transform.position;
+            Tap("<Keyboard>/q");
+            float dropSpeed = bread.RigidBody.linearVelocity.magnitude;
+            bool heldAfterDrop = bread.IsHeld;
+            bread.SetPositionAndRotation(new Vector3(-20f, 1.6f, -18.5f), Quaternion.identity);
+            EngineLoop.RunFrames(2);
+            Tap("<Keyboard>/f");
+            InputSystem.Press("<Keyboard>/q");
+            EngineLoop.RunFrames(150);
+            InputSystem.Release("<Keyboard>/q");
+            EngineLoop.RunFrames(5);
+
+            Assert.Same(bread, heldAfterPickup);
+            Assert.Equal(player.transform.Find("RightHand").position, inHand);
+            Assert.False(heldAfterDrop);
+            Assert.InRange(dropSpeed, 0f, 2f);
+            Assert.Null(player.Inventory.HeldItem);
+            Assert.Equal(12f, bread.RigidBody.linearVelocity.magnitude, 1);
+        }
+
+        private static Item Spawn(string prefab, Vector3 position)
+        {
+            Item item = GameManager.Runner.Spawn(Resources.Load<GameObject>(prefab), position).GetComponent<Item>();
+            EngineLoop.RunFrames(2);
+            return item;
         }
 
         /// <summary>
