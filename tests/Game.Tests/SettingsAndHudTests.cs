@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Bralezo.Scripts;
@@ -9,6 +10,7 @@ using FMOD;
 using Bralezo.Scripts.Input.ControlRebinding.UI;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Gameplay.UI;
+using Bralezo.Scripts.Gameplay.UI.PlayerActions.Controls;
 using Bralezo.Scripts.Audio.VoiceChat;
 using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Menus.PauseMenu;
@@ -18,6 +20,7 @@ using Fusion;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
+using HighlightPlus;
 using Photon.Voice.Unity;
 using TMPro;
 using UnityEngine;
@@ -394,6 +397,34 @@ namespace Game.Tests
             remote.GetComponentInChildren<FmodVoiceSpeaker>().EventInstance.getParameterByName("Voice_Volume", out float volume);
             Assert.Equal(0.3f, volume);
         }
+
+        [Fact]
+        public void Looking_at_an_item_names_it_highlights_it_and_hints_its_actions()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            GameObject hud = Hud();
+            Transform eyes = GameManager.LocalPlayer.transform.Find("CameraHandle");
+            NetworkObject book = GameManager.Runner.Spawn(Resources.Load<GameObject>("GuideBookItem"), eyes.position + eyes.forward);
+            Assert.True(EngineLoop.RunUntil(() => Find<TMP_Text>(hud, "Interaction/Name").text == "Guide book"
+                && Find<TMP_Text>(hud, "Interaction/Action/Name").text == "Pick up", 30));
+            Assert.Equal("F", Find<TMP_Text>(hud, "Interaction/Action/Shortcut").text);
+            Assert.Equal((1f, 1f), (Find<CanvasGroup>(hud, "Interaction").alpha, Find<CanvasGroup>(hud, "Crosshair/Standard").alpha));
+            var highlight = Find<HighlightEffect>(hud, "Highlight");
+            Assert.True(highlight.highlighted);
+            Assert.Same(book.transform, highlight.target);
+            Assert.Contains("Jump: Space bar", Hints(hud, "ActionHints"));
+
+            InputSystem.Press("<Keyboard>/f");
+            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.Inventory.IsHoldingItem, 30));
+            InputSystem.Release("<Keyboard>/f");
+            EngineLoop.RunFrames(5);
+            Assert.Equal(new[] { "Read: LMB" }, Hints(hud, "ItemHints"));
+            Assert.False(highlight.highlighted);
+        }
+
+        private static IEnumerable<string> Hints(GameObject hud, string list) => hud.transform.Find(list).GetComponentsInChildren<PlayerActionContextInfoControl>()
+            .Select(row => row.transform.Find("Name").GetComponent<TMP_Text>().text + ": " + row.transform.Find("Shortcut").GetComponent<TMP_Text>().text);
 
         private static GameObject Hud() => Object.FindAnyObjectByType<PauseMenuPanel>().transform.root.gameObject;
 
