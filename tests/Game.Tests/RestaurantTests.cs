@@ -12,6 +12,10 @@ using Host;
 using Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
+using Bralezo.Scripts.Audio;
+using Bralezo.Scripts.CharacterController.Interactables;
+using Bralezo.Scripts.Gameplay.Characters.Roles.Party;
+using FMODUnity;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -188,6 +192,50 @@ namespace Game.Tests
             Assert.Null(Object.FindAnyObjectByType<FoodPlate>());
             Assert.All(pair.Append(money), item => Assert.NotEqual(Vector3.zero, item.RigidBody.linearVelocity));
             Assert.DoesNotContain(Object.FindObjectsByType<Item>(), item => item.Data.UniqueId == "ritual-eye");
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void A_music_lover_unlocked_after_a_ritual_plays_the_jukebox_which_distracts_guests_and_ducks_the_music()
+        {
+            var party = OpenRestaurant();
+            var jukebox = Object.FindAnyObjectByType<Jukebox>();
+            var music = GameObject.Find("Music").GetComponent<StudioEventEmitter>();
+            Resources.Load<NetworkedEventConfig>("Rituals/EventRitualCompleted").Publish();
+            EngineLoop.RunFrame();
+            Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty(Resources.Load<CustomerPartyType>("Restaurant/PartyMusicLover"));
+
+            Assert.True(EngineLoop.RunUntil(() => jukebox.IsPlaying, 1200));
+            var lover = GameManager.NpcActors.Actors.Single(npc => npc.CustomerData.NpcProfile.UniqueId == "customer-profile-music-lover");
+            Assert.True(Vector3.Distance(lover.transform.position, jukebox.NpcInteractionDestination.WalkToPoint.position) < 0.5f);
+            EngineLoop.RunFrames(60);
+            music.EventInstance.getVolume(out float ducked);
+            Assert.Equal(0f, ducked);
+            Assert.All(party, npc => Assert.Equal(jukebox.transform.Find("Model").position, npc.LookAtSource.GetLookAtTarget()));
+
+            Assert.True(EngineLoop.RunUntil(() => !jukebox.IsPlaying, 1500));
+            EngineLoop.RunFrames(120);
+            music.EventInstance.getVolume(out float restored);
+            Assert.Equal(1f, restored);
+            Assert.NotEqual(jukebox.transform.Find("Model").position, party[0].LookAtSource.GetLookAtTarget());
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void A_coin_starts_the_jukebox_only_while_it_is_idle()
+        {
+            GameScene.StartSinglePlayer();
+            var jukebox = Object.FindAnyObjectByType<Jukebox>();
+            var coin = SpawnItems("Restaurant/MoneyItem", Vector3.zero)[0];
+            var plate = SpawnItems("Restaurant/FoodPlate", Vector3.zero)[0];
+
+            Assert.False(jukebox.CanInteractWith(plate));
+            Assert.True(jukebox.CanInteractWith(coin));
+            jukebox.PerformInteraction(coin);
+            EngineLoop.RunFrames(2);
+            Assert.True(jukebox.IsPlaying);
+            Assert.True(jukebox.GetComponent<BaseSoundEvent>().IsPlaying());
+            Assert.False(jukebox.CanInteractWith(coin));
             GameScene.AssertNoErrors();
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Events (working: events hold their runtime listeners and call them in order, after the
 // calls wired in the inspector: an asset's "m_Calls", each a target object, a public method name and an optional
-// "argument": the one value passed instead of the event's own).
+// "argument": the one value passed instead of the event's own, an asset's name for an object parameter).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -71,7 +71,9 @@ namespace UnityEngine.Events
         }
 
         private static object Convert(string value, Type type) =>
-            type.IsEnum ? Enum.Parse(type, value) : System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            type.IsEnum ? Enum.Parse(type, value)
+            : typeof(Object).IsAssignableFrom(type) ? Resources.Load(value, type)
+            : System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
     }
 
     [Serializable]
