@@ -1,16 +1,22 @@
 using System.Collections.Generic;
 using System.Linq;
 using Bralezo.Scripts;
+using Bralezo.Scripts.Audio;
+using Bralezo.Scripts.CharacterController.Abilities.Emote;
+using Bralezo.Scripts.Environment;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Rituals;
 using Bralezo.Scripts.Menus.Popups;
+using Bralezo.Scripts.Menus.Popups.Implementations;
+using GodspearP.UIElements;
 using Bralezo.Scripts.Utils;
 using TMPro;
 using UnityEngine;
 using Xunit;
 using Assert = Xunit.Assert;
+using Object = UnityEngine.Object;
 using GameState = Bralezo.Scripts.GameStateManager.GameState;
 
 namespace Game.Tests
@@ -38,6 +44,9 @@ namespace Game.Tests
         private static void StartSelection()
         {
             GameScene.StartSinglePlayer();
+            var intro = Object.FindAnyObjectByType<IntroPopup>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => intro.IsOpen, 600));
+            intro.transform.Find("SkipButton").GetComponent<ClickableElement>().Click();
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualSelection, 300), string.Join("\n", GameScene.Errors));
         }
 
@@ -130,6 +139,98 @@ namespace Game.Tests
             Assert.Same(eyes, ritual.Ritual);
             Assert.Equal(new[] { ("Eye", 3), ("Bread", 2) }, ritual.ComputedRequirements.Select(r => (r.ItemData.Name, r.Amount)));
             Assert.Equal(5, ritual.MoneyRequired);
+        }
+
+        /// <summary>
+        /// Starts the god's ritual, brings its one bread and its money, and gathers in the ritual room.
+        /// </summary>
+        private static void StartCeremony(Gods god = Gods.GoldenFreye)
+        {
+            StartRitual(god);
+            MoveTo("SpawnPoint");
+            SpawnOffering("Bread", 1);
+            Find("Grill/MoneyInput").GetComponent<GrillMoneyInputTrigger>().RequestFillWithMoney(At("Grill"));
+            EngineLoop.RunFrames(10);
+            MoveTo("Rituals/RitualRoom");
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualReadyToComplete, 120), State.ToString());
+        }
+
+        [Fact]
+        public void Dancing_the_ghosts_emote_in_its_circle_completes_the_ritual_and_grants_its_reward()
+        {
+            StartCeremony();
+            RuntimeRitual ritual = GameManager.Ritual.ActiveRuntimeRitual.Value;
+            EngineLoop.RunFrames(5);
+            Assert.Empty(GameManager.Items.ActiveItems);
+            Assert.NotNull(Object.FindAnyObjectByType<RitualCompletionEffectBloodTornado>());
+
+            GameObject ghost = Object.FindObjectsByType<RitualDanceGhost>().Select(g => g.gameObject)
+                .Single(g => g.transform.Find("Indicator/Name").gameObject.activeSelf);
+            Assert.Equal(GameManager.LocalPlayer.PlayerName, ghost.transform.Find("Indicator/Name").GetComponent<TMP_Text>().text);
+            GameManager.LocalPlayer.SetPosition(ghost.transform.position);
+            GameManager.LocalPlayer.GetComponent<ActorEmoteAbility>().SetEmoteInput(1);
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualCompleted, 600), State.ToString());
+
+            Assert.True(1 == GameManager.Ritual.CompletedRitualsCount, string.Join("\n", GameScene.Errors));
+            EngineLoop.RunFrames(3);
+            Assert.Equal(1, GameManager.God.GetGodProgress(Gods.GoldenFreye).RitualsCompleted);
+            Assert.Contains(ritual.Reward, GameManager.Rewards.GrantedRewards);
+            var popup = Object.FindAnyObjectByType<RewardGrantedPopup>(FindObjectsInactive.Include);
+            var description = popup.transform.Find("Background/Description").GetComponent<TMP_Text>();
+            Assert.True(EngineLoop.RunUntil(() => popup.IsOpen && description.text == ritual.Reward.RewardGrantedMessage, 1200), description.text);
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualSelection, 300));
+            AssertNoRitualErrors();
+        }
+
+        private static bool PopupShows(string title, string message)
+        {
+            var popup = Object.FindAnyObjectByType<RewardGrantedPopup>(FindObjectsInactive.Include);
+            return EngineLoop.RunUntil(() => popup.IsOpen && popup.transform.Find("Background/Title").GetComponent<TMP_Text>().text == title
+                && popup.transform.Find("Background/Description").GetComponent<TMP_Text>().text == message, 1200);
+        }
+
+        [Fact]
+        public void The_wrath_falls_when_the_ritual_starts_and_rewards_spawn_items_change_game_values_and_publish_events()
+        {
+            StartRitual();
+            RitualRewardConfiguration wrath = GameManager.Ritual.ActiveRuntimeRitual.Value.Wrath;
+            Assert.Contains(wrath, GameManager.Rewards.GrantedRewards);
+            Assert.True(PopupShows("Wrath", wrath.RewardGrantedMessage));
+
+            var events = new List<string>();
+            GameManager.NetworkedEvents.OnEventPublished += config => events.Add(config.Key);
+            var bread = Resources.Load<RitualRewardConfiguration>("Rituals/RewardBread");
+            new GrantRewardEvent { Reward = bread, God = Gods.GoldenFreye, Position = At("Rituals/RewardSpawnPoint") }.Publish();
+            GameManager.Rewards.GrantReward(Resources.Load<RitualRewardConfiguration>("Rituals/RewardSlowerBurn"));
+            GameManager.Rewards.GrantReward(Resources.Load<RitualRewardConfiguration>("Rituals/WrathMeteors"));
+            EngineLoop.RunFrames(5);
+
+            Assert.Equal(2, GameManager.Items.ActiveItems.Count(item => item.Data.Name == "Bread" && Vector3.Distance(item.transform.position, At("Rituals/RewardSpawnPoint")) < 1f));
+            Assert.Equal(0.8f, GameManager.Settings.SharedGameValues.MoneyBurnRate.Value, 3);
+            Assert.Equal(new[] { "MeteorShower" }, events);
+            Assert.True(PopupShows("Reward", bread.RewardGrantedMessage));
+            AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void The_chosen_god_tints_the_offerings_and_a_big_god_appears_through_its_rift_greets_and_leaves()
+        {
+            StartRitual(Gods.GourdOnRamsEye);
+            var colors = Resources.Load<GodColorSetScriptableObject>("Rituals/GodColors").GodColors;
+            var tint = new MaterialPropertyBlock();
+            Find("Rituals/DropZone/Visual").GetComponent<Renderer>().GetPropertyBlock(tint);
+            Assert.Equal((Color)colors[Gods.GourdOnRamsEye], tint.Colors[Shader.PropertyToID("_Color")]);
+
+            GameObject god = Find("Rituals/BigGods/AllSeeingRibEye/God");
+            Assert.False(god.activeSelf);
+            GameManager.God.BigGodsManager.ActivateGod(Gods.AllSeeingRibEye, 1f);
+            EngineLoop.RunFrames(90);
+            Assert.True(god.activeSelf);
+            Assert.True(Find("Rituals/BigGods/AllSeeingRibEye").GetComponent<GodVoiceLinePlayer>().IsVoiceLinePlaying);
+
+            GameManager.God.BigGodsManager.DeactivateGod(Gods.AllSeeingRibEye, BigGodsManager.GodDeactivationReason.CurseFinished);
+            Assert.True(EngineLoop.RunUntil(() => !god.activeSelf, 600));
+            AssertNoRitualErrors();
         }
 
         [Fact]
