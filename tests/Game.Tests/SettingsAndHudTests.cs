@@ -8,6 +8,8 @@ using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Gameplay;
 using FMOD;
 using Bralezo.Scripts.Input.ControlRebinding.UI;
+using Bralezo.Scripts.CharacterController.NPC;
+using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Gameplay.UI;
 using Bralezo.Scripts.Gameplay.UI.PlayerActions.Controls;
@@ -421,6 +423,31 @@ namespace Game.Tests
             EngineLoop.RunFrames(5);
             Assert.Equal(new[] { "Read: LMB" }, Hints(hud, "ItemHints"));
             Assert.False(highlight.highlighted);
+        }
+
+        [Fact]
+        public void Crosshair_and_overlay_show_the_local_player_when_an_npc_watches_and_what_it_holds()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            GameObject hud = Hud();
+            PlayerActor player = GameManager.LocalPlayer;
+            var book = GameManager.Runner.Spawn(Resources.Load<GameObject>("GuideBookItem"), Vector3.forward).GetComponent<Item>();
+            EngineLoop.RunFrames(2);
+            player.Inventory.RequestPickupItem(book);
+            var npc = GameManager.Runner.Spawn(Resources.Load<GameObject>("Restaurant/Customer"), new Vector3(0f, 0f, 5f)).GetComponent<NpcActor>();
+            EngineLoop.RunFrames(5);
+            Assert.Equal("GuideBookIcon", Find<Image>(hud, "Suspicion/ItemIcon").sprite.name);
+
+            GameManager.SuspiciousObjects.AddObserver(player.SuspiciousActor, npc);
+            EngineLoop.RunFrame();
+            Assert.Equal((0f, 1f), (Find<CanvasGroup>(hud, "Crosshair/Standard").alpha, Find<CanvasGroup>(hud, "Crosshair/Suspicious").alpha));
+            Assert.Equal("CrosshairSuspicious", Find<Image>(hud, "Crosshair/Suspicious").sprite.name);
+            GameManager.SuspiciousObjects.RemoveObserver(player.SuspiciousActor, npc);
+            EngineLoop.RunFrames(5);
+            Assert.Equal(("CrosshairWatched", 0f), (Find<Image>(hud, "Crosshair/Suspicious").sprite.name, Find<CanvasGroup>(hud, "Crosshair/Standard").alpha));
+            EngineLoop.RunFrames(40);
+            Assert.Equal((1f, 0f), (Find<CanvasGroup>(hud, "Crosshair/Standard").alpha, Find<CanvasGroup>(hud, "Crosshair/Suspicious").alpha));
         }
 
         private static IEnumerable<string> Hints(GameObject hud, string list) => hud.transform.Find(list).GetComponentsInChildren<PlayerActionContextInfoControl>()
