@@ -1,4 +1,9 @@
+using System.Linq;
+using Bralezo.Scripts;
+using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.CharacterController;
+using Bralezo.Scripts.CharacterController.NPC;
+using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory;
@@ -149,6 +154,61 @@ namespace Game.Tests
             Assert.InRange(dropSpeed, 0f, 2f);
             Assert.Null(player.Inventory.HeldItem);
             Assert.Equal(12f, bread.RigidBody.linearVelocity.magnitude, 1);
+        }
+
+        [Fact]
+        public void A_held_cleaver_knocks_a_customer_out_then_kills_it()
+        {
+            PlayerActor player = Start();
+            GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
+            Transform sign = Object.FindAnyObjectByType<OpenCloseSign>().transform;
+            player.SetPosition(new Vector3(sign.position.x, 0f, sign.position.z - 0.5f));
+            EngineLoop.RunFrames(5);
+            Tap("<Keyboard>/e");
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Any(npc => npc.CustomerData.IsSeated), 1500));
+            NpcActor customer = GameManager.NpcActors.Actors.First(npc => npc.CustomerData.IsSeated);
+            Vector3 toCustomer = Vector3.Scale(customer.transform.position - player.transform.position, new Vector3(1f, 0f, 1f)).normalized;
+            player.SetPosition(customer.transform.position - toCustomer + Vector3.down * customer.transform.position.y);
+            player.SetRotation(Quaternion.LookRotation(toCustomer));
+            Spawn("Items/CleaverItem", player.transform.position + Vector3.up * 1.6f + toCustomer * 0.5f);
+            Tap("<Keyboard>/f");
+
+            Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(40);
+            LifeState afterFirstHit = customer.LifeStatus.LifeState;
+            Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(40);
+
+            Assert.Equal(LifeState.KnockedOut, afterFirstHit);
+            Assert.Equal(LifeState.Dead, customer.LifeStatus.LifeState);
+        }
+
+        [Fact]
+        public void A_held_airhorn_honks_and_shakes_the_camera_for_at_least_its_minimum_time()
+        {
+            PlayerActor player = Start();
+            Transform camera = Object.Instantiate(Layout("PlayerCamera")).GetComponentInChildren<Camera>().transform;
+            player.SetPosition(new Vector3(-20f, 0f, -20f));
+            BaseSoundEvent honk = Spawn("Items/AirhornItem", new Vector3(-20f, 1.6f, -19f)).GetComponentInChildren<BaseSoundEvent>();
+            Tap("<Keyboard>/f");
+
+            float shake = 0f;
+            InputSystem.Press("<Mouse>/leftButton");
+            EngineLoop.RunFrames(3);
+            InputSystem.Release("<Mouse>/leftButton");
+            for (int frame = 0; frame < 10; frame++)
+            {
+                EngineLoop.RunFrame();
+                shake = Mathf.Max(shake, camera.localPosition.magnitude);
+            }
+
+            bool honkingAfterRelease = honk.IsPlaying();
+            EngineLoop.RunFrames(30);
+
+            Assert.True(honkingAfterRelease);
+            Assert.True(shake > 0.01f, $"shake {shake}");
+            Assert.False(honk.IsPlaying());
+            Assert.Equal(Vector3.zero, camera.localPosition);
         }
 
         private static Item Spawn(string prefab, Vector3 position)
