@@ -152,6 +152,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Microphone_mode_decides_when_the_local_players_voice_is_sent()
+        {
+            GameScene.StartSinglePlayer();
+            SkipIntro();
+            GameObject menu = LayOut("Settings");
+            var mode = Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/MicrophoneMode");
+            var recorder = GameManager.LocalPlayer.GetComponentInChildren<Recorder>();
+            EngineLoop.RunFrame();
+            Assert.True(recorder.TransmitEnabled);
+
+            Assert.False(Hud().transform.Find("PushToTalk/Container").gameObject.activeSelf);
+            mode.value = (int)MicrophoneMode.PushToTalk;
+            EngineLoop.RunFrame();
+            Assert.False(recorder.TransmitEnabled);
+            Assert.Equal("push to talk: V", $"{Find<TMP_Text>(Hud(), "PushToTalk/Container/Label").text}: {Find<TMP_Text>(Hud(), "PushToTalk/Container/Shortcut").text}");
+            InputSystem.Press("<Keyboard>/v");
+            EngineLoop.RunFrame();
+            Assert.True(recorder.TransmitEnabled);
+            mode.value = (int)MicrophoneMode.PushToMute;
+            EngineLoop.RunFrame();
+            Assert.False(recorder.TransmitEnabled);
+            InputSystem.Release("<Keyboard>/v");
+            EngineLoop.RunFrame();
+            Assert.True(recorder.TransmitEnabled);
+        }
+
+        [Fact]
         public void Rebinding_a_control_is_saved_and_restore_defaults_removes_it()
         {
             GameScene.StartSinglePlayer();
@@ -376,7 +403,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Player_list_shows_who_is_in_the_room_and_sets_a_remote_players_voice_volume()
+        public void Player_list_and_name_tags_show_who_is_in_the_room_and_a_remote_voice_is_turned_down()
         {
             GameScene.Boot();
             BralezoLifeCycleManager.HostGame(() => throw new InvalidOperationException("Hosting failed."));
@@ -398,6 +425,12 @@ namespace Game.Tests
             Assert.Equal(0.3f, GlobalGameSettings.GetVolumeMultiplier(remote.Object.InputAuthority));
             remote.GetComponentInChildren<FmodVoiceSpeaker>().EventInstance.getParameterByName("Voice_Volume", out float volume);
             Assert.Equal(0.3f, volume);
+
+            GameObject remoteName = remote.transform.Find("AboveHead/Name").gameObject;
+            Assert.Equal((true, remote.PlayerName.Value), (remoteName.activeSelf, remoteName.GetComponent<TMP_Text>().text));
+            Assert.False(GameManager.LocalPlayer.transform.Find("AboveHead/Name").gameObject.activeSelf);
+            LocalGameSettings.RuntimeSettings.ShowPlayerNames.Set(false);
+            Assert.False(remoteName.activeSelf);
         }
 
         [Fact]
