@@ -68,7 +68,10 @@ namespace Bralezo.Scripts.EditorTools
         {
             foreach (ushort id in GodspearP.BasicUtilities.Utils.GetUShortCollection())
             {
+                // A god has one running event, so the first transition is the whole of it; going
+                // on would repeat it for every other ushort the collection holds.
                 GameManager.God.GodEvents.TransitionGodEvent(god, state);
+                break;
             }
         }
     }

@@ -347,5 +347,26 @@ namespace Game.Tests
             Assert.True(GameManager.Input.IsCharacterControlsEnabled);
             Assert.Contains(GameScene.Errors, error => error.Contains("Speed must be between 0.05 and 200."));
         }
+    
+        [Theory]
+        [InlineData("eventcancel", Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Cancelled)]
+        [InlineData("eventfail", Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Failed)]
+        [InlineData("eventfinish", Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Succeeded)]
+        public void Typed_god_event_commands_launch_an_event_for_a_god_and_leave_it_in_the_typed_state(string command, Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState state)
+        {
+            StartWith("Console");
+            var godEvents = GameManager.God.GodEvents;
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.GameStateManager.CurrentGameState.Value == GameStateManager.GameState.RitualSelection, 300));
+
+            QuantumConsoleProcessor.InvokeCommand("eventstart god-event-mist GoldenFreye");
+            var godEvent = Assert.Single(godEvents.ActiveGodEvents);
+            Assert.Equal((Gods.GoldenFreye, "GodEventMist"), (godEvent.God, godEvent.EventConfiguration.name));
+            Assert.True(EngineLoop.RunUntil(() => godEvent.State == Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Running, 600));
+
+            int frame = Time.frameCount;
+            QuantumConsoleProcessor.InvokeCommand($"{command} GoldenFreye");
+            Assert.Equal(frame, Time.frameCount);
+            Assert.Equal(state, godEvent.State);
+        }
     }
 }
