@@ -217,10 +217,13 @@ namespace Game.Tests
         {
             GameScene.StartSinglePlayer();
             PlayerActor player = GameManager.LocalPlayer;
+            GameManager.Ritual.CompleteRitual(Resources.Load<RitualConfiguration>("Rituals/RitualBreadOffering"), Gods.GourdOnRamsEye);
 
             Request(player, LifeState.Dead);
             Assert.Equal(GameState.GameOver, State);
-            Assert.True(Object.FindAnyObjectByType<GameOverPanel>().IsOpen);
+            var panel = Object.FindAnyObjectByType<GameOverPanel>();
+            Assert.True(panel.IsOpen);
+            Assert.Equal("Rituals Completed for the Gourdon Ramseye (1/10)", panel.transform.Find("Progress/Count").GetComponent<TMP_Text>().text);
             Assert.False(GameManager.ActiveRunData.IsBusy);
 
             EngineLoop.RunFrames(70);
