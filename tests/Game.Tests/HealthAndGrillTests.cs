@@ -46,15 +46,21 @@ namespace Game.Tests
         [Fact]
         public void Pulling_the_grill_lever_opens_the_grill_and_pushing_it_closes_it()
         {
-            GameScene.StartSinglePlayer();
-            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, 600);
-            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
+            StartAndSkipIntro();
             GameManager.LocalPlayer.SetPosition(GameManager.Grill.transform.Find("Lever").position + new Vector3(0f, 0f, -0.5f));
 
             PressInteract();
             Assert.True(GameManager.Grill.IsOpen);
             PressInteract();
             Assert.False(GameManager.Grill.IsOpen);
+        }
+
+        private static PlayerActor StartAndSkipIntro()
+        {
+            GameScene.StartSinglePlayer();
+            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, 600);
+            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
+            return GameManager.LocalPlayer;
         }
 
         private static void PressInteract()
@@ -112,11 +118,45 @@ namespace Game.Tests
             Assert.True(bodyPart == null);
         }
 
+        [Fact]
+        public void A_held_mop_cleans_the_blood_the_player_looks_at()
+        {
+            PlayerActor player = StartAndSkipIntro();
+            QuantumConsoleProcessor.InvokeCommand("spawn-blood");
+            EngineLoop.RunFrames(2);
+            CleanableBlood blood = Object.FindObjectsByType<CleanableBlood>()[0];
+            Vector3 eye = player.transform.Find("CameraHandle").localPosition;
+
+            // Stand back from the puddle with a mop before the eyes: pick it up, then look 60 degrees down at the puddle.
+            player.SetPosition(blood.transform.position - new Vector3(0f, blood.transform.position.y, (eye.y - blood.transform.position.y) / (float)System.Math.Tan(System.Math.PI / 3)));
+            EngineLoop.RunFrames(2);
+            Item mop = SpawnItem("Mop", player.transform.position + eye + Vector3.forward * 0.8f);
+            EngineLoop.RunFrames(3);
+            Hold("<Keyboard>/f", 5);
+            Assert.True(mop.IsHeld);
+            InputSystem.Set("<Mouse>/delta", new Vector2(0f, -60f));
+            EngineLoop.RunFrames(2);
+            Assert.Same(blood, player.LookAt.DetectedObject);
+
+            Hold("<Mouse>/leftButton", 60);
+            Assert.InRange(blood.AmountCleaned, 0.4f, 0.6f);
+            Hold("<Mouse>/leftButton", 180);
+            Assert.True(EngineLoop.RunUntil(() => blood == null, 60));
+        }
+
+        private static void Hold(string control, int frames)
+        {
+            InputSystem.Press(control);
+            EngineLoop.RunFrames(frames);
+            InputSystem.Release(control);
+            EngineLoop.RunFrames(2);
+        }
+
         private static Item SpawnItem(string data, Vector3 position) =>
             GameManager.Runner.Spawn(Resources.Load<ItemData>(data).ItemPrefab, position).GetComponent<Item>();
 
         [Fact]
-        public void Death_spills_blood_that_fades_away_once_cleaned_and_a_plain_knockout_spills_none()
+        public void Death_spills_blood_and_a_plain_knockout_spills_none()
         {
             GameScene.StartSinglePlayer();
             PlayerActor player = GameManager.LocalPlayer;
@@ -128,13 +168,6 @@ namespace Game.Tests
             CleanableBlood[] blood = Object.FindObjectsByType<CleanableBlood>();
             // Two to four puddles, halved in a game of two players or fewer.
             Assert.InRange(blood.Length, 1, 2);
-
-            blood[0].Clean(0.5f);
-            EngineLoop.RunFrames(60);
-            Assert.True(blood[0] != null && blood[0].CanBeCleaned);
-            blood[0].Clean(0.5f);
-            EngineLoop.RunFrames(60);
-            Assert.True(blood[0] == null);
         }
     
         [Fact]
