@@ -2,11 +2,13 @@ using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.CharacterController;
+using Bralezo.Scripts.CharacterController.Abilities.Emote;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory;
+using Bralezo.Scripts.Menus.EmoteMenu;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
 using UnityEngine;
@@ -209,6 +211,40 @@ namespace Game.Tests
             Assert.True(shake > 0.01f, $"shake {shake}");
             Assert.False(honk.IsPlaying());
             Assert.Equal(Vector3.zero, camera.localPosition);
+        }
+
+        [Fact]
+        public void The_emote_wheel_opens_while_standing_and_its_chosen_slice_plays_that_emote()
+        {
+            PlayerActor player = Start();
+            EmoteMenuPanel wheel = Object.FindAnyObjectByType<EmoteMenuPanel>();
+            ActorEmoteAbility emote = player.GetComponent<ActorEmoteAbility>();
+            InputSystem.Press("<Keyboard>/w");
+            EngineLoop.RunFrames(10);
+            InputSystem.Press("<Keyboard>/t");
+            EngineLoop.RunFrames(2);
+            bool openedWhileWalking = wheel.IsOpen;
+            InputSystem.Release("<Keyboard>/t");
+            InputSystem.Release("<Keyboard>/w");
+            EngineLoop.RunUntil(() => emote.AllowedToEmote, 120);
+
+            InputSystem.Press("<Keyboard>/t");
+            EngineLoop.RunFrames(2);
+            bool opened = wheel.IsOpen;
+            InputSystem.Set("<Gamepad>/leftStick", new Vector2(0f, -1f));
+            EngineLoop.RunFrames(2);
+            EmoteSlice chosen = wheel.SpawnedEmoteSlices.Single(slice => slice.Slice.IsSelected).Slice;
+            InputSystem.Release("<Keyboard>/t");
+            InputSystem.Set("<Gamepad>/leftStick", Vector2.zero);
+            EngineLoop.RunFrames(5);
+
+            Assert.False(openedWhileWalking);
+            Assert.True(opened);
+            Assert.False(wheel.IsOpen);
+            Assert.True(emote.IsAbilityActive);
+            Assert.Equal(chosen.Config.EmoteIndex, emote.CurrentEmoteId);
+            Assert.Equal(chosen.Config.EmoteIndex, player.Animator.GetInteger("EmoteId"));
+            Assert.True(GameManager.Input.IsCharacterControlsEnabled);
         }
 
         private static Item Spawn(string prefab, Vector3 position)
