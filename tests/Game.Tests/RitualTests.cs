@@ -10,6 +10,7 @@ using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Rituals;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
+using Bralezo.Scripts.Menus.Popups.Implementations.AchievementPopup;
 using GodspearP.UIElements;
 using Bralezo.Scripts.Utils;
 using TMPro;
@@ -142,11 +143,19 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Starts the god's ritual, brings its one bread and its money, and gathers in the ritual room.
+        /// Starts the god's ritual and gathers for its ceremony.
         /// </summary>
         private static void StartCeremony(Gods god = Gods.GoldenFreye)
         {
             StartRitual(god);
+            GatherForTheCeremony();
+        }
+
+        /// <summary>
+        /// Brings the ritual's one bread and its money, then gathers in the ritual room.
+        /// </summary>
+        private static void GatherForTheCeremony()
+        {
             MoveTo("SpawnPoint");
             SpawnOffering("Bread", 1);
             Find("Grill/MoneyInput").GetComponent<GrillMoneyInputTrigger>().RequestFillWithMoney(At("Grill"));
@@ -231,6 +240,61 @@ namespace Game.Tests
             GameManager.God.BigGodsManager.DeactivateGod(Gods.AllSeeingRibEye, BigGodsManager.GodDeactivationReason.CurseFinished);
             Assert.True(EngineLoop.RunUntil(() => !god.activeSelf, 600));
             AssertNoRitualErrors();
+        }
+
+        /// <summary>
+        /// Which of the ritual room door's sounds plays since the last call: the door's "Open" or "Close".
+        /// </summary>
+        private static string DoorMoved()
+        {
+            var open = Find("Rituals/Door/OpenSound").GetComponent<BaseSoundEvent>();
+            var close = Find("Rituals/Door/CloseSound").GetComponent<BaseSoundEvent>();
+            string moved = open.IsPlaying() ? close.IsPlaying() ? "Both" : "Open" : close.IsPlaying() ? "Close" : "None";
+            open.Stop();
+            close.Stop();
+            return moved;
+        }
+
+        [Fact]
+        public void The_ritual_room_closes_for_the_vote_the_ceremony_and_under_the_hallway_fire_wrath_and_opens_while_the_ritual_runs()
+        {
+            StartSelection();
+            EngineLoop.RunFrames(90);
+            Assert.True(Find("FireHallway/KillZone").activeSelf);
+            MoveTo("Rituals/StatueGoldenFreye");
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualInProgress, 600));
+            var hallwayFire = GameManager.Settings.SharedGameValues.ToggleHallwayFire;
+            hallwayFire.Set(false);
+            EngineLoop.RunFrames(90);
+            Assert.False(Find("FireHallway/KillZone").activeSelf);
+
+            DoorMoved();
+            hallwayFire.Set(true);
+            Assert.Equal("Close", DoorMoved());
+            hallwayFire.Set(false);
+            Assert.Equal("Open", DoorMoved());
+
+            GatherForTheCeremony();
+            Assert.Equal("Close", DoorMoved());
+        }
+
+        [Fact]
+        public void An_ingredient_first_seen_during_a_ritual_is_announced_as_discovered_once()
+        {
+            StartSelection();
+            SpawnOffering("Eye", 1);
+            MoveTo("Rituals/StatueGoldenFreye");
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualInProgress, 600));
+            var popup = Object.FindAnyObjectByType<AchievementPopup>(FindObjectsInactive.Include);
+            var description = popup.transform.Find("Description").GetComponent<TMP_Text>();
+            Assert.False(EngineLoop.RunUntil(() => popup.IsOpen, 300));
+
+            SpawnOffering("Bread", 1);
+            Assert.True(EngineLoop.RunUntil(() => popup.IsOpen, 300));
+            Assert.Equal(("Ingredient Discovered", "Bread"), (popup.transform.Find("Title").GetComponent<TMP_Text>().text, description.text));
+            Assert.True(EngineLoop.RunUntil(() => !popup.IsOpen, 600));
+            SpawnOffering("Bread", 1);
+            Assert.False(EngineLoop.RunUntil(() => popup.IsOpen, 300));
         }
 
         [Fact]
