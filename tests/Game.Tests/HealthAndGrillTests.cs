@@ -201,9 +201,7 @@ namespace Game.Tests
         [Fact]
         public void Bills_dropped_into_the_burning_grill_feed_it_and_anything_else_is_shot_back()
         {
-            GameScene.StartSinglePlayer();
-            Assert.True(EngineLoop.RunUntil(() => State == GameState.WaitingForPlayersToSelectRitual, 60));
-            SetState(GameState.RitualInProgress);
+            StartRitual();
             GrillFuel fuel = GameManager.Grill.Fuel;
             Vector3 input = GameManager.Grill.transform.Find("MoneyInput").position;
 
@@ -346,11 +344,9 @@ namespace Game.Tests
         [Fact]
         public void Under_the_hallway_fire_wrath_the_open_grill_sets_the_hallway_ablaze_and_it_kills()
         {
-            GameScene.StartSinglePlayer();
+            StartRitual();
             PlayerActor player = GameManager.LocalPlayer;
             Transform hallway = Object.FindAnyObjectByType<RitualFireHallway>().transform;
-            Assert.True(EngineLoop.RunUntil(() => State == GameState.WaitingForPlayersToSelectRitual, 60));
-            SetState(GameState.RitualInProgress);
             player.SetPosition(hallway.position);
             EngineLoop.RunFrames(120);
             Assert.True(GameManager.Grill.IsOpen);
@@ -363,11 +359,19 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 30));
         }
 
-        private static void StartRitualWithEmptyGrill()
+        /// <summary>
+        /// Starts a single-player run and, once it waits for a ritual to be selected, moves it on to a running ritual.
+        /// </summary>
+        private static void StartRitual()
         {
             GameScene.StartSinglePlayer();
             Assert.True(EngineLoop.RunUntil(() => State == GameState.WaitingForPlayersToSelectRitual, 60));
             SetState(GameState.RitualInProgress);
+        }
+
+        private static void StartRitualWithEmptyGrill()
+        {
+            StartRitual();
             var published = new List<NetworkedEventConfig>();
             GameManager.NetworkedEvents.OnEventPublished += published.Add;
             QuantumConsoleProcessor.InvokeCommand("grillempty");
