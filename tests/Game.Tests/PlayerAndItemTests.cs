@@ -2,7 +2,9 @@ using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.CharacterController;
+using Bralezo.Scripts.CharacterController.Abilities.Chant;
 using Bralezo.Scripts.CharacterController.Abilities.Emote;
+using Bralezo.Scripts.Gameplay.Characters;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Bralezo.Scripts.Gameplay;
@@ -57,6 +59,7 @@ namespace Game.Tests
             Assert.True(sprinted > walked * 1.3f, $"walked {walked}, sprinted {sprinted}");
             Assert.Equal(new Vector2(10f, 30f), player.KCC.GetLookRotation());
             Assert.True(player.IsCrouching);
+            GameScene.AssertNoErrors();
         }
     
         [Fact]
@@ -162,17 +165,8 @@ namespace Game.Tests
         public void A_held_cleaver_knocks_a_customer_out_then_kills_it()
         {
             PlayerActor player = Start();
-            GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
-            Transform sign = Object.FindAnyObjectByType<OpenCloseSign>().transform;
-            player.SetPosition(new Vector3(sign.position.x, 0f, sign.position.z - 0.5f));
-            EngineLoop.RunFrames(5);
-            Tap("<Keyboard>/e");
-            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Any(npc => npc.CustomerData.IsSeated), 1500));
-            NpcActor customer = GameManager.NpcActors.Actors.First(npc => npc.CustomerData.IsSeated);
-            Vector3 toCustomer = Vector3.Scale(customer.transform.position - player.transform.position, new Vector3(1f, 0f, 1f)).normalized;
-            player.SetPosition(customer.transform.position - toCustomer + Vector3.down * customer.transform.position.y);
-            player.SetRotation(Quaternion.LookRotation(toCustomer));
-            Spawn("Items/CleaverItem", player.transform.position + Vector3.up * 1.6f + toCustomer * 0.5f);
+            NpcActor customer = FaceSeatedCustomer(player);
+            Spawn("Items/CleaverItem", player.transform.position + Vector3.up * 1.6f + player.transform.forward * 0.5f);
             Tap("<Keyboard>/f");
 
             Tap("<Mouse>/leftButton");
@@ -245,6 +239,56 @@ namespace Game.Tests
             Assert.Equal(chosen.Config.EmoteIndex, emote.CurrentEmoteId);
             Assert.Equal(chosen.Config.EmoteIndex, player.Animator.GetInteger("EmoteId"));
             Assert.True(GameManager.Input.IsCharacterControlsEnabled);
+        }
+
+        [Fact]
+        public void Chanting_at_a_customer_hypnotises_it_until_the_chant_stops_and_a_chant_vial_forces_a_chant()
+        {
+            PlayerActor player = Start();
+            NpcActor customer = FaceSeatedCustomer(player);
+            ActorChantAbility chant = player.GetComponent<ActorChantAbility>();
+
+            InputSystem.Press("<Mouse>/rightButton");
+            EngineLoop.RunFrames(60);
+            bool hypnotised = customer.HasFlag(NpcBehaviourFlags.Hypnotized);
+            InputSystem.Release("<Mouse>/rightButton");
+            EngineLoop.RunFrames(5);
+
+            Assert.True(hypnotised);
+            Assert.False(customer.HasFlag(NpcBehaviourFlags.Hypnotized));
+            Assert.False(chant.CanStartAbility());
+            Assert.True(EngineLoop.RunUntil(() => chant.CanStartAbility(), 600));
+
+            Item vial = Spawn("Items/ChantVialItem", player.transform.position + Vector3.up * 1.6f + player.transform.forward * 0.5f);
+            Tap("<Keyboard>/f");
+            Tap("<Mouse>/leftButton");
+            Assert.True(EngineLoop.RunUntil(() => chant.IsAbilityActive, 180));
+            EngineLoop.RunFrames(30);
+            Tap("<Mouse>/rightButton");
+
+            Assert.True(vial == null);
+            Assert.True(chant.IsAbilityActive);
+            Assert.True(customer.HasFlag(NpcBehaviourFlags.Hypnotized));
+        }
+
+        /// <summary>
+        /// Opens the restaurant with its sign, waits for a customer to sit down and stands the player a metre from it,
+        /// facing it.
+        /// </summary>
+        private static NpcActor FaceSeatedCustomer(PlayerActor player)
+        {
+            GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
+            Transform sign = Object.FindAnyObjectByType<OpenCloseSign>().transform;
+            player.SetPosition(new Vector3(sign.position.x, 0f, sign.position.z - 0.5f));
+            EngineLoop.RunFrames(5);
+            Tap("<Keyboard>/e");
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Any(npc => npc.CustomerData.IsSeated), 1500));
+            NpcActor customer = GameManager.NpcActors.Actors.First(npc => npc.CustomerData.IsSeated);
+            Vector3 toCustomer = Vector3.Scale(customer.transform.position - player.transform.position, new Vector3(1f, 0f, 1f)).normalized;
+            player.SetPosition(customer.transform.position - toCustomer + Vector3.down * customer.transform.position.y);
+            player.SetRotation(Quaternion.LookRotation(toCustomer));
+            EngineLoop.RunFrames(2);
+            return customer;
         }
 
         private static Item Spawn(string prefab, Vector3 position)
