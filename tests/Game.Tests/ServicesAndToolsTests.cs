@@ -28,11 +28,12 @@ namespace Game.Tests
         /// <summary>
         /// Starts a single-player game whose scene also holds the job's objects (Scenes/&lt;layout&gt;.json).
         /// </summary>
-        private static void StartWith(string layout, bool console = true)
+        private static void StartWith(string layout, bool console = true, bool shortcuts = false)
         {
             GameScene.Boot();
-            typeof(BuildSettings).GetField("_enableQuantumConsole", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(BuildSettings.Current, console);
+            const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(BuildSettings).GetField("_enableQuantumConsole", field).SetValue(BuildSettings.Current, console);
+            typeof(BuildSettings).GetField("_enableDeveloperShortcuts", field).SetValue(BuildSettings.Current, shortcuts);
             SceneManager.sceneLoaded += (scene, mode) =>
             {
                 if (scene.buildIndex == GameScene.GameSceneIndex)
@@ -367,6 +368,79 @@ namespace Game.Tests
             QuantumConsoleProcessor.InvokeCommand($"{command} GoldenFreye");
             Assert.Equal(frame, Time.frameCount);
             Assert.Equal(state, godEvent.State);
+        }
+    
+        [Fact]
+        public void The_game_tester_launches_and_ends_god_events_starts_a_ritual_spawns_a_customer_and_drives_it()
+        {
+            StartWith("Console");
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.GameStateManager.CurrentGameState.Value == GameStateManager.GameState.RitualSelection, 300));
+            var rituals = new Bralezo.Scripts.EditorTools.GameTesterRitualCommands();
+            var tester = Object.FindAnyObjectByType<Bralezo.Scripts.EditorTools.GameTesterIntegration>();
+
+            rituals.LaunchGodEvent(Gods.GourdOnRamsEye, Resources.Load<Bralezo.Scripts.Gameplay.Rituals.GodEvents.GodEventConfiguration>("Rituals/GodEventMist"));
+            EngineLoop.RunFrames(2);
+            var godEvent = Assert.Single(GameManager.God.GodEvents.ActiveGodEvents);
+            rituals.TransitionGodEvent(Gods.GourdOnRamsEye, Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Failed);
+            Bralezo.Scripts.EditorTools.GameTesterIntegration.SpawnCustomer();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Failed, godEvent.State);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 1, 300));
+
+            var npcs = new Bralezo.Scripts.EditorTools.GameTesterNpcCommands { NPC = GameManager.NpcActors.Actors[0] };
+            npcs.SetSuspicionLevel(0.5f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0.5f, npcs.NPC.Suspicion.CurrentSuspicionLevel.Value, 1);
+            tester.SetActorLifeState(GameManager.LocalPlayer, LifeState.KnockedOut);
+            rituals.StartRitual();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(LifeState.KnockedOut, GameManager.LocalPlayer.LifeStatus.LifeState);
+            Assert.True(EngineLoop.RunUntil(() => rituals.ActualGameState == GameStateManager.GameState.RitualInProgress, 600));
+        }
+
+        [Fact]
+        public void Developer_shortcut_keys_switch_the_outfit_over_the_network_and_only_while_the_character_takes_input()
+        {
+            StartWith("Shortcuts", shortcuts: true);
+            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<Bralezo.Scripts.Menus.Popups.Implementations.IntroPopup>()?.IsOpen == true, 600);
+            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
+            EngineLoop.RunFrames(2);
+            var outfit = GameManager.LocalPlayer.GetComponentInChildren<Bralezo.Scripts.Gameplay.Network.Characters.Player.PlayerCustomizationControls>();
+            var before = outfit.Color;
+
+            UnityEngine.InputSystem.InputSystem.PressAndRelease("<Keyboard>/o");
+            UnityEngine.InputSystem.InputSystem.PressAndRelease("<Keyboard>/h");
+            EngineLoop.RunFrames(3);
+            Assert.NotEqual(before, outfit.Color);
+            Assert.False(Find("Shortcuts/Lamp").activeSelf);
+
+            GameManager.Input.DisableCharacterControls(outfit.gameObject);
+            var after = outfit.Color;
+            UnityEngine.InputSystem.InputSystem.PressAndRelease("<Keyboard>/o");
+            EngineLoop.RunFrames(3);
+            Assert.Equal(after, outfit.Color);
+        }
+
+        [Fact]
+        public void The_legacy_networked_health_applies_requested_damage_death_and_revival_to_the_character_health()
+        {
+            StartWith("Legacy");
+            var knight = Find("Legacy/Knight").GetComponent<Bralezo.Scripts.Gameplay.Network.FusionUCCFacade.NetworkedHealthUCC>();
+            var health = knight.GetComponent<Opsive.UltimateCharacterController.Traits.CharacterHealth>();
+            var hit = new Bralezo.Scripts.Gameplay.Network.FusionUCCFacade.NetworkedHealthUCC.HealthChangeData { Amount = 30f, HitColliderID = -1 };
+
+            knight.RequestDamage(hit);
+            knight.RequestRevive();
+            Assert.Equal(70f, health.HealthValue);
+            hit.Amount = 100f;
+            knight.RequestDamage(hit);
+            knight.RequestDamage(hit);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0f, health.HealthValue);
+
+            knight.RequestRevive();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(100f, health.HealthValue);
         }
     }
 }
