@@ -5,6 +5,7 @@ using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Abilities.Chant;
 using Bralezo.Scripts.CharacterController.Abilities.Emote;
 using Bralezo.Scripts.Gameplay.Characters;
+using Bralezo.Scripts.Gameplay.Network.Characters.Player;
 using Bralezo.Scripts.CharacterController.NPC;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Bralezo.Scripts.Gameplay;
@@ -269,6 +270,23 @@ namespace Game.Tests
             Assert.True(vial == null);
             Assert.True(chant.IsAbilityActive);
             Assert.True(customer.HasFlag(NpcBehaviourFlags.Hypnotized));
+        }
+
+        [Fact]
+        public void The_player_wears_its_outfit_colours_and_switching_outfit_takes_the_next_one()
+        {
+            PlayerActor player = Start();
+            Material robe = player.transform.Find("Model/Robe").GetComponent<Renderer>().material;
+            PlayerOutfitsCollection outfits = Resources.Load<PlayerOutfitsCollection>("PlayerOutfits");
+            int first = player.Customization.CurrentColorId;
+            Color worn = robe.GetColor(Shader.PropertyToID("_Main_Color"));
+
+            new GameObject("Shortcuts").AddComponent<PlayerRefActions>().SwitchOutfit(GameManager.Runner.LocalPlayer);
+            EngineLoop.RunFrames(2);
+
+            Assert.Equal(outfits[first].RobeColor, worn);
+            Assert.Equal((first + 1) % outfits.Colors.Count, player.Customization.CurrentColorId);
+            Assert.Equal(outfits[player.Customization.CurrentColorId].RobeColor, robe.GetColor(Shader.PropertyToID("_Main_Color")));
         }
 
         /// <summary>
