@@ -104,7 +104,8 @@ namespace Game.Tests
             Assert.Equal(0.05f, closed, 3);
             Assert.Equal(1f, open, 3);
             Assert.Equal("Restaurant", FMOD.Studio.System.GetLabel("Music_Type"));
-            GameManager.LocalPlayer.Location.Set(Bralezo.Scripts.Gameplay.Locations.Location.RitualRoom);
+            GameManager.LocalPlayer.SetPosition(GameObject.Find("Rituals").transform.Find("RitualRoom").position);
+            EngineLoop.RunFrames(5);
             Assert.Equal("Ritual", FMOD.Studio.System.GetLabel("Music_Type"));
         }
 
@@ -441,6 +442,33 @@ namespace Game.Tests
             knight.RequestRevive();
             EngineLoop.RunFrames(2);
             Assert.Equal(100f, health.HealthValue);
+        }
+    
+        [Fact]
+        public void The_microphone_transmits_by_mode_with_the_push_to_talk_key_and_its_hint_follows_the_mode()
+        {
+            StartWith("Voice");
+            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<Bralezo.Scripts.Menus.Popups.Implementations.IntroPopup>()?.IsOpen == true, 600);
+            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
+            EngineLoop.RunFrames(2);
+            var recorder = GameManager.LocalPlayer.GetComponentInChildren<Photon.Voice.Unity.Recorder>();
+            var mode = Bralezo.Scripts.GameSettings.LocalGameSettings.RuntimeSettings.MicrophoneMode;
+            Assert.True(recorder.TransmitEnabled);
+            Assert.Equal(Photon.Voice.Unity.Recorder.InputSourceType.Factory, recorder.SourceType);
+            Assert.False(Find("Voice/PushToTalk/Container").activeSelf);
+
+            mode.Set(Bralezo.Scripts.GameSettings.MicrophoneMode.PushToTalk);
+            EngineLoop.RunFrames(2);
+            Assert.False(recorder.TransmitEnabled);
+            Assert.Equal("push to talk", Find("Voice/PushToTalk/Container/Label").GetComponent<TMP_Text>().text);
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/v");
+            EngineLoop.RunFrames(2);
+            Assert.True(recorder.TransmitEnabled);
+
+            mode.Set(Bralezo.Scripts.GameSettings.MicrophoneMode.PushToMute);
+            EngineLoop.RunFrames(2);
+            Assert.False(recorder.TransmitEnabled);
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/v");
         }
     }
 }
