@@ -84,10 +84,11 @@ namespace Host
                     }
                 }
 
-                TimeSpan due = TimeSpan.FromSeconds(frame * EngineLoop.FrameTime);
-                if (due > clock.Elapsed)
+                // Read the clock once: between two reads it may pass the due time, and a negative wait throws.
+                TimeSpan wait = TimeSpan.FromSeconds(frame * EngineLoop.FrameTime) - clock.Elapsed;
+                if (wait > TimeSpan.Zero)
                 {
-                    Thread.Sleep(due - clock.Elapsed);
+                    Thread.Sleep(wait);
                 }
             }
 
