@@ -7,7 +7,10 @@ using Bralezo.Scripts.CharacterController.Abilities.Emote;
 using Bralezo.Scripts.Gameplay.Characters;
 using Bralezo.Scripts.Gameplay.Network.Characters.Player;
 using Bralezo.Scripts.CharacterController.NPC;
+using Bralezo.Scripts.CharacterController.Interactables;
+using Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.MoneyThrow;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
+using Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory;
@@ -287,6 +290,36 @@ namespace Game.Tests
             Assert.Equal(outfits[first].RobeColor, worn);
             Assert.Equal((first + 1) % outfits.Colors.Count, player.Customization.CurrentColorId);
             Assert.Equal(outfits[player.Customization.CurrentColorId].RobeColor, robe.GetColor(Shader.PropertyToID("_Main_Color")));
+        }
+
+        [Fact]
+        public void Money_thrown_at_the_jukebox_plays_it_and_the_press_merges_two_bills_into_one_with_both_charges()
+        {
+            PlayerActor player = Start();
+            Jukebox jukebox = Object.FindAnyObjectByType<Jukebox>();
+            player.SetPosition(jukebox.transform.position + new Vector3(0f, 0f, -2f));
+            Item bill = Spawn("Restaurant/MoneyItem", player.transform.position + new Vector3(0f, 1.6f, 0.5f));
+            Tap("<Keyboard>/f");
+            Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(90);
+
+            Assert.True(jukebox.IsPlaying);
+            Assert.True(bill == null);
+            Assert.Null(player.Inventory.HeldItem);
+
+            ItemPressMachine press = Object.FindAnyObjectByType<ItemPressMachine>();
+            Spawn("Restaurant/MoneyItem", press.transform.Find("LeftDeposit").position);
+            Spawn("Restaurant/MoneyItem", press.transform.Find("RightDeposit").position);
+            foreach (string lever in new[] { "LeftLever", "RightLever" })
+            {
+                Vector3 at = press.transform.Find(lever).position;
+                player.SetPosition(new Vector3(at.x, 0f, at.z - 0.5f));
+                EngineLoop.RunFrames(5);
+                Tap("<Keyboard>/e");
+            }
+
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<MoneyThrowItemAction>().Length == 1, 400));
+            Assert.Equal(2, Object.FindAnyObjectByType<MoneyThrowItemAction>().RemainingCharges);
         }
 
         /// <summary>
