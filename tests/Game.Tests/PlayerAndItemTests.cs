@@ -322,6 +322,34 @@ namespace Game.Tests
             Assert.Equal(2, Object.FindAnyObjectByType<MoneyThrowItemAction>().RemainingCharges);
         }
 
+        [Fact]
+        public void The_trash_can_takes_what_it_may_and_shoots_out_the_rest_and_a_finished_ritual_spoils_food_outside_the_freezer()
+        {
+            PlayerActor player = Start();
+            Transform kitchen = GameManager.Runner.Spawn(Layout("Kitchen"), new Vector3(-30f, 0f, 10f)).transform;
+            Vector3 trashcan = kitchen.Find("Trashcan").position;
+            player.SetPosition(trashcan + new Vector3(0f, 0f, -1.2f));
+            Item meat = Spawn("Items/MeatItem", player.transform.position + new Vector3(0f, 1.6f, 0.4f));
+            Tap("<Keyboard>/f");
+            Tap("<Mouse>/leftButton");
+            Item cleaver = Spawn("Items/CleaverItem", kitchen.Find("Trashcan/Inside").position);
+            EngineLoop.RunFrames(60);
+
+            Assert.True(meat == null);
+            Assert.Equal(4f, Vector3.Dot(cleaver.RigidBody.linearVelocity, kitchen.Find("Trashcan/Shoot").forward), 2);
+
+            Item frozen = Spawn("Items/MeatItem", kitchen.Find("Freezer/Inside").position);
+            Item spoiling = Spawn("Items/MeatItem", kitchen.position + new Vector3(2f, 0f, 0f));
+            GameManager.Ritual.DebugStartRitual(1, Bralezo.Scripts.Utils.Gods.GoldenFreye);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Ritual.CurrentRitualNumber == 1, 600));
+            EngineLoop.RunFrames(60);
+            GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualCompleted);
+            EngineLoop.RunFrames(120);
+
+            Assert.True(spoiling == null);
+            Assert.False(frozen == null);
+        }
+
         /// <summary>
         /// Opens the restaurant with its sign, waits for a customer to sit down and stands the player a metre from it,
         /// facing it.
