@@ -3,7 +3,10 @@ using Bralezo.Scripts;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.Characters;
 using Bralezo.Scripts.CharacterController.NPC;
+using Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion;
 using Bralezo.Scripts.Gameplay.Characters.Items;
+using Bralezo.Scripts.Gameplay.Health;
+using Bralezo.Scripts.Gameplay.Punishment;
 using Bralezo.Scripts.Gameplay.Characters.Model;
 using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
@@ -236,6 +239,73 @@ namespace Game.Tests
             Assert.True(jukebox.IsPlaying);
             Assert.True(jukebox.GetComponent<BaseSoundEvent>().IsPlaying());
             Assert.False(jukebox.CanInteractWith(coin));
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void A_guest_who_sees_a_body_part_grows_suspicious_and_goes_to_investigate_it()
+        {
+            var party = OpenRestaurant();
+            Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
+            var watcher = party[0];
+            var part = SpawnItems("Restaurant/BodyPartItem", watcher.transform.position + new Vector3(0f, 0.05f, 2f))[0];
+
+            Assert.True(EngineLoop.RunUntil(() => watcher.HasFlag(NpcBehaviourFlags.Investigating), 600), $"{watcher.Suspicion.CurrentSuspicionLevel.Value}");
+            Assert.Same(part.GetComponent<SuspiciousItem>(), watcher.Suspicion.SuspiciousObject);
+            Assert.True(watcher.Suspicion.CurrentSuspicionLevel.Value >= 0.5f);
+            Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(watcher.transform.position, part.transform.position) < part.Data.ApproachDistance + 0.5f, 600));
+            GameScene.AssertNoErrors();
+        }
+
+        /// <summary>
+        /// Puts the player in front of the seated party with a body part picked up in hand.
+        /// </summary>
+        private static NpcActor[] ShowMeatToSeatedParty()
+        {
+            var party = OpenRestaurant();
+            Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
+            var table = party[0].CustomerData.Seat.Table.transform.position;
+            GameManager.LocalPlayer.SetPosition(table + new Vector3(0f, 0f, 2f));
+            SpawnItems("Restaurant/BodyPartItem", table + new Vector3(0f, 1.6f, 3.2f));
+            EngineLoop.RunFrames(2);
+            InputSystem.Press("<Keyboard>/f");
+            EngineLoop.RunFrames(5);
+            InputSystem.Release("<Keyboard>/f");
+            Assert.True(GameManager.LocalPlayer.Inventory.IsHoldingItem);
+            return party;
+        }
+
+        [Fact]
+        public void Guests_who_see_a_player_with_meat_panic_and_flee_and_their_escape_calls_the_police_and_a_punishment()
+        {
+            var party = ShowMeatToSeatedParty();
+            var police = GameManager.PoliceManager;
+
+            Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.HasFlag(NpcBehaviourFlags.Panicked)), 600));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 0, 1200));
+            Assert.Equal(PoliceManager.PoliceState.Incoming, police.CurrentPoliceState);
+            Assert.Equal(1, police.EscalationLevel);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.LifeStatus.LifeState == LifeState.Dead, 400));
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void A_guest_whose_companion_dies_worries_then_searches_the_restaurant()
+        {
+            var party = OpenRestaurant();
+            Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
+            var (victim, survivor) = (party[0], party[1]);
+            victim.LifeStatus.RequestLifeStateChange(GameManager.LocalPlayer.Object, LifeState.Dead);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(1, survivor.Party.PartyMembersKilled);
+            Assert.False(victim.Suspicion.CurrentSuspicionLevel.Value > 0f);
+
+            Assert.True(EngineLoop.RunUntil(() => survivor.HasFlag(NpcBehaviourFlags.Worried), 400));
+            Assert.Contains(survivor.StatusEffects, effect => effect.StatusEffect.UniqueId == "status-worried");
+            var seat = survivor.transform.position;
+            Assert.True(EngineLoop.RunUntil(() => survivor.HasFlag(NpcBehaviourFlags.Searching), 400));
+            Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(seat, survivor.transform.position) > 2f, 600));
+            Assert.True(survivor.Suspicion.CurrentSuspicionLevel.Value >= 0.35f);
             GameScene.AssertNoErrors();
         }
     }

@@ -126,7 +126,11 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
             {
                 IncreaseSuspicionLevel(suspiciousObject);
             }
-            else if (!Actor.HasFlag(NpcBehaviourFlags.Worried))
+            else if (Actor.HasFlag(NpcBehaviourFlags.Worried))
+            {
+                HandleWorriedSuspicionLevel();
+            }
+            else
             {
                 DecreaseSuspicionLevel();
             }
