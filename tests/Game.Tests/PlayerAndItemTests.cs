@@ -184,6 +184,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Holding_use_with_a_knife_on_a_knocked_out_customer_harvests_it_once_the_harvest_time_is_up()
+        {
+            PlayerActor player = Start();
+            NpcActor customer = FaceSeatedCustomer(player);
+            customer.LifeStatus.RequestLifeStateChange(player.Object, LifeState.KnockedOut);
+            Spawn("Items/KnifeItem", player.transform.position + Vector3.up * 1.6f + player.transform.forward * 0.5f);
+            Tap("<Keyboard>/f");
+
+            InputSystem.Press("<Mouse>/leftButton");
+            EngineLoop.RunFrames(30);
+            LifeState halfway = customer.LifeStatus.LifeState;
+            EngineLoop.RunFrames(50);
+            InputSystem.Release("<Mouse>/leftButton");
+
+            Assert.Equal(LifeState.KnockedOut, halfway);
+            Assert.Equal(LifeState.Dead, customer.LifeStatus.LifeState);
+        }
+
+        [Fact]
         public void A_held_airhorn_honks_and_shakes_the_camera_for_at_least_its_minimum_time()
         {
             PlayerActor player = Start();
