@@ -308,5 +308,34 @@ namespace Game.Tests
             Assert.True(survivor.Suspicion.CurrentSuspicionLevel.Value >= 0.35f);
             GameScene.AssertNoErrors();
         }
+
+        [Fact]
+        public void A_customer_killed_with_the_cleaver_drops_body_parts_and_leaves_its_party()
+        {
+            var party = OpenRestaurant();
+            Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
+            var (victim, companion) = (party[0], party[1]);
+            var player = GameManager.LocalPlayer;
+            player.SetPosition(victim.transform.position + new Vector3(0f, 0f, 1f));
+            player.SetRotation(Quaternion.LookRotation(-Vector3.forward));
+            SpawnItems("Items/CleaverItem", player.transform.position + new Vector3(0f, 1.6f, -0.5f));
+            EngineLoop.RunFrames(2);
+            foreach (var key in new[] { "<Keyboard>/f", "<Mouse>/leftButton", "<Mouse>/leftButton" })
+            {
+                InputSystem.Press(key);
+                EngineLoop.RunFrames(5);
+                InputSystem.Release(key);
+                EngineLoop.RunFrames(40);
+            }
+
+            Assert.Equal(LifeState.Dead, victim.LifeStatus.LifeState);
+            var parts = Object.FindObjectsByType<Item>().Where(item => item.Data.UniqueId == "body-part").ToArray();
+            Assert.Equal(2, parts.Length);
+            Assert.All(parts, part => Assert.True(Vector3.Distance(part.transform.position, victim.transform.position) < 0.5f));
+            Assert.Equal(1, companion.Party.PartyMembersKilled);
+            Assert.DoesNotContain(victim, companion.Party.ActiveMembers);
+            Assert.Equal(Seat.OccupancyStatus.Away, victim.CustomerData.Seat.OccupantStatus);
+            GameScene.AssertNoErrors();
+        }
     }
 }
