@@ -8,10 +8,12 @@ using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.GameEvents;
 using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Rituals;
+using Bralezo.Scripts.Gameplay.Rituals.GodEvents;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using Bralezo.Scripts.Menus.Popups.Implementations.AchievementPopup;
 using GodspearP.UIElements;
+using QFSW.QC;
 using Bralezo.Scripts.Utils;
 using TMPro;
 using UnityEngine;
@@ -35,7 +37,7 @@ namespace Game.Tests
         private static Vector3 At(string path) => Find(path).transform.position;
 
         private static void AssertNoRitualErrors() =>
-            Assert.DoesNotContain(GameScene.Errors, e => e.Contains("Ritual") || e.Contains("God") || e.Contains("Weather") || e.Contains("Reward"));
+            Assert.True(!GameScene.Errors.Any(e => e.Contains("Ritual") || e.Contains("God") || e.Contains("Weather") || e.Contains("Reward")), string.Join("\n", GameScene.Errors));
 
         private static void MoveTo(string path) => GameManager.LocalPlayer.SetPosition(At(path));
 
@@ -191,11 +193,16 @@ namespace Game.Tests
             AssertNoRitualErrors();
         }
 
-        private static bool PopupShows(string title, string message)
+        private static bool PopupShows(string title, string message) => PopupShows<RewardGrantedPopup>(title, message);
+
+        /// <summary>
+        /// Runs frames until the popup opens with the title and message.
+        /// </summary>
+        private static bool PopupShows<T>(string title, string message) where T : BasePopup
         {
-            var popup = Object.FindAnyObjectByType<RewardGrantedPopup>(FindObjectsInactive.Include);
+            var popup = Object.FindAnyObjectByType<T>(FindObjectsInactive.Include);
             return EngineLoop.RunUntil(() => popup.IsOpen && popup.transform.Find("Background/Title").GetComponent<TMP_Text>().text == title
-                && popup.transform.Find("Background/Description").GetComponent<TMP_Text>().text == message, 1200);
+                && (message == null || popup.transform.Find("Background/Description").GetComponent<TMP_Text>().text == message), 1200);
         }
 
         [Fact]
@@ -295,6 +302,55 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => !popup.IsOpen, 600));
             SpawnOffering("Bread", 1);
             Assert.False(EngineLoop.RunUntil(() => popup.IsOpen, 300));
+        }
+
+        private static GodEventManager GodEvents => GameManager.God.GodEvents;
+
+        /// <summary>
+        /// Starts the second ritual, as the tester's start command does, with the player outside.
+        /// </summary>
+        private static void StartSecondRitual()
+        {
+            StartSelection();
+            GameManager.Ritual.DebugStartRitual(2, Gods.GoldenFreye);
+            Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualInProgress, 300));
+            Assert.Equal(2, GameManager.Ritual.CurrentRitualNumber);
+            MoveTo("SpawnPoint");
+        }
+
+        [Fact]
+        public void From_the_second_ritual_a_god_event_comes_after_its_delay_and_runs_its_intro()
+        {
+            StartSecondRitual();
+            Assert.False(EngineLoop.RunUntil(() => GodEvents.IsGodEventBusy, 590));
+            Assert.True(EngineLoop.RunUntil(() => GodEvents.IsGodEventBusy, 700));
+
+            RuntimeGodEvent godEvent = GodEvents.ActiveGodEvents.Single();
+            Assert.Equal(RuntimeGodEventState.Intro, godEvent.State);
+            Assert.NotEqual(Gods.None, godEvent.God);
+            Assert.True(PopupShows<GodEventPopUp>(godEvent.EventConfiguration.Title, null));
+            Assert.True(EngineLoop.RunUntil(() => godEvent.State == RuntimeGodEventState.Running, 300));
+            Assert.True(Find("Rituals/BigGods/" + godEvent.God + "/God").activeSelf);
+            AssertNoRitualErrors();
+        }
+
+        [Theory]
+        [InlineData("eventfinish", "Reward", "The god is pleased")]
+        [InlineData("eventfail", "Punishment", "The god is displeased")]
+        public void A_god_events_outro_grants_the_reward_or_punishment_shows_its_message_and_ends_the_event(string command, string rewardType, string message)
+        {
+            StartSecondRitual();
+            QuantumConsoleProcessor.InvokeCommand("eventstart GodEventFloatingItems AllSeeingRibEye");
+            RuntimeGodEvent godEvent = GodEvents.ActiveGodEvents.Single();
+            Assert.True(EngineLoop.RunUntil(() => godEvent.State == RuntimeGodEventState.Running, 600));
+
+            QuantumConsoleProcessor.InvokeCommand(command + " AllSeeingRibEye");
+            var reward = Resources.Load<RitualRewardConfiguration>(rewardType == "Reward" ? "Rituals/RewardGodEvent" : "Rituals/PunishmentGodEvent");
+            Assert.True(PopupShows(rewardType, reward.RewardGrantedMessage));
+            Assert.True(PopupShows<GodMessagePopup>(message, null));
+            Assert.Contains(reward, GameManager.Rewards.GrantedRewards);
+            Assert.True(EngineLoop.RunUntil(() => !GodEvents.IsGodEventBusy, 900));
+            AssertNoRitualErrors();
         }
 
         [Fact]

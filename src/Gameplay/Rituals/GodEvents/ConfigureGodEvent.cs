@@ -24,8 +24,8 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
 
         public Mode ConfigurationMode { get; }
         /// <summary>
-        /// IsValid starts true and is reset to true before each publish. It never goes back to
-        /// false in this type, so handlers can only set it to true.
+        /// IsValid is reset to false before each publish, so the event is valid only when a
+        /// handler accepts it.
         /// </summary>
         public bool IsValid { get; set; } = true;
 
@@ -49,7 +49,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
 
         public override void PrepareForPublish()
         {
-            IsValid = true;
+            IsValid = false;
         }
     }
 }

@@ -9,8 +9,9 @@ using Bralezo.Scripts.Utils.Network;
 namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
 {
 	/// <summary>
-	/// Runs the closing sequence of a god event once it has succeeded or failed: the weather
-	/// reverts after a delay, and after the total outro duration the event is moved to Finished.
+	/// Runs the closing sequence of a god event once it has succeeded or failed: the reward or the
+	/// punishment is granted and its message shown, the weather reverts after a delay, and after the
+	/// total outro duration the event is moved to Finished.
 	/// </summary>
 	public class OutroGodEventHandler : NetworkBehaviour, IGodEventHandler
 	{
@@ -86,6 +87,14 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
 			if (state is not (RuntimeGodEventState.Succeeded or RuntimeGodEventState.Failed)) return;
 
 			GameManager.God.BigGodsManager.DeactivateGod(godEvent.God, GetGodDeactivationReason(godEvent, state));
+			bool succeeded = state == RuntimeGodEventState.Succeeded;
+			new GrantRewardEvent
+			{
+				God = godEvent.God,
+				Reward = succeeded ? _reward : _punishment,
+				RewardType = succeeded ? RewardType.Reward : RewardType.Punishment,
+				Position = godEvent.RewardPosition,
+			}.Publish();
 			// Rewinds the timeline to the current time in state so it replays from that point
 			// after a state change, for example on a resimulated tick.
 			_outroTimelines[godEvent.EventId].ResetToTime(godEvent.TimeInState);
@@ -116,7 +125,8 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
 
 		public void OnEnterStateRender(RuntimeGodEvent godEvent, RuntimeGodEventState state)
 		{
-			if (state != RuntimeGodEventState.Failed) return;
+			if (state == RuntimeGodEventState.Failed) _failMessage.Show(godEvent.God);
+			else if (state == RuntimeGodEventState.Succeeded) _successMessage.Show(godEvent.God);
 		}
 	}
 }
