@@ -2,19 +2,25 @@ using System.Collections.Generic;
 using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.Audio;
+using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.CharacterController.Abilities.Emote;
 using Bralezo.Scripts.Environment;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.GameEvents;
+using Bralezo.Scripts.Gameplay.Health;
+using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Rituals;
 using Bralezo.Scripts.Gameplay.Rituals.GodEvents;
+using Bralezo.Scripts.Gameplay.Rituals.GodEvents.Ghost;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using Bralezo.Scripts.Menus.Popups.Implementations.AchievementPopup;
 using GodspearP.UIElements;
 using QFSW.QC;
+using Bralezo.Scripts.Rituals.GodEvents.Meteors;
 using Bralezo.Scripts.Utils;
+using DistantLands.Cozy;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -63,12 +69,12 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualInProgress, 600), string.Join("\n", GameScene.Errors));
         }
 
-        private static void SpawnOffering(string item, int count)
+        private static void SpawnOffering(string item, int count, string place = "Rituals/DropZone")
         {
             var prefab = Resources.Load<GameObject>("Rituals/" + item + "Item");
             for (int i = 0; i < count; i++)
             {
-                GameManager.Runner.Spawn(prefab, At("Rituals/DropZone"), Quaternion.identity);
+                GameManager.Runner.Spawn(prefab, At(place), Quaternion.identity);
             }
         }
 
@@ -350,6 +356,150 @@ namespace Game.Tests
             Assert.True(PopupShows<GodMessagePopup>(message, null));
             Assert.Contains(reward, GameManager.Rewards.GrantedRewards);
             Assert.True(EngineLoop.RunUntil(() => !GodEvents.IsGodEventBusy, 900));
+            AssertNoRitualErrors();
+        }
+
+        /// <summary>
+        /// Launches the event for the god with the typed console command and waits until it runs.
+        /// </summary>
+        private static RuntimeGodEvent LaunchGodEvent(string eventName, Gods god = Gods.AllSeeingRibEye)
+        {
+            QuantumConsoleProcessor.InvokeCommand($"eventstart {eventName} {god}");
+            RuntimeGodEvent godEvent = GodEvents.ActiveGodEvents.Single(e => e.God == god);
+            Assert.True(EngineLoop.RunUntil(() => godEvent.State == RuntimeGodEventState.Running, 600));
+            EngineLoop.RunFrames(60);
+            return godEvent;
+        }
+
+        /// <summary>
+        /// Ends the god's event as the tester's finish command does and waits until it is gone.
+        /// </summary>
+        private static void FinishGodEvent(Gods god = Gods.AllSeeingRibEye)
+        {
+            QuantumConsoleProcessor.InvokeCommand($"eventfinish {god}");
+            Assert.True(EngineLoop.RunUntil(() => GodEvents.ActiveGodEvents.All(e => e.God != god), 900));
+        }
+
+        [Fact]
+        public void The_mist_curse_wraps_the_player_in_the_gods_mist_while_it_runs()
+        {
+            StartSecondRitual();
+            GameObject fog = GameManager.LocalPlayer.transform.Find("Mist/Fog").gameObject;
+            Assert.False(fog.activeSelf);
+
+            LaunchGodEvent("GodEventMist");
+            Assert.True(fog.activeSelf);
+            var mist = new MaterialPropertyBlock();
+            fog.GetComponentInChildren<Renderer>().GetPropertyBlock(mist);
+            Assert.Equal(1f, mist.GetFloat(Shader.PropertyToID("_GeneralAlpha")));
+            Assert.Equal((Color)Resources.Load<GodColorSetScriptableObject>("Rituals/GodColors").GodColors[Gods.AllSeeingRibEye], mist.Colors[Shader.PropertyToID("_Color")]);
+
+            FinishGodEvent();
+            Assert.False(fog.activeSelf);
+            AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void The_helium_curse_raises_every_players_voice_and_swells_their_heads_while_it_runs()
+        {
+            StartSecondRitual();
+            PlayerActor player = GameManager.LocalPlayer;
+            LaunchGodEvent("GodEventHelium");
+            Assert.Equal(1.5f, player.VoiceSpeaker.Pitch, 3);
+            Assert.Equal(1.5f, player.transform.Find("Head").localScale.y, 3);
+
+            FinishGodEvent();
+            Assert.Equal(1f, player.VoiceSpeaker.Pitch, 3);
+            Assert.Equal(1f, player.transform.Find("Head").localScale.y, 3);
+            AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void Meteors_rain_outside_the_ritual_room_and_one_that_lands_on_a_player_kills_them()
+        {
+            StartSecondRitual();
+            LaunchGodEvent("GodEventMeteors");
+            Assert.True(EngineLoop.RunUntil(() => Object.FindAnyObjectByType<FallingMeteor>() != null, 300));
+            foreach (FallingMeteor meteor in Object.FindObjectsByType<FallingMeteor>())
+            {
+                Assert.True(Vector3.Distance(At("Outside"), meteor.transform.position) <= 6f);
+            }
+
+            Assert.Equal(LifeState.Alive, GameManager.LocalPlayer.LifeStatus.LifeState);
+            QuantumConsoleProcessor.InvokeCommand("meteor");
+            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.LifeStatus.LifeState == LifeState.Dead, 120));
+            AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void The_ghost_hunts_down_the_player_outside_and_stops_haunting_once_one_or_none_is_left()
+        {
+            StartSecondRitual();
+            RuntimeGodEvent hunt = LaunchGodEvent("GodEventGhost");
+            Assert.True(EngineLoop.RunUntil(() => Object.FindAnyObjectByType<GhostBrain>() != null, 300));
+            GhostBrain ghost = Object.FindAnyObjectByType<GhostBrain>();
+            Assert.True(ghost.IsHaunting);
+
+            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.LifeStatus.LifeState == LifeState.Dead, 900));
+            Assert.True(EngineLoop.RunUntil(() => hunt.State == RuntimeGodEventState.Succeeded, 60));
+            Assert.False(ghost.IsHaunting);
+            Assert.True(EngineLoop.RunUntil(() => ghost == null, 900));
+            AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void Items_float_while_the_floating_curse_runs_those_that_appear_too()
+        {
+            StartSecondRitual();
+            SpawnOffering("Bread", 1);
+            LaunchGodEvent("GodEventFloatingItems");
+            SpawnOffering("Eye", 1);
+            EngineLoop.RunFrames(5);
+            Assert.All(GameManager.Items.ActiveItems, item => Assert.True(item.GetComponent<ItemZeroGravityFloater>().IsFloating));
+
+            FinishGodEvent();
+            Assert.All(GameManager.Items.ActiveItems, item => Assert.False(item.GetComponent<ItemZeroGravityFloater>().IsFloating));
+            AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void The_ingredient_drop_challenge_opens_a_free_drop_area_and_the_required_item_in_it_wins_the_challenge()
+        {
+            StartSecondRitual();
+            GameObject area = Find("Rituals/EyeDropArea");
+            Assert.False(area.activeSelf);
+            RuntimeGodEvent challenge = LaunchGodEvent("GodEventIngredientDrop");
+            Assert.True(area.activeSelf);
+
+            QuantumConsoleProcessor.InvokeCommand("eventstart GodEventIngredientDrop GourdOnRamsEye");
+            Assert.Single(GodEvents.ActiveGodEvents);
+
+            SpawnOffering("Bread", 1, "Rituals/EyeDropArea");
+            EngineLoop.RunFrames(30);
+            Assert.Equal(RuntimeGodEventState.Running, challenge.State);
+            SpawnOffering("Eye", 1, "Rituals/EyeDropArea");
+            Assert.True(EngineLoop.RunUntil(() => challenge.State == RuntimeGodEventState.Succeeded, 60));
+            Assert.Equal(area.transform.position, challenge.RewardPosition);
+            Assert.True(EngineLoop.RunUntil(() => !GodEvents.IsGodEventBusy, 900));
+            Assert.False(area.activeSelf);
+            AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void An_active_gods_weather_fades_in_with_its_event_and_back_out_after()
+        {
+            StartSecondRitual();
+            var weather = Object.FindAnyObjectByType<CozyWeatherModule>().ecosystem.weightedWeatherProfiles;
+            Assert.Equal("WeatherCalm", weather.Single().profile.name);
+
+            LaunchGodEvent("GodEventFloatingItems", Gods.GourdOnRamsEye);
+            Assert.Equal(("WeatherGourdOnRamsEye", 1f), (weather.Single().profile.name, weather.Single().weight));
+            LaunchGodEvent("GodEventHelium", Gods.AllSeeingRibEye);
+            Assert.Equal(("WeatherGods", 1f), (weather.Single().profile.name, weather.Single().weight));
+
+            FinishGodEvent(Gods.GourdOnRamsEye);
+            FinishGodEvent(Gods.AllSeeingRibEye);
+            Assert.Equal(("WeatherCalm", 1f), (weather.Single().profile.name, weather.Single().weight));
             AssertNoRitualErrors();
         }
 
