@@ -185,7 +185,11 @@ namespace Game.Tests
                 .Single(g => g.transform.Find("Indicator/Name").gameObject.activeSelf);
             Assert.Equal(GameManager.LocalPlayer.PlayerName, ghost.transform.Find("Indicator/Name").GetComponent<TMP_Text>().text);
             GameManager.LocalPlayer.SetPosition(ghost.transform.position);
-            GameManager.LocalPlayer.GetComponent<ActorEmoteAbility>().SetEmoteInput(1);
+            var emotes = GameManager.LocalPlayer.GetComponent<ActorEmoteAbility>();
+            emotes.SetEmoteInput(2);
+            EngineLoop.RunFrames(240);
+            Assert.Equal(GameState.RitualReadyToComplete, State);
+            emotes.SetEmoteInput(1);
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualCompleted, 600), State.ToString());
 
             Assert.True(1 == GameManager.Ritual.CompletedRitualsCount, string.Join("\n", GameScene.Errors));
@@ -338,6 +342,16 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => godEvent.State == RuntimeGodEventState.Running, 300));
             Assert.True(Find("Rituals/BigGods/" + godEvent.God + "/God").activeSelf);
             AssertNoRitualErrors();
+        }
+
+        [Fact]
+        public void No_god_event_comes_while_every_player_is_in_a_safe_room_and_one_comes_as_soon_as_a_player_steps_outside()
+        {
+            StartSecondRitual();
+            MoveTo("Rituals/RitualRoom");
+            Assert.False(EngineLoop.RunUntil(() => GodEvents.IsGodEventBusy, 1500));
+            MoveTo("SpawnPoint");
+            Assert.True(EngineLoop.RunUntil(() => GodEvents.IsGodEventBusy, 60));
         }
 
         [Theory]
