@@ -1,5 +1,6 @@
 using System.Linq;
 using Bralezo.Scripts;
+using Fusion;
 using Bralezo.Scripts.Gameplay;
 using Bralezo.Scripts.Gameplay.Characters;
 using Bralezo.Scripts.CharacterController.NPC;
@@ -335,6 +336,73 @@ namespace Game.Tests
             Assert.Equal(1, companion.Party.PartyMembersKilled);
             Assert.DoesNotContain(victim, companion.Party.ActiveMembers);
             Assert.Equal(Seat.OccupancyStatus.Away, victim.CustomerData.Seat.OccupantStatus);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void A_donut_bribes_a_police_officer_into_leaving()
+        {
+            OpenRestaurant();
+            var officer = Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty("Police", Resources.Load<CustomerPartyType>("Restaurant/PartyPolice"), 1,
+                npc => npc.SetFlag(NpcBehaviourFlags.Worried | NpcBehaviourFlags.Searching, true)).ActiveMembers.Single();
+            var player = GameManager.LocalPlayer;
+            var donut = SpawnItems("Restaurant/DonutItem", player.transform.position + new Vector3(0f, 1.6f, 0.5f))[0];
+            EngineLoop.RunFrames(2);
+            InputSystem.Press("<Keyboard>/f");
+            EngineLoop.RunFrames(5);
+            InputSystem.Release("<Keyboard>/f");
+            EngineLoop.RunFrames(60);
+
+            player.SetPosition(officer.transform.position - officer.transform.forward * 1.5f);
+            player.SetRotation(Quaternion.LookRotation(officer.transform.forward));
+            InputSystem.Press("<Mouse>/leftButton");
+            EngineLoop.RunFrames(3);
+            InputSystem.Release("<Mouse>/leftButton");
+            EngineLoop.RunFrames(70);
+
+            Assert.True(officer.HasFlag(NpcBehaviourFlags.ForcedLeaving));
+            Assert.NotNull(GameObject.Find("Donut"));
+            Assert.True(donut == null);
+            Assert.True(EngineLoop.RunUntil(() => officer == null, 1200));
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void Police_come_after_an_escape_search_and_hunt_down_a_player_seen_with_meat()
+        {
+            GameScene.Boot();
+            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
+            var host = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
+            host.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "PLC123", Scene = SceneRef.FromIndex(GameScene.GameSceneIndex) });
+            Assert.True(EngineLoop.RunUntil(() => host.IsRunning && GameManager.IsGameBusy, 600));
+            BralezoLifeCycleManager.JoinGame("PLC123", "eu");
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Players.PlayerCount == 2, 600));
+            var police = GameManager.PoliceManager;
+            GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
+            EngineLoop.RunFrame();
+            Sign.StartInteraction(GameManager.LocalPlayer.InteractAbility);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 2 && GameManager.NpcActors.Actors.All(npc => npc.CustomerData.IsSeated), 1500));
+            var party = GameManager.NpcActors.Actors.ToArray();
+            var holder = GameManager.Players.Players.First();
+            holder.SetPosition(party[0].transform.position + new Vector3(0f, 0f, 2f));
+            holder.Inventory.RequestPickupItem(SpawnItems("Restaurant/BodyPartItem", holder.transform.position)[0]);
+
+            Assert.True(EngineLoop.RunUntil(() => police.CurrentPoliceState == PoliceManager.PoliceState.Incoming, 1200));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Players.Players.Count(p => p.LifeStatus.LifeState == LifeState.Dead) == 1, 400));
+            Assert.True(EngineLoop.RunUntil(() => police.CurrentPoliceState == PoliceManager.PoliceState.Searching, 4000));
+            var officers = GameManager.NpcActors.Actors.Where(npc => npc.CustomerData.NpcProfile.UniqueId == "police-profile").ToArray();
+            Assert.Equal(police.EscalationLevel, officers.Length);
+            Assert.Equal(officers.Length, police.ActivePoliceCount);
+            var officer = officers[0];
+
+            var survivor = GameManager.Players.Players.Single(p => p.LifeStatus.LifeState == LifeState.Alive);
+            survivor.Inventory.RequestPickupItem(SpawnItems("Restaurant/BodyPartItem", survivor.transform.position)[0]);
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                survivor.SetPosition(officer.transform.position + officer.transform.forward * 3f);
+                return police.CurrentPoliceState == PoliceManager.PoliceState.Hunting;
+            }, 600));
+            Assert.True(EngineLoop.RunUntil(() => survivor.LifeStatus.LifeState == LifeState.Dead, 600));
             GameScene.AssertNoErrors();
         }
     }
