@@ -42,9 +42,6 @@ namespace Game.Tests
 
         private static Vector3 At(string path) => Find(path).transform.position;
 
-        private static void AssertNoRitualErrors() =>
-            Assert.True(!GameScene.Errors.Any(e => e.Contains("Ritual") || e.Contains("God") || e.Contains("Weather") || e.Contains("Reward")), string.Join("\n", GameScene.Errors));
-
         private static void MoveTo(string path) => GameManager.LocalPlayer.SetPosition(At(path));
 
         /// <summary>
@@ -95,7 +92,7 @@ namespace Game.Tests
             Assert.Same(GameManager.Ritual.RitualGodPairs.Value[Gods.GourdOnRamsEye].Ritual, GameManager.Ritual.ActiveRuntimeRitual.Value.Ritual);
             Assert.Equal(new[] { "Countdown5", "Countdown4", "Countdown3", "Countdown2", "Countdown1", "RitualSelected" }, events.Take(6));
             Assert.Contains("OpenRestaurant", events);
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -128,7 +125,7 @@ namespace Game.Tests
             Assert.Equal("Bread Offering", ritual.Ritual.RitualName);
             Assert.Equal(new[] { ("Bread", 1) }, ritual.ComputedRequirements.Select(r => (r.ItemData.Name, r.Amount)));
             Assert.Equal(1, ritual.MoneyRequired);
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -200,7 +197,7 @@ namespace Game.Tests
             var description = popup.transform.Find("Background/Description").GetComponent<TMP_Text>();
             Assert.True(EngineLoop.RunUntil(() => popup.IsOpen && description.text == ritual.Reward.RewardGrantedMessage, 1200), description.text);
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualSelection, 300));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         private static bool PopupShows(string title, string message) => PopupShows<RewardGrantedPopup>(title, message);
@@ -235,7 +232,7 @@ namespace Game.Tests
             Assert.Equal(0.8f, GameManager.Settings.SharedGameValues.MoneyBurnRate.Value, 3);
             Assert.Equal(new[] { "MeteorShower" }, events);
             Assert.True(PopupShows("Reward", bread.RewardGrantedMessage));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -256,7 +253,7 @@ namespace Game.Tests
 
             GameManager.God.BigGodsManager.DeactivateGod(Gods.AllSeeingRibEye, BigGodsManager.GodDeactivationReason.CurseFinished);
             Assert.True(EngineLoop.RunUntil(() => !god.activeSelf, 600));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         /// <summary>
@@ -341,7 +338,7 @@ namespace Game.Tests
             Assert.True(PopupShows<GodEventPopUp>(godEvent.EventConfiguration.Title, null));
             Assert.True(EngineLoop.RunUntil(() => godEvent.State == RuntimeGodEventState.Running, 300));
             Assert.True(Find("Rituals/BigGods/" + godEvent.God + "/God").activeSelf);
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -370,7 +367,7 @@ namespace Game.Tests
             Assert.True(PopupShows<GodMessagePopup>(message, null));
             Assert.Contains(reward, GameManager.Rewards.GrantedRewards);
             Assert.True(EngineLoop.RunUntil(() => !GodEvents.IsGodEventBusy, 900));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         /// <summary>
@@ -410,7 +407,7 @@ namespace Game.Tests
 
             FinishGodEvent();
             Assert.False(fog.activeSelf);
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -425,7 +422,7 @@ namespace Game.Tests
             FinishGodEvent();
             Assert.Equal(1f, player.VoiceSpeaker.Pitch, 3);
             Assert.Equal(1f, player.transform.Find("Head").localScale.y, 3);
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -442,7 +439,7 @@ namespace Game.Tests
             Assert.Equal(LifeState.Alive, GameManager.LocalPlayer.LifeStatus.LifeState);
             QuantumConsoleProcessor.InvokeCommand("meteor");
             Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.LifeStatus.LifeState == LifeState.Dead, 120));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -458,7 +455,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => hunt.State == RuntimeGodEventState.Succeeded, 60));
             Assert.False(ghost.IsHaunting);
             Assert.True(EngineLoop.RunUntil(() => ghost == null, 900));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -473,7 +470,7 @@ namespace Game.Tests
 
             FinishGodEvent();
             Assert.All(GameManager.Items.ActiveItems, item => Assert.False(item.GetComponent<ItemZeroGravityFloater>().IsFloating));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -491,12 +488,15 @@ namespace Game.Tests
             SpawnOffering("Bread", 1, "Rituals/EyeDropArea");
             EngineLoop.RunFrames(30);
             Assert.Equal(RuntimeGodEventState.Running, challenge.State);
+            var grants = new List<(RewardType, Vector3)>();
+            GameEvent.AddListener<GrantRewardEvent>(grant => grants.Add((grant.RewardType, grant.Position)));
             SpawnOffering("Eye", 1, "Rituals/EyeDropArea");
-            Assert.True(EngineLoop.RunUntil(() => challenge.State == RuntimeGodEventState.Succeeded, 60));
-            Assert.Equal(area.transform.position, challenge.RewardPosition);
+            Assert.True(EngineLoop.RunUntil(() => grants.Count > 0, 60));
+            Assert.Equal(RuntimeGodEventState.Succeeded, challenge.State);
+            Assert.Equal(new[] { (RewardType.Reward, area.transform.position) }, grants);
             Assert.True(EngineLoop.RunUntil(() => !GodEvents.IsGodEventBusy, 900));
             Assert.False(area.activeSelf);
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -514,7 +514,7 @@ namespace Game.Tests
             FinishGodEvent(Gods.GourdOnRamsEye);
             FinishGodEvent(Gods.AllSeeingRibEye);
             Assert.Equal(("WeatherCalm", 1f), (weather.Single().profile.name, weather.Single().weight));
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -536,7 +536,7 @@ namespace Game.Tests
             Assert.Equal(1, GameManager.Ritual.ActiveRuntimeRitual.Value.MoneySupplied);
             Assert.Equal(GameState.WaitingForPlayersToCompleteRitual, State);
             Assert.Equal(new[] { "One more offering", "Go to the ritual room" }, messages);
-            AssertNoRitualErrors();
+            GameScene.AssertNoErrors();
         }
     }
 }
