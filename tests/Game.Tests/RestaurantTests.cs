@@ -8,6 +8,8 @@ using Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion;
 using Bralezo.Scripts.Gameplay.Characters.Items;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Punishment;
+using Bralezo.Scripts.Gameplay.Punishment.UI;
+using TMPro;
 using Bralezo.Scripts.Gameplay.Characters.Model;
 using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
@@ -388,12 +390,19 @@ namespace Game.Tests
             holder.Inventory.RequestPickupItem(SpawnItems("Restaurant/BodyPartItem", holder.transform.position)[0]);
 
             Assert.True(EngineLoop.RunUntil(() => police.CurrentPoliceState == PoliceManager.PoliceState.Incoming, 1200));
+            EngineLoop.RunFrame();
+            var hud = GameObject.Find("PoliceHud").transform;
+            Assert.Equal("Popo incoming: level 1!", hud.Find("Arriving/Text").GetComponent<TMP_Text>().text);
+            Assert.True(hud.Find("Arriving").GetComponent<AppearableElement>().IsVisible);
             Assert.True(EngineLoop.RunUntil(() => GameManager.Players.Players.Count(p => p.LifeStatus.LifeState == LifeState.Dead) == 1, 400));
             Assert.True(EngineLoop.RunUntil(() => police.CurrentPoliceState == PoliceManager.PoliceState.Searching, 4000));
             var officers = GameManager.NpcActors.Actors.Where(npc => npc.CustomerData.NpcProfile.UniqueId == "police-profile").ToArray();
             Assert.Equal(police.EscalationLevel, officers.Length);
             Assert.Equal(officers.Length, police.ActivePoliceCount);
             var officer = officers[0];
+            EngineLoop.RunFrame();
+            Assert.True(hud.Find("Investigating").GetComponent<AppearableElement>().IsVisible);
+            Assert.Equal(officers.Length, hud.Find("Investigating/Icons").GetComponentsInChildren<PoliceIcon>().Length);
 
             var survivor = GameManager.Players.Players.Single(p => p.LifeStatus.LifeState == LifeState.Alive);
             survivor.Inventory.RequestPickupItem(SpawnItems("Restaurant/BodyPartItem", survivor.transform.position)[0]);
