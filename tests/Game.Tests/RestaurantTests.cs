@@ -414,5 +414,26 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => survivor.LifeStatus.LifeState == LifeState.Dead, 600));
             GameScene.AssertNoErrors();
         }
+
+        [Fact]
+        public void A_gamer_leaves_the_table_to_play_the_arcade_then_comes_back_to_the_seat()
+        {
+            OpenRestaurant();
+            Resources.Load<NetworkedEventConfig>("Rituals/EventRitualCompleted").Publish();
+            EngineLoop.RunFrame();
+            Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty(Resources.Load<CustomerPartyType>("Restaurant/PartyGamer"));
+            EngineLoop.RunFrame();
+            var gamer = GameManager.NpcActors.Actors.Single(npc => npc.CustomerData.NpcProfile.UniqueId == "customer-profile-gamer");
+            var arcade = GameObject.Find("Arcade").GetComponent<ActorInteractionDestination>();
+
+            Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
+            var seat = gamer.CustomerData.Seat;
+            Assert.True(EngineLoop.RunUntil(() => arcade.IsOccupiedByAnotherActorThan(null), 900));
+            Assert.Equal(Seat.OccupancyStatus.Away, seat.OccupantStatus);
+            Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
+            Assert.Same(seat, gamer.CustomerData.Seat);
+            Assert.False(arcade.IsOccupiedByAnotherActorThan(null));
+            GameScene.AssertNoErrors();
+        }
     }
 }
