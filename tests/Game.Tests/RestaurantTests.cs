@@ -416,7 +416,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void A_gamer_leaves_the_table_to_play_the_arcade_then_comes_back_to_the_seat()
+        public void A_gamer_leaves_the_table_for_the_arcade_then_the_bathroom_and_comes_back_each_time()
         {
             OpenRestaurant();
             Resources.Load<NetworkedEventConfig>("Rituals/EventRitualCompleted").Publish();
@@ -433,6 +433,11 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
             Assert.Same(seat, gamer.CustomerData.Seat);
             Assert.False(arcade.IsOccupiedByAnotherActorThan(null));
+
+            var sink = GameObject.Find("Sink").GetComponent<ActorInteractionDestination>();
+            Assert.True(EngineLoop.RunUntil(() => sink.IsOccupiedByAnotherActorThan(null), 1500));
+            Assert.False(GameObject.Find("ModestyMask"));
+            Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
             GameScene.AssertNoErrors();
         }
     }
