@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.Gameplay;
+using Bralezo.Scripts.Menus.Popups.Implementations;
+using Fusion;
 using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -65,6 +67,39 @@ namespace Game.Tests
             Boot(restart);
             BralezoLifeCycleManager.StartSinglePlayerGame(() => throw new InvalidOperationException("The single-player game did not start."));
             RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, "the run started");
+        }
+
+        /// <summary>
+        /// Another player hosts a game in this process, in the game scene or (without it) in the open scene. The
+        /// game's own runner is kept across the host's scene load, as it would be on another machine, so the game does
+        /// not take the host's runner for its own.
+        /// </summary>
+        public static NetworkRunner HostElsewhere(string session, bool inGameScene = true)
+        {
+            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
+            var runner = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
+            runner.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = session, Scene = inGameScene ? SceneRef.FromIndex(GameSceneIndex) : default });
+            RunUntil(() => runner.IsRunning && runner.ActivePlayers.Any() && (!inGameScene || GameManager.IsGameBusy), "the host started");
+            return runner;
+        }
+
+        /// <summary>
+        /// The game joins that session by its code, as a client, and waits until its player is in.
+        /// </summary>
+        public static void JoinAsClient(string session)
+        {
+            int players = GameManager.Players.PlayerCount;
+            BralezoLifeCycleManager.JoinGame(session, "eu");
+            RunUntil(() => GameManager.Players.PlayerCount == players + 1, "the client joined");
+        }
+
+        /// <summary>
+        /// Waits for the intro postcard, which holds the character controls while open, and skips it as the player does.
+        /// </summary>
+        public static void SkipIntro()
+        {
+            RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, "the intro opened");
+            Click(Object.FindAnyObjectByType<IntroPopup>().transform.Find("SkipButton").gameObject);
         }
 
         /// <summary>

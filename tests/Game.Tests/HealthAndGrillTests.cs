@@ -58,8 +58,7 @@ namespace Game.Tests
         private static PlayerActor StartAndSkipIntro()
         {
             GameScene.StartSinglePlayer();
-            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, 600);
-            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
+            GameScene.SkipIntro();
             return GameManager.LocalPlayer;
         }
 
@@ -307,18 +306,10 @@ namespace Game.Tests
         private static NetworkRunner StartHost()
         {
             GameScene.Boot();
-            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
-            var host = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
-            host.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "RTY234", Scene = SceneRef.FromIndex(GameScene.GameSceneIndex) });
-            GameScene.RunUntil(() => host.IsRunning && GameManager.Players?.PlayerCount == 1 && GameManager.IsGameBusy, "the host started");
-            return host;
+            return GameScene.HostElsewhere("RTY234");
         }
 
-        private static void JoinAsClient()
-        {
-            BralezoLifeCycleManager.JoinGame("RTY234", "eu");
-            GameScene.RunUntil(() => GameManager.Players.PlayerCount == 2, "the client joined");
-        }
+        private static void JoinAsClient() => GameScene.JoinAsClient("RTY234");
 
         [Fact]
         public void The_demo_ends_once_the_builds_number_of_rituals_is_completed()

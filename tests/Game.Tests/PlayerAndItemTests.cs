@@ -33,9 +33,8 @@ namespace Game.Tests
         private static PlayerActor Start()
         {
             GameScene.StartSinglePlayer();
-            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, 600);
-            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
-            EngineLoop.RunFrames(2);
+            GameScene.SkipIntro();
+            EngineLoop.RunFrames(1);
             return GameManager.LocalPlayer;
         }
 

@@ -34,18 +34,6 @@ namespace Game.Tests
     {
 
         /// <summary>
-        /// Starts a run in a ritual, opens the restaurant with its sign and waits for the first party.
-        /// </summary>
-        /// <summary>
-        /// Closes the intro popup, which holds the controls, as the player does.
-        /// </summary>
-        private static void SkipIntro()
-        {
-            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, 600);
-            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
-        }
-
-        /// <summary>
         /// Walks the player half a metre in front of the target and presses the interact key.
         /// </summary>
         private static void Interact(Transform target)
@@ -68,7 +56,7 @@ namespace Game.Tests
             if (boot)
             {
                 GameScene.StartSinglePlayer();
-                SkipIntro();
+                GameScene.SkipIntro();
             }
 
             GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
@@ -145,7 +133,7 @@ namespace Game.Tests
         public void The_sign_opens_only_during_a_ritual_and_a_failed_ritual_closes_and_sends_guests_away()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             Interact(Sign.transform);
             Assert.False(GameManager.Restaurant.IsOpen);
 
@@ -162,7 +150,7 @@ namespace Game.Tests
         public void The_press_turns_two_body_parts_into_a_new_ingredient_once_both_levers_are_pulled()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             var press = Object.FindAnyObjectByType<ItemPressMachine>();
             var parts = SpawnItems("Restaurant/BodyPartItem", press.transform.Find("LeftDeposit").position, press.transform.Find("RightDeposit").position);
             Assert.True(EngineLoop.RunUntil(() => press.PressState == ItemPressMachine.ItemPressState.Ready, 30));
@@ -181,7 +169,7 @@ namespace Game.Tests
         public void The_grinder_and_the_press_shoot_back_what_no_recipe_takes()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             var grinder = Object.FindAnyObjectByType<FoodSpawnMachine>();
             var press = Object.FindAnyObjectByType<ItemPressMachine>();
             var money = SpawnItems("Restaurant/MoneyItem", grinder.GetComponentInChildren<ItemPutDownLocation>().transform.position)[0];
@@ -373,12 +361,8 @@ namespace Game.Tests
         public void Police_come_after_an_escape_search_and_hunt_down_a_player_seen_with_meat()
         {
             GameScene.Boot();
-            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
-            var host = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
-            host.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "PLC123", Scene = SceneRef.FromIndex(GameScene.GameSceneIndex) });
-            Assert.True(EngineLoop.RunUntil(() => host.IsRunning && GameManager.IsGameBusy, 600));
-            BralezoLifeCycleManager.JoinGame("PLC123", "eu");
-            Assert.True(EngineLoop.RunUntil(() => GameManager.Players.PlayerCount == 2, 600));
+            GameScene.HostElsewhere("PLC123");
+            GameScene.JoinAsClient("PLC123");
             var police = GameManager.PoliceManager;
             GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
             EngineLoop.RunFrame();

@@ -50,9 +50,7 @@ namespace Game.Tests
         private static void StartSelection()
         {
             GameScene.StartSinglePlayer();
-            var intro = Object.FindAnyObjectByType<IntroPopup>(FindObjectsInactive.Include);
-            Assert.True(EngineLoop.RunUntil(() => intro.IsOpen, 600));
-            intro.transform.Find("SkipButton").GetComponent<ClickableElement>().Click();
+            GameScene.SkipIntro();
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualSelection, 300), string.Join("\n", GameScene.Errors));
         }
 

@@ -12,6 +12,8 @@ using Bralezo.Scripts.Gameplay.LocalPlayer;
 using Bralezo.Scripts.Menus.PauseMenu;
 using Bralezo.Scripts.SteamIntegration;
 using Bralezo.Scripts.Utils;
+using Bralezo.Scripts.Rituals.GodEvents.Meteors;
+using Fusion;
 using GodspearP.UIElements;
 using QFSW.QC;
 using TMPro;
@@ -372,6 +374,32 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void A_typed_meteor_falls_where_the_player_who_typed_it_stands()
+        {
+            GameScene.Boot();
+            NetworkRunner host = GameScene.HostElsewhere("MTR234");
+            GameScene.JoinAsClient("MTR234");
+            NetworkRunner client = BralezoLifeCycleManager.Runner;
+            GameManager.Players.GetPlayer(host.LocalPlayer).SetPosition(new Vector3(30f, 0f, 0f));
+            GameManager.Players.GetPlayer(client.LocalPlayer).SetPosition(new Vector3(-30f, 0f, 0f));
+            EngineLoop.RunFrames(2);
+
+            // The client's player types the command; its RPC reaches the host, which drops the meteor.
+            NetworkRunner.Acting = client;
+            try
+            {
+                QuantumConsoleProcessor.InvokeCommand("meteor");
+            }
+            finally
+            {
+                NetworkRunner.Acting = null;
+            }
+
+            FallingMeteor meteor = Object.FindAnyObjectByType<FallingMeteor>();
+            Assert.Equal(-30f, meteor.transform.position.x, 1);
+        }
+
+        [Fact]
         public void The_game_tester_launches_and_ends_god_events_starts_a_ritual_spawns_a_customer_and_drives_it()
         {
             StartWith("Console");
@@ -403,9 +431,8 @@ namespace Game.Tests
         public void Developer_shortcut_keys_switch_the_outfit_over_the_network_and_only_while_the_character_takes_input()
         {
             StartWith("Shortcuts", shortcuts: true);
-            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<Bralezo.Scripts.Menus.Popups.Implementations.IntroPopup>()?.IsOpen == true, 600);
-            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
-            EngineLoop.RunFrames(2);
+            GameScene.SkipIntro();
+            EngineLoop.RunFrames(1);
             var outfit = GameManager.LocalPlayer.GetComponentInChildren<Bralezo.Scripts.Gameplay.Network.Characters.Player.PlayerCustomizationControls>();
             var before = outfit.Color;
 
@@ -448,9 +475,8 @@ namespace Game.Tests
         public void The_microphone_transmits_by_mode_with_the_push_to_talk_key_and_its_hint_follows_the_mode()
         {
             StartWith("Voice");
-            EngineLoop.RunUntil(() => Object.FindAnyObjectByType<Bralezo.Scripts.Menus.Popups.Implementations.IntroPopup>()?.IsOpen == true, 600);
-            GameObject.Find("SkipButton").GetComponent<ClickableElement>().Click();
-            EngineLoop.RunFrames(2);
+            GameScene.SkipIntro();
+            EngineLoop.RunFrames(1);
             var recorder = GameManager.LocalPlayer.GetComponentInChildren<Photon.Voice.Unity.Recorder>();
             var mode = Bralezo.Scripts.GameSettings.LocalGameSettings.RuntimeSettings.MicrophoneMode;
             Assert.True(recorder.TransmitEnabled);

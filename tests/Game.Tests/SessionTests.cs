@@ -93,7 +93,7 @@ namespace Game.Tests
         public void Join_by_code_enters_a_hosted_session_as_a_client_with_its_own_player()
         {
             GameScene.Boot();
-            NetworkRunner host = StartHostRunner("ABC234", SceneRef.FromIndex(GameScene.GameSceneIndex));
+            NetworkRunner host = GameScene.HostElsewhere("ABC234");
             bool joined = false;
             Action onJoined = () => joined = true;
             BralezoLifeCycleManager.NewGameJoined += onJoined;
@@ -130,7 +130,7 @@ namespace Game.Tests
                 NetworkRunner.AvailableRegions.Clear();
             }
 
-            StartHostRunner("XYZ789", default);
+            GameScene.HostElsewhere("XYZ789", false);
             GameScene.Click("Join");
             var regions = Object.FindAnyObjectByType<TMP_Dropdown>();
             Assert.Equal("eu", regions.options[regions.value].text);
@@ -184,10 +184,9 @@ namespace Game.Tests
         public void A_host_that_ends_the_session_sends_its_client_back_to_the_menu_with_the_reason()
         {
             GameScene.Boot();
-            NetworkRunner host = StartHostRunner("HST234", SceneRef.FromIndex(GameScene.GameSceneIndex));
+            NetworkRunner host = GameScene.HostElsewhere("HST234");
             BralezoLifeCycleManager.JoinGame("HST234", "eu");
-            IntroPopup intro = WaitForPopup<IntroPopup>();
-            GameScene.Click(intro.transform.Find("SkipButton").gameObject);
+            GameScene.SkipIntro();
 
             host.Shutdown();
             TextPopup popup = WaitForPopup<TextPopup>();
@@ -246,19 +245,6 @@ namespace Game.Tests
             BralezoLifeCycleManager.LoadScene(SceneName.Menu);
             GameScene.RunUntil(() => GameObject.Find("MainMenu") != mainMenu.gameObject && GameObject.Find("MainMenu") != null, "the menu loaded again");
             Assert.Same(music, Object.FindObjectsByType<PersistentMusic>().Single());
-        }
-
-        /// <summary>
-        /// Another player hosts in this process. The game's own runner is kept across the host's scene load, as it
-        /// would be on another machine, so the game does not take the host's runner for its own.
-        /// </summary>
-        private static NetworkRunner StartHostRunner(string session, SceneRef scene)
-        {
-            Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
-            var runner = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
-            runner.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = session, Scene = scene });
-            GameScene.RunUntil(() => runner.IsRunning && runner.ActivePlayers.Any(), "the host started");
-            return runner;
         }
 
         private static T OpenPopup<T>() where T : BasePopup =>

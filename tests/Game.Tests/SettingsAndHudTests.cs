@@ -155,7 +155,7 @@ namespace Game.Tests
         public void Microphone_mode_decides_when_the_local_players_voice_is_sent()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             GameObject menu = LayOut("Settings");
             var mode = Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/MicrophoneMode");
             var recorder = GameManager.LocalPlayer.GetComponentInChildren<Recorder>();
@@ -214,7 +214,7 @@ namespace Game.Tests
         public void Sensitivity_invert_field_of_view_and_head_bob_settings_act_on_the_player_view()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             GameObject camera = LayOut("PlayerCamera");
             GameObject menu = LayOut("Settings");
             EngineLoop.RunFrames(30);
@@ -241,7 +241,7 @@ namespace Game.Tests
         {
             GameScene.StartSinglePlayer();
             GameObject hud = Hud();
-            SkipIntro();
+            GameScene.SkipIntro();
             var pause = Find<PauseMenuPanel>(hud, "PauseMenu");
 
             InputSystem.PressAndRelease("<Keyboard>/escape");
@@ -307,7 +307,7 @@ namespace Game.Tests
         public void How_to_play_and_offerings_popups_open_from_their_button_event_and_trigger()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             LayOut("Popups");
             EngineLoop.RunFrame();
             var howToPlay = Object.FindAnyObjectByType<HowToPlayPopup>(FindObjectsInactive.Include);
@@ -334,7 +334,7 @@ namespace Game.Tests
         public void Popup_message_opens_its_popup_once_and_the_popup_closes_by_itself(PopupType type, Type popupType)
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             var message = ScriptableObject.CreateInstance<PopupMessage>();
             (message.PopupType, message.Title, message.Message, message.DisplayOnlyOnce) = (type, "Feed me", "Bring bread", true);
             message.Show(Gods.GoldenFreye);
@@ -355,7 +355,7 @@ namespace Game.Tests
         public void Reading_the_guide_book_opens_it_and_the_arrow_keys_turn_its_pages()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             Transform eyes = GameManager.LocalPlayer.transform.Find("CameraHandle");
             GameManager.Runner.Spawn(Resources.Load<GameObject>("GuideBookItem"), eyes.position + eyes.forward);
             EngineLoop.RunFrames(5);
@@ -385,7 +385,7 @@ namespace Game.Tests
         public void Game_states_print_their_messages_and_the_god_hud_shows_the_chosen_ritual()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             GameObject hud = Hud();
             GameStateManager states = GameManager.Instance.GameStateManager;
             Assert.True(EngineLoop.RunUntil(() => states.CurrentGameState.Value == GameStateManager.GameState.RitualSelection
@@ -437,7 +437,7 @@ namespace Game.Tests
         public void Looking_at_an_item_names_it_highlights_it_and_hints_its_actions()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             GameObject hud = Hud();
             Transform eyes = GameManager.LocalPlayer.transform.Find("CameraHandle");
             NetworkObject book = GameManager.Runner.Spawn(Resources.Load<GameObject>("GuideBookItem"), eyes.position + eyes.forward);
@@ -462,7 +462,7 @@ namespace Game.Tests
         public void Crosshair_and_overlay_show_the_local_player_when_an_npc_watches_and_what_it_holds()
         {
             GameScene.StartSinglePlayer();
-            SkipIntro();
+            GameScene.SkipIntro();
             GameObject hud = Hud();
             PlayerActor player = GameManager.LocalPlayer;
             var book = GameManager.Runner.Spawn(Resources.Load<GameObject>("GuideBookItem"), Vector3.forward).GetComponent<Item>();
@@ -487,13 +487,6 @@ namespace Game.Tests
             .Select(row => row.transform.Find("Name").GetComponent<TMP_Text>().text + ": " + row.transform.Find("Shortcut").GetComponent<TMP_Text>().text);
 
         private static GameObject Hud() => Object.FindAnyObjectByType<PauseMenuPanel>().transform.root.gameObject;
-
-        private static void SkipIntro()
-        {
-            var intro = Object.FindAnyObjectByType<IntroPopup>(FindObjectsInactive.Include);
-            Assert.True(EngineLoop.RunUntil(() => intro.IsOpen, 600));
-            intro.transform.Find("SkipButton").GetComponent<ClickableElement>().Click();
-        }
 
         private static float Volume(string bus)
         {
