@@ -127,16 +127,25 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Puts what the scene holds (Scenes/&lt;name&gt;.json) into the open scene: the children of an inactive
-        /// container become the scene's root objects, an active one stays one root object.
+        /// A layout of Scenes/ (prefab format), as loaded, not yet in a scene.
         /// </summary>
-        private static void LayOut(string scene)
+        public static GameObject Layout(string name) => Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", name));
+
+        /// <summary>
+        /// Puts what the layout holds into the open scene: the children of an inactive container become the scene's
+        /// root objects (null is returned), an active one stays one root object, named after the layout.
+        /// </summary>
+        public static GameObject LayOut(string name)
         {
-            GameObject layout = Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", scene)));
+            GameObject layout = Object.Instantiate(Layout(name));
             if (!layout.activeSelf)
             {
                 EngineLoop.OpenAsScene(layout);
+                return null;
             }
+
+            layout.name = name;
+            return layout;
         }
 
         /// <summary>

@@ -99,9 +99,9 @@ namespace Game.Tests
         public void A_moving_platform_carries_the_player_and_the_camera_follows_and_zooms()
         {
             PlayerActor player = Start();
-            GameManager.Runner.Spawn(Layout("MovingPlatform"), new Vector3(-20f, 0f, -20f));
+            GameManager.Runner.Spawn(GameScene.Layout("MovingPlatform"), new Vector3(-20f, 0f, -20f));
             player.SetPosition(new Vector3(-20f, 0f, -20f));
-            Camera camera = Object.Instantiate(Layout("PlayerCamera")).GetComponentInChildren<Camera>();
+            Camera camera = Object.Instantiate(GameScene.Layout("PlayerCamera")).GetComponentInChildren<Camera>();
             InputSystem.Press("<Keyboard>/z");
             EngineLoop.RunFrames(60);
 
@@ -115,7 +115,7 @@ namespace Game.Tests
         public void The_interact_key_opens_and_closes_a_door_and_a_portal_moves_the_player()
         {
             PlayerActor player = Start();
-            Animator door = GameManager.Runner.Spawn(Layout("Door"), new Vector3(-20f, 0f, -18f)).GetComponent<Animator>();
+            Animator door = GameManager.Runner.Spawn(GameScene.Layout("Door"), new Vector3(-20f, 0f, -18f)).GetComponent<Animator>();
             player.SetPosition(new Vector3(-20f, 0f, -20f));
             EngineLoop.RunFrames(2);
             Tap("<Keyboard>/e");
@@ -126,7 +126,7 @@ namespace Game.Tests
             Assert.True(opened);
             Assert.False(door.GetBool("Open"));
 
-            Transform portals = GameManager.Runner.Spawn(Layout("Portals"), new Vector3(-40f, 0f, -40f)).transform;
+            Transform portals = GameManager.Runner.Spawn(GameScene.Layout("Portals"), new Vector3(-40f, 0f, -40f)).transform;
             player.SetPosition(new Vector3(-40f, 0f, -39f));
             InputSystem.Press("<Keyboard>/w");
             EngineLoop.RunUntil(() => player.transform.position.x > -35f, 120);
@@ -205,7 +205,7 @@ namespace Game.Tests
         public void A_held_airhorn_honks_and_shakes_the_camera_for_at_least_its_minimum_time()
         {
             PlayerActor player = Start();
-            Transform camera = Object.Instantiate(Layout("PlayerCamera")).GetComponentInChildren<Camera>().transform;
+            Transform camera = Object.Instantiate(GameScene.Layout("PlayerCamera")).GetComponentInChildren<Camera>().transform;
             player.SetPosition(new Vector3(-20f, 0f, -20f));
             BaseSoundEvent honk = Spawn("Items/AirhornItem", new Vector3(-20f, 1.6f, -19f)).GetComponentInChildren<BaseSoundEvent>();
             Tap("<Keyboard>/f");
@@ -344,7 +344,7 @@ namespace Game.Tests
         public void The_trash_can_takes_what_it_may_and_shoots_out_the_rest_and_a_finished_ritual_spoils_food_outside_the_freezer()
         {
             PlayerActor player = Start();
-            Transform kitchen = GameManager.Runner.Spawn(Layout("Kitchen"), new Vector3(-30f, 0f, 10f)).transform;
+            Transform kitchen = GameManager.Runner.Spawn(GameScene.Layout("Kitchen"), new Vector3(-30f, 0f, 10f)).transform;
             Vector3 trashcan = kitchen.Find("Trashcan").position;
             player.SetPosition(trashcan + new Vector3(0f, 0f, -1.2f));
             Item meat = Spawn("Items/MeatItem", player.transform.position + new Vector3(0f, 1.6f, 0.4f));
@@ -405,8 +405,5 @@ namespace Game.Tests
             InputSystem.Release(key);
             EngineLoop.RunFrames(5);
         }
-
-        private static GameObject Layout(string name) =>
-            Resources.Load<GameObject>(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Scenes", name));
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.Audio;
@@ -40,15 +39,12 @@ namespace Game.Tests
             {
                 if (scene.buildIndex == GameScene.GameSceneIndex)
                 {
-                    Array.ForEach(layout.Split(','), LayOut);
+                    Array.ForEach(layout.Split(','), name => GameScene.LayOut(name));
                 }
             };
             BralezoLifeCycleManager.StartSinglePlayerGame();
             Assert.True(EngineLoop.RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600), string.Join("\n", GameScene.Errors));
         }
-
-        private static void LayOut(string layout) =>
-            Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", layout))).name = layout;
 
         private static GameObject Find(string path) => GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject;
 
@@ -146,7 +142,7 @@ namespace Game.Tests
         public void The_lut_demos_stand_down_without_their_render_feature_and_the_rotators_spin()
         {
             GameScene.Boot();
-            LayOut("Leftovers");
+            GameScene.LayOut("Leftovers");
             EngineLoop.RunFrames(100);
 
             Assert.All(Find("Leftovers/Demos").GetComponents<MonoBehaviour>(), demo => Assert.False(demo.enabled));
@@ -164,7 +160,7 @@ namespace Game.Tests
         public void The_prototype_leftovers_count_money_show_messages_recolour_votes_drop_loot_and_copy_materials()
         {
             GameScene.Boot();
-            LayOut("Leftovers");
+            GameScene.LayOut("Leftovers");
             float start = Time.time;
             InfoPanel.instance.AddMessage("Welcome");
             Find("Leftovers/Vote/Button").GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);

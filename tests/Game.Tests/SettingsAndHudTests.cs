@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.GameSettings;
@@ -37,9 +36,6 @@ namespace Game.Tests
 {
     public class SettingsAndHudTests
     {
-        private static GameObject LayOut(string scene) =>
-            Object.Instantiate(Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", scene)));
-
         private static T Find<T>(GameObject root, string path) => root.transform.Find(path).GetComponent<T>();
 
         private static void Click(GameObject root, string path) => Find<ClickableElement>(root, path).Click();
@@ -48,7 +44,7 @@ namespace Game.Tests
         public void Settings_panel_changes_are_kept_after_a_restart()
         {
             GameScene.Boot();
-            GameObject menu = LayOut("Settings");
+            GameObject menu = GameScene.LayOut("Settings");
             Click(menu, "SettingsButton");
             Assert.True(Find<BaseUIPanel>(menu, "SettingsPanel/Game").IsOpen);
 
@@ -62,7 +58,7 @@ namespace Game.Tests
             Assert.False(Find<BaseUIPanel>(menu, "SettingsPanel/Game").IsOpen);
 
             GameScene.Boot(restart: true);
-            menu = LayOut("Settings");
+            menu = GameScene.LayOut("Settings");
             Assert.Equal(2.6f, Find<Slider>(menu, "SettingsPanel/Game/Sensitivity").value);
             Assert.True(Find<ToggleableElement>(menu, "SettingsPanel/Game/ColorBlind").IsToggledOn);
             Assert.Equal("BloodDecalColorBlind", Find<DecalProjector>(menu, "BloodDecal").material.name);
@@ -94,7 +90,7 @@ namespace Game.Tests
         {
             GameScene.Boot();
             Screen.modes = new[] { Mode(1920, 1080, 60), Mode(1920, 1080, 144), Mode(1280, 720, 60) };
-            GameObject menu = LayOut("Settings");
+            GameObject menu = GameScene.LayOut("Settings");
             var cameraData = Find<Camera>(menu, "Camera").GetUniversalAdditionalCameraData();
             Assert.True(cameraData.renderShadows && cameraData.renderPostProcessing);
             Assert.Equal(240, Application.targetFrameRate);
@@ -117,7 +113,7 @@ namespace Game.Tests
         public void Volume_sliders_set_the_fmod_buses()
         {
             GameScene.Boot();
-            GameObject menu = LayOut("Settings");
+            GameObject menu = GameScene.LayOut("Settings");
             Click(menu, "SettingsButton");
             Click(menu, "SettingsPanel/AudioTab");
             Find<Slider>(menu, "SettingsPanel/Audio/Music").value = 0.2f;
@@ -133,7 +129,7 @@ namespace Game.Tests
             FMOD.System.RecordDrivers.Clear();
             FMOD.System.RecordDrivers.AddRange(new[] { ("Headset", DRIVER_STATE.CONNECTED), ("Speakers [loopback]", DRIVER_STATE.CONNECTED),
                 ("Unplugged", (DRIVER_STATE)0), ("Webcam", DRIVER_STATE.CONNECTED | DRIVER_STATE.DEFAULT) });
-            GameObject menu = LayOut("Settings");
+            GameObject menu = GameScene.LayOut("Settings");
             Click(menu, "SettingsButton");
             Click(menu, "SettingsPanel/AudioTab");
             var microphones = Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/Microphone");
@@ -145,7 +141,7 @@ namespace Game.Tests
             Assert.Equal((0, "Headset"), (Find<Recorder>(menu, "Voice").MicrophoneDevice.IDInt, Find<Recorder>(menu, "Voice").MicrophoneDevice.Name));
 
             GameScene.Boot(restart: true);
-            menu = LayOut("Settings");
+            menu = GameScene.LayOut("Settings");
             Assert.Equal("Headset", Find<Recorder>(menu, "Voice").MicrophoneDevice.Name);
             Assert.Equal(1, Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/MicrophoneMode").value);
             Assert.Equal(MicrophoneMode.PushToTalk, LocalGameSettings.RuntimeSettings.MicrophoneMode.Value);
@@ -156,7 +152,7 @@ namespace Game.Tests
         {
             GameScene.StartSinglePlayer();
             GameScene.SkipIntro();
-            GameObject menu = LayOut("Settings");
+            GameObject menu = GameScene.LayOut("Settings");
             var mode = Find<TMP_Dropdown>(menu, "SettingsPanel/Audio/MicrophoneMode");
             var recorder = GameManager.LocalPlayer.GetComponentInChildren<Recorder>();
             EngineLoop.RunFrame();
@@ -182,7 +178,7 @@ namespace Game.Tests
         public void Rebinding_a_control_is_saved_and_restore_defaults_removes_it()
         {
             GameScene.StartSinglePlayer();
-            GameObject menu = LayOut("Settings");
+            GameObject menu = GameScene.LayOut("Settings");
             Click(menu, "SettingsButton");
             Click(menu, "SettingsPanel/ControlsTab");
             EngineLoop.RunFrames(30);
@@ -197,7 +193,7 @@ namespace Game.Tests
             Assert.True(rows.All(row => row.transform.Find("Conflict").gameObject.activeSelf));
 
             GameScene.StartSinglePlayer(restart: true);
-            menu = LayOut("Settings");
+            menu = GameScene.LayOut("Settings");
             Click(menu, "SettingsButton");
             Click(menu, "SettingsPanel/ControlsTab");
             rows = menu.GetComponentsInChildren<ControlRebindButton>();
@@ -215,8 +211,8 @@ namespace Game.Tests
         {
             GameScene.StartSinglePlayer();
             GameScene.SkipIntro();
-            GameObject camera = LayOut("PlayerCamera");
-            GameObject menu = LayOut("Settings");
+            GameObject camera = GameScene.LayOut("PlayerCamera");
+            GameObject menu = GameScene.LayOut("Settings");
             EngineLoop.RunFrames(30);
             Transform head = GameManager.LocalPlayer.transform.Find("Head"), headbone = camera.transform.Find("Headbone");
             head.localPosition += new Vector3(0f, 0.1f, 0f);
@@ -308,7 +304,7 @@ namespace Game.Tests
         {
             GameScene.StartSinglePlayer();
             GameScene.SkipIntro();
-            LayOut("Popups");
+            GameScene.LayOut("Popups");
             EngineLoop.RunFrame();
             var howToPlay = Object.FindAnyObjectByType<HowToPlayPopup>(FindObjectsInactive.Include);
             GameManager.NetworkedEvents.PublishEvent(Resources.Load<NetworkedEventConfig>("ChooseYourRitualEvent"));

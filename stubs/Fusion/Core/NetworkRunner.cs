@@ -1,10 +1,9 @@
 // Stand-in for Photon Fusion's NetworkRunner (working: runs the session in this process, driven by the player
 // loop. Single and Host start at once with state authority here; a Client join succeeds only for a session of
 // that name hosted in this process and joins it as another player of the same simulation (with input authority
-// over its own player object here), else it fails with
-// GameNotFound. Ticks at 60 Hz in EngineLoop.BeforeUpdate: input, IBeforeTick, FixedUpdateNetwork, IAfterTick;
-// in EngineLoop.AfterLateUpdate: [OnChangedRender] calls, Render, IAfterUpdate. Spawn/Despawn, scene objects,
-// LoadScene, player objects, Shutdown with its callbacks).
+// over its own player object here), else it fails with GameNotFound. Ticks at 60 Hz in EngineLoop.BeforeUpdate:
+// input, IBeforeTick, FixedUpdateNetwork, IAfterTick; in EngineLoop.AfterLateUpdate: [OnChangedRender] calls,
+// Render, IAfterUpdate. Spawn/Despawn, scene objects, LoadScene, player objects, Shutdown with its callbacks).
 using System;
 using System.Collections.Generic;
 using System.Linq;
