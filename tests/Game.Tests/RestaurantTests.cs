@@ -390,12 +390,14 @@ namespace Game.Tests
 
             var survivor = GameManager.Players.Players.Single(p => p.LifeStatus.LifeState == LifeState.Alive);
             survivor.Inventory.RequestPickupItem(SpawnItems("Restaurant/BodyPartItem", survivor.transform.position)[0]);
-            Assert.True(EngineLoop.RunUntil(() =>
+            // The survivor stays in the officer's sight until hunted down.
+            bool StandInSight(bool done)
             {
                 survivor.SetPosition(officer.transform.position + officer.transform.forward * 3f);
-                return police.CurrentPoliceState == PoliceManager.PoliceState.Hunting;
-            }, 600));
-            Assert.True(EngineLoop.RunUntil(() => survivor.LifeStatus.LifeState == LifeState.Dead, 600));
+                return done;
+            }
+            Assert.True(EngineLoop.RunUntil(() => StandInSight(police.CurrentPoliceState == PoliceManager.PoliceState.Hunting), 600));
+            Assert.True(EngineLoop.RunUntil(() => survivor.LifeStatus.LifeState == LifeState.Dead || StandInSight(false), 600));
             GameScene.AssertNoErrors();
         }
 

@@ -110,7 +110,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Destroys every object, kept ones too, and starts again from scene 0 at time zero (for tests).
+        /// Destroys every object, kept ones too, and starts again from scene 0 at time zero with the
+        /// random sequence from its start (for tests).
         /// </summary>
         public static void Reset()
         {
@@ -132,6 +133,7 @@ namespace UnityEngine
             AfterLateUpdate = null;
             QuitRequested = false;
             Time.Reset();
+            Random.Reset();
             SceneManager.Reset();
             Resources.UnloadAll();
             SynchronizationContext.SetSynchronizationContext(s_context);

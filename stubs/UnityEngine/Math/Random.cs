@@ -13,6 +13,8 @@ namespace UnityEngine
             InitState(DefaultSeed);
         }
 
+        internal static void Reset() => InitState(DefaultSeed);
+
         public static void InitState(int seed)
         {
             _x = (uint)seed;
