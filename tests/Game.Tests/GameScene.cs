@@ -9,6 +9,7 @@ using Fusion;
 using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
@@ -29,9 +30,9 @@ namespace Game.Tests
 
         /// <summary>
         /// A fresh process: no objects, no saved settings (kept when restarting), the persistent services booted
-        /// from scene 0.
+        /// from scene 0. The game scene holds the given layouts besides Game and Hud.
         /// </summary>
-        public static void Boot(bool restart = false)
+        public static void Boot(bool restart = false, params string[] gameLayouts)
         {
             EngineLoop.Reset();
             if (!restart)
@@ -48,8 +49,10 @@ namespace Game.Tests
             {
                 if (scene.buildIndex == GameSceneIndex)
                 {
-                    LayOut("Game");
-                    LayOut("Hud");
+                    foreach (string layout in new[] { "Game", "Hud" }.Concat(gameLayouts))
+                    {
+                        LayOut(layout);
+                    }
                 }
                 else
                 {
@@ -65,6 +68,14 @@ namespace Game.Tests
         public static void StartSinglePlayer(bool restart = false)
         {
             Boot(restart);
+            PlaySinglePlayer();
+        }
+
+        /// <summary>
+        /// Starts a single-player game from the menu's call and runs frames until the run has started.
+        /// </summary>
+        public static void PlaySinglePlayer()
+        {
             BralezoLifeCycleManager.StartSinglePlayerGame(() => throw new InvalidOperationException("The single-player game did not start."));
             RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, "the run started");
         }
@@ -100,6 +111,17 @@ namespace Game.Tests
         {
             RunUntil(() => Object.FindAnyObjectByType<IntroPopup>()?.IsOpen == true, "the intro opened");
             Click(Object.FindAnyObjectByType<IntroPopup>().transform.Find("SkipButton").gameObject);
+        }
+
+        /// <summary>
+        /// Holds the key for a few frames, as a player's press lasts, then lets it go.
+        /// </summary>
+        public static void Tap(string key)
+        {
+            InputSystem.Press(key);
+            EngineLoop.RunFrames(5);
+            InputSystem.Release(key);
+            EngineLoop.RunFrames(5);
         }
 
         /// <summary>

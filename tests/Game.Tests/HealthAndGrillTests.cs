@@ -65,10 +65,7 @@ namespace Game.Tests
         private static void PressInteract()
         {
             EngineLoop.RunFrames(5);
-            InputSystem.Press("<Keyboard>/e");
-            EngineLoop.RunFrames(5);
-            InputSystem.Release("<Keyboard>/e");
-            EngineLoop.RunFrames(5);
+            GameScene.Tap("<Keyboard>/e");
         }
 
         [Fact]

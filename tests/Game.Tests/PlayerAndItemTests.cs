@@ -118,10 +118,10 @@ namespace Game.Tests
             Animator door = GameManager.Runner.Spawn(GameScene.Layout("Door"), new Vector3(-20f, 0f, -18f)).GetComponent<Animator>();
             player.SetPosition(new Vector3(-20f, 0f, -20f));
             EngineLoop.RunFrames(2);
-            Tap("<Keyboard>/e");
+            GameScene.Tap("<Keyboard>/e");
             EngineLoop.RunFrames(30);
             bool opened = door.GetBool("Open");
-            Tap("<Keyboard>/e");
+            GameScene.Tap("<Keyboard>/e");
 
             Assert.True(opened);
             Assert.False(door.GetBool("Open"));
@@ -142,15 +142,15 @@ namespace Game.Tests
             player.SetPosition(new Vector3(-20f, 0f, -20f));
             Item bread = Spawn("Rituals/BreadItem", new Vector3(-20f, 1.6f, -18.5f));
 
-            Tap("<Keyboard>/f");
+            GameScene.Tap("<Keyboard>/f");
             Item heldAfterPickup = player.Inventory.HeldItem;
             Vector3 inHand = bread.transform.position;
-            Tap("<Keyboard>/q");
+            GameScene.Tap("<Keyboard>/q");
             float dropSpeed = bread.RigidBody.linearVelocity.magnitude;
             bool heldAfterDrop = bread.IsHeld;
             bread.SetPositionAndRotation(new Vector3(-20f, 1.6f, -18.5f), Quaternion.identity);
             EngineLoop.RunFrames(2);
-            Tap("<Keyboard>/f");
+            GameScene.Tap("<Keyboard>/f");
             InputSystem.Press("<Keyboard>/q");
             EngineLoop.RunFrames(150);
             InputSystem.Release("<Keyboard>/q");
@@ -170,12 +170,12 @@ namespace Game.Tests
             PlayerActor player = Start();
             NpcActor customer = FaceSeatedCustomer(player);
             Spawn("Items/CleaverItem", player.transform.position + Vector3.up * 1.6f + player.transform.forward * 0.5f);
-            Tap("<Keyboard>/f");
+            GameScene.Tap("<Keyboard>/f");
 
-            Tap("<Mouse>/leftButton");
+            GameScene.Tap("<Mouse>/leftButton");
             EngineLoop.RunFrames(40);
             LifeState afterFirstHit = customer.LifeStatus.LifeState;
-            Tap("<Mouse>/leftButton");
+            GameScene.Tap("<Mouse>/leftButton");
             EngineLoop.RunFrames(40);
 
             Assert.Equal(LifeState.KnockedOut, afterFirstHit);
@@ -189,7 +189,7 @@ namespace Game.Tests
             NpcActor customer = FaceSeatedCustomer(player);
             customer.LifeStatus.RequestLifeStateChange(player.Object, LifeState.KnockedOut);
             Spawn("Items/KnifeItem", player.transform.position + Vector3.up * 1.6f + player.transform.forward * 0.5f);
-            Tap("<Keyboard>/f");
+            GameScene.Tap("<Keyboard>/f");
 
             InputSystem.Press("<Mouse>/leftButton");
             EngineLoop.RunFrames(30);
@@ -208,7 +208,7 @@ namespace Game.Tests
             Transform camera = Object.Instantiate(GameScene.Layout("PlayerCamera")).GetComponentInChildren<Camera>().transform;
             player.SetPosition(new Vector3(-20f, 0f, -20f));
             BaseSoundEvent honk = Spawn("Items/AirhornItem", new Vector3(-20f, 1.6f, -19f)).GetComponentInChildren<BaseSoundEvent>();
-            Tap("<Keyboard>/f");
+            GameScene.Tap("<Keyboard>/f");
 
             float shake = 0f;
             InputSystem.Press("<Mouse>/leftButton");
@@ -282,11 +282,11 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => chant.CanStartAbility(), 600));
 
             Item vial = Spawn("Items/ChantVialItem", player.transform.position + Vector3.up * 1.6f + player.transform.forward * 0.5f);
-            Tap("<Keyboard>/f");
-            Tap("<Mouse>/leftButton");
+            GameScene.Tap("<Keyboard>/f");
+            GameScene.Tap("<Mouse>/leftButton");
             Assert.True(EngineLoop.RunUntil(() => chant.IsAbilityActive, 180));
             EngineLoop.RunFrames(30);
-            Tap("<Mouse>/rightButton");
+            GameScene.Tap("<Mouse>/rightButton");
 
             Assert.True(vial == null);
             Assert.True(chant.IsAbilityActive);
@@ -317,8 +317,8 @@ namespace Game.Tests
             Jukebox jukebox = Object.FindAnyObjectByType<Jukebox>();
             player.SetPosition(jukebox.transform.position + new Vector3(0f, 0f, -2f));
             Item bill = Spawn("Restaurant/MoneyItem", player.transform.position + new Vector3(0f, 1.6f, 0.5f));
-            Tap("<Keyboard>/f");
-            Tap("<Mouse>/leftButton");
+            GameScene.Tap("<Keyboard>/f");
+            GameScene.Tap("<Mouse>/leftButton");
             EngineLoop.RunFrames(90);
 
             Assert.True(jukebox.IsPlaying);
@@ -333,7 +333,7 @@ namespace Game.Tests
                 Vector3 at = press.transform.Find(lever).position;
                 player.SetPosition(new Vector3(at.x, 0f, at.z - 0.5f));
                 EngineLoop.RunFrames(5);
-                Tap("<Keyboard>/e");
+                GameScene.Tap("<Keyboard>/e");
             }
 
             Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<MoneyThrowItemAction>().Length == 1, 400));
@@ -348,8 +348,8 @@ namespace Game.Tests
             Vector3 trashcan = kitchen.Find("Trashcan").position;
             player.SetPosition(trashcan + new Vector3(0f, 0f, -1.2f));
             Item meat = Spawn("Items/MeatItem", player.transform.position + new Vector3(0f, 1.6f, 0.4f));
-            Tap("<Keyboard>/f");
-            Tap("<Mouse>/leftButton");
+            GameScene.Tap("<Keyboard>/f");
+            GameScene.Tap("<Mouse>/leftButton");
             Item cleaver = Spawn("Items/CleaverItem", kitchen.Find("Trashcan/Inside").position);
             EngineLoop.RunFrames(60);
 
@@ -378,7 +378,7 @@ namespace Game.Tests
             Transform sign = Object.FindAnyObjectByType<OpenCloseSign>().transform;
             player.SetPosition(new Vector3(sign.position.x, 0f, sign.position.z - 0.5f));
             EngineLoop.RunFrames(5);
-            Tap("<Keyboard>/e");
+            GameScene.Tap("<Keyboard>/e");
             Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Any(npc => npc.CustomerData.IsSeated), 1500));
             NpcActor customer = GameManager.NpcActors.Actors.First(npc => npc.CustomerData.IsSeated);
             Vector3 toCustomer = Vector3.Scale(customer.transform.position - player.transform.position, new Vector3(1f, 0f, 1f)).normalized;
@@ -393,17 +393,6 @@ namespace Game.Tests
             Item item = GameManager.Runner.Spawn(Resources.Load<GameObject>(prefab), position).GetComponent<Item>();
             EngineLoop.RunFrames(2);
             return item;
-        }
-
-        /// <summary>
-        /// Holds the key for a few frames, as a player's press lasts, then lets it go.
-        /// </summary>
-        private static void Tap(string key)
-        {
-            InputSystem.Press(key);
-            EngineLoop.RunFrames(5);
-            InputSystem.Release(key);
-            EngineLoop.RunFrames(5);
         }
     }
 }

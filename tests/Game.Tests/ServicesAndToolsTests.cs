@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bralezo.Scripts;
@@ -17,7 +16,6 @@ using GodspearP.UIElements;
 using QFSW.QC;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
@@ -31,19 +29,11 @@ namespace Game.Tests
         /// </summary>
         private static void StartWith(string layout, bool console = true, bool shortcuts = false)
         {
-            GameScene.Boot();
+            GameScene.Boot(false, layout.Split(','));
             const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
             typeof(BuildSettings).GetField("_enableQuantumConsole", field).SetValue(BuildSettings.Current, console);
             typeof(BuildSettings).GetField("_enableDeveloperShortcuts", field).SetValue(BuildSettings.Current, shortcuts);
-            SceneManager.sceneLoaded += (scene, mode) =>
-            {
-                if (scene.buildIndex == GameScene.GameSceneIndex)
-                {
-                    Array.ForEach(layout.Split(','), name => GameScene.LayOut(name));
-                }
-            };
-            BralezoLifeCycleManager.StartSinglePlayerGame();
-            Assert.True(EngineLoop.RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, 600), string.Join("\n", GameScene.Errors));
+            GameScene.PlaySinglePlayer();
         }
 
         private static GameObject Find(string path) => GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject;
