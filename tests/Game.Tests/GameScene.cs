@@ -149,6 +149,13 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// An object of the open scene by its path from one of the scene's roots ("Root/Child"), active or not below
+        /// the root.
+        /// </summary>
+        public static GameObject Find(string path) =>
+            path.Contains('/') ? GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject : GameObject.Find(path);
+
+        /// <summary>
         /// A layout of Scenes/ (prefab format), as loaded, not yet in a scene.
         /// </summary>
         public static GameObject Layout(string name) => Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", name));

@@ -34,13 +34,7 @@ namespace Game.Tests
     {
         private static GameState State => GameManager.Instance.GameStateManager.CurrentGameState.Value;
 
-        /// <summary>
-        /// An object of the game scene by its path from one of the scene's roots.
-        /// </summary>
-        private static GameObject Find(string path) =>
-            path.Contains('/') ? GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject : GameObject.Find(path);
-
-        private static Vector3 At(string path) => Find(path).transform.position;
+        private static Vector3 At(string path) => GameScene.Find(path).transform.position;
 
         private static void MoveTo(string path) => GameManager.LocalPlayer.SetPosition(At(path));
 
@@ -82,7 +76,7 @@ namespace Game.Tests
 
             MoveTo("Rituals/StatueGourdOnRamsEye");
             EngineLoop.RunFrames(30);
-            Assert.Equal("[1/1] players have selected a ritual.", Find("Rituals/VoteText").GetComponent<TMP_Text>().text);
+            Assert.Equal("[1/1] players have selected a ritual.", GameScene.Find("Rituals/VoteText").GetComponent<TMP_Text>().text);
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualInProgress, 600));
 
             Assert.Equal(Gods.GourdOnRamsEye, GameManager.God.CurrentGod.Value);
@@ -103,7 +97,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(600);
 
             Assert.Equal(GameState.RitualSelection, State);
-            Assert.Equal("[0/1] players have selected a ritual.", Find("Rituals/VoteText").GetComponent<TMP_Text>().text);
+            Assert.Equal("[0/1] players have selected a ritual.", GameScene.Find("Rituals/VoteText").GetComponent<TMP_Text>().text);
         }
 
         [Fact]
@@ -161,7 +155,7 @@ namespace Game.Tests
         {
             MoveTo("SpawnPoint");
             SpawnOffering("Bread", 1);
-            Find("Grill/MoneyInput").GetComponent<GrillMoneyInputTrigger>().RequestFillWithMoney(At("Grill"));
+            GameScene.Find("Grill/MoneyInput").GetComponent<GrillMoneyInputTrigger>().RequestFillWithMoney(At("Grill"));
             EngineLoop.RunFrames(10);
             MoveTo("Rituals/RitualRoom");
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualReadyToComplete, 120), State.ToString());
@@ -239,15 +233,15 @@ namespace Game.Tests
             StartRitual(Gods.GourdOnRamsEye);
             var colors = Resources.Load<GodColorSetScriptableObject>("Rituals/GodColors").GodColors;
             var tint = new MaterialPropertyBlock();
-            Find("Rituals/DropZone/Visual").GetComponent<Renderer>().GetPropertyBlock(tint);
+            GameScene.Find("Rituals/DropZone/Visual").GetComponent<Renderer>().GetPropertyBlock(tint);
             Assert.Equal((Color)colors[Gods.GourdOnRamsEye], tint.Colors[Shader.PropertyToID("_Color")]);
 
-            GameObject god = Find("Rituals/BigGods/AllSeeingRibEye/God");
+            GameObject god = GameScene.Find("Rituals/BigGods/AllSeeingRibEye/God");
             Assert.False(god.activeSelf);
             GameManager.God.BigGodsManager.ActivateGod(Gods.AllSeeingRibEye, 1f);
             EngineLoop.RunFrames(90);
             Assert.True(god.activeSelf);
-            Assert.True(Find("Rituals/BigGods/AllSeeingRibEye").GetComponent<GodVoiceLinePlayer>().IsVoiceLinePlaying);
+            Assert.True(GameScene.Find("Rituals/BigGods/AllSeeingRibEye").GetComponent<GodVoiceLinePlayer>().IsVoiceLinePlaying);
 
             GameManager.God.BigGodsManager.DeactivateGod(Gods.AllSeeingRibEye, BigGodsManager.GodDeactivationReason.CurseFinished);
             Assert.True(EngineLoop.RunUntil(() => !god.activeSelf, 600));
@@ -259,8 +253,8 @@ namespace Game.Tests
         /// </summary>
         private static string DoorMoved()
         {
-            var open = Find("Rituals/Door/OpenSound").GetComponent<BaseSoundEvent>();
-            var close = Find("Rituals/Door/CloseSound").GetComponent<BaseSoundEvent>();
+            var open = GameScene.Find("Rituals/Door/OpenSound").GetComponent<BaseSoundEvent>();
+            var close = GameScene.Find("Rituals/Door/CloseSound").GetComponent<BaseSoundEvent>();
             string moved = open.IsPlaying() ? close.IsPlaying() ? "Both" : "Open" : close.IsPlaying() ? "Close" : "None";
             open.Stop();
             close.Stop();
@@ -272,13 +266,13 @@ namespace Game.Tests
         {
             StartSelection();
             EngineLoop.RunFrames(90);
-            Assert.True(Find("FireHallway/KillZone").activeSelf);
+            Assert.True(GameScene.Find("FireHallway/KillZone").activeSelf);
             MoveTo("Rituals/StatueGoldenFreye");
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualInProgress, 600));
             var hallwayFire = GameManager.Settings.SharedGameValues.ToggleHallwayFire;
             hallwayFire.Set(false);
             EngineLoop.RunFrames(90);
-            Assert.False(Find("FireHallway/KillZone").activeSelf);
+            Assert.False(GameScene.Find("FireHallway/KillZone").activeSelf);
 
             DoorMoved();
             hallwayFire.Set(true);
@@ -335,7 +329,7 @@ namespace Game.Tests
             Assert.NotEqual(Gods.None, godEvent.God);
             Assert.True(PopupShows<GodEventPopUp>(godEvent.EventConfiguration.Title, null));
             Assert.True(EngineLoop.RunUntil(() => godEvent.State == RuntimeGodEventState.Running, 300));
-            Assert.True(Find("Rituals/BigGods/" + godEvent.God + "/God").activeSelf);
+            Assert.True(GameScene.Find("Rituals/BigGods/" + godEvent.God + "/God").activeSelf);
             GameScene.AssertNoErrors();
         }
 
@@ -475,7 +469,7 @@ namespace Game.Tests
         public void The_ingredient_drop_challenge_opens_a_free_drop_area_and_the_required_item_in_it_wins_the_challenge()
         {
             StartSecondRitual();
-            GameObject area = Find("Rituals/EyeDropArea");
+            GameObject area = GameScene.Find("Rituals/EyeDropArea");
             Assert.False(area.activeSelf);
             RuntimeGodEvent challenge = LaunchGodEvent("GodEventIngredientDrop");
             Assert.True(area.activeSelf);
@@ -528,7 +522,7 @@ namespace Game.Tests
             Assert.Equal(1, GameManager.Ritual.ActiveRuntimeRitual.Value.CurrentIngredients.Single().Amount);
             Assert.Equal(GameState.RitualInProgress, State);
 
-            Find("Grill/MoneyInput").GetComponent<GrillMoneyInputTrigger>().RequestFillWithMoney(At("Grill"));
+            GameScene.Find("Grill/MoneyInput").GetComponent<GrillMoneyInputTrigger>().RequestFillWithMoney(At("Grill"));
             EngineLoop.RunFrames(10);
 
             Assert.Equal(1, GameManager.Ritual.ActiveRuntimeRitual.Value.MoneySupplied);

@@ -36,8 +36,6 @@ namespace Game.Tests
             GameScene.PlaySinglePlayer();
         }
 
-        private static GameObject Find(string path) => GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject;
-
         [Fact]
         public void Steam_calls_fail_through_the_guards_while_steam_is_not_initialised()
         {
@@ -72,20 +70,20 @@ namespace Game.Tests
             config.Publish();
             EngineLoop.RunFrames(70);
 
-            Assert.True(Find("Events/Altar/Candle").activeSelf);
-            Assert.True(Find("Events/Altar/Bell").activeSelf);
-            Assert.Equal("Choose your ritual", Find("Events/Messages/Small").GetComponent<TMP_Text>().text);
+            Assert.True(GameScene.Find("Events/Altar/Candle").activeSelf);
+            Assert.True(GameScene.Find("Events/Altar/Bell").activeSelf);
+            Assert.Equal("Choose your ritual", GameScene.Find("Events/Messages/Small").GetComponent<TMP_Text>().text);
         }
     
         [Fact]
         public void A_sound_behind_a_closed_door_is_muffled_until_it_opens_and_the_music_follows_the_players_room()
         {
             StartWith("Audio");
-            var radio = Find("Audio/Radio").GetComponent<BaseSoundEvent>();
+            var radio = GameScene.Find("Audio/Radio").GetComponent<BaseSoundEvent>();
             EngineLoop.RunFrames(120);
             radio.EventInstance.getVolume(out float closed);
 
-            Find("Audio/Door").GetComponent<AudioPortal>().SetOpenness(1f);
+            GameScene.Find("Audio/Door").GetComponent<AudioPortal>().SetOpenness(1f);
             EngineLoop.RunFrames(120);
             radio.EventInstance.getVolume(out float open);
 
@@ -101,7 +99,7 @@ namespace Game.Tests
         public void A_god_voice_line_loads_its_clip_from_streaming_assets_and_plays_in_the_room()
         {
             StartWith("Audio");
-            var god = Find("Audio/God").GetComponent<GodVoiceLinePlayer>();
+            var god = GameScene.Find("Audio/God").GetComponent<GodVoiceLinePlayer>();
 
             god.Play(Gods.GoldenFreye);
             Assert.True(god.IsVoiceLinePlaying);
@@ -119,7 +117,7 @@ namespace Game.Tests
         {
             GodspearP.UAnalytics.UAnalytics.SentEvents.Clear();
             StartWith("Analytics");
-            Find("Analytics/LeaveButton").GetComponent<ClickableElement>().Click();
+            GameScene.Find("Analytics/LeaveButton").GetComponent<ClickableElement>().Click();
 
             var sent = GodspearP.UAnalytics.UAnalytics.SentEvents;
             Assert.Equal(new[] { "RunStarted", "RunFinished" }, sent.Select(e => e.Name));
@@ -135,14 +133,14 @@ namespace Game.Tests
             GameScene.LayOut("Leftovers");
             EngineLoop.RunFrames(100);
 
-            Assert.All(Find("Leftovers/Demos").GetComponents<MonoBehaviour>(), demo => Assert.False(demo.enabled));
+            Assert.All(GameScene.Find("Leftovers/Demos").GetComponents<MonoBehaviour>(), demo => Assert.False(demo.enabled));
             float turned = 100 * Time.deltaTime * 15f;
             foreach (string theme in new[] { "Fantasy", "Horror", "SciFi" })
             {
-                Assert.Equal(turned, Find($"Leftovers/{theme}Rotate").transform.eulerAngles.y, 3);
+                Assert.Equal(turned, GameScene.Find($"Leftovers/{theme}Rotate").transform.eulerAngles.y, 3);
             }
 
-            Assert.Equal(2 * turned, Find("Leftovers/SynthwaveRotate").transform.eulerAngles.y, 3);
+            Assert.Equal(2 * turned, GameScene.Find("Leftovers/SynthwaveRotate").transform.eulerAngles.y, 3);
             GameScene.AssertNoErrors();
         }
 
@@ -153,22 +151,22 @@ namespace Game.Tests
             GameScene.LayOut("Leftovers");
             float start = Time.time;
             InfoPanel.instance.AddMessage("Welcome");
-            Find("Leftovers/Vote/Button").GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
-            Find("Leftovers/Player").transform.position = Find("Leftovers/Loot").transform.position;
-            Find("Leftovers/Props").SetActive(true);
+            GameScene.Find("Leftovers/Vote/Button").GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
+            GameScene.Find("Leftovers/Player").transform.position = GameScene.Find("Leftovers/Loot").transform.position;
+            GameScene.Find("Leftovers/Props").SetActive(true);
             EngineLoop.RunUntil(() => Time.time >= start + 6f);
 
-            Assert.Equal("Money: 300", Find("Leftovers/Money/Text").GetComponent<TMP_Text>().text);
-            Assert.Equal(0, Find("Leftovers/Info").transform.childCount);
-            Assert.Equal(new Color(217 / 255f, 98 / 255f, 34 / 255f, 1f), Find("Leftovers/Vote").GetComponent<UnityEngine.UI.Image>().color);
+            Assert.Equal("Money: 300", GameScene.Find("Leftovers/Money/Text").GetComponent<TMP_Text>().text);
+            Assert.Equal(0, GameScene.Find("Leftovers/Info").transform.childCount);
+            Assert.Equal(new Color(217 / 255f, 98 / 255f, 34 / 255f, 1f), GameScene.Find("Leftovers/Vote").GetComponent<UnityEngine.UI.Image>().color);
             Assert.Null(GameObject.Find("Loot"));
             Assert.Null(GameObject.Find("Sparks"));
-            Assert.Equal(new Vector3(0f, 0f, -1f), Find("Leftovers/Label").transform.forward);
-            Material table = Find("Leftovers/Props/Table").GetComponent<Renderer>().sharedMaterials[0];
+            Assert.Equal(new Vector3(0f, 0f, -1f), GameScene.Find("Leftovers/Label").transform.forward);
+            Material table = GameScene.Find("Leftovers/Props/Table").GetComponent<Renderer>().sharedMaterials[0];
             Assert.NotEqual("Wood", table.name);
-            Assert.Same(table, Find("Leftovers/Props/Chair").GetComponent<Renderer>().sharedMaterials[0]);
+            Assert.Same(table, GameScene.Find("Leftovers/Props/Chair").GetComponent<Renderer>().sharedMaterials[0]);
             EngineLoop.RunUntil(() => Time.time >= start + 9f);
-            Assert.Equal("Money: 0", Find("Leftovers/Money/Text").GetComponent<TMP_Text>().text);
+            Assert.Equal("Money: 0", GameScene.Find("Leftovers/Money/Text").GetComponent<TMP_Text>().text);
         }
     
         [Fact]
@@ -244,7 +242,7 @@ namespace Game.Tests
             Assert.NotEqual(burning, (bool)GameManager.Grill.Fuel.IsBurning);
             EngineLoop.RunFrames(2);
 
-            Assert.True(Find("Console/Bell").activeSelf);
+            Assert.True(GameScene.Find("Console/Bell").activeSelf);
             Assert.NotEmpty(Object.FindObjectsByType<CleanableBlood>());
         }
 
@@ -252,15 +250,15 @@ namespace Game.Tests
         public void Typed_teleport_and_ui_commands_move_players_to_a_named_spot_and_hide_and_restore_the_ui()
         {
             StartWith("Console");
-            var hud = Find("Console/Hud").GetComponent<CanvasGroup>();
+            var hud = GameScene.Find("Console/Hud").GetComponent<CanvasGroup>();
 
             QuantumConsoleProcessor.InvokeCommand("teleportall Cellar");
             EngineLoop.RunFrames(2);
-            Assert.Equal(Find("Console/SpawnPoint Cellar").transform.position, GameManager.LocalPlayer.transform.position);
+            Assert.Equal(GameScene.Find("Console/SpawnPoint Cellar").transform.position, GameManager.LocalPlayer.transform.position);
             QuantumConsoleProcessor.InvokeCommand("teleportself Kitchen");
             QuantumConsoleProcessor.InvokeCommand("ui");
             EngineLoop.RunFrames(2);
-            Assert.Equal(Find("Console/SpawnPoint Kitchen").transform.position, GameManager.LocalPlayer.transform.position);
+            Assert.Equal(GameScene.Find("Console/SpawnPoint Kitchen").transform.position, GameManager.LocalPlayer.transform.position);
             Assert.Equal(0f, hud.alpha);
 
             QuantumConsoleProcessor.InvokeCommand("showui");
@@ -273,19 +271,19 @@ namespace Game.Tests
             StartWith("Tools");
             var logged = new List<string>();
             Application.logMessageReceived += (message, stackTrace, type) => logged.Add(message);
-            var logger = Find("Tools/Smoke").GetComponentInParent<Bralezo.Scripts.EditorTools.GameEventLogger>();
+            var logger = GameScene.Find("Tools/Smoke").GetComponentInParent<Bralezo.Scripts.EditorTools.GameEventLogger>();
             logger.LoggingActive = true;
             logger.EventsFilter.Add("LifeStateChangedEvent");
 
             QuantumConsoleProcessor.InvokeCommand("stun");
             EngineLoop.RunFrames(2);
-            Find("Tools/Npc").GetComponent<Bralezo.Scripts.Gameplay.Characters.NpcCharacter>().Reset();
+            GameScene.Find("Tools/Npc").GetComponent<Bralezo.Scripts.Gameplay.Characters.NpcCharacter>().Reset();
 
             Assert.Single(logged, message => message.StartsWith("[LifeStateChangedEvent]"));
             Assert.DoesNotContain(logged, message => message.Contains("Event] ") && !message.StartsWith("[LifeStateChangedEvent]"));
-            var smoke = Find("Tools/Smoke").GetComponent<ParticleSystem>();
+            var smoke = GameScene.Find("Tools/Smoke").GetComponent<ParticleSystem>();
             Assert.Equal((42u, false, 2f), (smoke.randomSeed, smoke.useAutoRandomSeed, smoke.time));
-            Assert.False(Find("Tools/Npc/Hat").activeSelf);
+            Assert.False(GameScene.Find("Tools/Npc/Hat").activeSelf);
             Assert.Equal(1, Bralezo.Scripts.EditorTools.MultiplayerPlayModePlayerId.GetPlayerIndex());
         }
     
@@ -295,8 +293,8 @@ namespace Game.Tests
             StartWith("Trailer");
             var handler = Object.FindAnyObjectByType<Bralezo.Scripts.Trailer.TrailerCommandHandler>();
             var trailerCamera = GameObject.Find("TrailerCam").GetComponent<Bralezo.Scripts.Trailer.SmoothedTrailerCamera>();
-            Find("Trailer/MainCam").transform.position = new Vector3(1f, 2f, 3f);
-            GameObject beam = Find("Trailer/Beam");
+            GameScene.Find("Trailer/MainCam").transform.position = new Vector3(1f, 2f, 3f);
+            GameObject beam = GameScene.Find("Trailer/Beam");
 
             handler.ExecuteCommand(1);
             EngineLoop.RunFrame();
@@ -308,11 +306,11 @@ namespace Game.Tests
             Assert.False(beam.activeSelf);
             Assert.Contains(GameScene.Errors, error => error.Contains("trailer command not found: 9"));
             Assert.True(trailerCamera.GetComponent<Camera>().enabled);
-            Assert.False(Find("Trailer/MainCam").GetComponent<Camera>().enabled);
+            Assert.False(GameScene.Find("Trailer/MainCam").GetComponent<Camera>().enabled);
             Assert.Equal(new Vector3(1f, 2f, 3f), trailerCamera.transform.position);
-            Assert.Equal(0, Find("Trailer/MainCam").GetComponent<Opsive.UltimateCharacterController.Camera.CameraController>()
+            Assert.Equal(0, GameScene.Find("Trailer/MainCam").GetComponent<Opsive.UltimateCharacterController.Camera.CameraController>()
                 .GetViewType<Bralezo.Scripts.Trailer.TrailerFirstPersonCombatView>().SmoothHeadOffsetSteps);
-            Assert.NotEqual(0f, Find("Trailer/Spinner").transform.eulerAngles.y);
+            Assert.NotEqual(0f, GameScene.Find("Trailer/Spinner").transform.eulerAngles.y);
         }
 
         [Fact]
@@ -426,7 +424,7 @@ namespace Game.Tests
             UnityEngine.InputSystem.InputSystem.PressAndRelease("<Keyboard>/h");
             EngineLoop.RunFrames(3);
             Assert.NotEqual(before, outfit.Color);
-            Assert.False(Find("Shortcuts/Lamp").activeSelf);
+            Assert.False(GameScene.Find("Shortcuts/Lamp").activeSelf);
 
             GameManager.Input.DisableCharacterControls(outfit.gameObject);
             var after = outfit.Color;
@@ -439,7 +437,7 @@ namespace Game.Tests
         public void The_legacy_networked_health_applies_requested_damage_death_and_revival_to_the_character_health()
         {
             StartWith("Legacy");
-            var knight = Find("Legacy/Knight").GetComponent<Bralezo.Scripts.Gameplay.Network.FusionUCCFacade.NetworkedHealthUCC>();
+            var knight = GameScene.Find("Legacy/Knight").GetComponent<Bralezo.Scripts.Gameplay.Network.FusionUCCFacade.NetworkedHealthUCC>();
             var health = knight.GetComponent<Opsive.UltimateCharacterController.Traits.CharacterHealth>();
             var hit = new Bralezo.Scripts.Gameplay.Network.FusionUCCFacade.NetworkedHealthUCC.HealthChangeData { Amount = 30f, HitColliderID = -1 };
 
@@ -467,12 +465,12 @@ namespace Game.Tests
             var mode = Bralezo.Scripts.GameSettings.LocalGameSettings.RuntimeSettings.MicrophoneMode;
             Assert.True(recorder.TransmitEnabled);
             Assert.Equal(Photon.Voice.Unity.Recorder.InputSourceType.Factory, recorder.SourceType);
-            Assert.False(Find("Voice/PushToTalk/Container").activeSelf);
+            Assert.False(GameScene.Find("Voice/PushToTalk/Container").activeSelf);
 
             mode.Set(Bralezo.Scripts.GameSettings.MicrophoneMode.PushToTalk);
             EngineLoop.RunFrames(2);
             Assert.False(recorder.TransmitEnabled);
-            Assert.Equal("push to talk", Find("Voice/PushToTalk/Container/Label").GetComponent<TMP_Text>().text);
+            Assert.Equal("push to talk", GameScene.Find("Voice/PushToTalk/Container/Label").GetComponent<TMP_Text>().text);
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/v");
             EngineLoop.RunFrames(2);
             Assert.True(recorder.TransmitEnabled);
