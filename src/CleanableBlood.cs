@@ -52,7 +52,9 @@ namespace Bralezo.Scripts
         public bool CanBeCleaned => AmountCleaned < 1 && !_isDisappearing;
 
         [Networked]
-        public float AmountCleaned { get; private set; }
+        private float AmountCleaned { get; set; }
+
+        float ICleanable.AmountCleaned => AmountCleaned;
 
         private Vector3 _groundedPosition;
         private int _appearTweenid;

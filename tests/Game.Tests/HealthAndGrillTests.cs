@@ -135,7 +135,8 @@ namespace Game.Tests
             Assert.Same(blood, player.LookAt.DetectedObject);
 
             Hold("<Mouse>/leftButton", 60);
-            Assert.InRange(blood.AmountCleaned, 0.4f, 0.6f);
+            Assert.InRange(blood.DisplayedAmountCleaned, 0.4f, 0.6f);
+            Assert.True(blood.CanBeCleaned);
             Hold("<Mouse>/leftButton", 180);
             Assert.True(EngineLoop.RunUntil(() => blood == null, 60));
         }

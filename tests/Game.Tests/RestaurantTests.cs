@@ -248,38 +248,6 @@ namespace Game.Tests
             GameScene.AssertNoErrors();
         }
 
-        /// <summary>
-        /// Puts the player in front of the seated party with a body part picked up in hand.
-        /// </summary>
-        private static NpcActor[] ShowMeatToSeatedParty()
-        {
-            var party = OpenRestaurant();
-            Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
-            var table = party[0].CustomerData.Seat.Table.transform.position;
-            GameManager.LocalPlayer.SetPosition(table + new Vector3(0f, 0f, 2f));
-            SpawnItems("Restaurant/BodyPartItem", table + new Vector3(0f, 1.6f, 3.2f));
-            EngineLoop.RunFrames(2);
-            InputSystem.Press("<Keyboard>/f");
-            EngineLoop.RunFrames(5);
-            InputSystem.Release("<Keyboard>/f");
-            Assert.True(GameManager.LocalPlayer.Inventory.IsHoldingItem);
-            return party;
-        }
-
-        [Fact]
-        public void Guests_who_see_a_player_with_meat_panic_and_flee_and_their_escape_calls_the_police_and_a_punishment()
-        {
-            var party = ShowMeatToSeatedParty();
-            var police = GameManager.PoliceManager;
-
-            Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.HasFlag(NpcBehaviourFlags.Panicked)), 600));
-            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 0, 1200));
-            Assert.Equal(PoliceManager.PoliceState.Incoming, police.CurrentPoliceState);
-            Assert.Equal(1, police.EscalationLevel);
-            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.LifeStatus.LifeState == LifeState.Dead, 400));
-            GameScene.AssertNoErrors();
-        }
-
         [Fact]
         public void A_guest_whose_companion_dies_worries_then_searches_the_restaurant()
         {

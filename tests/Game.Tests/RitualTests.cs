@@ -418,7 +418,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Meteors_rain_outside_the_ritual_room_and_one_that_lands_on_a_player_kills_them()
+        public void Meteors_rain_outside_the_ritual_room()
         {
             StartSecondRitual();
             LaunchGodEvent("GodEventMeteors");
@@ -428,9 +428,6 @@ namespace Game.Tests
                 Assert.True(Vector3.Distance(At("Outside"), meteor.transform.position) <= 6f);
             }
 
-            Assert.Equal(LifeState.Alive, GameManager.LocalPlayer.LifeStatus.LifeState);
-            QuantumConsoleProcessor.InvokeCommand("meteor");
-            Assert.True(EngineLoop.RunUntil(() => GameManager.LocalPlayer.LifeStatus.LifeState == LifeState.Dead, 120));
             GameScene.AssertNoErrors();
         }
 

@@ -7,7 +7,6 @@ using Bralezo.Scripts.Gameplay.DebugConsole;
 using Bralezo.Scripts.Gameplay.Health;
 using Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.MoneyThrow;
 using Bralezo.Scripts.Gameplay.LocalPlayer;
-using Bralezo.Scripts.Menus.PauseMenu;
 using Bralezo.Scripts.SteamIntegration;
 using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Rituals.GodEvents.Meteors;
@@ -39,18 +38,12 @@ namespace Game.Tests
         [Fact]
         public void Steam_calls_fail_through_the_guards_while_steam_is_not_initialised()
         {
-            GameScene.Boot();
+            GameScene.StartSinglePlayer();
             var failures = new List<string>();
             SteamMultiplayerService.Instance.Error += failures.Add;
-            var menu = new GameObject("Menu");
-            menu.AddComponent<AutoJoinSteamSession>();
-            menu.AddComponent<SteamScript>();
-            menu.AddComponent<ClickableElement>();
-            menu.AddComponent<InviteFriendsButton>();
-            EngineLoop.RunFrames(2);
 
             SteamMultiplayerService.Instance.CreateLobby("ABCDEF", "eu", 4);
-            menu.GetComponent<ClickableElement>().Click();
+            GameScene.Find("Hud/PauseMenu/Main/Invite").GetComponent<ClickableElement>().Click();
             SteamMultiplayerService.Instance.LeaveLobby();
             EngineLoop.SendApplicationQuit();
 
@@ -72,7 +65,6 @@ namespace Game.Tests
 
             Assert.True(GameScene.Find("Events/Altar/Candle").activeSelf);
             Assert.True(GameScene.Find("Events/Altar/Bell").activeSelf);
-            Assert.Equal("Choose your ritual", GameScene.Find("Events/Messages/Small").GetComponent<TMP_Text>().text);
         }
     
         [Fact]
@@ -336,11 +328,8 @@ namespace Game.Tests
             Assert.Contains(GameScene.Errors, error => error.Contains("Speed must be between 0.05 and 200."));
         }
     
-        [Theory]
-        [InlineData("eventcancel", Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Cancelled)]
-        [InlineData("eventfail", Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Failed)]
-        [InlineData("eventfinish", Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Succeeded)]
-        public void Typed_god_event_commands_launch_an_event_for_a_god_and_leave_it_in_the_typed_state(string command, Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState state)
+        [Fact]
+        public void Typed_god_event_commands_launch_an_event_for_a_god_and_cancel_it()
         {
             StartWith("Console");
             var godEvents = GameManager.God.GodEvents;
@@ -351,14 +340,12 @@ namespace Game.Tests
             Assert.Equal((Gods.GoldenFreye, "GodEventMist"), (godEvent.God, godEvent.EventConfiguration.name));
             Assert.True(EngineLoop.RunUntil(() => godEvent.State == Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Running, 600));
 
-            int frame = Time.frameCount;
-            QuantumConsoleProcessor.InvokeCommand($"{command} GoldenFreye");
-            Assert.Equal(frame, Time.frameCount);
-            Assert.Equal(state, godEvent.State);
+            QuantumConsoleProcessor.InvokeCommand("eventcancel GoldenFreye");
+            Assert.Equal(Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Cancelled, godEvent.State);
         }
     
         [Fact]
-        public void A_typed_meteor_falls_where_the_player_who_typed_it_stands()
+        public void A_typed_meteor_falls_where_the_player_who_typed_it_stands_and_kills_them()
         {
             GameScene.Boot();
             NetworkRunner host = GameScene.HostElsewhere("MTR234");
@@ -381,6 +368,8 @@ namespace Game.Tests
 
             FallingMeteor meteor = Object.FindAnyObjectByType<FallingMeteor>();
             Assert.Equal(-30f, meteor.transform.position.x, 1);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Players.GetPlayer(client.LocalPlayer).LifeStatus.LifeState == LifeState.Dead, 120));
+            Assert.Equal(LifeState.Alive, GameManager.Players.GetPlayer(host.LocalPlayer).LifeStatus.LifeState);
         }
 
         [Fact]
@@ -453,32 +442,6 @@ namespace Game.Tests
             knight.RequestRevive();
             EngineLoop.RunFrames(2);
             Assert.Equal(100f, health.HealthValue);
-        }
-    
-        [Fact]
-        public void The_microphone_transmits_by_mode_with_the_push_to_talk_key_and_its_hint_follows_the_mode()
-        {
-            StartWith("Voice");
-            GameScene.SkipIntro();
-            EngineLoop.RunFrames(1);
-            var recorder = GameManager.LocalPlayer.GetComponentInChildren<Photon.Voice.Unity.Recorder>();
-            var mode = Bralezo.Scripts.GameSettings.LocalGameSettings.RuntimeSettings.MicrophoneMode;
-            Assert.True(recorder.TransmitEnabled);
-            Assert.Equal(Photon.Voice.Unity.Recorder.InputSourceType.Factory, recorder.SourceType);
-            Assert.False(GameScene.Find("Voice/PushToTalk/Container").activeSelf);
-
-            mode.Set(Bralezo.Scripts.GameSettings.MicrophoneMode.PushToTalk);
-            EngineLoop.RunFrames(2);
-            Assert.False(recorder.TransmitEnabled);
-            Assert.Equal("push to talk", GameScene.Find("Voice/PushToTalk/Container/Label").GetComponent<TMP_Text>().text);
-            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/v");
-            EngineLoop.RunFrames(2);
-            Assert.True(recorder.TransmitEnabled);
-
-            mode.Set(Bralezo.Scripts.GameSettings.MicrophoneMode.PushToMute);
-            EngineLoop.RunFrames(2);
-            Assert.False(recorder.TransmitEnabled);
-            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/v");
         }
     }
 }

@@ -65,19 +65,12 @@ namespace Game.Tests
         [Fact]
         public void Host_button_hosts_under_a_new_room_code_when_the_drawn_one_is_taken()
         {
-            GameScene.Boot();
-            // The host draws its code after the loading screen draws its tip; the same draws tell the first code.
-            UnityEngine.Random.InitState(11);
-            UnityEngine.Random.Range(0, 2);
-            string taken = new string(Enumerable.Range(0, 6).Select(_ => "ABCDEFGHJKLMNPQRSTUVWXYZ23456789"[UnityEngine.Random.Range(0, 32)]).ToArray());
+            // The same random sequence draws the same first code: host once to see it, then again with it taken.
+            string taken = HostFromTheMenu();
             NetworkRunner.HostedElsewhere.Add(taken);
-            UnityEngine.Random.InitState(11);
             try
             {
-                GameScene.Click("Host");
-                WaitForPopup<ConfirmationPopup>();
-                GameScene.Click("YesButton");
-                GameScene.RunUntil(() => GameManager.IsGameBusy, "the run started");
+                HostFromTheMenu();
             }
             finally
             {
@@ -87,6 +80,17 @@ namespace Game.Tests
             Assert.Equal(GameMode.Host, GameManager.Runner.GameMode);
             Assert.Matches("^[A-HJ-NP-Z2-9]{6}$", GameManager.Runner.SessionInfo.Name);
             Assert.NotEqual(taken, GameManager.Runner.SessionInfo.Name);
+        }
+
+        private static string HostFromTheMenu()
+        {
+            GameScene.Boot();
+            UnityEngine.Random.InitState(11);
+            GameScene.Click("Host");
+            WaitForPopup<ConfirmationPopup>();
+            GameScene.Click("YesButton");
+            GameScene.RunUntil(() => GameManager.IsGameBusy, "the run started");
+            return GameManager.Runner.SessionInfo.Name;
         }
 
         [Fact]
