@@ -81,27 +81,29 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Another player hosts a game in this process, in the game scene or (without it) in the open scene. The
-        /// game's own runner is kept across the host's scene load, as it would be on another machine, so the game does
-        /// not take the host's runner for its own.
+        /// Another player hosts a game in this process, in the game scene or (without it) in the open scene, on a
+        /// runner that stands for another machine (it takes none of this machine's input). The game's own runner is
+        /// kept across the host's scene load, as it would be on another machine, so the game does not take the host's
+        /// runner for its own.
         /// </summary>
         public static NetworkRunner HostElsewhere(string session, bool inGameScene = true)
         {
             Object.DontDestroyOnLoad(BralezoLifeCycleManager.Runner.gameObject);
             var runner = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
+            runner.OnAnotherMachine = true;
             runner.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = session, Scene = inGameScene ? SceneRef.FromIndex(GameSceneIndex) : default });
-            RunUntil(() => runner.IsRunning && runner.ActivePlayers.Any() && (!inGameScene || GameManager.IsGameBusy), "the host started");
+            RunUntil(() => runner.IsRunning && runner.ActivePlayers.Any() && (!inGameScene || runner.GetPlayerObject(runner.LocalPlayer) != null), "the host started");
             return runner;
         }
 
         /// <summary>
-        /// The game joins that session by its code, as a client, and waits until its player is in.
+        /// The game joins that session by its code, as a client, and waits until its player is in and its run started.
         /// </summary>
         public static void JoinAsClient(string session)
         {
             int players = GameManager.Players.PlayerCount;
             BralezoLifeCycleManager.JoinGame(session, "eu");
-            RunUntil(() => GameManager.Players.PlayerCount == players + 1, "the client joined");
+            RunUntil(() => GameManager.Players.PlayerCount == players + 1 && GameManager.IsGameBusy, "the client joined");
         }
 
         /// <summary>

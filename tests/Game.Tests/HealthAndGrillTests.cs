@@ -290,7 +290,7 @@ namespace Game.Tests
         public void A_player_who_joins_after_the_game_is_over_joins_dead()
         {
             NetworkRunner host = StartHost();
-            PlayerActor hostPlayer = GameManager.Players.LocalPlayer;
+            PlayerActor hostPlayer = GameManager.Players.GetPlayer(host.LocalPlayer);
             Request(hostPlayer, LifeState.Dead);
             Assert.Equal(GameState.GameOver, State);
 

@@ -14,6 +14,7 @@ using GodspearP.UIElements;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -115,6 +116,17 @@ namespace Game.Tests
             Assert.True(clientPlayer.HasStateAuthority);
             Assert.Same(clientPlayer.gameObject, GameManager.LocalPlayer.gameObject);
             Assert.NotNull(WaitForPopup<IntroPopup>());
+
+            // The keys drive the game's own player, not the host's.
+            GameScene.SkipIntro();
+            Transform hostPlayer = host.GetPlayerObject(host.LocalPlayer).transform;
+            Vector3 hostStart = hostPlayer.position, clientStart = clientPlayer.transform.position;
+            InputSystem.Press("<Keyboard>/w");
+            EngineLoop.RunFrames(30);
+            InputSystem.Release("<Keyboard>/w");
+            Assert.True(Vector3.Distance(clientStart, clientPlayer.transform.position) > 0.5f);
+            Assert.Equal(hostStart, hostPlayer.position);
+            GameScene.AssertNoErrors();
         }
 
         [Fact]

@@ -243,7 +243,8 @@ namespace Fusion
         public bool HasStateAuthority => IsValid && Runner.IsRunning && Runner.IsServer && StateAuthority == Runner.LocalPlayer;
 
         /// <summary>
-        /// Whether the input authority plays in this process: the host's player or a client's that joined it here.
+        /// Whether the input authority plays on this machine: the player of the session's runner (host or client) that
+        /// does not stand for another machine.
         /// </summary>
         public bool HasInputAuthority => IsValid && InputAuthority != PlayerRef.None && Runner.IsLocalPlayer(InputAuthority);
 

@@ -1,9 +1,10 @@
 // Stand-in for Photon Fusion's NetworkRunner (working: runs the session in this process, driven by the player
 // loop. Single and Host start at once with state authority here; a Client join succeeds only for a session of
-// that name hosted in this process and joins it as another player of the same simulation (with input authority
-// over its own player object here), else it fails with GameNotFound. Ticks at 60 Hz in EngineLoop.BeforeUpdate:
-// input, IBeforeTick, FixedUpdateNetwork, IAfterTick; in EngineLoop.AfterLateUpdate: [OnChangedRender] calls,
-// Render, IAfterUpdate. Spawn/Despawn, scene objects, LoadScene, player objects, Shutdown with its callbacks).
+// that name hosted in this process and joins it as another player of the same simulation, else it fails with
+// GameNotFound. Input authority is this machine's: a runner that stands for another machine (a test's) polls no
+// device here and its player has no input authority here. Ticks at 60 Hz in EngineLoop.BeforeUpdate: input,
+// IBeforeTick, FixedUpdateNetwork, IAfterTick; in EngineLoop.AfterLateUpdate: [OnChangedRender] calls, Render,
+// IAfterUpdate. Spawn/Despawn, scene objects, LoadScene, player objects, Shutdown with its callbacks).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,6 +91,12 @@ namespace Fusion
         /// The runner whose peer makes the calls of the moment (a test acting as a client); null: each object's own.
         /// </summary>
         internal static NetworkRunner Acting;
+
+        /// <summary>
+        /// This runner stands for a peer on another machine (a test's): it takes no input from this machine's
+        /// devices and its player has no input authority here.
+        /// </summary>
+        internal bool OnAnotherMachine { get; set; }
 
         public GameMode GameMode { get; private set; }
 
@@ -400,7 +407,13 @@ namespace Fusion
 
         private PlayerRef AllocatePlayer() => PlayerRef.FromId(++_nextPlayerId);
 
-        internal bool IsLocalPlayer(PlayerRef player) => Session.LocalPlayer == player || Session._clients.Exists(client => client.LocalPlayer == player);
+        internal bool IsLocalPlayer(PlayerRef player) => OwnRunner()?.LocalPlayer == player;
+
+        /// <summary>
+        /// The runner of the session (host or client) that plays on this machine, if any.
+        /// </summary>
+        private NetworkRunner OwnRunner() =>
+            new[] { Session }.Concat(Session._clients).FirstOrDefault(runner => !runner.OnAnotherMachine && runner.IsRunning && runner.LocalPlayer != PlayerRef.None);
 
         private void AddPlayer(PlayerRef player)
         {
@@ -912,11 +925,7 @@ namespace Fusion
         {
             _tick++;
             _inputs.Clear();
-            PollInput(this);
-            foreach (NetworkRunner client in _clients.ToArray())
-            {
-                PollInput(client);
-            }
+            PollInput();
 
             foreach (SimulationBehaviour behaviour in Sorted())
             {
@@ -944,21 +953,28 @@ namespace Fusion
         }
 
         /// <summary>
-        /// Asks the runner's input callbacks for its local player's input of this tick.
+        /// Asks for this machine's input of the tick, for the player of the runner that plays here: that runner's
+        /// input callbacks are raised, and the session's, where the shared objects' behaviours listen through their
+        /// Runner. The simulation hands it to the objects whose input authority that player is.
         /// </summary>
-        private void PollInput(NetworkRunner runner)
+        private void PollInput()
         {
-            if (runner.LocalPlayer == PlayerRef.None || !runner.IsRunning)
+            NetworkRunner own = OwnRunner();
+            if (own == null)
             {
                 return;
             }
 
             var slot = new NetworkInput.InputSlot();
             var input = new NetworkInput(slot);
-            runner.RaiseCallbacks(c => c.OnInput(runner, input));
+            foreach (NetworkRunner runner in new[] { this, own }.Distinct())
+            {
+                runner.RaiseCallbacks(c => c.OnInput(own, input));
+            }
+
             if (slot.Value != null)
             {
-                _inputs[runner.LocalPlayer] = slot.Value;
+                _inputs[own.LocalPlayer] = slot.Value;
             }
         }
 
