@@ -32,15 +32,18 @@ namespace Game.Tests
         {
             GameScene.StartSinglePlayer();
             PlayerActor player = GameManager.LocalPlayer;
+            GameObject body = player.transform.Find("Collider").gameObject;
 
             Request(player, LifeState.KnockedOut);
             Assert.Equal(LifeState.KnockedOut, player.LifeStatus.LifeState);
             Assert.False(player.KCC.IsActive);
             Assert.False(player.GetComponent<ActorInputProcessor>().enabled);
+            Assert.False(body.activeSelf);
 
             Request(player, LifeState.Alive);
             Assert.True(player.KCC.IsActive);
             Assert.True(player.GetComponent<ActorInputProcessor>().enabled);
+            Assert.True(body.activeSelf);
         }
     
         [Fact]

@@ -82,9 +82,10 @@ namespace Fusion.Addons.KCC
         public Transform Transform => transform;
 
         /// <summary>
-        /// The capsule on the KCC's own object, if it has one (the real KCC makes its own).
+        /// The capsule on the KCC's own object or, where the real KCC keeps it, on a child object (active or not).
         /// </summary>
-        public CapsuleCollider Collider => GetComponent<CapsuleCollider>();
+        public CapsuleCollider Collider =>
+            GetComponent<CapsuleCollider>() ?? transform.Cast<Transform>().Select(child => child.GetComponent<CapsuleCollider>()).FirstOrDefault(capsule => capsule != null);
 
         public bool IsActive => _isActive;
 
