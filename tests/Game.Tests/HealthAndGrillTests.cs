@@ -32,15 +32,18 @@ namespace Game.Tests
         {
             GameScene.StartSinglePlayer();
             PlayerActor player = GameManager.LocalPlayer;
+            GameObject body = player.transform.Find("Collider").gameObject;
 
             Request(player, LifeState.KnockedOut);
             Assert.Equal(LifeState.KnockedOut, player.LifeStatus.LifeState);
             Assert.False(player.KCC.IsActive);
             Assert.False(player.GetComponent<ActorInputProcessor>().enabled);
+            Assert.False(body.activeSelf);
 
             Request(player, LifeState.Alive);
             Assert.True(player.KCC.IsActive);
             Assert.True(player.GetComponent<ActorInputProcessor>().enabled);
+            Assert.True(body.activeSelf);
         }
     
         [Fact]
@@ -291,7 +294,7 @@ namespace Game.Tests
         public void A_player_who_joins_after_the_game_is_over_joins_dead()
         {
             NetworkRunner host = StartHost();
-            PlayerActor hostPlayer = GameManager.Players.LocalPlayer;
+            PlayerActor hostPlayer = GameManager.Players.GetPlayer(host.LocalPlayer);
             Request(hostPlayer, LifeState.Dead);
             Assert.Equal(GameState.GameOver, State);
 
