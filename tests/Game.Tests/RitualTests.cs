@@ -110,7 +110,7 @@ namespace Game.Tests
                 RuntimeRitual offer = GameManager.Ritual.RitualGodPairs.Value[god];
                 Assert.NotNull(offer.Ritual);
                 Assert.NotNull(offer.Reward);
-                Assert.NotNull(offer.Wrath);
+                Assert.Equal("WrathHallwayFire", offer.Wrath.ReadableId);
             }
 
             RuntimeRitual ritual = GameManager.Ritual.ActiveRuntimeRitual.Value;
@@ -166,6 +166,8 @@ namespace Game.Tests
         {
             StartCeremony();
             RuntimeRitual ritual = GameManager.Ritual.ActiveRuntimeRitual.Value;
+            var published = new List<string>();
+            GameManager.NetworkedEvents.OnEventPublished += config => published.Add(config.Key);
             EngineLoop.RunFrames(5);
             Assert.Empty(GameManager.Items.ActiveItems);
             Assert.NotNull(Object.FindAnyObjectByType<RitualCompletionEffectBloodTornado>());
@@ -189,6 +191,9 @@ namespace Game.Tests
             var description = popup.transform.Find("Background/Description").GetComponent<TMP_Text>();
             Assert.True(EngineLoop.RunUntil(() => popup.IsOpen && description.text == ritual.Reward.RewardGrantedMessage, 1200), description.text);
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualSelection, 300));
+            EngineLoop.RunFrames(5);
+            Assert.Equal(1, published.Count(key => key == "RitualCompleted"));
+            Assert.Equal(1, published.Count(key => key == "ChooseYourRitual"));
             GameScene.AssertNoErrors();
         }
 
@@ -205,24 +210,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void The_wrath_falls_when_the_ritual_starts_and_rewards_spawn_items_change_game_values_and_publish_events()
+        public void The_wrath_falls_when_the_ritual_starts_and_rewards_spawn_items_and_change_game_values()
         {
             StartRitual();
             RitualRewardConfiguration wrath = GameManager.Ritual.ActiveRuntimeRitual.Value.Wrath;
             Assert.Contains(wrath, GameManager.Rewards.GrantedRewards);
             Assert.True(PopupShows("Wrath", wrath.RewardGrantedMessage));
 
-            var events = new List<string>();
-            GameManager.NetworkedEvents.OnEventPublished += config => events.Add(config.Key);
             var bread = Resources.Load<RitualRewardConfiguration>("Rituals/RewardBread");
             new GrantRewardEvent { Reward = bread, God = Gods.GoldenFreye, Position = At("Rituals/RewardSpawnPoint") }.Publish();
             GameManager.Rewards.GrantReward(Resources.Load<RitualRewardConfiguration>("Rituals/RewardSlowerBurn"));
-            GameManager.Rewards.GrantReward(Resources.Load<RitualRewardConfiguration>("Rituals/WrathMeteors"));
             EngineLoop.RunFrames(5);
 
             Assert.Equal(2, GameManager.Items.ActiveItems.Count(item => item.Data.Name == "Bread" && Vector3.Distance(item.transform.position, At("Rituals/RewardSpawnPoint")) < 1f));
             Assert.Equal(0.8f, GameManager.Settings.SharedGameValues.MoneyBurnRate.Value, 3);
-            Assert.Equal(new[] { "MeteorShower" }, events);
             Assert.True(PopupShows("Reward", bread.RewardGrantedMessage));
             GameScene.AssertNoErrors();
         }
