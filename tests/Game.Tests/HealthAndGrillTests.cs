@@ -71,22 +71,39 @@ namespace Game.Tests
         [Fact]
         public void A_dead_player_becomes_a_skull_and_a_band_aid_on_it_brings_them_back()
         {
-            GameScene.StartSinglePlayer();
-            PlayerActor player = GameManager.LocalPlayer;
+            GameScene.Boot();
+            BralezoLifeCycleManager.HostGame(() => throw new System.InvalidOperationException("The game was not hosted."));
+            GameScene.RunUntil(() => GameManager.IsGameBusy && GameManager.LocalPlayer != null, "the game is hosted");
+            GameScene.SkipIntro();
+            // Hosting logs that Steam, which is not here, can't make a lobby.
+            GameScene.Errors.Clear();
+            PlayerActor helper = GameManager.LocalPlayer;
+            helper.SetPosition(new Vector3(-20f, 0f, -22f));
+            helper.SetRotation(Quaternion.identity);
+            Item bandAid = SpawnItem("BandAid", new Vector3(-20f, 1.6f, -21.5f));
+            EngineLoop.RunFrames(2);
+            GameScene.Tap("<Keyboard>/f");
 
+            var joined = Object.Instantiate(Resources.Load<GameObject>("NetworkRunner")).GetComponent<NetworkRunner>();
+            joined.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = GameManager.Runner.SessionInfo.Name });
+            GameScene.RunUntil(() => GameManager.Players.PlayerCount == 2, "another player joined");
+            PlayerActor player = GameManager.Players.GetPlayer(joined.LocalPlayer);
+            player.SetPosition(new Vector3(-20f, 0f, -20f));
             Request(player, LifeState.Dead);
             var skull = Object.FindAnyObjectByType<PlayerSkull>();
             Assert.Same(player, skull.Player);
-
-            Item bandAid = SpawnItem("BandAid", skull.transform.position);
-            skull.GetComponent<PlayerSkullReviveInteraction>().PerformInteraction(bandAid);
-            EngineLoop.RunFrames(120);
+            Assert.Same(bandAid, helper.Inventory.HeldItem);
+            helper.SetRotation(Quaternion.LookRotation(skull.transform.position - helper.transform.Find("CameraHandle").position));
+            EngineLoop.RunFrames(5);
+            GameScene.Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(110);
             Assert.Equal(LifeState.Dead, player.LifeStatus.LifeState);
             Assert.Equal(skull.transform.Find("BandAidHolder").position, bandAid.transform.position);
 
             Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Alive, 120));
             EngineLoop.RunFrames(2);
             Assert.True(skull == null && bandAid == null);
+            GameScene.AssertNoErrors();
         }
     
         [Fact]

@@ -199,6 +199,7 @@ namespace Game.Tests
 
             Assert.Equal(LifeState.KnockedOut, halfway);
             Assert.Equal(LifeState.Dead, customer.LifeStatus.LifeState);
+            Assert.Equal(4, GameManager.Items.ActiveItems.Count(item => item.Data.UniqueId == "body-part"));
         }
 
         [Fact]
@@ -338,6 +339,7 @@ namespace Game.Tests
 
             Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<MoneyThrowItemAction>().Length == 1, 400));
             Assert.Equal(2, Object.FindAnyObjectByType<MoneyThrowItemAction>().RemainingCharges);
+            GameScene.AssertNoErrors();
         }
 
         [Fact]

@@ -46,6 +46,24 @@ namespace Game.Tests
             EngineLoop.RunUntil(() => !GameManager.LocalPlayer.InteractAbility.IsAbilityActive, 60);
         }
 
+        /// <summary>
+        /// Stands the player on the ground below the spot, picks the item up with the pick-up key there, then looks at
+        /// the target and presses the use button.
+        /// </summary>
+        private static void PutDown(Item item, Vector3 target, Vector3 standAt)
+        {
+            var player = GameManager.LocalPlayer;
+            standAt.y = 0f;
+            player.SetPosition(standAt);
+            player.SetRotation(Quaternion.identity);
+            item.SetPositionAndRotation(standAt + new Vector3(0f, 1.6f, 0.5f), Quaternion.identity);
+            EngineLoop.RunFrames(2);
+            GameScene.Tap("<Keyboard>/f");
+            player.SetRotation(Quaternion.LookRotation(target - standAt - Vector3.up * 1.6f));
+            EngineLoop.RunFrames(5);
+            GameScene.Tap("<Mouse>/leftButton");
+        }
+
         private static Item[] SpawnItems(string prefab, params Vector3[] positions) =>
             positions.Select(position => GameManager.Runner.Spawn(Resources.Load<GameObject>(prefab), position).GetComponent<Item>()).ToArray();
 
@@ -95,7 +113,8 @@ namespace Game.Tests
             var machine = Object.FindAnyObjectByType<FoodSpawnMachine>();
             var input = machine.GetComponentInChildren<ItemPutDownLocation>();
 
-            var part = GameManager.Runner.Spawn(Resources.Load<GameObject>("Restaurant/BodyPartItem"), input.transform.position);
+            var part = SpawnItems("Restaurant/BodyPartItem", Vector3.zero)[0];
+            PutDown(part, input.transform.position, input.transform.position + new Vector3(0.6f, 0f, -1.2f));
             Assert.True(EngineLoop.RunUntil(() => input.TryGetItem(out Item _), 10));
             Interact(machine.transform.Find("Button"));
             Assert.True(part == null);
@@ -103,9 +122,8 @@ namespace Game.Tests
             Assert.NotNull(plate);
             EngineLoop.RunFrames(150);
 
-            var seat = party[0].CustomerData.Seat.TableDropArea.GetComponent<SeatDropLocation>();
-            Assert.True(seat.CanPutDown(plate.Item, null));
-            seat.PutDown(plate.Item);
+            Vector3 place = party[0].CustomerData.Seat.TableDropArea.transform.position;
+            PutDown(plate.Item, place, place + Vector3.Scale(place - party[0].transform.position, new Vector3(1f, 0f, 1f)).normalized);
             Assert.True(EngineLoop.RunUntil(() => party[0].HasFlag(NpcBehaviourFlags.StartedEating), 200));
             Assert.True(plate.HasBeenEaten);
             GameScene.AssertNoErrors();

@@ -456,6 +456,11 @@ namespace Game.Tests
         {
             StartSecondRitual();
             SpawnOffering("Bread", 1);
+            foreach (string prefab in new[] { "Restaurant/MoneyItem", "Items/CleaverItem" })
+            {
+                GameManager.Runner.Spawn(Resources.Load<GameObject>(prefab), new Vector3(3f, 0.5f, -3f));
+            }
+
             LaunchGodEvent("GodEventFloatingItems");
             SpawnOffering("Eye", 1);
             EngineLoop.RunFrames(5);

@@ -208,9 +208,15 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.Equal(7, GameManager.Items.ActiveItems.Last().GetComponent<MoneyThrowItemAction>().RemainingCharges);
 
+            int spawned = GameManager.Items.ActiveItems.Count;
+            QuantumConsoleProcessor.InvokeCommand("spawnallitems");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(spawned + Resources.LoadAll<Bralezo.Scripts.Gameplay.Inventory.ItemData>("").Length, GameManager.Items.ActiveItems.Count);
+
             QuantumConsoleProcessor.InvokeCommand("despawnallitems");
             EngineLoop.RunFrames(2);
             Assert.Empty(GameManager.Items.ActiveItems);
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
