@@ -41,6 +41,15 @@ namespace Game.Tests
             Request(player, LifeState.Alive);
             Assert.True(player.KCC.IsActive);
             Assert.True(player.GetComponent<ActorInputProcessor>().enabled);
+
+            // A knocked-out player lets go of what it holds, and its animator plays the life state.
+            Item cleaver = SpawnItem("Items/Cleaver", player.transform.position);
+            player.Inventory.RequestPickupItem(cleaver);
+            EngineLoop.RunFrames(2);
+            Request(player, LifeState.KnockedOut);
+            Assert.False(cleaver.IsHeld);
+            Assert.Equal((int)LifeState.KnockedOut, player.Animator.GetInteger("LifeState"));
+            GameScene.AssertNoErrors();
         }
     
         [Fact]

@@ -42,6 +42,7 @@ namespace Game.Tests
         public void Keys_and_mouse_move_turn_sprint_and_crouch_the_player()
         {
             PlayerActor player = Start();
+            Transform camera = Object.Instantiate(GameScene.Layout("PlayerCamera")).GetComponentInChildren<Camera>().transform;
             Vector3 start = player.transform.position;
 
             InputSystem.Press("<Keyboard>/w");
@@ -62,6 +63,12 @@ namespace Game.Tests
             Assert.True(sprinted > walked * 1.3f, $"walked {walked}, sprinted {sprinted}");
             Assert.Equal(new Vector2(10f, 30f), player.KCC.GetLookRotation());
             Assert.True(player.IsCrouching);
+
+            // Standing still, the camera faces where the player looks.
+            InputSystem.Set("<Mouse>/delta", new Vector2(-10f, 20f));
+            EngineLoop.RunFrames(60);
+            Assert.Equal(new Vector2(-10f, 20f), player.KCC.GetLookRotation());
+            Assert.True(Quaternion.Angle(Quaternion.Euler(350f, 20f, 0f), camera.rotation) < 0.1f, camera.eulerAngles.ToString());
             GameScene.AssertNoErrors();
         }
     

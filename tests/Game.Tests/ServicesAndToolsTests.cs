@@ -93,6 +93,15 @@ namespace Game.Tests
             GameManager.LocalPlayer.SetPosition(GameObject.Find("Rituals").transform.Find("RitualRoom").position);
             EngineLoop.RunFrames(5);
             Assert.Equal("Ritual", FMOD.Studio.System.GetLabel("Music_Type"));
+
+            // A footstep (an animation event of the walk) takes the surface under the player.
+            GameManager.LocalPlayer.SetPosition(new Vector3(0f, 0f, -30f));
+            EngineLoop.RunFrames(2);
+            var footsteps = GameManager.LocalPlayer.GetComponentInChildren<FootstepAudio>();
+            footsteps.Play();
+            footsteps.EventInstance.getParameterByName("FootstepType", out float surface);
+            Assert.True(footsteps.IsPlaying());
+            Assert.Equal((float)Bralezo.Scripts.Environment.FmodSurfaceType.Wood, surface);
         }
 
         [Fact]
