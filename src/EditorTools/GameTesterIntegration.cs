@@ -31,8 +31,8 @@ namespace Bralezo.Scripts.EditorTools
         public void RPC_SpawnCustomer(ushort resourceId, ushort avatarId, bool spawnAggressive)
         {
             // Only the state authority's spawner spawns; the forced spawn from a network setting has
-            // no counterpart in the game, so every request takes the normal path.
-            FindAnyObjectByType<CustomerSpawner>()?.SpawnRandomCustomer();
+            // no counterpart in the game, so every request takes the restaurant's party path.
+            FindAnyObjectByType<CustomerSpawner>()?.SpawnRandomParty();
         }
         
         [Rpc(RpcSources.All, RpcTargets.All, TickAligned = false)]

@@ -413,9 +413,19 @@ namespace Game.Tests
             Bralezo.Scripts.EditorTools.GameTesterIntegration.SpawnCustomer();
             EngineLoop.RunFrames(2);
             Assert.Equal(Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Failed, godEvent.State);
-            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 1, 300));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count > 0, 300));
+            EngineLoop.RunFrames(30);
+            Assert.NotEmpty(GameManager.NpcActors.Actors);
+            Assert.All(GameManager.NpcActors.Actors, npc => Assert.NotNull(npc.Party));
 
             var npcs = new Bralezo.Scripts.EditorTools.GameTesterNpcCommands { NPC = GameManager.NpcActors.Actors[0] };
+            var hungry = npcs.NPC.GetComponentInChildren<Bralezo.Scripts.Gameplay.Characters.Brain.Customer.CustomerNpcBehaviour>().HungryState;
+            npcs.ToggleState(Bralezo.Scripts.EditorTools.NpcTestCommand.BathroomVisit, true);
+            EngineLoop.RunFrames(2);
+            Assert.IsType<Bralezo.Scripts.Gameplay.Characters.Brain.Customer.BathroomVisitState>(hungry.ActiveState);
+            npcs.ToggleState(Bralezo.Scripts.EditorTools.NpcTestCommand.BathroomVisit, false);
+            EngineLoop.RunFrames(2);
+            Assert.IsNotType<Bralezo.Scripts.Gameplay.Characters.Brain.Customer.BathroomVisitState>(hungry.ActiveState);
             npcs.SetSuspicionLevel(0.5f);
             EngineLoop.RunFrames(2);
             Assert.Equal(0.5f, npcs.NPC.Suspicion.CurrentSuspicionLevel.Value, 1);
@@ -424,6 +434,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.Equal(LifeState.KnockedOut, GameManager.LocalPlayer.LifeStatus.LifeState);
             Assert.True(EngineLoop.RunUntil(() => rituals.ActualGameState == GameStateManager.GameState.RitualInProgress, 600));
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
