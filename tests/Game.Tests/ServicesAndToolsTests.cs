@@ -85,6 +85,15 @@ namespace Game.Tests
             GameManager.LocalPlayer.SetPosition(GameObject.Find("Rituals").transform.Find("RitualRoom").position);
             EngineLoop.RunFrames(5);
             Assert.Equal("Ritual", FMOD.Studio.System.GetLabel("Music_Type"));
+
+            // A footstep (an animation event of the walk) takes the surface under the player.
+            GameManager.LocalPlayer.SetPosition(new Vector3(0f, 0f, -30f));
+            EngineLoop.RunFrames(2);
+            var footsteps = GameManager.LocalPlayer.GetComponentInChildren<FootstepAudio>();
+            footsteps.Play();
+            footsteps.EventInstance.getParameterByName("FootstepType", out float surface);
+            Assert.True(footsteps.IsPlaying());
+            Assert.Equal((float)Bralezo.Scripts.Environment.FmodSurfaceType.Wood, surface);
         }
 
         [Fact]
@@ -200,9 +209,15 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.Equal(7, GameManager.Items.ActiveItems.Last().GetComponent<MoneyThrowItemAction>().RemainingCharges);
 
+            int spawned = GameManager.Items.ActiveItems.Count;
+            QuantumConsoleProcessor.InvokeCommand("spawnallitems");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(spawned + Resources.LoadAll<Bralezo.Scripts.Gameplay.Inventory.ItemData>("").Length, GameManager.Items.ActiveItems.Count);
+
             QuantumConsoleProcessor.InvokeCommand("despawnallitems");
             EngineLoop.RunFrames(2);
             Assert.Empty(GameManager.Items.ActiveItems);
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -387,9 +402,19 @@ namespace Game.Tests
             Bralezo.Scripts.EditorTools.GameTesterIntegration.SpawnCustomer();
             EngineLoop.RunFrames(2);
             Assert.Equal(Bralezo.Scripts.Gameplay.Rituals.GodEvents.RuntimeGodEventState.Failed, godEvent.State);
-            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 1, 300));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count > 0, 300));
+            EngineLoop.RunFrames(30);
+            Assert.NotEmpty(GameManager.NpcActors.Actors);
+            Assert.All(GameManager.NpcActors.Actors, npc => Assert.NotNull(npc.Party));
 
             var npcs = new Bralezo.Scripts.EditorTools.GameTesterNpcCommands { NPC = GameManager.NpcActors.Actors[0] };
+            var hungry = npcs.NPC.GetComponentInChildren<Bralezo.Scripts.Gameplay.Characters.Brain.Customer.CustomerNpcBehaviour>().HungryState;
+            npcs.ToggleState(Bralezo.Scripts.EditorTools.NpcTestCommand.BathroomVisit, true);
+            EngineLoop.RunFrames(2);
+            Assert.IsType<Bralezo.Scripts.Gameplay.Characters.Brain.Customer.BathroomVisitState>(hungry.ActiveState);
+            npcs.ToggleState(Bralezo.Scripts.EditorTools.NpcTestCommand.BathroomVisit, false);
+            EngineLoop.RunFrames(2);
+            Assert.IsNotType<Bralezo.Scripts.Gameplay.Characters.Brain.Customer.BathroomVisitState>(hungry.ActiveState);
             npcs.SetSuspicionLevel(0.5f);
             EngineLoop.RunFrames(2);
             Assert.Equal(0.5f, npcs.NPC.Suspicion.CurrentSuspicionLevel.Value, 1);
@@ -398,6 +423,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.Equal(LifeState.KnockedOut, GameManager.LocalPlayer.LifeStatus.LifeState);
             Assert.True(EngineLoop.RunUntil(() => rituals.ActualGameState == GameStateManager.GameState.RitualInProgress, 600));
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
