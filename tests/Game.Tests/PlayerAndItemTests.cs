@@ -273,11 +273,13 @@ namespace Game.Tests
             InputSystem.Press("<Mouse>/rightButton");
             EngineLoop.RunFrames(60);
             bool hypnotised = customer.HasFlag(NpcBehaviourFlags.Hypnotized);
+            bool marked = customer.transform.Find("StatusEffects/Hypnotized").gameObject.activeSelf;
             InputSystem.Release("<Mouse>/rightButton");
             EngineLoop.RunFrames(5);
 
-            Assert.True(hypnotised);
+            Assert.True(hypnotised && marked);
             Assert.False(customer.HasFlag(NpcBehaviourFlags.Hypnotized));
+            Assert.False(customer.transform.Find("StatusEffects/Hypnotized").gameObject.activeSelf);
             Assert.False(chant.CanStartAbility());
             Assert.True(EngineLoop.RunUntil(() => chant.CanStartAbility(), 600));
 

@@ -22,8 +22,10 @@ using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.CharacterController.Interactables;
 using Bralezo.Scripts.Gameplay.Characters.Roles.Party;
 using FMODUnity;
+using HighlightPlus;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
@@ -108,6 +110,14 @@ namespace Game.Tests
             seat.PutDown(plate.Item);
             Assert.True(EngineLoop.RunUntil(() => party[0].HasFlag(NpcBehaviourFlags.StartedEating), 200));
             Assert.True(plate.HasBeenEaten);
+
+            // Fed while the companion is not, the guest waits, and says so to a player who looks at it.
+            Assert.True(EngineLoop.RunUntil(() => party[0].HasFlag(NpcBehaviourFlags.HasEaten), 600));
+            GameManager.LocalPlayer.SetPosition(party[0].transform.position - new Vector3(0f, party[0].transform.position.y, 1.5f));
+            GameManager.LocalPlayer.SetRotation(Quaternion.LookRotation(Vector3.forward));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING...", GameScene.Find("Hud/Interaction/Name").GetComponent<TMP_Text>().text);
+            Assert.Equal((true, false), (party[0].transform.Find("StatusEffects/Waiting").gameObject.activeSelf, party[1].transform.Find("StatusEffects/Waiting").gameObject.activeSelf));
             GameScene.AssertNoErrors();
         }
 
@@ -244,6 +254,11 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => watcher.HasFlag(NpcBehaviourFlags.Investigating), 600), $"{watcher.Suspicion.CurrentSuspicionLevel.Value}");
             Assert.Same(part.GetComponent<SuspiciousItem>(), watcher.Suspicion.SuspiciousObject);
             Assert.True(watcher.Suspicion.CurrentSuspicionLevel.Value >= 0.5f);
+            Transform meter = watcher.transform.Find("SuspicionMeter/Meter");
+            Assert.True(meter.gameObject.activeSelf);
+            Assert.Equal(watcher.Suspicion.CurrentSuspicionLevel.Value, meter.Find("Fill").GetComponent<Image>().fillAmount);
+            Assert.NotEqual("SuspicionLow", meter.Find("Icon").GetComponent<Image>().sprite.name);
+            Assert.True(part.transform.Find("Highlight").GetComponent<HighlightEffect>().highlighted);
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(watcher.transform.position, part.transform.position) < part.Data.ApproachDistance + 0.5f, 600));
             GameScene.AssertNoErrors();
         }
@@ -295,6 +310,7 @@ namespace Game.Tests
             Assert.Contains(survivor.StatusEffects, effect => effect.StatusEffect.UniqueId == "status-worried");
             var seat = survivor.transform.position;
             Assert.True(EngineLoop.RunUntil(() => survivor.HasFlag(NpcBehaviourFlags.Searching), 400));
+            Assert.True(survivor.transform.Find("StatusEffects/Searching").gameObject.activeSelf);
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(seat, survivor.transform.position) > 2f, 600));
             Assert.True(survivor.Suspicion.CurrentSuspicionLevel.Value >= 0.35f);
             GameScene.AssertNoErrors();
@@ -397,6 +413,8 @@ namespace Game.Tests
                 return done;
             }
             Assert.True(EngineLoop.RunUntil(() => StandInSight(police.CurrentPoliceState == PoliceManager.PoliceState.Hunting), 600));
+            Assert.True(EngineLoop.RunUntil(() => StandInSight(officer.transform.Find("StatusEffects/Hunting").gameObject.activeSelf), 60));
+            Assert.True(officer.transform.Find("Highlight").GetComponent<HighlightEffect>().highlighted);
             Assert.True(EngineLoop.RunUntil(() => survivor.LifeStatus.LifeState == LifeState.Dead || StandInSight(false), 600));
             GameScene.AssertNoErrors();
         }

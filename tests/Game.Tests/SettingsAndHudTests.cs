@@ -472,8 +472,11 @@ namespace Game.Tests
             EngineLoop.RunFrame();
             Assert.Equal((0f, 1f), (Find<CanvasGroup>(hud, "Crosshair/Standard").alpha, Find<CanvasGroup>(hud, "Crosshair/Suspicious").alpha));
             Assert.Equal("CrosshairSuspicious", Find<Image>(hud, "Crosshair/Suspicious").sprite.name);
+            var outline = player.transform.Find("Highlight").GetComponent<HighlightEffect>();
+            Assert.True(outline.highlighted);
             GameManager.SuspiciousObjects.RemoveObserver(player.SuspiciousActor, npc);
             EngineLoop.RunFrames(5);
+            Assert.False(outline.highlighted);
             Assert.Equal(("CrosshairWatched", 0f), (Find<Image>(hud, "Crosshair/Suspicious").sprite.name, Find<CanvasGroup>(hud, "Crosshair/Standard").alpha));
             EngineLoop.RunFrames(40);
             Assert.Equal((1f, 0f), (Find<CanvasGroup>(hud, "Crosshair/Standard").alpha, Find<CanvasGroup>(hud, "Crosshair/Suspicious").alpha));
