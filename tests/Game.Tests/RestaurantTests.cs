@@ -432,8 +432,18 @@ namespace Game.Tests
 
             Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
             var seat = gamer.CustomerData.Seat;
+            Transform plate = seat.TableDropArea.transform;
+            Assert.Equal((true, true, false), (plate.Find("Arcade").gameObject.activeSelf, plate.Find("Bathroom").gameObject.activeSelf, plate.Find("Jukebox").gameObject.activeSelf));
             Assert.True(EngineLoop.RunUntil(() => arcade.IsOccupiedByAnotherActorThan(null), 900));
             Assert.Equal(Seat.OccupancyStatus.Away, seat.OccupantStatus);
+            // A player looking down at the empty seat's plate is told its guest is away.
+            GameManager.LocalPlayer.SetPosition(plate.position + new Vector3(0f, -plate.position.y, 0.8f));
+            GameManager.LocalPlayer.SetRotation(Quaternion.LookRotation(-Vector3.forward));
+            InputSystem.Set("<Mouse>/delta", new Vector2(0f, -45f));
+            EngineLoop.RunFrames(2);
+            InputSystem.Set("<Mouse>/delta", Vector2.zero);
+            EngineLoop.RunFrames(2);
+            Assert.Equal((true, false), (plate.Find("Occupant/Unknown").gameObject.activeSelf, plate.Find("Occupant/Dead").gameObject.activeSelf));
             Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
             Assert.Same(seat, gamer.CustomerData.Seat);
             Assert.False(arcade.IsOccupiedByAnotherActorThan(null));

@@ -249,7 +249,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
         private NetworkDictionary<ushort, Seat.SeatStatus> SeatStatus { get; }
         [Networked, OnChangedRender(nameof(OnSeatInfoChanged)), Capacity(97)]
         private NetworkDictionary<ushort, NpcActor> SeatOccupancy { get; }
-        [Networked, Capacity(97)]
+        [Networked, OnChangedRender(nameof(OnSeatInfoChanged)), Capacity(97)]
         private NetworkDictionary<ushort, Seat.OccupancyStatus> OccupantStatus { get; }
 
         public List<Table> Tables => _tables;
@@ -316,7 +316,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
         
         /// <summary>
         /// Copies the networked state onto every local Seat and refreshes visuals. It runs whenever
-        /// SeatStatus or SeatOccupancy changes.
+        /// SeatStatus, SeatOccupancy or OccupantStatus changes.
         /// </summary>
         private void OnSeatInfoChanged()
         {
