@@ -17,6 +17,7 @@ using QFSW.QC;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using Xunit;
 using GameState = Bralezo.Scripts.GameStateManager.GameState;
@@ -53,6 +54,13 @@ namespace Game.Tests
             Assert.True(GameManager.Grill.IsOpen);
             PressInteract();
             Assert.False(GameManager.Grill.IsOpen);
+
+            // The closed grill, looked at, tells what it is and that it is not burning.
+            GameManager.LocalPlayer.SetPosition(GameManager.Grill.transform.position + new Vector3(0f, 0f, -1.5f));
+            EngineLoop.RunFrames(3);
+            Transform hud = GameScene.Find("Hud").transform;
+            Assert.Equal(("Demonic Furnace", "Not burning right now"),
+                (hud.Find("Interaction/Name").GetComponent<TMP_Text>().text, hud.Find("Interaction/Message").GetComponent<TMP_Text>().text));
         }
 
         private static PlayerActor StartAndSkipIntro()
@@ -175,11 +183,14 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.Equal(40f, fuel.Fuel);
             Assert.False(fuel.IsBurning);
+            Transform bar = GameScene.Find("Hud/GrillFuel/Bar").transform;
+            Assert.False(bar.GetComponent<AppearableElement>().IsVisible);
 
             var published = new List<NetworkedEventConfig>();
             GameManager.NetworkedEvents.OnEventPublished += published.Add;
             SetState(GameState.RitualInProgress);
             Assert.True(fuel.IsBurning && GameManager.Grill.IsOpen);
+            Assert.True(bar.GetComponent<AppearableElement>().IsVisible);
             Assert.Contains(Resources.Load<NetworkedEventConfig>("GrillAlmostEmpty"), published);
 
             float before = fuel.Fuel;
@@ -192,6 +203,9 @@ namespace Game.Tests
             GameManager.Grill.GetComponentInChildren<GrillMoneyInputTrigger>().RequestFillWithMoney(Vector3.zero);
             EngineLoop.RunFrames(1);
             Assert.InRange(fuel.Fuel, before + 39.9f, before + 40f);
+            // The HUD's bar shows the fuel left, with a divider every 40 (a bill's worth) of the 200.
+            Assert.Equal(fuel.Fuel / 200f, bar.Find("Fill").GetComponent<Image>().fillAmount, 3);
+            Assert.Equal(5, bar.Find("Dividers").childCount);
         }
 
         [Fact]
@@ -222,6 +236,11 @@ namespace Game.Tests
             EngineLoop.RunFrames(300);
             Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
             Assert.InRange(killSequence.KillSequenceTime, 4.5f, 5.5f);
+            Assert.True(GameScene.Find("Hud/GrillFuel/EmptyTimer").GetComponent<AppearableElement>().IsVisible);
+            // The HUD counts the seconds left down, under the bar and in a popup over the screen.
+            string second = Mathf.CeilToInt(killSequence.KillSequenceTime).ToString();
+            Assert.Equal((second, second), (GameScene.Find("Hud/GrillFuel/EmptyTimer/Countdown").GetComponent<TMP_Text>().text,
+                GameScene.Find("Hud/GrillFailure").GetComponentInChildren<TMP_Text>(true).text));
 
             Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 360));
             Assert.Equal(0f, killSequence.KillSequenceTime);

@@ -1,8 +1,9 @@
 // Stand-in for GodspearP.TweeningAnimations (working): BaseTweenAnimation is one tweened animation of an object;
 // AnimationSequence plays a list of them one after another (optionally reversed, or repeated) and calls back at
-// the end; AnimationExecutor is a component that plays its sequence; AppearElementAnimation is the step that makes
-// an appearable element appear (what a panel shows as it opens). In an asset a sequence is
-// {"_animations": [{"$type": "Namespace.SomeTweenAnimation", ...fields}], "_fps": 0}.
+// the end; AnimationExecutor is a component that plays its sequence; AppearElementAnimation and
+// DisappearElementAnimation are the steps that make an appearable element appear (what a panel shows as it opens)
+// or disappear. In an asset a sequence is {"_animations": [{"$type": "Namespace.SomeTweenAnimation", ...fields}],
+// "_fps": 0}.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -203,6 +204,33 @@ namespace GodspearP.TweeningAnimations
 
         public override void PlayAnimation(bool isSilent = false, Action onComplete = null, int fps = 0) =>
             _element.Appear(isSilent, onComplete);
+
+        public override void Reset()
+        {
+        }
+
+        public override void Cancel()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The step that makes an appearable element disappear, completing once it has: {"$type":
+    /// "GodspearP.TweeningAnimations.DisappearElementAnimation", "_element": "/Path/To/Element"}.
+    /// </summary>
+    [Serializable]
+    public class DisappearElementAnimation : BaseTweenAnimation
+    {
+        [SerializeField] private UIElements.AppearableElement _element;
+
+        public override float TotalAnimationTime => 0f;
+
+        public override void InitialSetup(GameObject caller, MonoBehaviour callerScript)
+        {
+        }
+
+        public override void PlayAnimation(bool isSilent = false, Action onComplete = null, int fps = 0) =>
+            _element.Disappear(isSilent, onComplete);
 
         public override void Reset()
         {
