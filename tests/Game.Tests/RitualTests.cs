@@ -23,6 +23,7 @@ using Bralezo.Scripts.Utils;
 using DistantLands.Cozy;
 using TMPro;
 using UnityEngine;
+using UnityEngine.VFX;
 using Xunit;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
@@ -111,6 +112,10 @@ namespace Game.Tests
                 Assert.NotNull(offer.Ritual);
                 Assert.NotNull(offer.Reward);
                 Assert.NotNull(offer.Wrath);
+                // The god's statue shows what a vote for it offers.
+                Transform popup = GameScene.Find($"Rituals/Statue{god}/Popup").transform;
+                Assert.Equal((offer.Ritual.RitualName, offer.Reward.RewardDescription, offer.Wrath.RewardDescription),
+                    (Text(popup, "RitualName"), Text(popup, "Reward/Text"), Text(popup, "Wrath/Text")));
             }
 
             RuntimeRitual ritual = GameManager.Ritual.ActiveRuntimeRitual.Value;
@@ -119,6 +124,8 @@ namespace Game.Tests
             Assert.Equal(1, ritual.MoneyRequired);
             GameScene.AssertNoErrors();
         }
+
+        private static string Text(Transform parent, string path) => parent.Find(path).GetComponent<TMP_Text>().text;
 
         [Fact]
         public void Offerings_scale_with_the_difficulty_player_count_and_money_with_the_ritual_number()
@@ -184,11 +191,16 @@ namespace Game.Tests
             Assert.True(1 == GameManager.Ritual.CompletedRitualsCount, string.Join("\n", GameScene.Errors));
             EngineLoop.RunFrames(3);
             Assert.Equal(1, GameManager.God.GetGodProgress(Gods.GoldenFreye).RitualsCompleted);
+            // The god's statue lights an orb for each ritual completed for it.
+            var orbs = GameScene.Find("Rituals/StatueGoldenFreye/Orbs/Effect").GetComponent<VisualEffect>();
+            Assert.Equal((true, 1), (orbs.gameObject.activeSelf, orbs.GetInt(Shader.PropertyToID("Orb Count"))));
+            Assert.False(GameScene.Find("Rituals/StatueGourdOnRamsEye/Orbs/Effect").activeSelf);
             Assert.Contains(ritual.Reward, GameManager.Rewards.GrantedRewards);
             var popup = Object.FindAnyObjectByType<RewardGrantedPopup>(FindObjectsInactive.Include);
             var description = popup.transform.Find("Background/Description").GetComponent<TMP_Text>();
             Assert.True(EngineLoop.RunUntil(() => popup.IsOpen && description.text == ritual.Reward.RewardGrantedMessage, 1200), description.text);
             Assert.True(EngineLoop.RunUntil(() => State == GameState.RitualSelection, 300));
+            Assert.Equal("Ritual 1 of 10", Text(GameScene.Find("Rituals/StatueGoldenFreye/Popup").transform, "Count"));
             GameScene.AssertNoErrors();
         }
 
@@ -516,6 +528,8 @@ namespace Game.Tests
             var messages = new List<string>();
             GameEvent.AddListener<ShowPopupMessageEvent>(shown => messages.Add(shown.PopupMessage.Title));
             MoveTo("SpawnPoint");
+            Transform money = GameScene.Find("Hud/RequiredMoney").transform;
+            Assert.Equal(("Burn Bills", "0/1", true), (Text(money, "Hint"), Text(money, "Requirement/Amount"), money.Find("Requirement").gameObject.activeSelf));
             SpawnOffering("Bread", 1);
             EngineLoop.RunFrames(10);
             Assert.Equal(new[] { "One more offering" }, messages);
@@ -526,6 +540,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(10);
 
             Assert.Equal(1, GameManager.Ritual.ActiveRuntimeRitual.Value.MoneySupplied);
+            Assert.Equal(("1/1", false), (Text(money, "Requirement/Amount"), money.Find("Requirement").gameObject.activeSelf));
             Assert.Equal(GameState.WaitingForPlayersToCompleteRitual, State);
             Assert.Equal(new[] { "One more offering", "Go to the ritual room" }, messages);
             GameScene.AssertNoErrors();
