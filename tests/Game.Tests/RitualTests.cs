@@ -13,6 +13,7 @@ using Bralezo.Scripts.Gameplay.GrillDomain;
 using Bralezo.Scripts.Gameplay.Rituals;
 using Bralezo.Scripts.Gameplay.Rituals.GodEvents;
 using Bralezo.Scripts.Gameplay.Rituals.GodEvents.Ghost;
+using Bralezo.Scripts.Gameplay.Rituals.GodEvents.UI;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using Bralezo.Scripts.Menus.Popups.Implementations.AchievementPopup;
@@ -23,6 +24,7 @@ using Bralezo.Scripts.Utils;
 using DistantLands.Cozy;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.VFX;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -342,6 +344,11 @@ namespace Game.Tests
             Assert.True(PopupShows<GodEventPopUp>(godEvent.EventConfiguration.Title, null));
             Assert.True(EngineLoop.RunUntil(() => godEvent.State == RuntimeGodEventState.Running, 300));
             Assert.True(GameScene.Find("Rituals/BigGods/" + godEvent.God + "/God").activeSelf);
+            // The HUD lists the running event in its god's colour, with the time left to complete it.
+            EngineLoop.RunFrames(60);
+            GodEventControl shown = Assert.Single(GameScene.Find("Hud/GodEvents").GetComponentsInChildren<GodEventControl>());
+            Assert.Equal((Color)Resources.Load<GodColorSetScriptableObject>("Rituals/GodColors").GodColors[godEvent.God], shown.GetComponent<Image>().color);
+            Assert.Equal(godEvent.Timer.NormalizedRemaining(GameManager.Runner), shown.transform.Find("Timer/Fill").GetComponent<Image>().fillAmount, 2);
             GameScene.AssertNoErrors();
         }
 
