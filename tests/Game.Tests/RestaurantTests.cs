@@ -379,6 +379,7 @@ namespace Game.Tests
             GameScene.Boot();
             GameScene.HostElsewhere("PLC123");
             GameScene.JoinAsClient("PLC123");
+            GameScene.SkipIntro();
             var police = GameManager.PoliceManager;
             GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
             EngineLoop.RunFrame();
@@ -401,6 +402,9 @@ namespace Game.Tests
             Assert.Equal(officers.Length, police.ActivePoliceCount);
             var officer = officers[0];
             EngineLoop.RunFrame();
+            // The police's arrival is announced to the player.
+            var hint = Object.FindAnyObjectByType<GodMessagePopup>(FindObjectsInactive.Include);
+            Assert.Equal((true, "The police are here"), (hint.IsOpen, hint.transform.Find("Background/Title").GetComponent<TMP_Text>().text));
             Assert.True(hud.Find("Investigating").GetComponent<AppearableElement>().IsVisible);
             Assert.Equal(officers.Length, hud.Find("Investigating/Icons").GetComponentsInChildren<PoliceIcon>().Length);
 

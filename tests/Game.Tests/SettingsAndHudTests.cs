@@ -452,6 +452,16 @@ namespace Game.Tests
             EngineLoop.RunFrames(5);
             Assert.Equal(new[] { "Read: LMB" }, Hints(hud, "ItemHints"));
             Assert.False(highlight.highlighted);
+
+            // Holding the more-info key shows the HUD's extra info until it is let go.
+            var moreInfo = Find<AppearableElement>(hud, "MoreInfo/Details");
+            Assert.False(moreInfo.IsVisible);
+            InputSystem.Press("<Keyboard>/tab");
+            EngineLoop.RunFrames(2);
+            bool shown = moreInfo.IsVisible;
+            InputSystem.Release("<Keyboard>/tab");
+            EngineLoop.RunFrames(2);
+            Assert.Equal((true, false), (shown, moreInfo.IsVisible));
         }
 
         [Fact]
