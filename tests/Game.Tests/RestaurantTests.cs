@@ -22,8 +22,10 @@ using Bralezo.Scripts.Audio;
 using Bralezo.Scripts.CharacterController.Interactables;
 using Bralezo.Scripts.Gameplay.Characters.Roles.Party;
 using FMODUnity;
+using HighlightPlus;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
@@ -126,6 +128,14 @@ namespace Game.Tests
             PutDown(plate.Item, place, place + Vector3.Scale(place - party[0].transform.position, new Vector3(1f, 0f, 1f)).normalized);
             Assert.True(EngineLoop.RunUntil(() => party[0].HasFlag(NpcBehaviourFlags.StartedEating), 200));
             Assert.True(plate.HasBeenEaten);
+
+            // Fed while the companion is not, the guest waits, and says so to a player who looks at it.
+            Assert.True(EngineLoop.RunUntil(() => party[0].HasFlag(NpcBehaviourFlags.HasEaten), 600));
+            GameManager.LocalPlayer.SetPosition(party[0].transform.position - new Vector3(0f, party[0].transform.position.y, 1.5f));
+            GameManager.LocalPlayer.SetRotation(Quaternion.LookRotation(Vector3.forward));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING...", GameScene.Find("Hud/Interaction/Name").GetComponent<TMP_Text>().text);
+            Assert.Equal((true, false), (party[0].transform.Find("StatusEffects/Waiting").gameObject.activeSelf, party[1].transform.Find("StatusEffects/Waiting").gameObject.activeSelf));
             GameScene.AssertNoErrors();
         }
 
@@ -262,6 +272,11 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => watcher.HasFlag(NpcBehaviourFlags.Investigating), 600), $"{watcher.Suspicion.CurrentSuspicionLevel.Value}");
             Assert.Same(part.GetComponent<SuspiciousItem>(), watcher.Suspicion.SuspiciousObject);
             Assert.True(watcher.Suspicion.CurrentSuspicionLevel.Value >= 0.5f);
+            Transform meter = watcher.transform.Find("SuspicionMeter/Meter");
+            Assert.True(meter.gameObject.activeSelf);
+            Assert.Equal(watcher.Suspicion.CurrentSuspicionLevel.Value, meter.Find("Fill").GetComponent<Image>().fillAmount);
+            Assert.NotEqual("SuspicionLow", meter.Find("Icon").GetComponent<Image>().sprite.name);
+            Assert.True(part.transform.Find("Highlight").GetComponent<HighlightEffect>().highlighted);
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(watcher.transform.position, part.transform.position) < part.Data.ApproachDistance + 0.5f, 600));
             GameScene.AssertNoErrors();
         }
@@ -281,6 +296,7 @@ namespace Game.Tests
             Assert.Contains(survivor.StatusEffects, effect => effect.StatusEffect.UniqueId == "status-worried");
             var seat = survivor.transform.position;
             Assert.True(EngineLoop.RunUntil(() => survivor.HasFlag(NpcBehaviourFlags.Searching), 400));
+            Assert.True(survivor.transform.Find("StatusEffects/Searching").gameObject.activeSelf);
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(seat, survivor.transform.position) > 2f, 600));
             Assert.True(survivor.Suspicion.CurrentSuspicionLevel.Value >= 0.35f);
             GameScene.AssertNoErrors();
@@ -349,6 +365,7 @@ namespace Game.Tests
             GameScene.Boot();
             GameScene.HostElsewhere("PLC123");
             GameScene.JoinAsClient("PLC123");
+            GameScene.SkipIntro();
             var police = GameManager.PoliceManager;
             GameManager.Instance.GameStateManager.UpdateGameState(GameStateManager.GameState.RitualInProgress);
             EngineLoop.RunFrame();
@@ -371,6 +388,9 @@ namespace Game.Tests
             Assert.Equal(officers.Length, police.ActivePoliceCount);
             var officer = officers[0];
             EngineLoop.RunFrame();
+            // The police's arrival is announced to the player.
+            var hint = Object.FindAnyObjectByType<GodMessagePopup>(FindObjectsInactive.Include);
+            Assert.Equal((true, "The police are here"), (hint.IsOpen, hint.transform.Find("Background/Title").GetComponent<TMP_Text>().text));
             Assert.True(hud.Find("Investigating").GetComponent<AppearableElement>().IsVisible);
             Assert.Equal(officers.Length, hud.Find("Investigating/Icons").GetComponentsInChildren<PoliceIcon>().Length);
 
@@ -383,6 +403,8 @@ namespace Game.Tests
                 return done;
             }
             Assert.True(EngineLoop.RunUntil(() => StandInSight(police.CurrentPoliceState == PoliceManager.PoliceState.Hunting), 600));
+            Assert.True(EngineLoop.RunUntil(() => StandInSight(officer.transform.Find("StatusEffects/Hunting").gameObject.activeSelf), 60));
+            Assert.True(officer.transform.Find("Highlight").GetComponent<HighlightEffect>().highlighted);
             Assert.True(EngineLoop.RunUntil(() => survivor.LifeStatus.LifeState == LifeState.Dead || StandInSight(false), 600));
             GameScene.AssertNoErrors();
         }
@@ -400,8 +422,18 @@ namespace Game.Tests
 
             Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
             var seat = gamer.CustomerData.Seat;
+            Transform plate = seat.TableDropArea.transform;
+            Assert.Equal((true, true, false), (plate.Find("Arcade").gameObject.activeSelf, plate.Find("Bathroom").gameObject.activeSelf, plate.Find("Jukebox").gameObject.activeSelf));
             Assert.True(EngineLoop.RunUntil(() => arcade.IsOccupiedByAnotherActorThan(null), 900));
             Assert.Equal(Seat.OccupancyStatus.Away, seat.OccupantStatus);
+            // A player looking down at the empty seat's plate is told its guest is away.
+            GameManager.LocalPlayer.SetPosition(plate.position + new Vector3(0f, -plate.position.y, 0.8f));
+            GameManager.LocalPlayer.SetRotation(Quaternion.LookRotation(-Vector3.forward));
+            InputSystem.Set("<Mouse>/delta", new Vector2(0f, -45f));
+            EngineLoop.RunFrames(2);
+            InputSystem.Set("<Mouse>/delta", Vector2.zero);
+            EngineLoop.RunFrames(2);
+            Assert.Equal((true, false), (plate.Find("Occupant/Unknown").gameObject.activeSelf, plate.Find("Occupant/Dead").gameObject.activeSelf));
             Assert.True(EngineLoop.RunUntil(() => gamer.CustomerData.IsSeated, 1200));
             Assert.Same(seat, gamer.CustomerData.Seat);
             Assert.False(arcade.IsOccupiedByAnotherActorThan(null));

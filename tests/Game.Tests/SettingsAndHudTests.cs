@@ -452,6 +452,16 @@ namespace Game.Tests
             EngineLoop.RunFrames(5);
             Assert.Equal(new[] { "Read: LMB" }, Hints(hud, "ItemHints"));
             Assert.False(highlight.highlighted);
+
+            // Holding the more-info key shows the HUD's extra info until it is let go.
+            var moreInfo = Find<AppearableElement>(hud, "MoreInfo/Details");
+            Assert.False(moreInfo.IsVisible);
+            InputSystem.Press("<Keyboard>/tab");
+            EngineLoop.RunFrames(2);
+            bool shown = moreInfo.IsVisible;
+            InputSystem.Release("<Keyboard>/tab");
+            EngineLoop.RunFrames(2);
+            Assert.Equal((true, false), (shown, moreInfo.IsVisible));
         }
 
         [Fact]
@@ -472,8 +482,11 @@ namespace Game.Tests
             EngineLoop.RunFrame();
             Assert.Equal((0f, 1f), (Find<CanvasGroup>(hud, "Crosshair/Standard").alpha, Find<CanvasGroup>(hud, "Crosshair/Suspicious").alpha));
             Assert.Equal("CrosshairSuspicious", Find<Image>(hud, "Crosshair/Suspicious").sprite.name);
+            var outline = player.transform.Find("Highlight").GetComponent<HighlightEffect>();
+            Assert.True(outline.highlighted);
             GameManager.SuspiciousObjects.RemoveObserver(player.SuspiciousActor, npc);
             EngineLoop.RunFrames(5);
+            Assert.False(outline.highlighted);
             Assert.Equal(("CrosshairWatched", 0f), (Find<Image>(hud, "Crosshair/Suspicious").sprite.name, Find<CanvasGroup>(hud, "Crosshair/Standard").alpha));
             EngineLoop.RunFrames(40);
             Assert.Equal((1f, 0f), (Find<CanvasGroup>(hud, "Crosshair/Standard").alpha, Find<CanvasGroup>(hud, "Crosshair/Suspicious").alpha));
