@@ -168,9 +168,16 @@ namespace Game.Tests
         public void A_held_cleaver_knocks_a_customer_out_then_kills_it()
         {
             PlayerActor player = Start();
+            Assert.Equal(new[] { "Mop", "airhorn", "cleaver", "donut", "guide-book", "knife" },
+                Object.FindObjectsByType<Item>().Select(item => item.Data.UniqueId).OrderBy(id => id, System.StringComparer.Ordinal));
             NpcActor customer = FaceSeatedCustomer(player);
-            Spawn("Items/CleaverItem", player.transform.position + Vector3.up * 1.6f + player.transform.forward * 0.5f);
+            Item cleaver = Object.FindObjectsByType<Item>().Single(item => item.Data.UniqueId == "cleaver");
+            player.SetPosition(cleaver.transform.position + new Vector3(0f, -1f, -0.6f));
+            player.SetRotation(Quaternion.LookRotation(cleaver.transform.position - player.transform.Find("CameraHandle").position));
+            EngineLoop.RunFrames(2);
             GameScene.Tap("<Keyboard>/f");
+            Assert.Same(cleaver, player.Inventory.HeldItem);
+            Face(player, customer);
 
             GameScene.Tap("<Mouse>/leftButton");
             EngineLoop.RunFrames(40);
@@ -180,6 +187,7 @@ namespace Game.Tests
 
             Assert.Equal(LifeState.KnockedOut, afterFirstHit);
             Assert.Equal(LifeState.Dead, customer.LifeStatus.LifeState);
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -381,11 +389,19 @@ namespace Game.Tests
             GameScene.Tap("<Keyboard>/e");
             Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Any(npc => npc.CustomerData.IsSeated), 1500));
             NpcActor customer = GameManager.NpcActors.Actors.First(npc => npc.CustomerData.IsSeated);
+            Face(player, customer);
+            return customer;
+        }
+
+        /// <summary>
+        /// Stands the player a metre from the customer, facing it.
+        /// </summary>
+        private static void Face(PlayerActor player, NpcActor customer)
+        {
             Vector3 toCustomer = Vector3.Scale(customer.transform.position - player.transform.position, new Vector3(1f, 0f, 1f)).normalized;
             player.SetPosition(customer.transform.position - toCustomer + Vector3.down * customer.transform.position.y);
             player.SetRotation(Quaternion.LookRotation(toCustomer));
             EngineLoop.RunFrames(2);
-            return customer;
         }
 
         private static Item Spawn(string prefab, Vector3 position)
