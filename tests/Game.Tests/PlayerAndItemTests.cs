@@ -19,6 +19,7 @@ using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
@@ -182,10 +183,16 @@ namespace Game.Tests
             GameScene.Tap("<Mouse>/leftButton");
             EngineLoop.RunFrames(40);
             LifeState afterFirstHit = customer.LifeStatus.LifeState;
+            float[] cooldowns = GameScene.Find("Hud/ItemHints").GetComponentsInChildren<Image>().Where(image => image.name == "Cooldown").Select(image => image.fillAmount).ToArray();
+            GameScene.Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(40);
+            LifeState afterTooSoon = customer.LifeStatus.LifeState;
             GameScene.Tap("<Mouse>/leftButton");
             EngineLoop.RunFrames(40);
 
             Assert.Equal(LifeState.KnockedOut, afterFirstHit);
+            Assert.InRange(Assert.Single(cooldowns), 0.1f, 0.9f);
+            Assert.Equal(LifeState.KnockedOut, afterTooSoon);
             Assert.Equal(LifeState.Dead, customer.LifeStatus.LifeState);
             GameScene.AssertNoErrors();
         }

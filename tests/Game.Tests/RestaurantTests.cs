@@ -316,7 +316,7 @@ namespace Game.Tests
                 InputSystem.Press(key);
                 EngineLoop.RunFrames(5);
                 InputSystem.Release(key);
-                EngineLoop.RunFrames(40);
+                EngineLoop.RunFrames(100);
             }
 
             Assert.Equal(LifeState.Dead, victim.LifeStatus.LifeState);
