@@ -301,7 +301,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void A_customer_killed_with_the_cleaver_drops_body_parts_and_leaves_its_party()
+        public void A_customer_killed_with_the_cleaver_drops_body_parts_and_leaves_its_party_a_guest_who_sees_it_panics_and_police_who_see_a_swing_shoot()
         {
             var party = OpenRestaurant();
             Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
@@ -311,7 +311,12 @@ namespace Game.Tests
             player.SetRotation(Quaternion.LookRotation(-Vector3.forward));
             SpawnItems("Items/CleaverItem", player.transform.position + new Vector3(0f, 1.6f, -0.5f));
             EngineLoop.RunFrames(2);
-            foreach (var key in new[] { "<Keyboard>/f", "<Mouse>/leftButton", "<Mouse>/leftButton" })
+            GameScene.Tap("<Keyboard>/f");
+            Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty(Resources.Load<CustomerPartyType>("Restaurant/PartyDuo"));
+            NpcActor newcomer = null;
+            Assert.True(EngineLoop.RunUntil(() => (newcomer = GameManager.NpcActors.Actors.Except(party)
+                .FirstOrDefault(npc => Vector3.Distance(npc.transform.position, victim.transform.position) < 9f)) != null, 600));
+            foreach (var key in new[] { "<Mouse>/leftButton", "<Mouse>/leftButton" })
             {
                 InputSystem.Press(key);
                 EngineLoop.RunFrames(5);
@@ -326,6 +331,22 @@ namespace Game.Tests
             Assert.Equal(1, companion.Party.PartyMembersKilled);
             Assert.DoesNotContain(victim, companion.Party.ActiveMembers);
             Assert.Equal(Seat.OccupancyStatus.Away, victim.CustomerData.Seat.OccupantStatus);
+            Assert.True(newcomer.HasFlag(NpcBehaviourFlags.Panicked));
+
+            var officer = Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty("Police", Resources.Load<CustomerPartyType>("Restaurant/PartyPolice"), 1,
+                npc => npc.SetFlag(NpcBehaviourFlags.Worried | NpcBehaviourFlags.Searching, true)).ActiveMembers.Single();
+            EngineLoop.RunFrames(2);
+            player.SetPosition(officer.transform.position + officer.transform.forward * 2f);
+            player.SetRotation(Quaternion.LookRotation(officer.transform.forward));
+            EngineLoop.RunFrames(2);
+            bool huntingBefore = officer.HasFlag(NpcBehaviourFlags.Hunting);
+            GameScene.Tap("<Mouse>/leftButton");
+
+            Assert.False(huntingBefore);
+            Assert.True(officer.HasFlag(NpcBehaviourFlags.Hunting));
+            var popup = Object.FindAnyObjectByType<GodMessagePopup>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => popup.IsOpen && popup.transform.Find("Background/Title").GetComponent<TMP_Text>().text == "The police saw that", 300));
+            Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 300));
             GameScene.AssertNoErrors();
         }
 
