@@ -234,7 +234,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void A_guest_who_sees_a_body_part_grows_suspicious_and_goes_to_investigate_it()
+        public void A_guest_who_sees_a_body_part_grows_suspicious_and_goes_to_investigate_it_and_one_in_the_kitchen_panics()
         {
             var party = OpenRestaurant();
             Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
@@ -245,6 +245,13 @@ namespace Game.Tests
             Assert.Same(part.GetComponent<SuspiciousItem>(), watcher.Suspicion.SuspiciousObject);
             Assert.True(watcher.Suspicion.CurrentSuspicionLevel.Value >= 0.5f);
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(watcher.transform.position, part.transform.position) < part.Data.ApproachDistance + 0.5f, 600));
+
+            var companion = party[1];
+            bool panickedBefore = companion.HasFlag(NpcBehaviourFlags.Panicked);
+            companion.SetPosition(GameScene.Find("Kitchen").transform.position);
+            EngineLoop.RunFrames(2);
+            Assert.False(panickedBefore);
+            Assert.True(companion.HasFlag(NpcBehaviourFlags.Panicked));
             GameScene.AssertNoErrors();
         }
 
