@@ -90,9 +90,11 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void A_skull_on_the_resurrection_table_revives_with_a_body_part_and_other_items_are_shot_back()
+        public void A_skull_on_the_resurrection_table_of_a_hosted_game_revives_with_a_body_part_and_other_items_are_shot_back()
         {
-            GameScene.StartSinglePlayer();
+            GameScene.Boot();
+            BralezoLifeCycleManager.HostGame(() => throw new System.InvalidOperationException("Hosting failed."));
+            GameScene.RunUntil(() => GameManager.LocalPlayer != null, "the hosted run started");
             PlayerActor player = GameManager.LocalPlayer;
             Request(player, LifeState.Dead);
             Transform table = Object.FindAnyObjectByType<ResurrectionTable>().transform;

@@ -4,6 +4,7 @@ using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.GameSettings;
 using Bralezo.Scripts.Gameplay;
+using Bralezo.Scripts.Gameplay.Characters.Skull;
 using Bralezo.Scripts.Menus.MainMenu;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
@@ -42,6 +43,7 @@ namespace Game.Tests
             Assert.True(GameManager.Settings.SharedGameValues.SinglePlayerMode.Value);
             Assert.Equal(GameManager.Runner.DeltaTime, Time.fixedDeltaTime);
             Assert.Equal(runsBefore + 1, PlayerPrefs.GetInt(BuildSettings.Current.PlayerPrefsPrefix + "_RunCount"));
+            Assert.False(Object.FindAnyObjectByType<ResurrectionTable>(FindObjectsInactive.Include).gameObject.activeSelf);
             GameScene.RunUntil(() => GameManager.Instance.GameStateManager.CurrentGameState.Value == GameStateManager.GameState.RitualSelection,
                 "the players are asked to select a ritual");
             Assert.NotNull(WaitForPopup<IntroPopup>());
