@@ -15,6 +15,7 @@ using GodspearP.UIElements;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -236,6 +237,21 @@ namespace Game.Tests
             Assert.False(mainMenu.IsOpen);
 
             ExecuteEvents.Execute(joinPanel.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
+            Assert.False(joinPanel.IsOpen);
+            Assert.True(mainMenu.IsOpen);
+
+            // A cancel on the room-code field ends typing; with a gamepad, choosing the field starts none, so a cancel goes back.
+            GameScene.Click("Join");
+            var code = GameObject.Find("Code");
+            EventSystem.current.SetSelectedGameObject(code);
+            EngineLoop.RunFrame();
+            ExecuteEvents.Execute(code, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
+            Assert.True(joinPanel.IsOpen);
+            InputSystem.PressAndRelease("<Gamepad>/buttonSouth");
+            EventSystem.current.SetSelectedGameObject(null);
+            EventSystem.current.SetSelectedGameObject(code);
+            EngineLoop.RunFrame();
+            ExecuteEvents.Execute(code, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
             Assert.False(joinPanel.IsOpen);
             Assert.True(mainMenu.IsOpen);
 

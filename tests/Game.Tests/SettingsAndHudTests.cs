@@ -4,6 +4,7 @@ using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.GameSettings;
 using Bralezo.Scripts.Utils;
+using Bralezo.Scripts.Utils.UI;
 using Bralezo.Scripts.Gameplay;
 using FMOD;
 using Bralezo.Scripts.Input.ControlRebinding.UI;
@@ -25,6 +26,7 @@ using HighlightPlus;
 using Photon.Voice.Unity;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
@@ -56,6 +58,10 @@ namespace Game.Tests
             Assert.Equal("BloodDecalColorBlind", Find<DecalProjector>(menu, "BloodDecal").material.name);
             Assert.True(Find<BaseUIPanel>(menu, "SettingsPanel/Graphics").IsOpen);
             Assert.False(Find<BaseUIPanel>(menu, "SettingsPanel/Game").IsOpen);
+            EventSystem.current.SetSelectedGameObject(menu.transform.Find("SettingsPanel/Graphics/Quality").gameObject);
+            InputSystem.PressAndRelease("<Keyboard>/rightArrow");
+            EngineLoop.RunFrame();
+            Assert.True(Find<BaseUIPanel>(menu, "SettingsPanel/Audio").IsOpen);
 
             GameScene.Boot(restart: true);
             menu = GameScene.LayOut("Settings");
@@ -246,10 +252,23 @@ namespace Game.Tests
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
             Assert.False(hud.transform.Find("PauseMenu/Main/Invite").gameObject.activeSelf);
             Assert.False(hud.transform.Find("PauseMenu/Main/RoomCode").gameObject.activeSelf);
+            EngineLoop.RunFrame();
+            var (resume, howToPlay) = (Find<Button>(hud, "PauseMenu/Main/Resume"), Find<Button>(hud, "PauseMenu/Main/HowToPlay"));
+            Assert.Same(resume.gameObject, EventSystem.current.currentSelectedGameObject);
+            Assert.Same(howToPlay, resume.FindSelectableOnDown());
+            var navigation = Find<NavigationPanel>(hud, "PauseMenu/Main");
+            Assert.False(navigation.ReOpenWithLastSelected);
 
             Click(hud, "PauseMenu/Main/Resume");
             Assert.False(pause.IsOpen);
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+
+            // With a gamepad in use, the menu's panels reopen on the button last chosen.
+            InputSystem.PressAndRelease("<Gamepad>/start");
+            EngineLoop.RunFrame();
+            Assert.True(pause.IsOpen);
+            Assert.True(navigation.ReOpenWithLastSelected);
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
