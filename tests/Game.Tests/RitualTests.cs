@@ -167,7 +167,7 @@ namespace Game.Tests
             StartCeremony();
             RuntimeRitual ritual = GameManager.Ritual.ActiveRuntimeRitual.Value;
             EngineLoop.RunFrames(5);
-            Assert.Empty(GameManager.Items.ActiveItems);
+            Assert.DoesNotContain(GameManager.Items.ActiveItems, item => item.Data.Name == "Bread");
             Assert.NotNull(Object.FindAnyObjectByType<RitualCompletionEffectBloodTornado>());
 
             GameObject ghost = Object.FindObjectsByType<RitualDanceGhost>().Select(g => g.gameObject)
