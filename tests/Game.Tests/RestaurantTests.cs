@@ -262,7 +262,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void A_guest_who_sees_a_body_part_grows_suspicious_and_goes_to_investigate_it()
+        public void A_guest_who_sees_a_body_part_grows_suspicious_and_goes_to_investigate_it_and_one_in_the_kitchen_panics()
         {
             var party = OpenRestaurant();
             Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
@@ -278,6 +278,13 @@ namespace Game.Tests
             Assert.NotEqual("SuspicionLow", meter.Find("Icon").GetComponent<Image>().sprite.name);
             Assert.True(part.transform.Find("Highlight").GetComponent<HighlightEffect>().highlighted);
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(watcher.transform.position, part.transform.position) < part.Data.ApproachDistance + 0.5f, 600));
+
+            var companion = party[1];
+            bool panickedBefore = companion.HasFlag(NpcBehaviourFlags.Panicked);
+            companion.SetPosition(GameScene.Find("Kitchen").transform.position);
+            EngineLoop.RunFrames(2);
+            Assert.False(panickedBefore);
+            Assert.True(companion.HasFlag(NpcBehaviourFlags.Panicked));
             GameScene.AssertNoErrors();
         }
 
@@ -303,7 +310,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void A_customer_killed_with_the_cleaver_drops_body_parts_and_leaves_its_party()
+        public void A_customer_knocked_out_then_killed_with_the_cleaver_drops_body_parts_and_leaves_its_party_a_guest_who_sees_it_panics_and_police_who_see_a_swing_shoot()
         {
             var party = OpenRestaurant();
             Assert.True(EngineLoop.RunUntil(() => party.All(npc => npc.CustomerData.IsSeated), 1200));
@@ -313,14 +320,24 @@ namespace Game.Tests
             player.SetRotation(Quaternion.LookRotation(-Vector3.forward));
             SpawnItems("Items/CleaverItem", player.transform.position + new Vector3(0f, 1.6f, -0.5f));
             EngineLoop.RunFrames(2);
-            foreach (var key in new[] { "<Keyboard>/f", "<Mouse>/leftButton", "<Mouse>/leftButton" })
-            {
-                InputSystem.Press(key);
-                EngineLoop.RunFrames(5);
-                InputSystem.Release(key);
-                EngineLoop.RunFrames(40);
-            }
+            GameScene.Tap("<Keyboard>/f");
+            Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty(Resources.Load<CustomerPartyType>("Restaurant/PartyDuo"));
+            NpcActor newcomer = null;
+            Assert.True(EngineLoop.RunUntil(() => (newcomer = GameManager.NpcActors.Actors.Except(party)
+                .FirstOrDefault(npc => Vector3.Distance(npc.transform.position, victim.transform.position) < 9f)) != null, 600));
+            GameScene.Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(40);
+            LifeState afterFirstHit = victim.LifeStatus.LifeState;
+            float[] cooldowns = GameScene.Find("Hud/ItemHints").GetComponentsInChildren<Image>().Where(image => image.name == "Cooldown").Select(image => image.fillAmount).ToArray();
+            GameScene.Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(40);
+            LifeState afterTooSoon = victim.LifeStatus.LifeState;
+            GameScene.Tap("<Mouse>/leftButton");
+            EngineLoop.RunFrames(100);
 
+            Assert.Equal(LifeState.KnockedOut, afterFirstHit);
+            Assert.InRange(Assert.Single(cooldowns), 0.1f, 0.9f);
+            Assert.Equal(LifeState.KnockedOut, afterTooSoon);
             Assert.Equal(LifeState.Dead, victim.LifeStatus.LifeState);
             var parts = Object.FindObjectsByType<Item>().Where(item => item.Data.UniqueId == "body-part").ToArray();
             Assert.Equal(2, parts.Length);
@@ -328,6 +345,22 @@ namespace Game.Tests
             Assert.Equal(1, companion.Party.PartyMembersKilled);
             Assert.DoesNotContain(victim, companion.Party.ActiveMembers);
             Assert.Equal(Seat.OccupancyStatus.Away, victim.CustomerData.Seat.OccupantStatus);
+            Assert.True(newcomer.HasFlag(NpcBehaviourFlags.Panicked));
+
+            var officer = Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty("Police", Resources.Load<CustomerPartyType>("Restaurant/PartyPolice"), 1,
+                npc => npc.SetFlag(NpcBehaviourFlags.Worried | NpcBehaviourFlags.Searching, true)).ActiveMembers.Single();
+            EngineLoop.RunFrames(2);
+            player.SetPosition(officer.transform.position + officer.transform.forward * 2f);
+            player.SetRotation(Quaternion.LookRotation(officer.transform.forward));
+            EngineLoop.RunFrames(2);
+            bool huntingBefore = officer.HasFlag(NpcBehaviourFlags.Hunting);
+            GameScene.Tap("<Mouse>/leftButton");
+
+            Assert.False(huntingBefore);
+            Assert.True(officer.HasFlag(NpcBehaviourFlags.Hunting));
+            var popup = Object.FindAnyObjectByType<GodMessagePopup>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => popup.IsOpen && popup.transform.Find("Background/Title").GetComponent<TMP_Text>().text == "The police saw that", 300));
+            Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 300));
             GameScene.AssertNoErrors();
         }
 

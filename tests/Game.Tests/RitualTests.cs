@@ -178,7 +178,7 @@ namespace Game.Tests
             var published = new List<string>();
             GameManager.NetworkedEvents.OnEventPublished += config => published.Add(config.Key);
             EngineLoop.RunFrames(5);
-            Assert.Empty(GameManager.Items.ActiveItems);
+            Assert.DoesNotContain(GameManager.Items.ActiveItems, item => item.Data.Name == "Bread");
             Assert.NotNull(Object.FindAnyObjectByType<RitualCompletionEffectBloodTornado>());
 
             GameObject ghost = Object.FindObjectsByType<RitualDanceGhost>().Select(g => g.gameObject)

@@ -4,6 +4,7 @@ using System.Linq;
 using Bralezo.Scripts;
 using Bralezo.Scripts.GameSettings;
 using Bralezo.Scripts.Gameplay;
+using Bralezo.Scripts.Gameplay.Characters.Skull;
 using Bralezo.Scripts.Menus.MainMenu;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
@@ -43,6 +44,9 @@ namespace Game.Tests
             Assert.True(GameManager.Settings.SharedGameValues.SinglePlayerMode.Value);
             Assert.Equal(GameManager.Runner.DeltaTime, Time.fixedDeltaTime);
             Assert.Equal(runsBefore + 1, PlayerPrefs.GetInt(BuildSettings.Current.PlayerPrefsPrefix + "_RunCount"));
+            Assert.False(Object.FindAnyObjectByType<ResurrectionTable>(FindObjectsInactive.Include).gameObject.activeSelf);
+            Assert.Equal(new[] { "Mop", "airhorn", "cleaver", "donut", "guide-book", "knife" },
+                Object.FindObjectsByType<Bralezo.Scripts.Gameplay.Inventory.Item>().Select(item => item.Data.UniqueId).OrderBy(id => id, StringComparer.Ordinal));
             GameScene.RunUntil(() => GameManager.Instance.GameStateManager.CurrentGameState.Value == GameStateManager.GameState.RitualSelection,
                 "the players are asked to select a ritual");
             Assert.NotNull(WaitForPopup<IntroPopup>());
@@ -250,6 +254,21 @@ namespace Game.Tests
             Assert.False(mainMenu.IsOpen);
 
             ExecuteEvents.Execute(joinPanel.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
+            Assert.False(joinPanel.IsOpen);
+            Assert.True(mainMenu.IsOpen);
+
+            // A cancel on the room-code field ends typing; with a gamepad, choosing the field starts none, so a cancel goes back.
+            GameScene.Click("Join");
+            var code = GameObject.Find("Code");
+            EventSystem.current.SetSelectedGameObject(code);
+            EngineLoop.RunFrame();
+            ExecuteEvents.Execute(code, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
+            Assert.True(joinPanel.IsOpen);
+            InputSystem.PressAndRelease("<Gamepad>/buttonSouth");
+            EventSystem.current.SetSelectedGameObject(null);
+            EventSystem.current.SetSelectedGameObject(code);
+            EngineLoop.RunFrame();
+            ExecuteEvents.Execute(code, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
             Assert.False(joinPanel.IsOpen);
             Assert.True(mainMenu.IsOpen);
 
