@@ -158,6 +158,11 @@ namespace Game.Tests
             path.Contains('/') ? GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject : GameObject.Find(path);
 
         /// <summary>
+        /// The text shown by the object at that path below the root.
+        /// </summary>
+        public static string Text(Component root, string path) => root.transform.Find(path).GetComponent<TMPro.TMP_Text>().text;
+
+        /// <summary>
         /// A layout of Scenes/ (prefab format), as loaded, not yet in a scene.
         /// </summary>
         public static GameObject Layout(string name) => Resources.Load<GameObject>(Path.Combine(AppContext.BaseDirectory, "Scenes", name));

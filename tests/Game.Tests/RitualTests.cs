@@ -117,7 +117,7 @@ namespace Game.Tests
                 // The god's statue shows what a vote for it offers.
                 Transform popup = GameScene.Find($"Rituals/Statue{god}/Popup").transform;
                 Assert.Equal((offer.Ritual.RitualName, offer.Reward.RewardDescription, offer.Wrath.RewardDescription),
-                    (Text(popup, "RitualName"), Text(popup, "Reward/Text"), Text(popup, "Wrath/Text")));
+                    (GameScene.Text(popup, "RitualName"), GameScene.Text(popup, "Reward/Text"), GameScene.Text(popup, "Wrath/Text")));
             }
 
             RuntimeRitual ritual = GameManager.Ritual.ActiveRuntimeRitual.Value;
@@ -126,8 +126,6 @@ namespace Game.Tests
             Assert.Equal(1, ritual.MoneyRequired);
             GameScene.AssertNoErrors();
         }
-
-        private static string Text(Transform parent, string path) => parent.Find(path).GetComponent<TMP_Text>().text;
 
         [Fact]
         public void Offerings_scale_with_the_difficulty_player_count_and_money_with_the_ritual_number()
@@ -207,7 +205,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(5);
             Assert.Equal(1, published.Count(key => key == "RitualCompleted"));
             Assert.Equal(1, published.Count(key => key == "ChooseYourRitual"));
-            Assert.Equal("Ritual 1 of 10", Text(GameScene.Find("Rituals/StatueGoldenFreye/Popup").transform, "Count"));
+            Assert.Equal("Ritual 1 of 10", GameScene.Text(GameScene.Find("Rituals/StatueGoldenFreye/Popup").transform, "Count"));
             GameScene.AssertNoErrors();
         }
 
@@ -539,7 +537,7 @@ namespace Game.Tests
             GameEvent.AddListener<ShowPopupMessageEvent>(shown => messages.Add(shown.PopupMessage.Title));
             MoveTo("SpawnPoint");
             Transform money = GameScene.Find("Hud/RequiredMoney").transform;
-            Assert.Equal(("Burn Bills", "0/1", true), (Text(money, "Hint"), Text(money, "Requirement/Amount"), money.Find("Requirement").gameObject.activeSelf));
+            Assert.Equal(("Burn Bills", "0/1", true), (GameScene.Text(money, "Hint"), GameScene.Text(money, "Requirement/Amount"), money.Find("Requirement").gameObject.activeSelf));
             SpawnOffering("Bread", 1);
             EngineLoop.RunFrames(10);
             Assert.Equal(new[] { "One more offering" }, messages);
@@ -550,7 +548,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(10);
 
             Assert.Equal(1, GameManager.Ritual.ActiveRuntimeRitual.Value.MoneySupplied);
-            Assert.Equal(("1/1", false), (Text(money, "Requirement/Amount"), money.Find("Requirement").gameObject.activeSelf));
+            Assert.Equal(("1/1", false), (GameScene.Text(money, "Requirement/Amount"), money.Find("Requirement").gameObject.activeSelf));
             Assert.Equal(GameState.WaitingForPlayersToCompleteRitual, State);
             Assert.Equal(new[] { "One more offering", "Go to the ritual room" }, messages);
             GameScene.AssertNoErrors();

@@ -34,7 +34,7 @@ namespace Game.Tests
             GameScene.Boot();
             int runsBefore = LocalGameSettings.ActiveRunData.RunCount.Value;
             GameScene.Click("SinglePlayer");
-            Assert.Equal("Start Single Player Game", Text(WaitForPopup<ConfirmationPopup>(), "Title"));
+            Assert.Equal("Start Single Player Game", GameScene.Text(WaitForPopup<ConfirmationPopup>(), "Title"));
 
             GameScene.Click("YesButton");
             GameScene.RunUntil(() => GameManager.IsGameBusy, "the run started");
@@ -171,8 +171,8 @@ namespace Game.Tests
             TextPopup popup = WaitForPopup<TextPopup>();
 
             Assert.True(failed);
-            Assert.Equal("Could not connect", Text(popup, "Title"));
-            Assert.StartsWith("No game with that room code was found.\n<sub>Can only connect to: ", Text(popup, "Message"));
+            Assert.Equal("Could not connect", GameScene.Text(popup, "Title"));
+            Assert.StartsWith("No game with that room code was found.\n<sub>Can only connect to: ", GameScene.Text(popup, "Message"));
             GameScene.RunUntil(() => !Object.FindAnyObjectByType<LoadingScreenPanel>(FindObjectsInactive.Include).IsOpen, "the loading screen closed");
         }
 
@@ -211,8 +211,8 @@ namespace Game.Tests
             host.Shutdown();
             TextPopup popup = WaitForPopup<TextPopup>();
 
-            Assert.Equal("Disconnected", Text(popup, "Title"));
-            Assert.Equal("The host closed the session.", Text(popup, "Message"));
+            Assert.Equal("Disconnected", GameScene.Text(popup, "Title"));
+            Assert.Equal("The host closed the session.", GameScene.Text(popup, "Message"));
             Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
         }
 
@@ -290,7 +290,5 @@ namespace Game.Tests
             GameScene.RunUntil(() => OpenPopup<T>() != null, $"a {typeof(T).Name} opened");
             return OpenPopup<T>();
         }
-
-        private static string Text(Component root, string child) => root.transform.Find(child).GetComponent<TMP_Text>().text;
     }
 }
