@@ -90,17 +90,32 @@ namespace Game.Tests
             GameScene.AssertNoErrors();
         }
 
+        /// <summary>
+        /// The gods whose statue starts a voice line while the frames run after the act.
+        /// </summary>
+        private static Gods[] GodsSpeaking(System.Action act, int frames)
+        {
+            FMOD.Studio.EventInstance Line(Gods god) => GameScene.Find($"Rituals/Statue{god}/Circle").GetComponent<BaseSoundEvent>().EventInstance;
+            var before = GodUtils.PossibleGods.ToDictionary(god => god, Line);
+            act();
+            EngineLoop.RunFrames(frames);
+            return GodUtils.PossibleGods.Where(god => !Line(god).Equals(before[god])).ToArray();
+        }
+
         [Fact]
         public void Leaving_the_circle_before_the_countdown_ends_keeps_the_vote_open()
         {
             StartSelection();
-            MoveTo("Rituals/StatueAllSeeingRibEye");
-            EngineLoop.RunFrames(120);
-            MoveTo("SpawnPoint");
-            EngineLoop.RunFrames(600);
+            // The god answers a vote and its taking back; no god calls while a player is choosing.
+            Assert.Equal(new[] { Gods.AllSeeingRibEye }, GodsSpeaking(() => MoveTo("Rituals/StatueAllSeeingRibEye"), 60));
+            Assert.Empty(GodsSpeaking(() => { }, 180));
+            Assert.Equal(new[] { Gods.AllSeeingRibEye }, GodsSpeaking(() => MoveTo("SpawnPoint"), 60));
+            // With nobody in a circle past the quiet wait, a god calls.
+            Assert.Single(GodsSpeaking(() => { }, 540));
 
             Assert.Equal(GameState.RitualSelection, State);
             Assert.Equal("[0/1] players have selected a ritual.", GameScene.Find("Rituals/VoteText").GetComponent<TMP_Text>().text);
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
@@ -538,8 +553,7 @@ namespace Game.Tests
             MoveTo("SpawnPoint");
             Transform money = GameScene.Find("Hud/RequiredMoney").transform;
             Assert.Equal(("Burn Bills", "0/1", true), (GameScene.Text(money, "Hint"), GameScene.Text(money, "Requirement/Amount"), money.Find("Requirement").gameObject.activeSelf));
-            SpawnOffering("Bread", 1);
-            EngineLoop.RunFrames(10);
+            Assert.Equal(new[] { Gods.GoldenFreye }, GodsSpeaking(() => SpawnOffering("Bread", 1), 10));
             Assert.Equal(new[] { "One more offering" }, messages);
             Assert.Equal(1, GameManager.Ritual.ActiveRuntimeRitual.Value.CurrentIngredients.Single().Amount);
             Assert.Equal(GameState.RitualInProgress, State);
