@@ -285,6 +285,10 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
             Assert.False(panickedBefore);
             Assert.True(companion.HasFlag(NpcBehaviourFlags.Panicked));
+            var voice = companion.transform.Find("Voice").GetComponent<BaseSoundEvent>();
+            voice.EventInstance.getParameterByName("Voice_Type", out float voiceType);
+            Assert.True(voice.IsPlaying());
+            Assert.Equal((float)NpcActorVoiceEvent.Scream, voiceType);
             GameScene.AssertNoErrors();
         }
 
