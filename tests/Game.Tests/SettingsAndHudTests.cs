@@ -18,6 +18,7 @@ using Bralezo.Scripts.CharacterController;
 using Bralezo.Scripts.Menus.PauseMenu;
 using Bralezo.Scripts.Menus.PlayerList;
 using Bralezo.Scripts.Menus.SettingsMenu;
+using Bralezo.Scripts.Theme;
 using Fusion;
 using Bralezo.Scripts.Menus.Popups;
 using Bralezo.Scripts.Menus.Popups.Implementations;
@@ -472,15 +473,18 @@ namespace Game.Tests
             Assert.Equal(new[] { "Read: LMB" }, Hints(hud, "ItemHints"));
             Assert.False(highlight.highlighted);
 
-            // Holding the more-info key shows the HUD's extra info until it is let go.
+            // Holding the more-info key shows the HUD's extra info until it is let go; its hint names the key, lit while held.
             var moreInfo = Find<AppearableElement>(hud, "MoreInfo/Details");
+            var keyHint = Find<UiStateHandler>(hud, "MoreInfo/KeyHint");
             Assert.False(moreInfo.IsVisible);
+            Assert.Equal("Tab", Find<TMP_Text>(hud, "MoreInfo/KeyHint/Shortcut").text);
             InputSystem.Press("<Keyboard>/tab");
             EngineLoop.RunFrames(2);
-            bool shown = moreInfo.IsVisible;
+            (bool, string) shown = (moreInfo.IsVisible, keyHint.CurrentState.name);
             InputSystem.Release("<Keyboard>/tab");
             EngineLoop.RunFrames(2);
-            Assert.Equal((true, false), (shown, moreInfo.IsVisible));
+            Assert.Equal(((true, "Active"), false, "Impossible"), (shown, moreInfo.IsVisible, keyHint.CurrentState.name));
+            GameScene.AssertNoErrors();
         }
 
         [Fact]
