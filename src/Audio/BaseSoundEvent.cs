@@ -282,6 +282,7 @@ namespace Bralezo.Scripts.Audio
 
         private void AdoptEventInstanceInternal(EventInstance eventInstance)
         {
+            StopPortalClarity(allowFadeout: false);
             instance = eventInstance;
             // With no event reference there is no description, so ResolveOcclusionParameter falls
             // back to the adopted instance's own description.
