@@ -48,6 +48,28 @@ namespace Bralezo.Scripts.Audio
         protected EventReference VoiceLineEvent => _voiceLineEvent;
         protected bool HasPendingVoiceLines => _pendingPlaysByPath.Count > 0;
 
+        private void OnEnable()
+        {
+            // Restarts loads for paths whose queued plays were left waiting when the object was deactivated.
+            foreach (string relativeClipPath in _pendingPlaysByPath.Keys)
+            {
+                if (_loadingPaths.Add(relativeClipPath))
+                {
+                    StartCoroutine(LoadClip(relativeClipPath));
+                }
+            }
+        }
+
+        private void OnDisable()
+        {
+            // Deactivating the object stops its coroutines, so no load is still in progress;
+            // disabling only the component leaves them running.
+            if (!gameObject.activeInHierarchy)
+            {
+                _loadingPaths.Clear();
+            }
+        }
+
         /// <summary>
         /// Drops queued plays only. A load that is already running still finishes and caches its
         /// bytes, then finds no queue and plays nothing.
