@@ -14,6 +14,6 @@ public class CanvasLookAtCamera : MonoBehaviour
 
     private void Update()
     {
-        rectTransform.LookAt(mainCamera.transform);
+        rectTransform.rotation = Quaternion.LookRotation(rectTransform.position - mainCamera.transform.position);
     }
 }

@@ -162,7 +162,7 @@ namespace Game.Tests
             Assert.Equal(new Color(217 / 255f, 98 / 255f, 34 / 255f, 1f), GameScene.Find("Leftovers/Vote").GetComponent<UnityEngine.UI.Image>().color);
             Assert.Null(GameObject.Find("Loot"));
             Assert.Null(GameObject.Find("Sparks"));
-            Assert.Equal(new Vector3(0f, 0f, -1f), GameScene.Find("Leftovers/Label").transform.forward);
+            Assert.Equal(new Vector3(0f, 0f, 1f), GameScene.Find("Leftovers/Label").transform.forward);
             Material table = GameScene.Find("Leftovers/Props/Table").GetComponent<Renderer>().sharedMaterials[0];
             Assert.NotEqual("Wood", table.name);
             Assert.Same(table, GameScene.Find("Leftovers/Props/Chair").GetComponent<Renderer>().sharedMaterials[0]);
