@@ -71,8 +71,8 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Chant
 
             _isFadedInFromOtherNote = true;
 
-            // A silent fade-in sets the multiplier to full at once, so the tween starts from the
-            // current volume with no audible ramp-up.
+            // A silent fade-in sets the multiplier to full at once, so the tween starts from
+            // full with no audible ramp-up.
             if (isSilent)
             {
                 _fadeFromOtherNoteVolumeMultiplier = 1f;
@@ -102,9 +102,9 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Chant
         {
             // Cancelling first stops an unfinished opposite fade from overwriting this multiplier.
             LeanTween.cancel(_fadeFromOtherNoteTweenId);
-            // The tween starts from the combined source volume, not from this multiplier alone, so
-            // when the other factors are below one the fade can begin with a jump.
-            _fadeFromOtherNoteTweenId = LeanTween.value(_audioSource.volume, volumeToFade, fadeData.Duration)
+            // The tween starts from this multiplier alone, not from the combined source volume, so
+            // the other factors being below one cause no jump.
+            _fadeFromOtherNoteTweenId = LeanTween.value(_fadeFromOtherNoteVolumeMultiplier, volumeToFade, fadeData.Duration)
              .setData(fadeData)
              .setOnUpdate((x)=>
              {
@@ -150,7 +150,7 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Chant
         private void FullFadeSource(float volumeToFade, LeanTweenData fadeData)
         {
             LeanTween.cancel(_fullFadeInTweenId);
-            _fullFadeInTweenId = LeanTween.value(_audioSource.volume, volumeToFade, fadeData.Duration)
+            _fullFadeInTweenId = LeanTween.value(_fullFadeInVolumeMultiplier, volumeToFade, fadeData.Duration)
              .setData(fadeData)
              .setOnUpdate((x)=>
              {
