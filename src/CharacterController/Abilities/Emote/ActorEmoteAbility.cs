@@ -129,9 +129,14 @@ namespace Bralezo.Scripts.CharacterController.Abilities.Emote
 				else
 				{
 					// Set before the start attempt, so the render callbacks see the new id; if the
-					// start fails the id stays set.
+					// start fails the id is cleared again.
 					CurrentEmoteId = current.EmoteId;
 					TryStartAbility();
+					if (!IsAbilityActive)
+					{
+						CurrentEmoteId = NoEmoteId;
+						ResetEmoteInput();
+					}
 				}
 			}
 		}
