@@ -136,7 +136,7 @@ namespace Bralezo.Scripts.CharacterController
             }
             else
             {
-                _currentGroundedStateTime += Runner.DeltaTime;
+                _currentGroundedStateTime += Time.deltaTime;
             }
 
             int groundedState = 0;
