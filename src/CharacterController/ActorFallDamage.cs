@@ -27,7 +27,11 @@ namespace Bralezo.Scripts.CharacterController
 				return;
 
 			if (Actor.LifeStatus.LifeState != LifeState.Alive)
+			{
+				_maxFallSpeed = 0f;
+				_wasGrounded = Actor.KCC.FixedData.IsGrounded;
 				return;
+			}
 
 			var data = Actor.KCC.FixedData;
 
