@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Fusion;
 using Bralezo.Scripts.CharacterController.Detectables;
@@ -25,6 +26,9 @@ namespace Bralezo.Scripts.CharacterController
         /// crowded ray can miss a detectable.
         /// </summary>
         private readonly RaycastHit[] _hits = new RaycastHit[64];
+
+        private static readonly IComparer<RaycastHit> HitDistanceComparer =
+            Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance));
         
         private IDetectableObject _lastRendered;
         
@@ -120,8 +124,8 @@ namespace Bralezo.Scripts.CharacterController
             if (!Actor.IsSpawned)
                 return;
 
-            // Hits come back unsorted, so the loop tracks nearest distances itself instead of
-            // taking the first hit.
+            // Hits come back unsorted, so they are sorted by distance before the loop tracks
+            // nearest distances.
             var playerHit = Physics.RaycastNonAlloc
             (
                 new Ray(_raycastSender.position, _raycastSender.forward),
@@ -130,6 +134,8 @@ namespace Bralezo.Scripts.CharacterController
                 _detectionLayersMask.Value,
                 QueryTriggerInteraction.Collide
             );
+
+            Array.Sort(_hits, 0, playerHit, HitDistanceComparer);
 
             float nearestObstacleDistance = float.MaxValue;
             float nearestDetectableDistance = float.MaxValue;
