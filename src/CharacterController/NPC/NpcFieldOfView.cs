@@ -166,7 +166,7 @@ namespace Bralezo.Scripts.CharacterController.NPC
 
         public void SetMode(FieldOfViewMode mode)
         {
-            FieldOfViewAngle = _normalFieldOfViewAngle;
+            FieldOfViewAngle = mode == FieldOfViewMode.Focused ? _focusedFieldOfViewAngle : _normalFieldOfViewAngle;
         }
     }
 }
