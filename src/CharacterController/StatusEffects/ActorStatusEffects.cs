@@ -74,6 +74,11 @@ namespace Bralezo.Scripts.CharacterController.StatusEffects
             StatusEffectData existing = Get(statusEffect);
             if (existing == null)
             {
+                if (_statusEffects.Count >= MaxStatusEffects)
+                {
+                    return null;
+                }
+
                 existing = new StatusEffectData(this, statusEffect, duration);
                 _statusEffects.Add(existing);
                 _statusEffects.Sort();
