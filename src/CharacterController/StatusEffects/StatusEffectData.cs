@@ -37,11 +37,12 @@ namespace Bralezo.Scripts.CharacterController.StatusEffects
         }
 
         /// <summary>
-        /// Only the timer is taken from the network; Duration keeps its local value.
+        /// The timer and Duration are both taken from the network.
         /// </summary>
         internal void UpdateFromNetworkData(StatusEffectNetworkData networkData)
         {
             Timer = networkData.Timer;
+            Duration = networkData.Duration;
         }
 
         internal StatusEffectNetworkData ToNetworkData()
