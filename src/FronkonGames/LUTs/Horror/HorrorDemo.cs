@@ -55,6 +55,12 @@ namespace FronkonGames.LUTs.Horror
       {
         profilesIndex[i] = 0;
       }
+
+      // Apply the first profile of the first catalogue, if there is one.
+      if (catalogue.Count > 0)
+      {
+        volume.profile.value = catalogue[catalogue.Keys.ElementAt(currentCatalogueIndex)][currentProfileIndex];
+      }
     }
 
     /// <summary>
