@@ -202,6 +202,7 @@ namespace Bralezo.Scripts.Gameplay.Characters
             {
                 foreach (var eye in _eyes)
                 {
+                    if (eye == null) continue;
                     var targetPosition = GetClosestLookAtTargetPosition(eye);
                     RotateEyeTowards(eye, targetPosition - eye.position, _eyeRotationSpeed);
                 }
@@ -213,6 +214,7 @@ namespace Bralezo.Scripts.Gameplay.Characters
             var nearestTargetPosition = GetClosestLookAtTargetPosition(origin);
             foreach (var eye in _eyes)
             {
+                if (eye == null) continue;
                 RotateEyeTowards(eye, nearestTargetPosition - eye.position, _eyeRotationSpeed);
             }
         }
