@@ -243,7 +243,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common {
                     }
                     break;
                 case HuntingStatus.LookingAtTarget:
-                    if (ExecutionTimer.ExpiredOrNotRunning(Runner)) {
+                    if (ExecutionTimer.ExpiredOrNotRunning(Runner) && !_playerToKill.Inventory.IsHoldingItemOfType(_donut)) {
                         StartHuntingState(HuntingStatus.AttackingTarget);
                     } else {
                         LookAtPoint = _currentLookTarget.position;
