@@ -132,6 +132,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common
                 Actor.SetFlag(NpcBehaviourFlags.Hunting, false);
                 Actor.SetFlag(NpcBehaviourFlags.Searching, false);
                 Actor.SetFlag(NpcBehaviourFlags.Investigating, false);
+                _stopSearchingTimer = TickTimer.None;
                 Machine.ForceDeactivateState(StateId);
                 return;
             }
