@@ -129,6 +129,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Customer
                     {
                         if (SelectAvailableDestination())
                         {
+                            DestinationId = SelectedDestination.Id;
                             // Going back to Unknown issues a new move order to the new destination
                             // on the next tick.
                             Status = NpcActivityStatus.Unknown;
