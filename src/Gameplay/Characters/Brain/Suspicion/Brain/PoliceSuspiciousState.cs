@@ -105,6 +105,11 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
             if (ShouldFollowTarget == false)
             {
                 Actor.SetFlag(NpcBehaviourFlags.Curious, false);
+
+                if (Actor.HasFlag(NpcBehaviourFlags.Worried))
+                    HandleWorriedSuspicionLevel();
+                else
+                    DecreaseSuspicionLevel();
             }
         }
 
