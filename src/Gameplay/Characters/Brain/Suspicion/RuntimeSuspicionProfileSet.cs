@@ -56,7 +56,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion
             {
                 foreach (var entry in profileSet.ProfilesByGroup)
                 {
-                    if (_profilesByGroup.TryGetValue(entry.Key, out var existingEntry) && existingEntry != null)
+                    if (GetSuspicionProfile(entry.Key) is { } existingEntry)
                     {
                         // An override replaces an existing profile only on strictly higher
                         // detection priority; on equal priority the existing one stays.
