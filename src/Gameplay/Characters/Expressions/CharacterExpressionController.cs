@@ -84,6 +84,23 @@ namespace Bralezo.Scripts.Gameplay.Characters.Expressions
                 ReadOriginalValues();
             }
 
+            if (IsExpressionActive)
+            {
+                if (ActiveExpression.ShowHypnotizedEyes && !expression.ShowHypnotizedEyes)
+                {
+                    foreach (MeshRenderer meshRenderer in _eyes)
+                    {
+                        meshRenderer.material.SetInt(HypnotizedActive, 0);
+                    }
+                }
+
+                if (!string.IsNullOrEmpty(ActiveExpression.SalsaEmoteName))
+                {
+                    _salsa.emoter.ManualEmote(ActiveExpression.SalsaEmoteName,
+                        CrazyMinnow.SALSA.ExpressionComponent.ExpressionHandler.RoundTrip, 0f, false);
+                }
+            }
+
             ActiveExpression = expression;
 
             if (ActiveExpression.ShowHypnotizedEyes)
