@@ -356,7 +356,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Model
         private bool FindMatchingParent(Transform attributeObject, Transform newRoot, out Transform originalParent,
             out Transform newParent)
         {
-            if (attributeObject == null)
+            if (attributeObject == null || attributeObject.parent == null)
             {
                 originalParent = null;
                 newParent = null;
