@@ -38,7 +38,8 @@ namespace Bralezo.Scripts.Gameplay.Characters
 				return;
 			}
 
-			if (!_itemsCausingDamageEffect.Contains(inventory.GetActiveCharacterItem().ItemDefinition))
+			var activeItem = inventory.GetActiveCharacterItem();
+			if (activeItem == null || !_itemsCausingDamageEffect.Contains(activeItem.ItemDefinition))
 			{
 				return;
 			}
