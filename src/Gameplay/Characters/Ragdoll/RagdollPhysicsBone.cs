@@ -90,11 +90,11 @@ namespace Bralezo.Scripts.Gameplay.Characters.Ragdoll {
             var relativeAnimPos = relativeBone.AnimationBone.position;
             var relativeAnimRot = relativeBone.AnimationBone.rotation;
             
-            // Offset is taken in world space, so the anchor's rotation turns the relative rotation
-            // but not the position offset.
-            var ragdollOffsetPos = RagdollBody.position - relativeBone.RagdollBody.position;
+            // Offset is taken in the anchor's local space, so the anchor's rotation turns both the
+            // relative rotation and the position offset.
+            var ragdollOffsetPos = Quaternion.Inverse(relativeBone.RagdollBody.rotation) * (RagdollBody.position - relativeBone.RagdollBody.position);
             var ragdollRelativeRot = Quaternion.Inverse(relativeBone.RagdollBody.rotation) * RagdollBody.rotation;
-            var targetPos = relativeAnimPos + ragdollOffsetPos;
+            var targetPos = relativeAnimPos + relativeAnimRot * ragdollOffsetPos;
             var targetRot = relativeBone.AnimationBone.rotation * ragdollRelativeRot;
 
             var posT = positionLerpSpeed <= 0f ? 1f : 1f - Mathf.Exp(-positionLerpSpeed * deltaTime);
