@@ -40,9 +40,8 @@ namespace Bralezo.Scripts.Gameplay.Characters.Roles.Party
         private PartyComposition FindLargestComposition(int partySize)
         {
             List<ProbabilityItem<PartyComposition>> possibilities = new List<ProbabilityItem<PartyComposition>>();
-            // An exact size match wins; otherwise the largest composition is used, which may be
-            // bigger than the members still needed and can overshoot.
-            int maxSizeWeCanSatisfy = PossibleCompositions.Any(pc => pc.Value.PartySize == partySize) ? partySize : PossibleCompositions.Max(pc => pc.Value.PartySize);
+            // The largest composition that does not exceed the members still needed is used.
+            int maxSizeWeCanSatisfy = PossibleCompositions.Where(pc => pc.Value.PartySize <= partySize).Select(pc => pc.Value.PartySize).DefaultIfEmpty(0).Max();
             possibilities.AddRange(PossibleCompositions.Where(pc => pc.Value.PartySize == maxSizeWeCanSatisfy));
 
             ProbabilityItem<PartyComposition> result = RandomUtils.GetWeightedRandom(possibilities, pc => pc.Probability);
