@@ -85,6 +85,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
             if (item is not null) LastLookatItem = item;
         }
 
+        [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
         private void RPC_SpawnMoney(NetworkObject spawnPlayer, int charges)
         {
             // Only the state authority spawns. Other peers return here without doing anything.
