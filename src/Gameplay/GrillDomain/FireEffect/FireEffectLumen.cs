@@ -31,6 +31,7 @@ namespace Bralezo.Scripts.Gameplay.GrillDomain.FireEffect
         /// </summary>
         private void ApplyIntensity(float intensity)
         {
+            _currentIntensity = intensity;
             _effectPlayer.brightness = Mathf.LerpUnclamped(_minMaxBrightness.x, _minMaxBrightness.y, intensity);
             _effectPlayer.RedoEffect();
         }
@@ -62,8 +63,8 @@ namespace Bralezo.Scripts.Gameplay.GrillDomain.FireEffect
 
             if (isOn)
             {
-                // This tween starts from _currentIntensity, which ApplyIntensity here never
-                // updates.
+                // This tween starts from _currentIntensity, which ApplyIntensity keeps
+                // updated.
                 _onOffTweenId = LeanTween.value(gameObject, _currentIntensity, targetValue, _turnOnData.Duration)
                     .setData(_turnOnData).setOnUpdate((val) => ApplyIntensity(val)).id;
             }
