@@ -64,6 +64,10 @@ namespace Bralezo.Scripts.Gameplay.Inventory
 
                 TweenInLeftHandIk();
             }
+            else
+            {
+                _ikSetter.SetIkWeight(AvatarIKGoal.LeftHand, 0f);
+            }
 
             if (ikPoints.RightHandIKPoint != null)
             {
