@@ -121,8 +121,8 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.
         /// </summary>
         private void FillMoneyFillable()
         {
-            // Assumes the item is still held; a drop before the delay elapses would leave the
-            // holder null.
+            // A drop before the delay elapses leaves the holder null; nothing is filled then.
+            if (Item.CurrentItemHolder == null) return;
             var actor = Item.CurrentItemHolder.GetComponentInParent<ActorController>();
             if (!actor.HasStateAuthority) return;
             
