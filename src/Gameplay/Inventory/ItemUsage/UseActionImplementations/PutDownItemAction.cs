@@ -118,8 +118,6 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations
                 // of the holder.
                 _item.CurrentItemHolder.RequestDropItem(false, true, true);
                 putDownLocation.PutDown(_item);
-                // The placed item itself is given the preview material too.
-                ApplyMaterialToRenderers(_item.gameObject, _previewMaterial);
             }
         }
 
