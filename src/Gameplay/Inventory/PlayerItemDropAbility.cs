@@ -149,7 +149,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory
         {
             if (Physics.Raycast(dropPosition - dropDirection * _wallCheckBufferDistance, dropDirection, out RaycastHit wallHit, _requiredDistanceFromWall + _wallCheckBufferDistance, _wallMask.Value))
             {
-                float missingDistance = _requiredDistanceFromWall - wallHit.distance;
+                float missingDistance = _requiredDistanceFromWall - (wallHit.distance - _wallCheckBufferDistance);
                 if (missingDistance > 0f)
                 {
                     dropPosition -= dropDirection * missingDistance;
