@@ -9,7 +9,9 @@ namespace Bralezo.Scripts.Gameplay.LocalPlayer
 		private LifeStateListener _listener = new();
 		protected override void OnLocalPlayerAssigned()
 		{
-			
+			if (!isActiveAndEnabled) return;
+			_listener.Deactivate();
+			_listener.Activate(LocalPlayer);
 		}
 
 		/// <summary>
