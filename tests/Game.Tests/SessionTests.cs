@@ -198,6 +198,7 @@ namespace Game.Tests
             Assert.True(runner == null || runner.IsShutdown);
             Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
             Assert.NotNull(GameObject.Find("MainMenu"));
+            GameScene.AssertNoErrors();
         }
 
         [Fact]

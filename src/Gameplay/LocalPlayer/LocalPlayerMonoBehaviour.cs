@@ -18,12 +18,24 @@ namespace Bralezo.Scripts.Gameplay.LocalPlayer
 		private void Awake()
 		{
 			OnAwake();
-			// The lambda is never unsubscribed, so it can fire after this object is destroyed.
-			GameManager.Players.LocalPlayerAssigned += lp => OnLocalPlayerAssigned();
+			// Unsubscribed in OnDestroy so the handler cannot fire after this object is destroyed.
+			GameManager.Players.LocalPlayerAssigned += HandleLocalPlayerAssigned;
 			if (GameManager.LocalPlayer != null)
 				OnLocalPlayerAssigned();
 			else if (_disableIfNoLocalPlayer)
 				enabled = false;
+		}
+
+		private void OnDestroy()
+		{
+			// The game manager may already be gone during teardown, so unsubscribing is guarded.
+			if (GameManager.HasInstance)
+				GameManager.Players.LocalPlayerAssigned -= HandleLocalPlayerAssigned;
+		}
+
+		private void HandleLocalPlayerAssigned(PlayerActor player)
+		{
+			OnLocalPlayerAssigned();
 		}
 
 		protected virtual void OnAwake()
