@@ -51,7 +51,7 @@ namespace Bralezo.Scripts.Gameplay.Network.Characters.Player
             
             var name = playerName.Trim();
             // The trimmed name is stored locally, but the untrimmed one is sent in the RPC.
-            PlayerIdToName.Add(playerRef.PlayerId, name);
+            PlayerIdToName.Set(playerRef.PlayerId, name);
             OnPlayerNamesUpdated();
             RPC_SetPlayerName(playerRef, playerName);
         }
