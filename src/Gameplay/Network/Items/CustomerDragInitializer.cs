@@ -43,6 +43,8 @@ namespace Bralezo.Scripts.Gameplay.Network.Items
         [SerializeField, AutoAssign]
         private List<SkinnedMeshRenderer> _skinnedMeshRenderers = new();
 
+        private GameObject _dragCharacter;
+
         private void Start()
         {
             // Skinned meshes keep updating bounds off screen, so a dragged body is not culled out
@@ -56,6 +58,10 @@ namespace Bralezo.Scripts.Gameplay.Network.Items
         {
             EventHandler.UnregisterEvent<CharacterItem>("OnInventoryAddItem", OnItemPickup);
             EventHandler.UnregisterEvent<CharacterItem, int>("OnInventoryRemoveItem", OnDrop);
+            if (_dragCharacter != null)
+            {
+                EventHandler.UnregisterEvent<CharacterItem, int>(_dragCharacter, "OnInventoryRemoveItem", OnDrop);
+            }
         }
 
         private void SetRenderWhenOffScreen()
@@ -81,6 +87,7 @@ namespace Bralezo.Scripts.Gameplay.Network.Items
             StartCoroutine(AssignJoint(item));
             // Drop handling is registered on the picking character only, so it follows the
             // character that holds the item.
+            _dragCharacter = item.Character;
             EventHandler.RegisterEvent<CharacterItem, int>(item.Character, "OnInventoryRemoveItem", OnDrop);
         }
 
@@ -128,6 +135,13 @@ namespace Bralezo.Scripts.Gameplay.Network.Items
 
         private void OnDrop(CharacterItem item, int amount)
         {
+            if (item.ItemDefinition != _requiredItem)
+                return;
+            if (_dragCharacter != null)
+            {
+                EventHandler.UnregisterEvent<CharacterItem, int>(_dragCharacter, "OnInventoryRemoveItem", OnDrop);
+                _dragCharacter = null;
+            }
             // Drag IK is turned off on the character that dropped the item, found from the item's
             // root object.
             if(item.gameObject.transform.root.TryGetComponentInChildren<PlayerCustomerDragIkSetter>(out var ikSetter))
