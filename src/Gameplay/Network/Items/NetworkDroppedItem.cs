@@ -47,11 +47,15 @@ namespace Bralezo.Scripts.Gameplay.Network.Items
         {
             // Only finishes a pickup this peer asked for and only once it actually holds
             // authority.
-            if (!_isWaitingForAuthority || !HasStateAuthority)
+            if (!_isWaitingForAuthority)
             {
                 return;
             }
             _isWaitingForAuthority = false;
+            if (!HasStateAuthority || IsPickedUp)
+            {
+                return;
+            }
             OnPickUpAuthorized();
         }
 
