@@ -17,7 +17,7 @@ namespace Bralezo.Scripts.Gameplay.Network
         {
             foreach (var identifier in _identifiers)
             {
-                if (identifier.ID == id)
+                if (identifier != null && identifier.ID == id)
                 {
                     foundIdentifier = identifier;
                     return true;
