@@ -34,6 +34,8 @@ namespace Bralezo.Scripts.Gameplay.Network.Pushing
             }
             
             var localPlayer = Runner.GetPlayerObject(Runner.LocalPlayer);
+            if (!localPlayer || !localPlayer.IsValid)
+                return;
 
             var otherDistanceSqr = (transform.position - otherPlayer.transform.position).sqrMagnitude;
             var localDistanceSqr = (transform.position - localPlayer.transform.position).sqrMagnitude;
