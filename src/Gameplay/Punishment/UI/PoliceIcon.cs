@@ -88,11 +88,12 @@ namespace Bralezo.Scripts.Gameplay.Punishment.UI
 
         public void Appear()
         {
+            // Cancelling first lets a running Hide finish its deactivation before the icon shows.
+            _tweenGroup.Cancel();
             gameObject.SetActive(true);
             
             _shown = true;
             
-            _tweenGroup.Cancel();
             // Pulses up to _targetScale and back twice, then snaps to the original scale.
             _tweenGroup.Add(LeanTween.scale(_iconTarget, _targetScale, 0.1f)
             .setEaseInOutSine()
@@ -107,11 +108,11 @@ namespace Bralezo.Scripts.Gameplay.Punishment.UI
 
         public void Alert()
         {
+            _tweenGroup.Cancel();
             gameObject.SetActive(true);
             
             _shown = true;
             
-            _tweenGroup.Cancel();
             _tweenGroup.Add(LeanTween.scale(_iconTarget, _targetScale, 0.1f)
                 .setEaseInOutSine()
                 .setLoopPingPong(2)
