@@ -229,13 +229,14 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
         }
         
         /// <summary>
-        /// True while fewer tables are occupied than the current ritual allows.
+        /// True while fewer tables are occupied than the current ritual allows and at least one
+        /// table is available.
         /// </summary>
         private bool RestaurantHasAvailableTables()
         {
             int maxTablesToOccupy = GetMaxTablesToOccupy();
             int occupiedTableCount = _restaurant.Tables.Count(t => t.IsAvailable == false);
-            return maxTablesToOccupy > occupiedTableCount;
+            return maxTablesToOccupy > occupiedTableCount && _restaurant.Tables.Any(t => t.IsAvailable);
         }
 
         /// <summary>
