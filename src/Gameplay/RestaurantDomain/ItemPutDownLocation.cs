@@ -90,24 +90,23 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
                 }
             }
 
-            // When auto put-down is off, existing attachments stay but AnchoredItems is left empty
-            // until the final loop runs again.
-            if (!_putDownFirstDroppedItem)
-                return;
-
-            foreach (var item in DropArea.ItemsInArea)
+            // When auto put-down is off, existing attachments stay and no new items are attached.
+            if (_putDownFirstDroppedItem)
             {
-                // Skips items already on an anchor so an item is never attached twice.
-                if (_putDownAnchors.Any(anchor => anchor.AttachedItem == item))
+                foreach (var item in DropArea.ItemsInArea)
                 {
-                    continue;
-                }
+                    // Skips items already on an anchor so an item is never attached twice.
+                    if (_putDownAnchors.Any(anchor => anchor.AttachedItem == item))
+                    {
+                        continue;
+                    }
 
-                var availableAnchor = FindAvailableAnchorForItem(item);
+                    var availableAnchor = FindAvailableAnchorForItem(item);
 
-                if (availableAnchor != null)
-                {
-                    AttachToAnchor(item, availableAnchor);
+                    if (availableAnchor != null)
+                    {
+                        AttachToAnchor(item, availableAnchor);
+                    }
                 }
             }
             
