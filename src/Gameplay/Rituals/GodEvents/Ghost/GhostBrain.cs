@@ -64,7 +64,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.Ghost
 
             // The kill target is only set by OnTriggerEnter, so the kill happens on the next
             // network tick rather than inside the physics callback.
-            if (_targetToKill.IsValidNetworkObject())
+            if (_targetToKill.IsValidNetworkObject() && _cooldown.ExpiredOrNotRunning(Runner))
             {
                 // Target has been found, kill them!
                 _targetToKill.LifeStatus.RequestLifeStateChange(
@@ -127,6 +127,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.Ghost
                 return;
 
             _targetToFollow = target;
+            _moveDestination = null;
             Actor.Move(new ActorMoveCommand().To(target.transform, true));
         }
 
