@@ -44,8 +44,8 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.IngredientDrop
 
 		protected override bool CanInitializeGodEvent(Scripts.Utils.Gods god, GodEventConfiguration eventConfiguration)
 		{
-			// An area counts as free while its GameObject is inactive; when all areas are taken
-			// the event cannot start here.
+			// An area counts as free while its GameObject is inactive and no event holds it; when
+			// all areas are taken the event cannot start here.
 			return eventConfiguration is IngredientDropGodEventConfiguration && GetAvailableDropArea() != null;
 		}
 
@@ -76,7 +76,17 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents.IngredientDrop
 
 		private ItemPutDownLocation GetAvailableDropArea()
 		{
-			return _dropAreas.FirstOrDefault(a => !a.gameObject.activeSelf);
+			return _dropAreas.FirstOrDefault(a => !a.gameObject.activeSelf && !IsDropAreaRegistered(_dropAreas.IndexOf(a)));
+		}
+
+		private bool IsDropAreaRegistered(int areaId)
+		{
+			foreach (var entry in Registered)
+			{
+				if (entry.Value.ItemDropAreaId == areaId) return true;
+			}
+
+			return false;
 		}
 
 		public override void OnFixedUpdate(RuntimeGodEvent godEvent, RuntimeGodEventState state)
