@@ -505,14 +505,21 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
         private void RPC_StartTextCountdown()
         {
-            // Runs on every peer, and each stores its own handle so StopCountdowns can stop it
-            // locally.
+            // Runs on every peer, and each stores its own handle so it can be stopped locally.
+            if (_textCountdownCoroutine != null)
+                StopCoroutine(_textCountdownCoroutine);
             _textCountdownCoroutine = StartCoroutine(TextCountdownCoroutine());
         }
         
         [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
         private void RPC_ShowPlayerCounter()
         {
+            if (_textCountdownCoroutine != null)
+            {
+                StopCoroutine(_textCountdownCoroutine);
+                _textCountdownCoroutine = null;
+            }
+
             ShowPlayerCounter();
         }
 
