@@ -39,7 +39,7 @@ namespace Bralezo.Scripts.Gameplay.UCC
                 Frames = damageData.Frames,
                 Radius = damageData.Radius,
                 AttackerID = damageData.DamageSource != null && damageData.DamageSource.SourceOwner.TryGetComponent<Fusion.NetworkObject>(out var attacker) ? attacker.Id : default,
-                HitColliderID = damageData.HitCollider.TryGetComponent<NetworkObjectIdentifier>(out var identifier) ? identifier.ID : -1,
+                HitColliderID = damageData.HitCollider != null && damageData.HitCollider.TryGetComponent<NetworkObjectIdentifier>(out var identifier) ? identifier.ID : -1,
             };
             
 
