@@ -25,10 +25,10 @@ namespace Bralezo.Scripts.Gameplay.UI
         void Refresh(Gods god)
         {
             if (GameHUD.Instance == null) return;
-            // The light event receives the dark palette colour and the dark event receives the
-            // light one.
-            _onUiLightColorChanged?.Invoke(GameHUD.Instance.UiColorsDark.GodColors[god]);
-            _onUiDarkColorChanged?.Invoke(GameHUD.Instance.UiColorsLight.GodColors[god]);
+            // The light event receives the light palette colour and the dark event receives the
+            // dark one.
+            _onUiLightColorChanged?.Invoke(GameHUD.Instance.UiColorsLight.GodColors[god]);
+            _onUiDarkColorChanged?.Invoke(GameHUD.Instance.UiColorsDark.GodColors[god]);
         }
     }
 }
