@@ -34,8 +34,8 @@ namespace Bralezo.Scripts.Gameplay.UI
         {
             if (_ritualCountTextComponent != null)
             {
-                // The total shown is always 10; totalRituals is not used here.
-                _ritualCountTextComponent.text = string.Format(_ritualCountTemplateText, ritualsCompleted, 10);
+                // The total shown is the totalRituals passed in.
+                _ritualCountTextComponent.text = string.Format(_ritualCountTemplateText, ritualsCompleted, totalRituals);
             }
 
             // Without a colour set, only the text is updated and the counter elements are left as
