@@ -53,6 +53,7 @@ namespace Bralezo.Scripts
 
             // Closes the popup after _openTime seconds (5 by default) and fades the contrast back
             // to 0 over 0.4s. The tween id is kept in _closeTweenID.
+            LeanTween.cancel(_closeTweenID);
             _closeTweenID = LeanTween.delayedCall(_openTime, () =>
             {
                 if (_backgroundContrastPPVolume != null)
