@@ -61,6 +61,11 @@ namespace Bralezo.Scripts.Menus.Popups.Implementations
             
             #endregion
         }
+
+        private void OnDestroy()
+        {
+            LeanTween.cancel(_closeTweenId);
+        }
     }
 
     public class GodMessagePopupOpenData : BasePopupOpenData
