@@ -84,6 +84,7 @@ namespace Bralezo.Scripts.Menus.Popups.Implementations
             GameManager.Input.LockCursor(gameObject);
             // Resets to the front side so the next open starts on the postcard, not its back.
             _backOfPostcardPanel.Close(false);
+            _clickablePostcardAppearableElement.Appear(false);
         }
 
         #endregion
