@@ -48,15 +48,12 @@ namespace Bralezo.Scripts.Theme
 		        // Avoid modifying the shared material instance
 		        return;
 	        }
-	        // While the font material is still the shared one, a copy is assigned so the outline
-	        // change stays on this text.
-	        if (text.fontMaterial == text.fontSharedMaterial)
-	        {
-		        text.fontMaterial = new Material(text.fontSharedMaterial);
-	        }
+	        // The font material getter creates this text's own material copy once and reuses it,
+	        // so the outline change stays on this text.
+	        Material material = text.fontMaterial;
 	        
 	        // Outline dim
-	        text.fontMaterial.SetColor(OutlineColor, Color * 0.25f);
+	        material.SetColor(OutlineColor, Color * 0.25f);
         }
 
         public void SetOutlineColor(OutlineFilter outlineFilter)
