@@ -36,7 +36,10 @@ namespace Bralezo.Scripts.Trailer
 
             // An inspector reference wins; the parent search runs only when the field is
             // unassigned.
-            _godVoicelinePlayer ??= GetComponentInParent<GodVoiceLinePlayer>();
+            if (_godVoicelinePlayer == null)
+            {
+                _godVoicelinePlayer = GetComponentInParent<GodVoiceLinePlayer>();
+            }
 
             if (_godVoicelinePlayer == null)
             {
