@@ -41,7 +41,8 @@ namespace Bralezo.Scripts.Trailer
                 _lastRotationOffsets.Add(Quaternion.identity);
             }
 
-            _godVoicelinePlayer ??= GetComponentInParent<GodVoiceLinePlayer>();
+            if (_godVoicelinePlayer == null)
+                _godVoicelinePlayer = GetComponentInParent<GodVoiceLinePlayer>();
 
             if (_godVoicelinePlayer == null)
             {
