@@ -93,7 +93,7 @@ namespace Bralezo.Scripts.Utils.Extensions
                 {
                     // Children are visited in sibling order, each fully before the next.
                     int childCount = t.childCount;
-                    for (int i = 0; i < childCount; i++)
+                    for (int i = 0; i < childCount && result == null; i++)
                         FindComponentInternal(t.GetChild(i), false);
                 }
             }
