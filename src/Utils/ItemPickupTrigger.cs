@@ -24,7 +24,7 @@ namespace Bralezo.Scripts.Utils
             var pickup = other.GetComponentInParent<ItemPickup>();
 
             // Colliders with no ItemPickup among their parents make pickup null here.
-            if (pickup.GetItemDefinitionAmounts().Any(ida => ida.ItemDefinition == _itemType))
+            if (pickup != null && pickup.GetItemDefinitionAmounts().Any(ida => ida.ItemDefinition == _itemType))
                 _onTriggerEnter?.Invoke(pickup);
         }
     }
