@@ -10,7 +10,7 @@ namespace Bralezo.Scripts.Utils
     {
         public void SetPosition(float normalizedTime, Vector3 position, Vector3 force, GameObject __)
         {
-            transform.SetPositionAndRotation(position, Quaternion.Euler(-force.normalized));
+            transform.SetPositionAndRotation(position, Quaternion.LookRotation(-force.normalized));
         }
     }
 }
