@@ -45,7 +45,6 @@ namespace Bralezo.Scripts.Utils.Network
             if (IsActive != active)
             {
                 IsActive = active;
-                ApplyState(active);
             }
         }
         
