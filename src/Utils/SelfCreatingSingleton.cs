@@ -62,6 +62,9 @@ namespace Bralezo.Scripts.Utils
                     return;
                 }
 
+                gameObject.transform.parent = null;
+                DontDestroyOnLoad(gameObject);
+
                 SingletonAwake();
             }
         }
