@@ -36,6 +36,8 @@ namespace Bralezo.Scripts.Weather
             _cozy.GetModule<CozyAtmosphereModule>().atmosphereProfile = _atmosphereProfile;
             // A transition time of zero applies the weather profile instantly.
             _cozy.GetModule<CozyWeatherModule>().ecosystem.SetWeather(_weatherProfile, 0f);
+
+            _onActivate?.Invoke();
         }
     }
 }
