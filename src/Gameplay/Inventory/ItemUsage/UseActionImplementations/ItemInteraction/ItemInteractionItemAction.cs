@@ -95,6 +95,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.
             
             LeanTween.delayedCall(_dropItemDelay, () =>
             {
+                if (Item.CurrentItemHolder == null) return;
                 Item.CurrentItemHolder.RequestDropItem(true);
             });
             

@@ -157,6 +157,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.
             // hand before its object is removed.
             LeanTween.delayedCall(_dropEmptyMoneyDelay, () =>
             {
+                if (Item.CurrentItemHolder == null) return;
                 Item.CurrentItemHolder.RequestDropItem(true);
             });
 
