@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Bralezo.Scripts.CharacterController.Locomotion;
 using Bralezo.Scripts.Gameplay.Characters;
@@ -39,6 +40,9 @@ namespace Bralezo.Scripts.CharacterController.NPC
         /// which are not sorted by distance.
         /// </summary>
         private readonly RaycastHit[] _hits = new RaycastHit[64];
+
+        private static readonly IComparer<RaycastHit> HitDistanceComparer =
+            Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance));
 
 
         public float SightDistance => _sightDistance;
@@ -116,6 +120,7 @@ namespace Bralezo.Scripts.CharacterController.NPC
                 ? _sightObstaclesLayerMask.Value
                 : _reachObstaclesLayerMask.Value;
             var hitCount = Physics.RaycastNonAlloc(ray, _hits, distance, layerMask, QueryTriggerInteraction.Ignore);
+            Array.Sort(_hits, 0, hitCount, HitDistanceComparer);
 
             var hitSomething = false;
             var closestDistance = float.MaxValue;
@@ -131,8 +136,7 @@ namespace Bralezo.Scripts.CharacterController.NPC
                     continue;
                 }
 
-                // Any non-target hit before the loop ends fails the query, even if it lies further
-                // than a target hit processed later.
+                // The hits are sorted by distance, so a non-target hit here lies before any target.
                 if (isTargetCollider is not null && isTargetCollider.Invoke(hit.collider))
                 {
                     // If the hit is a target collider, we can just set a flag to true and continue to the next hit.
