@@ -40,6 +40,7 @@ namespace FronkonGames.LUTs.Unreal
       // look.
       for (int i = 0; i < this.catalogueEnable.Count; i++) this.catalogueEnable[i] = i == currentCatalogueIndex;
       for (int i = 0; i < this.profilesIndex.Count; i++) this.profilesIndex[i] = 0;
+      if (this.catalogue.Count > 0) this.volume.profile.value = this.catalogue[this.catalogue.Keys.ElementAt(this.currentCatalogueIndex)][this.currentProfileIndex];
     }
 
     private void Awake()
