@@ -80,7 +80,7 @@ namespace Bralezo.Scripts.Gameplay.Network.Items
 
             // Unregistered when the first tracked item is dropped, so later drops of the same
             // character are not seen.
-            EventHandler.UnregisterEvent<CharacterItem, int>("OnInventoryRemoveItem", OnItemDropped);
+            EventHandler.UnregisterEvent<CharacterItem, int>(item.Character, "OnInventoryRemoveItem", OnItemDropped);
             _networkItem.MarkAsNotDropped();
         }
 
