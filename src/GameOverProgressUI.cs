@@ -98,7 +98,7 @@ namespace Bralezo.Scripts
             if (bestGodProgress != null) {
                 ShowRitualProgress(bestServedGod, bestGodProgress);
                 SetRitualCountText(
-                    $"Rituals Completed for the {GetGodDisplayName(bestServedGod)} ({bestGodProgress.RitualsCompleted}/10)");
+                    $"Rituals Completed for the {GetGodDisplayName(bestServedGod)} ({bestGodProgress.RitualsCompleted}/{bestGodProgress.TotalRitualsToComplete})");
                 if (_bestServedGodIcon != null && _godIconsByGod.TryGetValue(bestServedGod, out Sprite sprite)) {
                     _bestServedGodIcon.sprite = sprite;
                 }
