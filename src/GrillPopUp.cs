@@ -66,5 +66,10 @@ namespace Bralezo.Scripts
                 base.Close();
             }).id;
         }
+
+        private void OnDestroy()
+        {
+            LeanTween.cancel(_closeTweenID);
+        }
     }
 }

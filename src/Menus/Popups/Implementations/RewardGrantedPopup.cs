@@ -71,6 +71,11 @@ namespace Bralezo.Scripts.Menus.Popups.Implementations
             // length.
             _closeTweenId = LeanTween.delayedCall(openData.Duration > 0 ? openData.Duration : _openTime, () => Close()).id;
         }
+
+        private void OnDestroy()
+        {
+            LeanTween.cancel(_closeTweenId);
+        }
         #endregion
     }
 

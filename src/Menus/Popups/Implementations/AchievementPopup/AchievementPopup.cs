@@ -66,5 +66,10 @@ namespace Bralezo.Scripts.Menus.Popups.Implementations.AchievementPopup
             
             #endregion
         }
+
+        private void OnDestroy()
+        {
+            LeanTween.cancel(_closeTweenId);
+        }
     }
 }
