@@ -36,10 +36,10 @@ namespace Bralezo.Scripts.Gameplay.Analytics
             
             Debug.Log($"Analytics event received: {analyticsEvent}");
             
-            var event1 = new CustomEvent(analyticsEvent.EventName);
-            analyticsEvent.AddParametersToEvent(event1);
+            var customEvent = new CustomEvent(analyticsEvent.EventName);
+            analyticsEvent.AddParametersToEvent(customEvent);
             
-            UAnalytics.SendEvent(event1);
+            UAnalytics.SendEvent(customEvent);
         }
     }
 }

@@ -19,16 +19,16 @@ namespace Bralezo.Scripts.Gameplay.Rituals
 
             foreach (var kvp in maxIngredients)
             {
-                ItemData id = kvp.Key;
+                ItemData itemData = kvp.Key;
                 int availableItems = kvp.Value;
                 // Non-ingredient items are skipped, and an ingredient absent from this refresh
                 // keeps its previous ItemsAvailable.
-                if (id.IsRitualIngredient == false)
+                if (itemData.IsRitualIngredient == false)
                 {
                     continue;
                 }
 
-                var ingredient = GetIngredient(id);
+                var ingredient = GetIngredient(itemData);
 
                 // Set only by the first refresh that reports the ingredient, so it records the
                 // ritual where it first became possible.

@@ -62,11 +62,11 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine
         {
             // Single-player or the toggle setting selects the toggle interaction; otherwise the
             // lever must be held.
-            bool useHeldInput =
+            bool useToggleInteraction =
                 GameManager.Settings.SharedGameValues.SinglePlayerMode.Value ||
                 GameManager.Settings.SharedGameValues.ToggleLevers.Value;
 
-            _interactable.InteractableType = useHeldInput
+            _interactable.InteractableType = useToggleInteraction
                 ? _toggleInteractableType
                 : _holdInteractableType;
         }

@@ -26,20 +26,20 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Visuals
 
         private void Update()
         {
-            int index = _suspicionUISprites.Count;
+            int spriteCount = _suspicionUISprites.Count;
             // Maps fill amount to a sprite index, e.g. 3 sprites and fill 0.5 gives floor(1.5) =
             // 1; fill 1.0 gives 3, clamped to 2.
-            int floorToInt = Mathf.Clamp(Mathf.FloorToInt(_suspicionUIFillImage.fillAmount * index), 0, index - 1);
+            int spriteIndex = Mathf.Clamp(Mathf.FloorToInt(_suspicionUIFillImage.fillAmount * spriteCount), 0, spriteCount - 1);
 
-            if (_suspicionUIImages[0].sprite != _suspicionUISprites[floorToInt])
+            if (_suspicionUIImages[0].sprite != _suspicionUISprites[spriteIndex])
             {
                 foreach (var image in _suspicionUIImages)
                 {
-                    image.sprite = _suspicionUISprites[floorToInt];
+                    image.sprite = _suspicionUISprites[spriteIndex];
                 }
             }
             
-            if (_suspicionUIImages[0].color != _suspicionUIColors[floorToInt])
+            if (_suspicionUIImages[0].color != _suspicionUIColors[spriteIndex])
             {
                 // The scale tween restarts only on a colour change, which happens when the index
                 // crosses a band boundary.
@@ -47,7 +47,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Visuals
                 
                 // Only the first image gets the colour, and it alone is compared to decide whether
                 // the band changed.
-                _suspicionUIImages[0].color = _suspicionUIColors[floorToInt];
+                _suspicionUIImages[0].color = _suspicionUIColors[spriteIndex];
             }
         }
 
