@@ -63,8 +63,7 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         public static void TeleportLocalPlayerToLocation([TeleportLocationSuggestor] string locationName)
         {
             // Throws if no local player exists yet, for example before joining a session.
-            var myPA = GameManager.LocalPlayer;
-            TeleportPlayerToLocation(myPA.Object.InputAuthority, locationName);
+            TeleportPlayerToLocation(GameManager.LocalPlayer.Object.InputAuthority, locationName);
         }
 
         [Command("teleportall", "Teleports the player to a specified location")]

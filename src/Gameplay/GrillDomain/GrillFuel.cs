@@ -175,11 +175,11 @@ namespace Bralezo.Scripts.Gameplay.GrillDomain
 				burnRateGlobalMultiplier *= _burnRateMultiplierFirstRitual;
 			}
 
-			float dmgReductionMultiplier = GetDifficultyBurnRateMultiplier();
+			float difficultyBurnRateMultiplier = GetDifficultyBurnRateMultiplier();
 
 			// For the first ritual with two difficulty players and a global rate of 1, the loss is
 			// 0.2777778 × 0.8 × 0.75 ≈ 0.167 fuel per second.
-			SetFuel(Fuel - (burnSpeed * dmgReductionMultiplier) * Runner.DeltaTime * burnRateGlobalMultiplier);
+			SetFuel(Fuel - (burnSpeed * difficultyBurnRateMultiplier) * Runner.DeltaTime * burnRateGlobalMultiplier);
 
 			if (_closeGrillTimer.Expired(Runner)) // close sequence for sacrifice
 			{

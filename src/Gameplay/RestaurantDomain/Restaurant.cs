@@ -340,8 +340,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
                 return null;
             }
             
-            Seat seat = _seats.FirstOrDefault(seat => seat.SeatId == seatId);
-            return seat;
+            return _seats.FirstOrDefault(seat => seat.SeatId == seatId);
         }
         
         public Table GetTable(ushort tableId)
@@ -351,8 +350,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
                 return null;
             }
             
-            Table table = _tables.FirstOrDefault(table => table.TableId == tableId);
-            return table;
+            return _tables.FirstOrDefault(table => table.TableId == tableId);
         }
         
         /// <summary>

@@ -156,8 +156,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             {
                 foreach (ScriptableObject ro in config.RitualSelection.PossibleRituals)
                 {
-                    var r = (RitualConfiguration)ro;
-                    var data = _rituals.GetRitual(r);
+                    var data = _rituals.GetRitual((RitualConfiguration)ro);
                     if (data.IsPossible) possibleRituals.Add(data);
                 }
             }
@@ -223,8 +222,8 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             Array.Sort(godProgress, (left, right) => right.RitualsCompleted.CompareTo(left.RitualsCompleted));
             for (int i = 0; i < GodUtils.PossibleGods.Length; i++)
             {
-                int incursWrathFrom = randomHostilities ? 1 : 2;
-                Gods incursionFrom = GodUtils.PossibleGods[(i + incursWrathFrom) % 3];
+                int wrathSourceOffset = randomHostilities ? 1 : 2;
+                Gods incursionFrom = GodUtils.PossibleGods[(i + wrathSourceOffset) % 3];
                 var gp = godProgress.First(gp => gp.God == GodUtils.PossibleGods[i]);
                 // Before any ritual is completed, every god gets impact level 0. Afterwards, the
                 // leading god gets 0, the next 1 and the last 2, so gods that are behind get
@@ -559,8 +558,8 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         /// </summary>
         private int CalculateMoneyRequired(int ritualNumber)
         {
-            var num = Mathf.Max(ritualNumber - 1, 0);
-            return 1 + num * 2;
+            var previousRitualCount = Mathf.Max(ritualNumber - 1, 0);
+            return 1 + previousRitualCount * 2;
         }
 
         private void OnRitualChanged()
