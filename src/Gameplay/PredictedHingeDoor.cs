@@ -78,7 +78,7 @@ namespace Bralezo.Scripts.Gameplay
             {
                 // Only the state authority writes the networked flag; other peers get it through
                 // OnEnabledChanged.
-                IsEnabled = (NetworkBool)_enabledOnSpawn;
+                IsEnabled = _enabledOnSpawn;
             }
 
             // Applied on every peer at spawn, because OnChangedRender does not fire for the
@@ -109,7 +109,7 @@ namespace Bralezo.Scripts.Gameplay
                 return;
             }
 
-            IsEnabled = (NetworkBool)isEnabled;
+            IsEnabled = isEnabled;
             // Applied immediately because the authority does not rely on its own change callback
             // for the local state.
             ApplyEnabledState();
@@ -126,12 +126,12 @@ namespace Bralezo.Scripts.Gameplay
                 return;
             }
 
-            gameObject.layer = (bool)IsEnabled ? LayerMask.NameToLayer(DoorsLayerName) : LayerMask.NameToLayer(WallLayer);
-            _rigidbody.constraints = (bool)IsEnabled
+            gameObject.layer = IsEnabled ? LayerMask.NameToLayer(DoorsLayerName) : LayerMask.NameToLayer(WallLayer);
+            _rigidbody.constraints = IsEnabled
                 ? _unlockedConstraints
                 : _unlockedConstraints | RigidbodyConstraints.FreezeRotation;
             
-            if ((bool)IsEnabled)
+            if (IsEnabled)
             {
                 _rigidbody.isKinematic = false;
                 _rigidbody.WakeUp();

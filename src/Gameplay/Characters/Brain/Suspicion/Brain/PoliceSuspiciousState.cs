@@ -119,7 +119,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
             
             // For objects other than actors, the rise since the target was chosen is capped at the
             // profile's per-object amount; actors keep adding up to the distance cap.
-            if (target is SuspiciousActor || (float)(CurrentSuspicionLevel - _targetSelectedSuspicionLevel) < profile.SuspicionLevelIncreasePerObject)
+            if (target is SuspiciousActor || CurrentSuspicionLevel - _targetSelectedSuspicionLevel < profile.SuspicionLevelIncreasePerObject)
             {
                 var normalizedDistance = target.GetNormalizedSuspicionDistance(Actor.transform.position);
                 var suspicionIncreaseRate = profile.GetSuspicionIncreaseRate(normalizedDistance);

@@ -179,7 +179,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.
 
             // Example: with 4 charges and a max of 10 the lerp is 0.4; at 15 charges it is capped
             // at 1.
-            float currentScaleLerp = Mathf.Min(((float)RemainingCharges) / _maxScaleCharges, 1.0f);
+            float currentScaleLerp = Mathf.Min(RemainingCharges / _maxScaleCharges, 1.0f);
             
             // Exit early and scale the mesh down so that money doesn't return past 0 if scale is 0
             if (currentScaleLerp <= 0.0f)
