@@ -29,12 +29,12 @@ namespace Bralezo.Scripts.Gameplay.LocalPlayer.UI
         /// Indexed by LookDirection (Front, Right, Back, Left), which must stay in the same order
         /// as DirectionIndicators (Top, Right, Bottom, Left).
         /// </summary>
-        private readonly float[] _distanceByDirection = new float[4];
+        private readonly float[] _intensityByDirection = new float[4];
         /// <summary>
-        /// Smoothed copy of _distanceByDirection, carried over between frames so the sides fade
+        /// Smoothed copy of _intensityByDirection, carried over between frames so the sides fade
         /// instead of snapping.
         /// </summary>
-        private readonly float[] _currentDistanceByDirection = new float[4];
+        private readonly float[] _currentIntensityByDirection = new float[4];
         private UiStateHandler _suspiciousIcon;
 
         private static readonly int IsActive = Shader.PropertyToID("_Is_Active");
@@ -101,9 +101,9 @@ namespace Bralezo.Scripts.Gameplay.LocalPlayer.UI
         {
             var isBeingTracked = false;
             
-            for (var i = 0; i < _distanceByDirection.Length; i++)
+            for (var i = 0; i < _intensityByDirection.Length; i++)
             {
-                _distanceByDirection[i] = 0f;
+                _intensityByDirection[i] = 0f;
             }
 
             var localHead = LocalPlayer.LookAt.LookOrigin;
@@ -116,17 +116,17 @@ namespace Bralezo.Scripts.Gameplay.LocalPlayer.UI
             
                     // Inverted so a closer NPC lights its side more strongly; for example, a
                     // normalized distance of 0.25 gives an intensity of 0.75.
-                    _distanceByDirection[(int)direction] = 1f - distance;
+                    _intensityByDirection[(int)direction] = 1f - distance;
                     isBeingTracked = true;
                 }
             }
 
-            for (var i = 0; i < _distanceByDirection.Length; i++)
+            for (var i = 0; i < _intensityByDirection.Length; i++)
             {
                 // Moves by at most 2 units per second, so a side takes about half a second to go
                 // from 0 to full.
-                _currentDistanceByDirection[i] = Mathf.MoveTowards(_currentDistanceByDirection[i], _distanceByDirection[i], 2f * Time.deltaTime);
-                _overlayMaterial.SetFloat(DirectionIndicators[i], _currentDistanceByDirection[i]);
+                _currentIntensityByDirection[i] = Mathf.MoveTowards(_currentIntensityByDirection[i], _intensityByDirection[i], 2f * Time.deltaTime);
+                _overlayMaterial.SetFloat(DirectionIndicators[i], _currentIntensityByDirection[i]);
             }
 
             return isBeingTracked;
