@@ -92,9 +92,9 @@ namespace Bralezo.Scripts.CharacterController
             _animator.SetFloat(VerticalMovement, localDynamicVelocity.y / _environmentProcessor.KinematicSpeed);
 
             _animator.SetFloat(Pitch, _kcc.Data.LookPitch);
-            var boing = new Vector2(localKinematicVelocity.x, localKinematicVelocity.z);
+            var horizontalVelocity = new Vector2(localKinematicVelocity.x, localKinematicVelocity.z);
             // Dead actors never play movement, even while still sliding.
-            _animator.SetBool(Moving, !boing.IsAlmostZero() && Actor.LifeStatus.LifeState == LifeState.Alive);
+            _animator.SetBool(Moving, !horizontalVelocity.IsAlmostZero() && Actor.LifeStatus.LifeState == LifeState.Alive);
             _animator.SetBool(Crouching, _crouchProcessor?.IsCrouching == true);
 
             SetGroundedState();

@@ -111,7 +111,7 @@ namespace Bralezo.Scripts.CharacterController
 		{
 			// This is the actor's movement since the last IK pass, not a position; it is added to
 			// the smoothed target so it moves with the actor.
-			var actorPosition = _actor.transform.position - _lastActorPosition;
+			var actorMovement = _actor.transform.position - _lastActorPosition;
 			_lastActorPosition = _actor.transform.position;
 
 			var lookAtPosition = LookTargetProvider.GetLookAtTarget();
@@ -124,7 +124,7 @@ namespace Bralezo.Scripts.CharacterController
 			// halves the remaining gap each pass.
 			_lookAtPosition = _snapToValues
 				? lookAtPosition
-				: Vector3.Lerp(_lookAtPosition + actorPosition, lookAtPosition, _lookAtAdjustmentSpeed);
+				: Vector3.Lerp(_lookAtPosition + actorMovement, lookAtPosition, _lookAtAdjustmentSpeed);
 
 			// When the raw target is above this transform, the smoothed point is not allowed below
 			// the actor's local origin height.

@@ -126,7 +126,7 @@ namespace Bralezo.Scripts.CharacterController
 
             // Hits come back unsorted, so they are sorted by distance before the loop tracks
             // nearest distances.
-            var playerHit = Physics.RaycastNonAlloc
+            var hitCount = Physics.RaycastNonAlloc
             (
                 new Ray(_raycastSender.position, _raycastSender.forward),
                 _hits,
@@ -135,12 +135,12 @@ namespace Bralezo.Scripts.CharacterController
                 QueryTriggerInteraction.Collide
             );
 
-            Array.Sort(_hits, 0, playerHit, HitDistanceComparer);
+            Array.Sort(_hits, 0, hitCount, HitDistanceComparer);
 
             float nearestObstacleDistance = float.MaxValue;
             float nearestDetectableDistance = float.MaxValue;
             
-            for (var i = 0; i < playerHit; i++)
+            for (var i = 0; i < hitCount; i++)
             {
                 var hit = _hits[i];
                 

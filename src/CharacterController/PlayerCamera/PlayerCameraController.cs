@@ -390,8 +390,8 @@ namespace Bralezo.Scripts.CharacterController.PlayerCamera
 
 			_zoomTime += Time.deltaTime;
 			var t = Mathf.Clamp01(_zoomTime / duration);
-			var fov = Mathf.SmoothStep(0f, 1f, t);
-			_camera.fieldOfView = Mathf.Lerp(_camera.fieldOfView, targetFieldOfView, fov);
+			var blend = Mathf.SmoothStep(0f, 1f, t);
+			_camera.fieldOfView = Mathf.Lerp(_camera.fieldOfView, targetFieldOfView, blend);
 		}
 
 		private void ApplySmoothing(PlayerCameraProfile profile) {

@@ -54,13 +54,13 @@ namespace Bralezo.Scripts.CharacterController.PlayerCamera
         public StartPlayerCameraSustainedShakeEvent(
             PlayerCameraShakePreset preset,
             int sourceIdentifier,
-            Transform sourcePosition)
+            Transform sourceTransform)
         {
             Preset = preset;
             SourceIdentifier = sourceIdentifier;
             // The transform is read every frame, so the shake follows a moving source and needs
             // that transform to stay alive until the shake is removed.
-            SourcePositionSupplier = () => sourcePosition.position;
+            SourcePositionSupplier = () => sourceTransform.position;
         }
     }
 
