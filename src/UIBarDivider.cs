@@ -48,11 +48,10 @@ namespace Bralezo.Scripts
         /// </summary>
         private void UIBar_SliderValueChanged(object sender, UIBarEventArgs e)
         {
-            float previousDivisionTier = _previousTrackedUIBarValue;
             float divisionValue = e.Value / e.MaxValue;
             // See which Gap band this value falls into 
             int valueTier = Mathf.FloorToInt(divisionValue / _currentGap);
-            int previousvalueTier = Mathf.FloorToInt(previousDivisionTier / _currentGap);
+            int previousvalueTier = Mathf.FloorToInt(_previousTrackedUIBarValue / _currentGap);
 
             // Band 0 has no divider below it, and bands beyond the divider count (such as a full
             // bar) have no divider to notify.

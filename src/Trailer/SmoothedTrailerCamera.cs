@@ -28,8 +28,7 @@ namespace Bralezo.Scripts.Trailer
 			_camera = GetComponent<Camera>();
 			_camera.enabled = false;
 			_cameraController =_mainCamera.GetComponent<CameraController>();
-			var customView = _cameraController.GetViewType<TrailerFirstPersonCombatView>();
-			this._customView = customView;
+			this._customView = _cameraController.GetViewType<TrailerFirstPersonCombatView>();
 			// Unparenting keeps this camera from inheriting the main camera rig's motion, which
 			// would undo the smoothing.
 			transform.SetParent(null);

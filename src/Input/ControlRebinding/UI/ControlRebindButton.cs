@@ -159,8 +159,7 @@ namespace Bralezo.Scripts.Input.ControlRebinding.UI
             
             GameManager.Input.ReadMetadata(inputActionConfig, this._controlMetadata);
 
-            var label = this._controlMetadata.Label;
-            this._shortcutText.text = label;
+            this._shortcutText.text = this._controlMetadata.Label;
         }
 
         #endregion
