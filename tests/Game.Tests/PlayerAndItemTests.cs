@@ -101,6 +101,26 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void A_player_knocked_dead_mid_fall_and_revived_on_the_ground_stays_alive()
+        {
+            PlayerActor player = Start();
+            var floor = new GameObject("Floor");
+            floor.AddComponent<BoxCollider>();
+            floor.transform.localScale = new Vector3(100f, 1f, 100f);
+            floor.transform.position = new Vector3(0f, -0.5f, 0f);
+
+            player.SetPosition(new Vector3(0f, 60f, 0f));
+            EngineLoop.RunUntil(() => player.transform.position.y < 20f, 300);
+            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.Dead);
+            EngineLoop.RunFrames(5);
+            player.SetPosition(new Vector3(0f, 0.1f, 0f));
+            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.Alive);
+            EngineLoop.RunFrames(60);
+
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+        }
+
+        [Fact]
         public void A_moving_platform_moves_along_its_offset_and_the_camera_follows_the_player_and_zooms()
         {
             PlayerActor player = Start();
