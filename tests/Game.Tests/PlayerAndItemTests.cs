@@ -190,6 +190,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void The_player_cannot_pick_an_item_up_through_a_wall()
+        {
+            PlayerActor player = Start();
+            player.SetPosition(new Vector3(-20f, 0f, -20f));
+            Spawn("Rituals/BreadItem", new Vector3(-20f, 1.6f, -18.5f));
+            var wall = new GameObject("Wall");
+            wall.AddComponent<BoxCollider>();
+            wall.transform.localScale = new Vector3(3f, 3f, 0.1f);
+            wall.transform.position = new Vector3(-20f, 1.6f, -19.2f);
+            EngineLoop.RunFrames(2);
+
+            GameScene.Tap("<Keyboard>/f");
+
+            Assert.Null(player.Inventory.HeldItem);
+        }
+
+        [Fact]
         public void Holding_use_with_a_knife_on_a_knocked_out_customer_harvests_it_once_the_harvest_time_is_up()
         {
             PlayerActor player = Start();
