@@ -289,6 +289,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void An_emote_picked_while_walking_does_not_play_but_picking_it_again_standing_does()
+        {
+            PlayerActor player = Start();
+            ActorEmoteAbility emote = player.GetComponent<ActorEmoteAbility>();
+            InputSystem.Press("<Keyboard>/w");
+            EngineLoop.RunFrames(10);
+            emote.SetEmoteInput(1);
+            EngineLoop.RunFrames(3);
+            bool startedWhileWalking = emote.IsAbilityActive;
+            InputSystem.Release("<Keyboard>/w");
+            EngineLoop.RunUntil(() => emote.AllowedToEmote, 120);
+
+            emote.SetEmoteInput(1);
+            EngineLoop.RunFrames(5);
+
+            Assert.False(startedWhileWalking);
+            Assert.True(emote.IsAbilityActive);
+        }
+
+        [Fact]
         public void Chanting_at_a_customer_hypnotises_it_until_the_chant_stops_and_a_chant_vial_forces_a_chant()
         {
             PlayerActor player = Start();
