@@ -391,6 +391,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Money_dropped_as_its_throw_starts_falls_without_an_error()
+        {
+            PlayerActor player = Start();
+            Item bill = Spawn("Restaurant/MoneyItem", player.transform.position + new Vector3(0f, 1.6f, 0.5f));
+            GameScene.Tap("<Keyboard>/f");
+            Item held = player.Inventory.HeldItem;
+            // The drop key lets go on release, here in the same frame as the throw starts, before its delay is up.
+            InputSystem.Press("<Keyboard>/q");
+            EngineLoop.RunFrames(5);
+            InputSystem.Press("<Mouse>/leftButton");
+            InputSystem.Release("<Keyboard>/q");
+            EngineLoop.RunFrames(5);
+            InputSystem.Release("<Mouse>/leftButton");
+            EngineLoop.RunFrames(90);
+
+            Assert.Same(bill, held);
+            Assert.False(bill.IsHeld);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
         public void The_trash_can_takes_what_it_may_and_shoots_out_the_rest_and_a_finished_ritual_spoils_food_outside_the_freezer()
         {
             PlayerActor player = Start();
