@@ -397,6 +397,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_hunting_officer_watches_but_never_shoots_a_player_holding_a_donut()
+        {
+            OpenRestaurant();
+            var officer = Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty("Police", Resources.Load<CustomerPartyType>("Restaurant/PartyPolice"), 1,
+                npc => npc.SetFlag(NpcBehaviourFlags.Worried | NpcBehaviourFlags.Searching | NpcBehaviourFlags.Hunting, true)).ActiveMembers.Single();
+            var player = GameManager.LocalPlayer;
+            player.Inventory.RequestPickupItem(SpawnItems("Restaurant/DonutItem", player.transform.position)[0]);
+            EngineLoop.RunFrames(2);
+            player.SetPosition(officer.transform.position + officer.transform.forward * 3f);
+
+            EngineLoop.RunFrames(20 * 60);
+
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+            Assert.True(officer.HasFlag(NpcBehaviourFlags.Hunting));
+            Assert.True(player.Inventory.IsHoldingItem);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
         public void Police_come_after_an_escape_search_and_hunt_down_a_player_seen_with_meat()
         {
             GameScene.Boot();
