@@ -15,6 +15,7 @@ using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Host;
+using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
@@ -365,6 +366,23 @@ namespace Game.Tests
             var popup = Object.FindAnyObjectByType<GodMessagePopup>(FindObjectsInactive.Include);
             Assert.True(EngineLoop.RunUntil(() => popup.IsOpen && popup.transform.Find("Background/Title").GetComponent<TMP_Text>().text == "The police saw that", 300));
             Assert.True(EngineLoop.RunUntil(() => player.LifeStatus.LifeState == LifeState.Dead, 300));
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void In_the_third_ritual_a_full_restaurant_keeps_its_customer_spawner_running()
+        {
+            GameScene.StartSinglePlayer();
+            GameScene.SkipIntro();
+            GameManager.Ritual.DebugStartRitual(3, Gods.GoldenFreye);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Ritual.CurrentRitualNumber == 3, 600));
+            OpenRestaurant(boot: false);
+            // A second party, as the tester's spawn request sends one, takes the other table.
+            Object.FindAnyObjectByType<CustomerSpawner>().SpawnRandomParty();
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 4 && GameManager.NpcActors.Actors.All(npc => npc.CustomerData.IsSeated), 1500));
+
+            // The spawner's next party is due within 65 s of the opening, while every table is taken.
+            EngineLoop.RunFrames(65 * 60);
             GameScene.AssertNoErrors();
         }
 
