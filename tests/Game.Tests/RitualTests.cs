@@ -527,6 +527,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Two_ingredient_drop_challenges_started_together_do_not_share_the_one_drop_area()
+        {
+            StartSecondRitual();
+            QuantumConsoleProcessor.InvokeCommand("eventstart GodEventIngredientDrop AllSeeingRibEye");
+            QuantumConsoleProcessor.InvokeCommand("eventstart GodEventIngredientDrop GourdOnRamsEye");
+
+            Assert.Single(GodEvents.ActiveGodEvents);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
         public void An_active_gods_weather_fades_in_with_its_event_and_back_out_after()
         {
             StartSecondRitual();
