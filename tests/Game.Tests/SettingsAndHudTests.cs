@@ -320,6 +320,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void The_intro_postcard_shows_its_front_again_in_the_next_game_after_it_was_flipped()
+        {
+            GameScene.StartSinglePlayer();
+            var intro = Object.FindAnyObjectByType<IntroPopup>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => intro.IsOpen, 600));
+            intro.transform.Find("Postcard").GetComponent<ClickableElement>().Click();
+            intro.transform.Find("BackOfPostcard/OkButton").GetComponent<ClickableElement>().Click();
+
+            GameScene.Click("LeaveGame");
+            GameScene.RunUntil(() => GameObject.Find("MainMenu") != null, "the menu");
+            GameScene.PlaySinglePlayer();
+            intro = Object.FindAnyObjectByType<IntroPopup>(FindObjectsInactive.Include);
+            Assert.True(EngineLoop.RunUntil(() => intro.IsOpen, 600));
+
+            Assert.True(intro.transform.Find("Postcard").GetComponent<AppearableElement>().IsVisible);
+            Assert.False(intro.transform.Find("BackOfPostcard").GetComponent<BaseUIPanel>().IsOpen);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
         public void How_to_play_and_offerings_popups_open_from_their_button_event_and_trigger()
         {
             GameScene.StartSinglePlayer();
