@@ -481,6 +481,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_ghost_that_wandered_then_followed_the_player_leaves_them_be_back_in_the_ritual_room()
+        {
+            StartSecondRitual();
+            MoveTo("Rituals/RitualRoom");
+            LaunchGodEvent("GodEventGhost");
+            Assert.True(EngineLoop.RunUntil(() => Object.FindAnyObjectByType<GhostBrain>() != null, 300));
+            Transform ghost = Object.FindAnyObjectByType<GhostBrain>().transform;
+            var player = GameManager.LocalPlayer;
+            // With nobody outside, the ghost wanders to its search area.
+            EngineLoop.RunFrames(60);
+
+            // Outside, off the ghost's wandering path, until the ghost turns to follow.
+            player.SetPosition(At("Outside") + new Vector3(6f, 0f, 0f));
+            Assert.True(EngineLoop.RunUntil(() => ghost.position.x > 1f, 300));
+            MoveTo("Rituals/RitualRoom");
+            EngineLoop.RunFrames(900);
+
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
         public void Items_float_while_the_floating_curse_runs_those_that_appear_too()
         {
             StartSecondRitual();
