@@ -114,6 +114,20 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void A_god_voice_line_asked_for_just_before_the_god_is_switched_off_plays_once_it_is_back()
+        {
+            StartWith("Audio");
+            var god = GameScene.Find("Audio/God").GetComponent<GodVoiceLinePlayer>();
+
+            god.Play(Gods.GoldenFreye);
+            god.gameObject.SetActive(false);
+            god.gameObject.SetActive(true);
+            EngineLoop.RunFrames(3);
+
+            Assert.True(god.GetComponent<BaseSoundEvent>().IsPlaying());
+        }
+    
+        [Fact]
         public void Run_start_and_leave_reach_the_analytics_service_with_the_run_count()
         {
             GodspearP.UAnalytics.UAnalytics.SentEvents.Clear();
