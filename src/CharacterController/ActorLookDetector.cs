@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Fusion;
 using Bralezo.Scripts.CharacterController.Detectables;
@@ -25,6 +26,9 @@ namespace Bralezo.Scripts.CharacterController
         /// crowded ray can miss a detectable.
         /// </summary>
         private readonly RaycastHit[] _hits = new RaycastHit[64];
+
+        private static readonly IComparer<RaycastHit> HitDistanceComparer =
+            Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance));
         
         private IDetectableObject _lastRendered;
         
@@ -120,9 +124,9 @@ namespace Bralezo.Scripts.CharacterController
             if (!Actor.IsSpawned)
                 return;
 
-            // Hits come back unsorted, so the loop tracks nearest distances itself instead of
-            // taking the first hit.
-            var playerHit = Physics.RaycastNonAlloc
+            // Hits come back unsorted, so they are sorted by distance before the loop tracks
+            // nearest distances.
+            var hitCount = Physics.RaycastNonAlloc
             (
                 new Ray(_raycastSender.position, _raycastSender.forward),
                 _hits,
@@ -131,10 +135,12 @@ namespace Bralezo.Scripts.CharacterController
                 QueryTriggerInteraction.Collide
             );
 
+            Array.Sort(_hits, 0, hitCount, HitDistanceComparer);
+
             float nearestObstacleDistance = float.MaxValue;
             float nearestDetectableDistance = float.MaxValue;
             
-            for (var i = 0; i < playerHit; i++)
+            for (var i = 0; i < hitCount; i++)
             {
                 var hit = _hits[i];
                 

@@ -101,6 +101,26 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void A_player_knocked_dead_mid_fall_and_revived_on_the_ground_stays_alive()
+        {
+            PlayerActor player = Start();
+            var floor = new GameObject("Floor");
+            floor.AddComponent<BoxCollider>();
+            floor.transform.localScale = new Vector3(100f, 1f, 100f);
+            floor.transform.position = new Vector3(0f, -0.5f, 0f);
+
+            player.SetPosition(new Vector3(0f, 60f, 0f));
+            EngineLoop.RunUntil(() => player.transform.position.y < 20f, 300);
+            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.Dead);
+            EngineLoop.RunFrames(5);
+            player.SetPosition(new Vector3(0f, 0.1f, 0f));
+            player.LifeStatus.RequestLifeStateChange(player.Object, LifeState.Alive);
+            EngineLoop.RunFrames(60);
+
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+        }
+
+        [Fact]
         public void A_moving_platform_moves_along_its_offset_and_the_camera_follows_the_player_and_zooms()
         {
             PlayerActor player = Start();
@@ -167,6 +187,23 @@ namespace Game.Tests
             Assert.InRange(dropSpeed, 0f, 2f);
             Assert.Null(player.Inventory.HeldItem);
             Assert.Equal(12f, bread.RigidBody.linearVelocity.magnitude, 1);
+        }
+
+        [Fact]
+        public void The_player_cannot_pick_an_item_up_through_a_wall()
+        {
+            PlayerActor player = Start();
+            player.SetPosition(new Vector3(-20f, 0f, -20f));
+            Spawn("Rituals/BreadItem", new Vector3(-20f, 1.6f, -18.5f));
+            var wall = new GameObject("Wall");
+            wall.AddComponent<BoxCollider>();
+            wall.transform.localScale = new Vector3(3f, 3f, 0.1f);
+            wall.transform.position = new Vector3(-20f, 1.6f, -19.2f);
+            EngineLoop.RunFrames(2);
+
+            GameScene.Tap("<Keyboard>/f");
+
+            Assert.Null(player.Inventory.HeldItem);
         }
 
         [Fact]
@@ -252,6 +289,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void An_emote_picked_while_walking_does_not_play_but_picking_it_again_standing_does()
+        {
+            PlayerActor player = Start();
+            ActorEmoteAbility emote = player.GetComponent<ActorEmoteAbility>();
+            InputSystem.Press("<Keyboard>/w");
+            EngineLoop.RunFrames(10);
+            emote.SetEmoteInput(1);
+            EngineLoop.RunFrames(3);
+            bool startedWhileWalking = emote.IsAbilityActive;
+            InputSystem.Release("<Keyboard>/w");
+            EngineLoop.RunUntil(() => emote.AllowedToEmote, 120);
+
+            emote.SetEmoteInput(1);
+            EngineLoop.RunFrames(5);
+
+            Assert.False(startedWhileWalking);
+            Assert.True(emote.IsAbilityActive);
+        }
+
+        [Fact]
         public void Chanting_at_a_customer_hypnotises_it_until_the_chant_stops_and_a_chant_vial_forces_a_chant()
         {
             PlayerActor player = Start();
@@ -330,6 +387,27 @@ namespace Game.Tests
 
             Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<MoneyThrowItemAction>().Length == 1, 400));
             Assert.Equal(2, Object.FindAnyObjectByType<MoneyThrowItemAction>().RemainingCharges);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void Money_dropped_as_its_throw_starts_falls_without_an_error()
+        {
+            PlayerActor player = Start();
+            Item bill = Spawn("Restaurant/MoneyItem", player.transform.position + new Vector3(0f, 1.6f, 0.5f));
+            GameScene.Tap("<Keyboard>/f");
+            Item held = player.Inventory.HeldItem;
+            // The drop key lets go on release, here in the same frame as the throw starts, before its delay is up.
+            InputSystem.Press("<Keyboard>/q");
+            EngineLoop.RunFrames(5);
+            InputSystem.Press("<Mouse>/leftButton");
+            InputSystem.Release("<Keyboard>/q");
+            EngineLoop.RunFrames(5);
+            InputSystem.Release("<Mouse>/leftButton");
+            EngineLoop.RunFrames(90);
+
+            Assert.Same(bill, held);
+            Assert.False(bill.IsHeld);
             GameScene.AssertNoErrors();
         }
 

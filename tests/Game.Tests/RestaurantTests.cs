@@ -15,6 +15,7 @@ using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Characters.Roles;
 using Bralezo.Scripts.Gameplay.RestaurantDomain;
 using Host;
+using Bralezo.Scripts.Utils;
 using Bralezo.Scripts.Gameplay.RestaurantDomain.PressMachine;
 using Bralezo.Scripts.Menus.Popups.Implementations;
 using GodspearP.UIElements;
@@ -369,6 +370,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void In_the_third_ritual_a_full_restaurant_keeps_its_customer_spawner_running()
+        {
+            GameScene.StartSinglePlayer();
+            GameScene.SkipIntro();
+            GameManager.Ritual.DebugStartRitual(3, Gods.GoldenFreye);
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Ritual.CurrentRitualNumber == 3, 600));
+            OpenRestaurant(boot: false);
+            // A second party, as the tester's spawn request sends one, takes the other table.
+            Object.FindAnyObjectByType<CustomerSpawner>().SpawnRandomParty();
+            Assert.True(EngineLoop.RunUntil(() => GameManager.NpcActors.Actors.Count == 4 && GameManager.NpcActors.Actors.All(npc => npc.CustomerData.IsSeated), 1500));
+
+            // The spawner's next party is due within 65 s of the opening, while every table is taken.
+            EngineLoop.RunFrames(65 * 60);
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
         public void A_donut_bribes_a_police_officer_into_leaving()
         {
             OpenRestaurant();
@@ -393,6 +411,25 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("Donut"));
             Assert.True(donut == null);
             Assert.True(EngineLoop.RunUntil(() => officer == null, 1200));
+            GameScene.AssertNoErrors();
+        }
+
+        [Fact]
+        public void A_hunting_officer_watches_but_never_shoots_a_player_holding_a_donut()
+        {
+            OpenRestaurant();
+            var officer = Object.FindAnyObjectByType<CustomerSpawner>().SpawnParty("Police", Resources.Load<CustomerPartyType>("Restaurant/PartyPolice"), 1,
+                npc => npc.SetFlag(NpcBehaviourFlags.Worried | NpcBehaviourFlags.Searching | NpcBehaviourFlags.Hunting, true)).ActiveMembers.Single();
+            var player = GameManager.LocalPlayer;
+            player.Inventory.RequestPickupItem(SpawnItems("Restaurant/DonutItem", player.transform.position)[0]);
+            EngineLoop.RunFrames(2);
+            player.SetPosition(officer.transform.position + officer.transform.forward * 3f);
+
+            EngineLoop.RunFrames(20 * 60);
+
+            Assert.Equal(LifeState.Alive, player.LifeStatus.LifeState);
+            Assert.True(officer.HasFlag(NpcBehaviourFlags.Hunting));
+            Assert.True(player.Inventory.IsHoldingItem);
             GameScene.AssertNoErrors();
         }
 

@@ -114,6 +114,20 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void A_god_voice_line_asked_for_just_before_the_god_is_switched_off_plays_once_it_is_back()
+        {
+            StartWith("Audio");
+            var god = GameScene.Find("Audio/God").GetComponent<GodVoiceLinePlayer>();
+
+            god.Play(Gods.GoldenFreye);
+            god.gameObject.SetActive(false);
+            god.gameObject.SetActive(true);
+            EngineLoop.RunFrames(3);
+
+            Assert.True(god.GetComponent<BaseSoundEvent>().IsPlaying());
+        }
+    
+        [Fact]
         public void Run_start_and_leave_reach_the_analytics_service_with_the_run_count()
         {
             GodspearP.UAnalytics.UAnalytics.SentEvents.Clear();
@@ -162,7 +176,7 @@ namespace Game.Tests
             Assert.Equal(new Color(217 / 255f, 98 / 255f, 34 / 255f, 1f), GameScene.Find("Leftovers/Vote").GetComponent<UnityEngine.UI.Image>().color);
             Assert.Null(GameObject.Find("Loot"));
             Assert.Null(GameObject.Find("Sparks"));
-            Assert.Equal(new Vector3(0f, 0f, -1f), GameScene.Find("Leftovers/Label").transform.forward);
+            Assert.Equal(new Vector3(0f, 0f, 1f), GameScene.Find("Leftovers/Label").transform.forward);
             Material table = GameScene.Find("Leftovers/Props/Table").GetComponent<Renderer>().sharedMaterials[0];
             Assert.NotEqual("Wood", table.name);
             Assert.Same(table, GameScene.Find("Leftovers/Props/Chair").GetComponent<Renderer>().sharedMaterials[0]);

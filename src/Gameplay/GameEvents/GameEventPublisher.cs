@@ -1,94 +1,97 @@
 using System;
+using System.Collections.Generic;
 using System.Linq.Expressions;
-using Bralezo.Scripts.Utils.Pool;
-using UnityEngine;
+using Bralezo.Scripts.Utils;
+using UnityEngine.Serialization;
 
 namespace Bralezo.Scripts.Gameplay.GameEvents
 {
-    [Serializable]
-    public class GameEvent : PoolableObject, IEquatable<GameEvent>, IDisposable
-    {
-        /// <summary>
-        /// Equality is reference equality and ignores any field values.
-        /// </summary>
-        public bool Equals(GameEvent other)
-        {
-            return this == other;
-        }
-
-        public virtual void Publish()
-        {
-            Publish(this);
-        }
-
-        public override void ResetForPool() {}
-
-        public virtual void PrepareForPublish() { }
-
-        public void Dispose()
-        {
-            Release();
-        }
-
-        /// <summary>
-        /// The event is released to its pool right after dispatch, so listeners must not hold on to
-        /// it unless it has been claimed. When no publisher exists, nothing is published and
-        /// nothing is released.
-        /// </summary>
-        public static void Publish(GameEvent gameEvent)
-        {
-            if (GameEventPublisher.Instance != null)
-            {
-                GameEventPublisher.Instance.Publish(gameEvent);
-                gameEvent.Release();
-            }
-        }
-
-        /// <summary>
-        /// Unlike RemoveListener, this has no null check, so it needs the publisher instance to
-        /// exist.
-        /// </summary>
-        public static void AddListener<T>(Action<T> eventHandler) where T : GameEvent
-        {
-            GameEventPublisher.Instance.AddListener(eventHandler);
-        }
-
-        public static void RemoveListener<T>(Action<T> eventHandler) where T : GameEvent
-        {
-            if (GameEventPublisher.Instance != null)
-            {
-                GameEventPublisher.Instance.RemoveListener(eventHandler);
-            }
-        }
-
-        public static T GetFromPool<T>() where T : GameEvent
-        {
-            return ObjectPools.GetItem<T>();
-        }
-
-        /// <summary>
-        /// Claiming lets the caller keep the item past Publish, which otherwise releases it.
-        /// </summary>
-        public static T GetFromPool<T>(bool claim) where T : GameEvent
-        {
-            T item = ObjectPools.GetItem<T>();
-
-            if (claim)
-            {
-                item.Claim();
-            }
-
-            return item;
-        }
-    }
-    
     /// <summary>
-    /// Extension for MonoBehaviours to implement Game Events in a standardized way.
+    /// Message broker type event system.
     /// </summary>
-    public abstract class GameEventHandler<T> : MonoBehaviour
+    [UnityEngine.DefaultExecutionOrder(-20000000)]
+    public class GameEventPublisher : SingletonMonoBehaviour<GameEventPublisher>
     {
-        protected GameEventHandler() { }
+        /// <summary>
+        /// Wrappers are keyed by the original typed delegate so that RemoveListener&lt;T&gt; can
+        /// find the exact wrapper it needs to unsubscribe.
+        /// </summary>
+        private readonly Dictionary<object, Action<GameEvent>> _typedHandlers = new ();
         
-        protected abstract void HandleGameEvent(T gameEvent);
+        private event Action<GameEvent> OnGameEvent;
+
+        /// <summary>
+        /// Adds an event handler to listen for this event.
+        /// </summary>
+        /// <param name="action">To be invoked when this event is published.</param>
+        public void AddListener(Action<GameEvent> action)
+        {
+            // Removing before adding makes repeated calls idempotent, so the handler is never
+            // invoked twice.
+            OnGameEvent -= action; // Prevent double-subscribe
+            OnGameEvent += action;
+        }
+
+        public void AddListener<T>(Action<T> action) where T : GameEvent
+        {
+            // Create or retrieve the boxed wrapper
+            if (!_typedHandlers.TryGetValue(action, out var boxedAction))
+            {
+                boxedAction = CreateTypedHandler(action);
+                _typedHandlers[action] = boxedAction;
+            }
+
+            // The same remove-then-add keeps a handler registered again under a typed listener to
+            // a single subscription.
+            OnGameEvent -= boxedAction;
+            OnGameEvent += boxedAction;
+        }
+    
+        /// <summary>
+        /// Unsubscribes given listener from this event.
+        /// </summary>
+        /// <param name="action">Listener to remove.</param>
+        public void RemoveListener(Action<GameEvent> action)
+        {
+            OnGameEvent -= action;
+        }
+        
+        /// <summary>
+        /// Unsubscribes given listener from this event.
+        /// </summary>
+        /// <param name="action">Listener to remove.</param>
+        /// <typeparam name="T">Type of the event.</typeparam>
+        public void RemoveListener<T>(Action<T> action) where T : GameEvent
+        {
+            // Typed handlers never added through AddListener<T> have no wrapper, so removal does
+            // nothing.
+            if (_typedHandlers.Remove(action, out var boxedAction))
+            {
+                OnGameEvent -= boxedAction;
+            }
+        }
+
+        /// <summary>
+        /// Dispatcher for game event message broker system.
+        /// </summary>
+        public void Publish(GameEvent content)
+        {
+            // PrepareForPublish runs once, before any listener sees the event.
+            content.PrepareForPublish();
+            OnGameEvent?.Invoke(content);
+        }
+
+        private Action<GameEvent> CreateTypedHandler<T>(Action<T> handler)
+        {
+            // Every typed handler receives every event and filters by runtime type, so a handler
+            // for a base type also receives derived events.
+            return gameEvent =>
+            {
+                if (gameEvent is T typedEvent)
+                {
+                    handler?.Invoke(typedEvent);
+                }
+            };
+        }
     }
 }

@@ -105,6 +105,11 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
             if (ShouldFollowTarget == false)
             {
                 Actor.SetFlag(NpcBehaviourFlags.Curious, false);
+
+                if (Actor.HasFlag(NpcBehaviourFlags.Worried))
+                    HandleWorriedSuspicionLevel();
+                else
+                    DecreaseSuspicionLevel();
             }
         }
 
@@ -114,7 +119,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion.Brain
             
             // For objects other than actors, the rise since the target was chosen is capped at the
             // profile's per-object amount; actors keep adding up to the distance cap.
-            if (target is SuspiciousActor || (float)(CurrentSuspicionLevel - _targetSelectedSuspicionLevel) < profile.SuspicionLevelIncreasePerObject)
+            if (target is SuspiciousActor || CurrentSuspicionLevel - _targetSelectedSuspicionLevel < profile.SuspicionLevelIncreasePerObject)
             {
                 var normalizedDistance = target.GetNormalizedSuspicionDistance(Actor.transform.position);
                 var suspicionIncreaseRate = profile.GetSuspicionIncreaseRate(normalizedDistance);
