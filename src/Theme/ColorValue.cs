@@ -50,10 +50,8 @@ namespace Bralezo.Scripts.Theme
 	        }
 	        // The font material getter creates this text's own material copy once and reuses it,
 	        // so the outline change stays on this text.
-	        Material material = text.fontMaterial;
-	        
 	        // Outline dim
-	        material.SetColor(OutlineColor, Color * 0.25f);
+	        text.fontMaterial.SetColor(OutlineColor, Color * 0.25f);
         }
 
         public void SetOutlineColor(OutlineFilter outlineFilter)
