@@ -210,7 +210,7 @@ namespace Bralezo.Scripts
                         SessionName = code,
                         Scene = scene,
                         SceneManager = NetworkSceneManager,
-                        PlayerCount = 4,
+                        PlayerCount = Gameplay.GameManager.MaxPlayerCount,
                         CustomPhotonAppSettings = BuildCustomAppSetting(region)
                     });
                 } while (result.ShutdownReason == ShutdownReason.GameIdAlreadyExists);

@@ -313,7 +313,7 @@ namespace Bralezo.Scripts.Audio
             {
                 if (_eventReverbSends.TryGetValue(eventKey, out var existingSend))
                 {
-                    existingSend.SendDsp.setParameterFloat(1, 0f);
+                    existingSend.SendDsp.setParameterFloat((int)FMOD.DSP_SEND.LEVEL, 0f);
                 }
 
                 return;

@@ -46,7 +46,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory
 
         public void ResetItemState()
         {
-            SetItemState(0);
+            SetItemState(ItemAnimatorState.Idle);
         }
 
         public void SetItemState(int state)

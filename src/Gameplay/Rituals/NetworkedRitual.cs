@@ -659,7 +659,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         {
             var playerCount = GameManager.DifficultyPlayerCount;
 
-            return Mathf.Max(1, Mathf.CeilToInt(configuredAmount * playerCount / 4f));
+            return Mathf.Max(1, Mathf.CeilToInt(configuredAmount * playerCount / (float)GameManager.MaxPlayerCount));
         }
 
         private bool CanBeSelected(RitualConfiguration ritual)

@@ -76,7 +76,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Roles
                 Seat oldSeat = _seat;
                 _seat = value;
                 // A SeatId of 0 is sent when there is no seat.
-                SeatId = _seat ? _seat.SeatId : (ushort) 0;
+                SeatId = _seat ? _seat.SeatId : Seat.NoSeatId;
                 // Keeps the party's seat list in step: the old seat is removed and the new one
                 // added.
                 Actor.Party?.ChangeSeat(oldSeat, value);
