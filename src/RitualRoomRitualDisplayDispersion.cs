@@ -81,9 +81,8 @@ namespace Bralezo.Scripts
                     targetPosition = _startingPositions[i];
                 }
 
-                var tween = LeanTween.moveLocal(ritual, targetPosition, 0.5f).setEaseOutBack().id;
                 // Old ids are never removed, so the list grows with every enter and exit.
-                _tweenIds.Add(tween);
+                _tweenIds.Add(LeanTween.moveLocal(ritual, targetPosition, 0.5f).setEaseOutBack().id);
             }
         }
     }

@@ -88,8 +88,7 @@ namespace Bralezo.Scripts
 
         private IUiBarDividerObject SpawnDividerAtDivision(float currentDivision)
         {
-            var gameObject = Instantiate(_barDivider, _barDividerSpawnParent);
-            var divider = gameObject.GetComponentInChildren<IUiBarDividerObject>();
+            var divider = Instantiate(_barDivider, _barDividerSpawnParent).GetComponentInChildren<IUiBarDividerObject>();
             var dividerTransform = divider.RectTransform;
             // Pins the divider's horizontal anchors at the fraction along the bar while keeping
             // its vertical anchors.

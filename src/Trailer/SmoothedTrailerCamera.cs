@@ -61,8 +61,8 @@ namespace Bralezo.Scripts.Trailer
 
 		public void ToggleHeadLocked()
 		{
-			((FirstPerson)_customView).SmoothHeadOffsetSteps = (((FirstPerson)_customView).SmoothHeadOffsetSteps > 0 ? 0 : 2);
-			Debug.Log("Head locked = " + (((FirstPerson)_customView).SmoothHeadOffsetSteps > 0 ? "false" : "true"));
+			_customView.SmoothHeadOffsetSteps = (_customView.SmoothHeadOffsetSteps > 0 ? 0 : 2);
+			Debug.Log("Head locked = " + (_customView.SmoothHeadOffsetSteps > 0 ? "false" : "true"));
 		}
 
 		private void LateUpdate()

@@ -186,11 +186,10 @@ namespace Bralezo.Scripts.Trailer
 			StartRitualRoomCameraShake();
 			for (int i = 0; i < _rotatingElements.Count; i++)
 			{
-				int offsetIndex = i;
 				GameObject element = _rotatingElements[i];
 				// Each element turns to its own starting angle plus the amount: start 37 with
 				// amount 90 gives 127.
-				_rotatingTweenIds.Add(LeanTween.rotateLocal(element, new Vector3(0, rotationAmount + _rotatingElementsStartingYRotation[offsetIndex], 0), rotationTime)
+				_rotatingTweenIds.Add(LeanTween.rotateLocal(element, new Vector3(0, rotationAmount + _rotatingElementsStartingYRotation[i], 0), rotationTime)
 				  .setEase(_rotationEasing).id);
 			}
 
@@ -252,9 +251,8 @@ namespace Bralezo.Scripts.Trailer
 			
 			for (int i = 0; i < _rotatingElements.Count; i++)
 			{
-				int offsetIndex = i;
 				GameObject element = _rotatingElements[i];
-				element.transform.localRotation = Quaternion.Euler(0, rotationAmount + _rotatingElementsStartingYRotation[offsetIndex], 0);
+				element.transform.localRotation = Quaternion.Euler(0, rotationAmount + _rotatingElementsStartingYRotation[i], 0);
 			}
 
 			_lastRitualRotationAmount = rotationAmount;

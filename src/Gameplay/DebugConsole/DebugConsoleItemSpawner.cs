@@ -138,12 +138,10 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
         /// </summary>
         private static object[] GetItemNames()
         {
-            var itemNames = Resources.LoadAll<ItemData>("")
+            return Resources.LoadAll<ItemData>("")
                 .Select(item => item.name)
                 .OrderBy(name => name)
                 .ToArray();
-
-            return itemNames;
         }
     }
 }

@@ -44,8 +44,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
             // location's filter object, so filter edits apply to both.
             if (_anchors == null || _anchors.Length == 0)
             {
-                var gameObject = new GameObject("ItemPutDownAnchor");
-                var anchor = gameObject.AddComponent<ItemPutDownAnchor>();
+                var anchor = new GameObject("ItemPutDownAnchor").AddComponent<ItemPutDownAnchor>();
                 anchor.transform.position = DropArea.DropPosition;
                 anchor.transform.rotation = DropArea.DropRotation;
                 anchor.ItemFilter = ItemFilter;

@@ -160,7 +160,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             // Alpha peaks at 0.2, not 1; the disappear tween starts from the same value so the two
             // match.
             _currentTweenIds.Add(LeanTween.value(_circleRayMeshRenderer.gameObject, 0f, 0.2f, _scaleUpData.Duration).setData(_scaleUpData)
-                                                      .setOnUpdate((System.Action<float>)(val =>
+                                                      .setOnUpdate(val =>
                                                        {
                                                            // Both blocks are captured once and reused on every
                                                            // update, reading the current renderer state first
@@ -175,7 +175,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
                                                                ghostPropertyBlock.SetFloat("_GeneralAlpha", val);
                                                                rend.SetPropertyBlock(ghostPropertyBlock);
                                                            }
-                                                       })).id);
+                                                       }).id);
 
             // Two full turns during the scale up; disappear turns the other way by the same
             // amount.
@@ -198,7 +198,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             var circleRayPropertyBlock = new MaterialPropertyBlock();
             var ghostPropertyBlock = new MaterialPropertyBlock();
             _currentTweenIds.Add(LeanTween.value(_circleRayMeshRenderer.gameObject, 0.2f, 0f, _scaleDownData.Duration).setData(_scaleDownData)
-                                                      .setOnUpdate((System.Action<float>)(val =>
+                                                      .setOnUpdate(val =>
                                                        {
                                                            _circleRayMeshRenderer.GetPropertyBlock(circleRayPropertyBlock);
                                                            circleRayPropertyBlock.SetFloat("_GeneralAlpha", val);
@@ -210,12 +210,12 @@ namespace Bralezo.Scripts.Gameplay.Rituals
                                                                ghostPropertyBlock.SetFloat("_GeneralAlpha", val);
                                                                rend.SetPropertyBlock(ghostPropertyBlock);
                                                            }
-                                                       })).id);
+                                                       }).id);
 
             _currentTweenIds.Add(LeanTween.rotateLocal(_ghost, new Vector3(0, -720, 0), _scaleDownRotationData.Duration).setData(_scaleDownRotationData).id);
             // The object is deactivated only when the scale down finishes; cancelling this tween
             // leaves it active.
-            _currentTweenIds.Add(LeanTween.scale(_ghost, Vector3.zero, _scaleDownData.Duration).setData(_scaleDownData).setOnComplete((System.Action)(() => { gameObject.SetActive(false); })).id);
+            _currentTweenIds.Add(LeanTween.scale(_ghost, Vector3.zero, _scaleDownData.Duration).setData(_scaleDownData).setOnComplete(() => { gameObject.SetActive(false); }).id);
         }
 
         /// Sets the ghost shader's fill using the material property block.

@@ -27,8 +27,7 @@ namespace Bralezo.Scripts.Menus.JoinHostScreen
             // The lowest-ping region is preselected; with an empty list this gives null and
             // IndexOf returns -1.
             var defaultRegion = list.OrderBy(reg => reg.RegionPing).FirstOrDefault();
-            var index = list.IndexOf(defaultRegion);
-            _regionDropDown.value = index;
+            _regionDropDown.value = list.IndexOf(defaultRegion);
         }
 
         public string GetSelectedRegion()

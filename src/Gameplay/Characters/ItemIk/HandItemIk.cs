@@ -33,9 +33,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.ItemIk
         {
             foreach (CharacterItemSlot characterItemSlot in _itemSlotsOnCharacter)
             {
-                var id = characterItemSlot.ID;
-
-                switch (id)
+                switch (characterItemSlot.ID)
                 {
                     case 0:
                         SetIk(characterItemSlot.gameObject, AvatarIKGoal.LeftHand);

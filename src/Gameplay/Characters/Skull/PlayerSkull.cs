@@ -473,8 +473,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Skull
             );
 
             float rayDistance = _groundCheckDistance + 0.03f;
-            LayerMask checkLayerMask = _groundCheckLayerMask.Value;
-            RaycastHit[] hits = Physics.RaycastAll(rayStart, Vector3.down, rayDistance, checkLayerMask,  QueryTriggerInteraction.Ignore);
+            RaycastHit[] hits = Physics.RaycastAll(rayStart, Vector3.down, rayDistance, _groundCheckLayerMask.Value,  QueryTriggerInteraction.Ignore);
             foreach (RaycastHit hit in hits)
             {
                 if (hit.collider.transform.IsChildOf(transform))

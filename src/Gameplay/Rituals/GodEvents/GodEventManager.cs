@@ -119,9 +119,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
             var godProgress = GameManager.God.GetGodProgress(god);
             // The +1 avoids dividing by zero before any ritual is completed.
             float averageRitualCompletionPercentage = (float)godProgress.RitualsCompleted / (GameManager.Ritual.CompletedRitualsCount + 1);
-            float weight = Mathf.Pow(2 - averageRitualCompletionPercentage, 2);
-
-            return weight;
+            return Mathf.Pow(2 - averageRitualCompletionPercentage, 2);
         }
 
         /// <summary>
@@ -461,9 +459,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
             {
                 var networkData = data.Value;
                 var godEvent = _activeGodEvents.FirstOrDefault(ge => ge.EventId == networkData.EventId);
-                bool eventExists = godEvent != null;
-
-                if (!eventExists)
+                if (godEvent == null)
                 {
                     godEvent = new RuntimeGodEvent(this,
                                                    networkData.EventId,

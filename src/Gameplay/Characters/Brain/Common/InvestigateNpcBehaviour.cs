@@ -52,8 +52,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common
 
         protected override bool CanEnterState()
         {
-            var status = GetActorStatus();
-            return status != Status.None;
+            return GetActorStatus() != Status.None;
         }
 
         /// <summary>

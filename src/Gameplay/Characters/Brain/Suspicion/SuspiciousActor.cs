@@ -78,8 +78,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion
 
             if (Actor.Inventory?.IsHoldingItem ?? false)
             {
-                Item item = Actor.Inventory.HeldItem;
-                _profileSet.LoadOverrides(item.Data.HolderSuspicionProfile);
+                _profileSet.LoadOverrides(Actor.Inventory.HeldItem.Data.HolderSuspicionProfile);
             }
 
             if (_chantAbility != null && _chantAbility.IsAbilityActive)

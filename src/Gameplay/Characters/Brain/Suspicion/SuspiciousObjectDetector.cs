@@ -91,9 +91,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Suspicion
         {
             if (!Application.isPlaying) return;
 
-            Vector3 lookOriginPosition = _lookOrigin.position;
-
-            DrawTargetChecks(lookOriginPosition);
+            DrawTargetChecks(_lookOrigin.position);
         }
 
         private void OnDrawGizmos()
