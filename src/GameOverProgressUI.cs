@@ -38,8 +38,8 @@ namespace Bralezo.Scripts
 
             // Falls back to the layout group's last child as the god icon.
             if (_bestServedGodIcon == null && _ritualProgressLayoutGroup != null && _ritualProgressLayoutGroup.transform.childCount > 0) {
-                Transform thirdElement = _ritualProgressLayoutGroup.transform.GetChild(_ritualProgressLayoutGroup.transform.childCount - 1);
-                _bestServedGodIcon = thirdElement.GetComponent<Image>();
+                Transform lastChild = _ritualProgressLayoutGroup.transform.GetChild(_ritualProgressLayoutGroup.transform.childCount - 1);
+                _bestServedGodIcon = lastChild.GetComponent<Image>();
             }
 
             if (_ritualProgressLayoutGroup != null) {

@@ -76,7 +76,7 @@ namespace Bralezo.Scripts
             LerpFloaters();
         }
 
-        private void UpdateFloaters(bool itemsweredestroyed)
+        private void UpdateFloaters(bool itemsWereDestroyed)
         {
             foreach(var item in _dropArea.ItemsInArea)
             {

@@ -93,8 +93,8 @@ namespace Bralezo.Scripts
                 return;
             }
 
-            Gods gods = availableGods[UnityEngine.Random.Range(0, availableGods.Count)];
-            GodVoiceLinePlayer godVoiceLinePlayer = _godVoiceLinePlayers[gods];
+            Gods god = availableGods[UnityEngine.Random.Range(0, availableGods.Count)];
+            GodVoiceLinePlayer godVoiceLinePlayer = _godVoiceLinePlayers[god];
 
             // The coordinator may refuse based on the idle time and reservation window; when it
             // does, the line is skipped until the next interval.
@@ -107,7 +107,7 @@ namespace Bralezo.Scripts
             }
 
             godVoiceLinePlayer.SetVoiceLine(voiceLine);
-            godVoiceLinePlayer.Play(gods);
+            godVoiceLinePlayer.Play(god);
         }
 
 
@@ -136,19 +136,19 @@ namespace Bralezo.Scripts
 
             foreach (var godPlayer in _godVoiceLinePlayers)
             {
-                Gods gods = godPlayer.Key;
+                Gods god = godPlayer.Key;
                 GodVoiceLinePlayer voiceLinePlayer = godPlayer.Value;
 
                 // Gods.None and gods without a player or with a blank path for this line are never
                 // picked.
-                if (gods == Gods.None || voiceLinePlayer == null)
+                if (god == Gods.None || voiceLinePlayer == null)
                     continue;
 
-                string voiceLinePath = voiceLine.GetVoiceLinePath(gods);
+                string voiceLinePath = voiceLine.GetVoiceLinePath(god);
                 if (string.IsNullOrWhiteSpace(voiceLinePath))
                     continue;
 
-                availableGods.Add(gods);
+                availableGods.Add(god);
             }
 
             return availableGods;

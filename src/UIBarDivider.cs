@@ -51,14 +51,14 @@ namespace Bralezo.Scripts
             float divisionValue = e.Value / e.MaxValue;
             // See which Gap band this value falls into 
             int valueTier = Mathf.FloorToInt(divisionValue / _currentGap);
-            int previousvalueTier = Mathf.FloorToInt(_previousTrackedUIBarValue / _currentGap);
+            int previousValueTier = Mathf.FloorToInt(_previousTrackedUIBarValue / _currentGap);
 
             // Band 0 has no divider below it, and bands beyond the divider count (such as a full
             // bar) have no divider to notify.
-            if (valueTier < previousvalueTier && previousvalueTier <= _activeDividers.Count && previousvalueTier != 0)
+            if (valueTier < previousValueTier && previousValueTier <= _activeDividers.Count && previousValueTier != 0)
             {
                 ValuePassedDivider?.Invoke();
-                _activeDividers[previousvalueTier - 1].UiBarPassedDivider(); // 0 based indexing list
+                _activeDividers[previousValueTier - 1].UiBarPassedDivider(); // 0 based indexing list
             }
             _previousTrackedUIBarValue = divisionValue;
         }

@@ -28,20 +28,20 @@ namespace Bralezo.Scripts.Trailer
 
         void OnParticleTrigger()
         {
-            // Refills the reused list with particles inside a trigger collider; only the first num
+            // Refills the reused list with particles inside a trigger collider; only the first insideCount
             // entries are valid.
-            int num = _particleSystem.GetTriggerParticles(ParticleSystemTriggerEventType.Inside, _particlesInTrigger);
-            for (int i = 0; i < num; i++)
+            int insideCount = _particleSystem.GetTriggerParticles(ParticleSystemTriggerEventType.Inside, _particlesInTrigger);
+            for (int i = 0; i < insideCount; i++)
             {
                 ParticleSystem.Particle particle = _particlesInTrigger[i];
                 // Local-space positions are converted so the burn effect spawns at the particle's
                 // world position.
-                Vector3 vector = (_useWorldSpace ? particle.position : _particleSystem.transform.TransformPoint(particle.position));
+                Vector3 worldPosition = (_useWorldSpace ? particle.position : _particleSystem.transform.TransformPoint(particle.position));
                 if (burnEffectPrefab != null)
                 {
                     // One effect per inside particle on every trigger callback, for as long as the
                     // particle stays inside.
-                    Instantiate(burnEffectPrefab, vector, Quaternion.identity);
+                    Instantiate(burnEffectPrefab, worldPosition, Quaternion.identity);
                 }
 
                 // Only while a grill is registered, particles with under 0.25 seconds left are

@@ -28,9 +28,9 @@ namespace Bralezo.Scripts.CharacterController.Interactables
         {
             if (behaviours != null)
             {
-                foreach (var itemAction in behaviours)
+                foreach (var behaviour in behaviours)
                 {
-                    if (itemAction != null && itemAction is not IInteractableAction)
+                    if (behaviour != null && behaviour is not IInteractableAction)
                     {
                         return false;
                     }

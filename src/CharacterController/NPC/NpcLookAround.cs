@@ -63,12 +63,12 @@ namespace Bralezo.Scripts.CharacterController.NPC
 
             // Time derives from network ticks, so all peers compute the same phase; the offset
             // desynchronises individual actors.
-            var deltaTime = (Runner.Tick - LookAroundStartTick) * Runner.DeltaTime + _animationTimeOffset;
+            var elapsedTime = (Runner.Tick - LookAroundStartTick) * Runner.DeltaTime + _animationTimeOffset;
             // Normalised to 0..1 and wrapped, e.g. 5.5 s elapsed over a 2 s animation gives t =
             // 0.75.
-            var t = Mathf.Repeat(deltaTime / _animation.Duration, 1.0f);
-            var forwardness = _animation.Evaluate(t);
-            _target.localPosition = forwardness * Vector3.forward * 2.0f;
+            var t = Mathf.Repeat(elapsedTime / _animation.Duration, 1.0f);
+            var lookRotation = _animation.Evaluate(t);
+            _target.localPosition = lookRotation * Vector3.forward * 2.0f;
         }
 
         public void StartLookingAround()

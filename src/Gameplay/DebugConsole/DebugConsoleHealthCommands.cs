@@ -25,11 +25,11 @@ namespace Bralezo.Scripts.Gameplay.DebugConsole
             // The object is cached even when it has no ActorController. This keeps
             // GetComponentInParent from running again every frame while aiming at the same object.
             LastLookatObject = GameManager.LocalPlayer.LookAt.RaycastObject;
-            var state = GameManager.LocalPlayer.LookAt.RaycastObject.GetComponentInParent<ActorController>()
+            var lifeStatus = GameManager.LocalPlayer.LookAt.RaycastObject.GetComponentInParent<ActorController>()
                 ?.LifeStatus;
             // Only actors overwrite the status, so looking at scenery leaves the last actor
             // selected.
-            if (state != null) LastLookatStatus = state;
+            if (lifeStatus != null) LastLookatStatus = lifeStatus;
         }
 
         [Command("revive"), DisableInRelease]

@@ -40,12 +40,12 @@ namespace Bralezo.Scripts.Gameplay.Inventory
                 return false;
             }
             
-            if (!LookDetector.DetectedObject.IsValidNetworkObject(out Item walkableSurface))
+            if (!LookDetector.DetectedObject.IsValidNetworkObject(out Item item))
             {
                 return false;
             }
 
-            return walkableSurface.CanBePickedUp;
+            return item.CanBePickedUp;
         }
 
         protected override void OnAbilityStarted()

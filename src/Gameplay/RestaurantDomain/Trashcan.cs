@@ -125,33 +125,33 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
             
             // Entries are collected into _removalList and removed after the loop, because the
             // dictionary cannot be modified while it is enumerated.
-            foreach ((Item goal, TickTimer start) in _actions)
+            foreach ((Item item, TickTimer timer) in _actions)
             {
                 // Item left arena. Cancel all plans involving said item.
-                if (!_itemDropArea.ItemsInArea.Contains(goal))
+                if (!_itemDropArea.ItemsInArea.Contains(item))
                 {
-                    _removalList.Add(goal);
+                    _removalList.Add(item);
                     continue;
                 }
                 
                 // With the default 0.5 s delay at a 60 Hz tick rate, the timer expires 30 ticks
                 // after the item is registered.
-                if (start.Expired(Runner))
+                if (timer.Expired(Runner))
                 {
-                    if (TrashableItems.AcceptsItem(goal))
+                    if (TrashableItems.AcceptsItem(item))
                     {
-                        Runner.Despawn(goal.Object);
+                        Runner.Despawn(item.Object);
                     }
                     else
                     {
                         // Assumes every item has a Rigidbody. The impulse is applied once, after
                         // which the entry is dropped.
-                        goal.GetComponent<Rigidbody>().AddForce(
+                        item.GetComponent<Rigidbody>().AddForce(
                             _shootDirection.forward.normalized * _shootForce,
                             ForceMode.Impulse); 
                     }
 
-                    _removalList.Add(goal);
+                    _removalList.Add(item);
                 }
             }
 

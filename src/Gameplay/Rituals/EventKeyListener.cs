@@ -58,10 +58,10 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         /// <summary>
         /// Called locally when the OnEventPublished event is triggered
         /// </summary>
-        private void OnTriggerEventKey(NetworkedEventConfig networkedeventconfig)
+        private void OnTriggerEventKey(NetworkedEventConfig eventConfig)
         {
             // Every listener receives all published events, and only its own key unlocks it.
-            if (networkedeventconfig != null && MatchesKey(networkedeventconfig))
+            if (eventConfig != null && MatchesKey(eventConfig))
             {
                 Unlock();
             }

@@ -183,11 +183,11 @@ namespace Bralezo.Scripts.Gameplay.Rituals
                 return new RewardSelector(config.RewardSelection.PossibleRewards);
             }
 
-            var multiplayerSelector = GameManager.DifficultyPlayerCount;
+            var playerCount = GameManager.DifficultyPlayerCount;
             var allRewards = SingletonMonoBehaviour<GameManager>.Instance.ResourceBank.GetResourcesByType<RitualRewardConfiguration>();
             var filteredRewards = allRewards
                 .Where(reward => ritualNumber >= reward.RitualNumberThreshold)
-                .Where(reward => multiplayerSelector >= reward.PlayerCountThreshold)
+                .Where(reward => playerCount >= reward.PlayerCountThreshold)
                 .Where(reward => reward.IsWrath == isWrath)
                 .Where(r => !r.CanOnlyBeGivenOnce || !GameManager.Rewards.GrantedRewards.Contains(r))
                 .Where(r => r.IncludeInRandomRewards)

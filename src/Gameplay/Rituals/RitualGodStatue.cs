@@ -63,10 +63,10 @@ namespace Bralezo.Scripts.Gameplay.Rituals
             get
             {
                 var count = 0;
-                foreach (var item in ItemsInArea)
+                foreach (var player in ItemsInArea)
                 {
                     count++;
-                    if (item.Inventory.IsHoldingItem && item.Inventory.HeldItem.Is<PlayerSkull>(out _))
+                    if (player.Inventory.IsHoldingItem && player.Inventory.HeldItem.Is<PlayerSkull>(out _))
                     {
                         count++;
                     }

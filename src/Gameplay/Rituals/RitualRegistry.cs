@@ -21,9 +21,9 @@ namespace Bralezo.Scripts.Gameplay.Rituals
 		{
 			_ingredients = ingredients;
 
-			foreach (RitualConfiguration itemData in possibleRituals)
+			foreach (RitualConfiguration ritualConfig in possibleRituals)
 			{
-				_rituals[itemData] = new RitualData(itemData);
+				_rituals[ritualConfig] = new RitualData(ritualConfig);
 			}
 		}
 
@@ -40,9 +40,9 @@ namespace Bralezo.Scripts.Gameplay.Rituals
 			}
 		}
 
-		public void RegisterUse(RitualConfiguration itemData, int ritualNumber)
+		public void RegisterUse(RitualConfiguration ritualConfig, int ritualNumber)
 		{
-			RitualData ritual = GetRitual(itemData);
+			RitualData ritual = GetRitual(ritualConfig);
 			ritual.LastUsedRitualNumber = ritualNumber;
 			ritual.TimesUsed++;
 		}

@@ -37,9 +37,9 @@ namespace Bralezo.Scripts.Gameplay.Rituals
 			GameManager.Settings.SharedGameValues.ToggleHallwayFire.Subscribe(ToggleHallwayFireChanged, invokeImmediately: true);
 		}
 
-		private void ToggleHallwayFireChanged(bool obj)
+		private void ToggleHallwayFireChanged(bool toggleHallwayFire)
 		{
-			_grillAllowedToClose = obj;
+			_grillAllowedToClose = toggleHallwayFire;
 			UpdateState();
 		}
 

@@ -84,11 +84,11 @@ namespace Bralezo.Scripts.Gameplay.UI
         /// </summary>
         private void OnGodProgressUpdated(GodProgressUpdatedEvent _ = null)
         {
-            GodProgress availableRituals = GameManager.God.GetGodProgress(_god);
+            GodProgress godProgress = GameManager.God.GetGodProgress(_god);
 
             foreach (OrbConfig orbConfig in _orbConfigs)
             {
-                orbConfig.ActivateOrbs(availableRituals.RitualsCompleted);
+                orbConfig.ActivateOrbs(godProgress.RitualsCompleted);
             }
         }
     }

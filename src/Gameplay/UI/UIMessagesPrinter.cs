@@ -83,16 +83,16 @@ namespace Bralezo.Scripts.Gameplay.UI
             GameManager.NetworkedEvents.OnEventPublished -= ProcessMessage;
         }
 
-        private void ProcessMessage(NetworkedEventConfig obj)
+        private void ProcessMessage(NetworkedEventConfig eventConfig)
         {
-            if (_smallMessageTextDictionary.TryGetValue(obj, out string smallMessage))
+            if (_smallMessageTextDictionary.TryGetValue(eventConfig, out string smallMessage))
             {
                 // Set at once as well as again after the delayed call in ShowSmallText.
                 _smallMessageText.text = smallMessage;
                 ShowSmallText(smallMessage);
             }
 
-            if (_bigMessageTextDictionary.TryGetValue(obj, out string bigMessage))
+            if (_bigMessageTextDictionary.TryGetValue(eventConfig, out string bigMessage))
             {
                 AddBigMessageToQueue(bigMessage);
             }

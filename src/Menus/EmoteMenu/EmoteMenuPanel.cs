@@ -89,9 +89,9 @@ namespace Bralezo.Scripts.Menus.EmoteMenu
             }
         }
 
-        private void Players_LocalPlayerAssigned(CharacterController.PlayerActor obj)
+        private void Players_LocalPlayerAssigned(CharacterController.PlayerActor player)
         {
-            _localPlayerEmoteAbility = obj.Abilities.FirstOrDefault(x => x is ActorEmoteAbility) as ActorEmoteAbility;
+            _localPlayerEmoteAbility = player.Abilities.FirstOrDefault(x => x is ActorEmoteAbility) as ActorEmoteAbility;
             if (_localPlayerEmoteAbility == null)
             {
                 Debug.LogError("Local player does not have an ActorEmoteAbility component.");

@@ -80,8 +80,8 @@ namespace Bralezo.Scripts.Menus.PlayerList
             {
                 if (i >= _activeListElements.Count)
                 {
-                    var newPlayerList = Instantiate(_playerListElementPrefab, _listElementParent);
-                    _activeListElements.Add(newPlayerList);
+                    var newElement = Instantiate(_playerListElementPrefab, _listElementParent);
+                    _activeListElements.Add(newElement);
                 }
 
                 var nextPlayer = GameManager.Players.Players[i];

@@ -34,10 +34,10 @@ namespace Bralezo.Scripts.Menus.Popups
             // queue can move on.
             foreach (var prefab in PopupData.PopupPrefabs)
             {
-                var createInstance = Instantiate(prefab.Value, transform);
-                createInstance.Closed += Popup_Closed;
+                var popup = Instantiate(prefab.Value, transform);
+                popup.Closed += Popup_Closed;
 
-                _popupInstances.AddOrModifyValue(prefab.Key, createInstance);
+                _popupInstances.AddOrModifyValue(prefab.Key, popup);
             }
         }
 

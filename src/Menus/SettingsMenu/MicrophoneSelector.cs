@@ -44,8 +44,8 @@ namespace Bralezo.Scripts.Menus.SettingsMenu
             _dropDown.AddOptions(microphones.Select(p=> p.DisplayName).ToList());
 
             // If no device equals the selected one, the index is -1.
-            var selectMicrophone = microphones.FindIndex(m => m.Equals(GlobalGameSettings.SelectedMicrophone));
-            _dropDown.SetValueWithoutNotify(selectMicrophone);
+            var selectedIndex = microphones.FindIndex(m => m.Equals(GlobalGameSettings.SelectedMicrophone));
+            _dropDown.SetValueWithoutNotify(selectedIndex);
         }
 
         private void DropDown_ValueChanged(int index)

@@ -44,9 +44,9 @@ namespace Bralezo.Scripts.Utils.UI
         /// Array order is priority order. A null or empty result leaves that direction with no
         /// target.
         /// </summary>
-        private Selectable FindFirstSelectable(Selectable[] selectOnUp)
+        private Selectable FindFirstSelectable(Selectable[] candidates)
         {
-            foreach (var selectable in selectOnUp)
+            foreach (var selectable in candidates)
             {
                 // Candidates must be active, enabled and interactable when selection happens, not
                 // when the panel opens.

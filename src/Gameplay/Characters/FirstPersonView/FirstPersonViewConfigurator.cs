@@ -54,9 +54,9 @@ namespace Bralezo.Scripts.Gameplay.Characters.FirstPersonView
                 return;
             }
 
-            foreach (FirstPersonViewHiddenObject gameObject in _thirdPersonOnlyObjects)
+            foreach (FirstPersonViewHiddenObject thirdPersonOnlyObject in _thirdPersonOnlyObjects)
             {
-                gameObject.SetLayer(_hiddenLayer);
+                thirdPersonOnlyObject.SetLayer(_hiddenLayer);
             }
         }
     }

@@ -6,7 +6,6 @@ using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Inventory.ItemUsage;
 using Bralezo.Scripts.Gameplay.UI.PlayerActions;
 using UnityEngine;
-using ItemUsage_ItemActionContextInfoSettings = Bralezo.Scripts.Gameplay.Inventory.ItemUsage.ItemActionContextInfoSettings;
 
 namespace Bralezo.Scripts.Gameplay.Characters.Items
 {
@@ -16,7 +15,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Items
     public class ChantVial : ItemNetworkComponent, IItemUseAction
     {
         [SerializeField]
-        private ItemUsage_ItemActionContextInfoSettings _actionInfoSettings;
+        private ItemActionContextInfoSettings _actionInfoSettings;
 
         [SerializeField]
         private float _delayBeforeChanting = 2f;

@@ -5,7 +5,6 @@ using Bralezo.Scripts.Gameplay.Inventory;
 using Bralezo.Scripts.Gameplay.Inventory.ItemUsage;
 using Bralezo.Scripts.Gameplay.UI.PlayerActions;
 using UnityEngine;
-using ItemUsage_ItemActionContextInfoSettings = Bralezo.Scripts.Gameplay.Inventory.ItemUsage.ItemActionContextInfoSettings;
 
 namespace Bralezo.Scripts.Gameplay.Characters.Items
 {
@@ -23,7 +22,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Items
         public bool IsBusy => false;
 
         [SerializeField]
-        private ItemUsage_ItemActionContextInfoSettings _actionInfoSettings = new ItemUsage_ItemActionContextInfoSettings();
+        private ItemActionContextInfoSettings _actionInfoSettings = new ItemActionContextInfoSettings();
 
         public void StartUse(ActorController actor) { }
 

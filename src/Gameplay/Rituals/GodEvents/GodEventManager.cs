@@ -384,12 +384,12 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
             {
                 // The first event of a ritual uses the shorter first delay range. Later events use
                 // the between-events range.
-                float delaySeed = _eventsThisRitual.Count > 0
+                float delay = _eventsThisRitual.Count > 0
                     ? Random.Range(_minDelayBetweenGodEvents, _maxDelayBetweenGodEvents)
                     : Random.Range(_minDelayBeforeFirstGodEvent, _maxDelayBeforeFirstGodEvent);
 
-                Debug.Log($"Spawning random god event in {delaySeed} seconds");
-                _spawnGodEventTimer = TickTimer.CreateFromSeconds(Runner, delaySeed);
+                Debug.Log($"Spawning random god event in {delay} seconds");
+                _spawnGodEventTimer = TickTimer.CreateFromSeconds(Runner, delay);
             }
 
             // A failed launch keeps the expired timer, so the launch is retried every tick until

@@ -30,9 +30,9 @@ namespace Bralezo.Scripts.Gameplay.UCC.Perspective
             }
 
             // Bone locking is enabled only after the visible renderers are set up.
-            foreach (var smRenderer in GetComponentsInChildren<FirstPersonLockedBone>())
+            foreach (var lockedBone in GetComponentsInChildren<FirstPersonLockedBone>())
             {
-                smRenderer.enabled = true;
+                lockedBone.enabled = true;
             }
         }
     }

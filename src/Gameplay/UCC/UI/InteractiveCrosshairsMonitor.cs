@@ -21,7 +21,7 @@ namespace Bralezo.Scripts.Gameplay.UCC.UI
             if (character != null)
             {
                 _itemEventHandler = character.GetCachedComponent<ItemEventHandler>();
-                _itemEventHandler.OnItemDetected.AddListener(OnAbilityActive);
+                _itemEventHandler.OnItemDetected.AddListener(OnItemDetected);
             }
             else
             {
@@ -30,7 +30,7 @@ namespace Bralezo.Scripts.Gameplay.UCC.UI
             }
         }
 
-        private void OnAbilityActive(GameObject detectedItem, bool detected)
+        private void OnItemDetected(GameObject detectedItem, bool detected)
         {
             m_CenterCrosshairsImage.sprite = detected ? _itemPickupIcon : m_DefaultSprite;
         }

@@ -140,9 +140,9 @@ namespace Bralezo.Scripts.Input.ControlRebinding.UI
             this._rebindButtons.Reset();
         }
 
-        private void OnControlsChanged(ControlsChangedEvent obj)
+        private void OnControlsChanged(ControlsChangedEvent controlsChanged)
         {
-            if (!obj.IsControlSchemeChanged)
+            if (!controlsChanged.IsControlSchemeChanged)
             {
                 return;
             }

@@ -47,7 +47,7 @@ namespace Bralezo.Scripts.Rituals.GodEvents.Meteors
         /// Calls made while the meteor is already falling are ignored, and their callbacks never
         /// run.
         /// </summary>
-        internal void FallDown(Gods god, Action value)
+        internal void FallDown(Gods god, Action onFallen)
         {
             if (this._isFalling)
             {
@@ -75,7 +75,7 @@ namespace Bralezo.Scripts.Rituals.GodEvents.Meteors
             // can still kill.
             LeanTween.delayedCall(this.gameObject, this._completionDelay, () =>
             {
-                value?.Invoke();
+                onFallen?.Invoke();
                 this._isFalling = false;
             });
         }

@@ -487,9 +487,9 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common {
 
         protected override void OnEnterStateRender() {
             ToggleWeapon(true);
-            SuspiciousObjectHighlight player = Actor.GetComponent<SuspiciousObjectHighlight>();
-            if (player.IsValidUnityObject()) {
-                player.ToggleHighlight(true);
+            SuspiciousObjectHighlight highlight = Actor.GetComponent<SuspiciousObjectHighlight>();
+            if (highlight.IsValidUnityObject()) {
+                highlight.ToggleHighlight(true);
             }
             _attackRangeVisuals.Range = _attackRange;
             _attackRangeVisuals.gameObject.SetActive(true);
@@ -519,9 +519,9 @@ namespace Bralezo.Scripts.Gameplay.Characters.Brain.Common {
             Actor.LookAtSource.ClearLookAt(LookAtId);
             ToggleWeapon(false);
             _attackRangeVisuals.gameObject.SetActive(false);
-            SuspiciousObjectHighlight player = Actor.GetComponent<SuspiciousObjectHighlight>();
-            if (player.IsValidUnityObject()) {
-                player.ToggleHighlight(false);
+            SuspiciousObjectHighlight highlight = Actor.GetComponent<SuspiciousObjectHighlight>();
+            if (highlight.IsValidUnityObject()) {
+                highlight.ToggleHighlight(false);
             }
         }
 

@@ -23,7 +23,7 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.
         [Space] 
         [SerializeField] private ItemActionContextInfoSettings _actionInfoSettings;
 
-        private int _throwEventId;
+        private int _interactionEventId;
         private int _meshScaleId;
         private float _currentScaleLerpValue;
 
@@ -49,11 +49,11 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage.UseActionImplementations.
         public void StartUseRender(ActorController actor)
         {
             // Ignores a new use while the previous delayed interaction has not fired yet.
-            if (LeanTween.isTweening(_throwEventId))
+            if (LeanTween.isTweening(_interactionEventId))
                 return;
             
             IsBusy = true;
-            _throwEventId = LeanTween.delayedCall(_interactionEventDelay, () =>
+            _interactionEventId = LeanTween.delayedCall(_interactionEventDelay, () =>
             {
                 OnInteractionStarted.Invoke(actor, Item);
                 PerformInteraction();
