@@ -15,7 +15,7 @@ namespace Bralezo.Scripts.Gameplay.Characters.Roles
 
         public void UpdateDetectableObjectContextInfo(DetectableObjectContextInfo contextInfo)
         {
-            // Shown when either flag is set, since HasFlag is given both flags combined.
+            // Shown only while both flags are set: HasFlag needs every bit of the combined mask.
             if (Actor.HasFlag(NpcBehaviourFlags.WantsFood | NpcBehaviourFlags.HasEaten))
             {
                 contextInfo.IsVisible = true;
