@@ -119,9 +119,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
             var godProgress = GameManager.God.GetGodProgress(god);
             // The +1 avoids dividing by zero before any ritual is completed.
             float averageRitualCompletionPercentage = (float)godProgress.RitualsCompleted / (GameManager.Ritual.CompletedRitualsCount + 1);
-            float weight = Mathf.Pow(2 - averageRitualCompletionPercentage, 2);
-
-            return weight;
+            return Mathf.Pow(2 - averageRitualCompletionPercentage, 2);
         }
 
         /// <summary>
@@ -386,12 +384,12 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
             {
                 // The first event of a ritual uses the shorter first delay range. Later events use
                 // the between-events range.
-                float delaySeed = _eventsThisRitual.Count > 0
+                float delay = _eventsThisRitual.Count > 0
                     ? Random.Range(_minDelayBetweenGodEvents, _maxDelayBetweenGodEvents)
                     : Random.Range(_minDelayBeforeFirstGodEvent, _maxDelayBeforeFirstGodEvent);
 
-                Debug.Log($"Spawning random god event in {delaySeed} seconds");
-                _spawnGodEventTimer = TickTimer.CreateFromSeconds(Runner, delaySeed);
+                Debug.Log($"Spawning random god event in {delay} seconds");
+                _spawnGodEventTimer = TickTimer.CreateFromSeconds(Runner, delay);
             }
 
             // A failed launch keeps the expired timer, so the launch is retried every tick until
@@ -461,9 +459,7 @@ namespace Bralezo.Scripts.Gameplay.Rituals.GodEvents
             {
                 var networkData = data.Value;
                 var godEvent = _activeGodEvents.FirstOrDefault(ge => ge.EventId == networkData.EventId);
-                bool eventExists = godEvent != null;
-
-                if (!eventExists)
+                if (godEvent == null)
                 {
                     godEvent = new RuntimeGodEvent(this,
                                                    networkData.EventId,
