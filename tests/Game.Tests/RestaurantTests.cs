@@ -94,6 +94,9 @@ namespace Game.Tests
             var seats = party.Select(npc => npc.CustomerData.Seat).ToArray();
             Assert.Same(seats[0].Table, seats[1].Table);
             Assert.Equal(party.Select(npc => npc.CustomerData.Seat.SitDownTransform.position), party.Select(npc => npc.transform.position));
+            // Waiting for its food, a guest looks around at eye height, a metre out.
+            Vector3 lookAround = party[0].transform.Find("LookAroundTarget").localPosition;
+            Assert.Equal(1f, (lookAround - Vector3.up * 1.4f).magnitude, 3);
 
             var plate = Resources.Load<GameObject>("Restaurant/FoodPlate");
             foreach (var seat in seats)

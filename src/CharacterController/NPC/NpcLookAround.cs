@@ -68,7 +68,7 @@ namespace Bralezo.Scripts.CharacterController.NPC
             // 0.75.
             var t = Mathf.Repeat(elapsedTime / _animation.Duration, 1.0f);
             var lookRotation = _animation.Evaluate(t);
-            _target.localPosition = lookRotation * Vector3.forward * 2.0f;
+            _target.localPosition = Vector3.up * _lookatHeight + lookRotation * Vector3.forward * _distance;
         }
 
         public void StartLookingAround()
