@@ -243,6 +243,10 @@ namespace Game.Tests
             RitualRewardConfiguration wrath = GameManager.Ritual.ActiveRuntimeRitual.Value.Wrath;
             Assert.Contains(wrath, GameManager.Rewards.GrantedRewards);
             Assert.True(PopupShows("Wrath", wrath.RewardGrantedMessage));
+            // A configuration is recorded once as granted, even one that holds no rewards.
+            var empty = ScriptableObject.CreateInstance<RitualRewardConfiguration>();
+            GameManager.Rewards.GrantReward(empty);
+            Assert.Contains(empty, GameManager.Rewards.GrantedRewards);
 
             var bread = Resources.Load<RitualRewardConfiguration>("Rituals/RewardBread");
             new GrantRewardEvent { Reward = bread, God = Gods.GoldenFreye, Position = At("Rituals/RewardSpawnPoint") }.Publish();

@@ -81,12 +81,10 @@ namespace Bralezo.Scripts.Gameplay.Rituals
         {
             Debug.Log("Reward granted: " + rewardConfig.name);
 
-            // The configuration is added once per entry in its Reward list, so a config with three
-            // rewards appears three times in GrantedRewards and an empty list never records it.
+            // Add reward to Rewards list, once, however many entries its Reward list holds
+            AddRewardToGrantedList(rewardConfig);
             foreach (Reward reward in rewardConfig.Reward)
             {
-                // Add reward to Rewards list
-                AddRewardToGrantedList(rewardConfig);
                 // Apply the reward based on its type
                 ApplyReward(reward, position);
             }
