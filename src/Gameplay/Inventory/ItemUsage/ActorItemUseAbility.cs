@@ -151,11 +151,12 @@ namespace Bralezo.Scripts.Gameplay.Inventory.ItemUsage
 
         private void Inventory_HeldItemChanged(Item itemHeld)
         {
-            // Switching items drops the previous item's cooldown.
-            ItemUseCooldownTimer = TickTimer.None;
-
             if (IsAbilityActive)
                 StopAbility();
+
+            // Switching items drops the previous item's cooldown, also the one that stopping its
+            // use has just started.
+            ItemUseCooldownTimer = TickTimer.None;
                 
             if (Inventory.HeldItem != null)
             {
