@@ -156,9 +156,8 @@ namespace Bralezo.Scripts.Trailer
 		{
 			_bloodFountainMaterials.Clear();
 			_bloodFountains.ForEach(element => _bloodFountainMaterials.Add(element.GetComponent<Renderer>().material));
-			// The fountain tween goes into the river id list, clearing it, so DisableBloodRivers
-			// also cancels the fountain fade.
-			_bloodRiverTweenIds.Clear();
+			// The fountain tween goes into the river id list beside the river fade, so
+			// DisableBloodRivers cancels both.
 			_bloodRiverTweenIds.Add(LeanTween.value(gameObject, 0, 0.5f, 0.25f).setEase(LeanTweenType.easeInOutSine).setOnUpdate((value) =>
 			{
 				foreach (Material material in _bloodFountainMaterials)
