@@ -102,6 +102,13 @@ namespace Bralezo.Scripts.Gameplay.Characters.Skull
         {
             _actorPlayerInput.LookRotationClamp = _actorInputProcessor;
             Actor.FollowMode.SetActive(false);
+            // Only state authority clears and despawns the skull; other peers follow through
+            // OnActiveSkullChangedRender.
+            if (!HasStateAuthority)
+            {
+                return;
+            }
+
             // ActiveSkull is cleared before despawn and render refresh so nothing uses a skull
             // being destroyed.
             PlayerSkull skull = ActiveSkull;
