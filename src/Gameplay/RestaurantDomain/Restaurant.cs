@@ -179,6 +179,7 @@ namespace Bralezo.Scripts.Gameplay.RestaurantDomain
         private string _tableName;
         [SerializeField]
         private List<Seat> _seats;
+        [SerializeField]
         private Transform _tableCenterTransform;
 
         public ushort TableId
