@@ -22,7 +22,7 @@ namespace Bralezo.Scripts.Gameplay.UI
         public GodColorSetScriptableObject UiColorsLight;
         public GodColorSetScriptableObject UiColorsDark;
         public EnumDictionary<Gods, Sprite> GodSprites;
-        Gods _currentGod;
+        Gods _currentGod => GameManager.God.CurrentGod.Value;
         public Action<RitualConfiguration> RefreshIngredientHudAction;
 
         public Action Refresh;
@@ -56,8 +56,7 @@ namespace Bralezo.Scripts.Gameplay.UI
         }
 
         /// <summary>
-        /// All three getters read _currentGod, which is never assigned in this class and so stays
-        /// at its default.
+        /// All three getters read _currentGod, the god currently selected.
         /// </summary>
         public Sprite GetGodSprite()
         {
